@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Concrete manager that drives all GenericDeterministicUpdateObject instances.
+/// </summary>
+public class GenericDeterministicUpdateObjectManager : DeterministicUpdateObjectManager<GenericDeterministicUpdateObject> 
+{
+}

@@ -1,0 +1,6 @@
+public interface IAudioClip : IClip {
+    float GetThreatLevel();
+    bool GetShouldInvestigateSource();
+    bool GetShouldHearFirstFrameOnly();
+    int GetMaxInvestigators();
+}

@@ -1,0 +1,5 @@
+public interface IItemSoundOwner {
+    int GetItemGameObjectInstanceID();
+    bool ItemIsGrenade();
+    MovingEntity GetCurrentOrLastOwnerMovingEntity();
+}

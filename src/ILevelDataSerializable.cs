@@ -1,0 +1,4 @@
+public interface ILevelDataSerializable {
+    string SerializeToJson();
+    void SerializeFromJson(string json);
+}

@@ -1,0 +1,3 @@
+public interface ILevelState {
+    void LevelLoadStateChanged (LevelData.LevelLoadState state);
+}

@@ -1,0 +1,6 @@
+public interface IMultiFloorLayer {
+    int GetObjectLayer ();
+    int GetFloorLayer();
+    int GetCachedObjectLayer ();
+    int GetCachedFloorLayer();
+}

@@ -1,0 +1,4 @@
+public interface IRandContainer {
+    void InitialiseRand ();
+    void DestroyRand ();
+}

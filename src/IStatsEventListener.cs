@@ -1,0 +1,3 @@
+public interface IStatsEventListener {
+    void StatsEventHappened(StatsEvent statEvent, PlayerControl player, StatEventMetaData metaData);
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public interface IThreatEventListener {
+    void AIThreatEventReceived (AIThreatEvent aithreatEvent);
+}

@@ -1,0 +1,3 @@
+public interface ITrackable {
+    UnityEngine.Collider GetTrackableCollider ();
+}

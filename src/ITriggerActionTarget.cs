@@ -1,0 +1,3 @@
+public interface ITriggerActionTarget {
+    void OnActivateTrigger(UnityEngine.GameObject activator, bool active);
+}

@@ -1,0 +1,9 @@
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+/// <summary>
+/// Empty marker component.
+/// </summary>
+public class InteractableObject : MonoBehaviour
+{
+}

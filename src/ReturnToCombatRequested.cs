@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+/// <summary>
+/// All behaviour comes from ExternalActionRequested; the type lets callers find this request by
+/// type.
+/// </summary>
+public class ReturnToCombatRequested : ExternalActionRequested
+{
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+/// <summary>
+/// Mission floor item that shows or hides its details panel when submitted.
+/// </summary>
+public class UI_Contact : UI_FloorItemBase
+{
+	public override void OnSubmit(BaseEventData eventData)
+	{
+		Debug.Log("Contact Selected");
+		ToggleDetails();
+	}
+}
