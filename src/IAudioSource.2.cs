@@ -1,4 +1,4 @@
-public interface IAudioSource : ISource {
+public partial interface IAudioSource : ISource {
     /// <summary>
     /// Threat is given relative to a specific GameObject, unlike IAudioClip's single threat value,
     /// so one source can report a different threat to each listener.

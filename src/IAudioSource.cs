@@ -71,7 +71,7 @@ public struct AudioParameterValue
     }
 }
 
-public interface IAudioSource : ISource
+public partial interface IAudioSource : ISource
 {
     bool IsValid();
     void Update();
