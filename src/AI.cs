@@ -1687,7 +1687,7 @@ public abstract class AI : MovingEntity
 					if (this.m_WaitTime - this.m_WaitTimer > 2f && gun != null && gun.m_IdleAnimationTypes.Length > 0)
 					{
 						int intValue = 0;
-						if (this.m_aiDirector.CurrentThreatLevel < AIDirector.ThreatLevel.LVL_THREE)
+						if (this.m_aiDirector.CurrentThreatLevel < AIDirector.ThreatLevel.Threat3)
 						{
 							intValue = gun.m_IdleAnimationTypes[this.m_random.Range(0, gun.m_IdleAnimationTypes.Length)];
 						}

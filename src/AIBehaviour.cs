@@ -776,7 +776,7 @@ public abstract class AIBehaviour : ScriptableObject
 	{
 	}
 
-    public void PopulateTargetNodeList(INode startNode, bool shouldWaitForPathResult, int maxTargetNodesListLength = -1)
+    public void PopulateTargetNodeList(INode startNode, bool shouldWaitForPathResult = false, int maxTargetNodesListLength = -1)
     {
         // -1 means use the default queue length of 5.
         if (maxTargetNodesListLength == -1) { maxTargetNodesListLength = 5; }
@@ -838,7 +838,7 @@ public abstract class AIBehaviour : ScriptableObject
             {
                 // check what weapon the AI is holding
                 Gun aIGun = AIObj.inventory.GetGun(AIObj.inventory.m_WeaponSelectState, false);
-                if (aIGun == null || aIGun.holdType == ItemKing.WeaponHoldType.OneHand)
+                if (aIGun == null || aIGun.holdType == ItemKing.WeaponHoldType.SingleHand)
                 {
                     if (limitedRotationAnim)
                     {
@@ -911,7 +911,7 @@ public abstract class AIBehaviour : ScriptableObject
             // check what weapon the AI is holding
             Gun aIGun = AIObj.inventory.GetGun(AIObj.inventory.m_WeaponSelectState, false);
             int index = 0;
-            if (aIGun == null || aIGun.holdType == ItemKing.WeaponHoldType.OneHand)
+            if (aIGun == null || aIGun.holdType == ItemKing.WeaponHoldType.SingleHand)
             {
                 // Random.Range with int bounds excludes the upper bound, so every entry in the
                 // array can be picked.
@@ -1041,7 +1041,7 @@ public abstract class AIBehaviour : ScriptableObject
                 if (aimRequested == RaiseGunType.RaiseGunLow)
                 {
                     raiseGunLow = true;
-                    if (gun.holdType == ItemKing.WeaponHoldType.OneHand)
+                    if (gun.holdType == ItemKing.WeaponHoldType.SingleHand)
                     {
                         AIObj.inventory.m_RequestedLocomotionAnimation = true;
                     }

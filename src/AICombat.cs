@@ -203,7 +203,7 @@ public class AICombat : Combat
 
 			if ( gun != null )
 			{
-				if ( gun.holdType == ItemKing.WeaponHoldType.OneHand )
+				if ( gun.holdType == ItemKing.WeaponHoldType.SingleHand )
 				{
 					secondaryAnimIntBehaviourParam = 4;
 				}
@@ -280,10 +280,10 @@ public class AICombat : Combat
 			string weaponType = gun.m_itemType.ToString();
 
 			AIManager.ClassInfo classInfo = null;
-			AIManager.WeaponInfomation weaponInfo = null;
+			AIManager.WeaponInfomation weaponInfo = default(AIManager.WeaponInfomation);
 
-			// A missing class or weapon key leaves classInfo or weaponInfo null, and the next
-			// access throws.
+			// A missing class key leaves classInfo null, and the next access throws; a missing weapon
+			// key leaves weaponInfo all zeros.
 			m_AIManager.AIClassInfo.TryGetValue(skillLevel, out classInfo);
 			classInfo.WeaponInfomation.TryGetValue(weaponType, out weaponInfo);
 
@@ -493,7 +493,7 @@ public class AICombat : Combat
 	bool HasLineOfSight( Vector3 sourcePosition, MovingEntity target )
 	{
 		// The visibility check runs first so the raycast is skipped when it fails.
-		if(target.VisionSenseTarget.IsVisible(m_AIComponent, false) != VisionSenseTarget.Visible.Yes)
+		if(target.VisionSenseTarget.IsVisible(m_AIComponent, false) != VisionSenseTarget.VisibleState.Visible)
 		{
 			//They can't see the AI, don't bother with the ray-cast. 
 			return false;

@@ -1009,7 +1009,7 @@ public class AIDirector : GenericDeterministicUpdateObject, IHealthListener, ILe
 	
 	private bool IsKeyHolder(AI ai)
 	{
-		IEnumerable<CollectableItem> collectables = ai.Inventory.GetCollectables(false);
+		IEnumerable<Item> collectables = ai.Inventory.GetCollectables(false);
 
 		foreach (CollectableItem item in collectables)
 		{

@@ -8,7 +8,7 @@ using UnityEngine;
 public class AIGreetings {
 	#region Data
 
-	AIRequirement m_requirement = new AIRequirement(true, AITraits.Traits.Uninitialized, AITraits.Traits.Uninitialized);
+	AIRequirement m_requirement = new AIRequirement(true, 0, 0, null, null);
 	const float m_minTimeBetweenGreetings = 30f; // how long before this character will play another greeting VO
 	const float m_minSqrDistToGreet = 3f * 3f; // sqr distance at which AI will start to notice another AI
 	float m_timeUntilNextGreeting = 0f; // starts at 0 so will greet as soon as something happens fine. 
@@ -81,8 +81,8 @@ public class AIGreetings {
 								m_currentlyGreetableAI.Add(other);
 								// try to trigger greeting: fails if this agent shouldn't greet now (e.g. time delay, or already greeting), or if the other agent isn't in a good state to greet
 								if(m_timeUntilNextGreeting <= 0f 
-									&& m_ai.stateOfMind == AI.StateOfMind.None 
-									&& other.stateOfMind == AI.StateOfMind.None 
+									&& m_ai.stateOfMind == AIBehaviour.StateOfMind.Calm 
+									&& other.stateOfMind == AIBehaviour.StateOfMind.Calm 
 									&& !m_previouslyGreetableAI.Contains(other)
 									&& wouldBeAbleToGreet
 									&& !other.BehaviourStack.BehaviourTypeInStack<InteractingWithAI>() // don't greet if already greeting

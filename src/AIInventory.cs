@@ -48,9 +48,9 @@ public class AIInventory : Inventory {
                 {
                     Debug.LogErrorFormat(gameObject, "AIInventory.PopulateInventory - {0} is spawning a loot item {1}. Dear designer, please run \"Spawner inventory slots test\" in the SceneValidationTool", gameObject.name, StartingItems[i].ToString());
                 }
-                // Item.None slots are skipped; a loot item is logged as an error but is still
+                // Item.Empty slots are skipped; a loot item is logged as an error but is still
                 // created.
-                if (ItemKing.Item.None != StartingItems[i])
+                if (ItemKing.Item.Empty != StartingItems[i])
                     CreateAndPickupItem(StartingItems[i]);
             }
 

@@ -478,6 +478,8 @@ public class AIManager : MonoBehaviour, ILevelState, IOnGUIUnderling
         FastWalkingSpeed,
         GuardPointSpeed,
         CoverSpeed,
+        CombatSpeed,
+        DesperateSpeed,
     }
 
     private void ParseSpeedInfo(LevelData levelData)

@@ -8,7 +8,8 @@ public class AINPC : AI
     public enum NPCType
     {
         Normal,
-        Assassinate
+        Assassinate,
+        NeedToKnow
     }
 
     public enum NPCVOType

@@ -408,7 +408,7 @@ public class AINormal : AI
         MakeLocalKnowledgeGlobal();
         
         if (AIVO != null) {
-            AIVO.RequestPlayVO(hasCachedEvents || BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>() || BehaviourStack.CurrentBehaviourIsType<Chase>() ? VOManager.VO.GuardRadioCombat : VOManager.VO.GuardRadio, 0);
+            AIVO.RequestPlayVO(hasCachedEvents || BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>() || BehaviourStack.CurrentBehaviourIsType<Chase>() ? VOManager.VO.CallBackup : VOManager.VO.ReportThreat, 0);
         }
     }
 

@@ -70,13 +70,13 @@ public class AIRequirement
         }
 
         // Check if AI has all traits on required list
-        if (m_traitsRequiredAllOf != AITraits.Traits.None && !ai.AITraits.HasTrait(m_traitsRequiredAllOf))
+        if (m_traitsRequiredAllOf != 0 && !ai.AITraits.HasTrait(m_traitsRequiredAllOf))
         {
             return false;
         }
 
         // Checking if AI has at least one of the traits on required list
-        if (m_traitsRequiredAnyOf != AITraits.Traits.None)
+        if (m_traitsRequiredAnyOf != 0)
         {
             bool valid = false;
             // Tests each single trait in the mask separately so that one match is enough.

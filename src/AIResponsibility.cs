@@ -332,7 +332,7 @@ public class AIItemResponsibility : AIResponsibility
 	bool m_itemOwnedByAI = false;
 	Vector3 m_itemOriginalPosition;
 
-	public AIItemResponsibility(AI responsibleAi, Item item, bool responsibilityPreventsMapSearches)
+	public AIItemResponsibility(AI responsibleAi, Item item, bool responsibilityPreventsMapSearches = false)
 	: base( responsibleAi, responsibilityPreventsMapSearches )
 	{
 		m_item = item;

@@ -44,7 +44,7 @@ public class AISeenBodies
 	/// </summary>
 	public void Init( AI ai, DecisionManagerBase aiDecisionManager )
 	{
-		m_aiWaveManager = GameLogic.AIWaveManager as AIWaveManager;
+		m_aiWaveManager = (AIWaveManager)GameLogic.AIWaveManager;
 		m_ai = ai;
 		m_expectedBodyNotReportedReport = aiDecisionManager.GetDecisionOfType<ExpectedBodyNotReportedReport>();
 		if (m_expectedBodyNotReportedReport == null)
@@ -285,7 +285,7 @@ public class AISeenBodies
 			{
 				AIDirector.ThreatEvent threatEvent = AISeenBodies.GetThreatEventForTarget( target );
 				pip = CameraShow.Create( target.gameObject, target.Colliders, new float[] { 0.0f }, 7.0f, 2.0f, CameraShow.CameraPullType.OnlyIfSingleLocalPlayer, 
-					threatEvent == AIDirector.ThreatEvent.FoundStunnedBody ? LocalisationID.STRINGTABLEID_603 : LocalisationID.STRINGTABLEID_595, CameraShow.CameraShowPriority.Normal );
+					threatEvent == AIDirector.ThreatEvent.FoundStunnedBody ? LocalisationID.PIPREASON_STUNNEDAI : LocalisationID.PIPREASON_DEAD_BODY, CameraShow.CameraShowPriority.Normal );
 				m_timeOfLastPIP = currentTime;
 				m_bodiesDonePIPFor.Add( target );
 			}

@@ -37,8 +37,8 @@ public class AIThreatEventCache : MonoBehaviour
 
 	void Start()
 	{
-		m_aiDirector = GameLogic.AIDirector as AIDirector;
-		m_aiWaveManager = GameLogic.AIWaveManager as AIWaveManager;
+		m_aiDirector = (AIDirector)GameLogic.AIDirector;
+		m_aiWaveManager = (AIWaveManager)GameLogic.AIWaveManager;
 		m_ai = MovingEntity.GetAI(gameObject);
 
 		// Only AINormal guards and NPCs other than NeedToKnow ones can report threats.

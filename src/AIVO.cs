@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using ItemKing;
+using static ItemKing;
 public class AIVO : MonoBehaviour, IHealthListener
 {
 	// AI Components

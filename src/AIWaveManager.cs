@@ -652,7 +652,7 @@ public class AIWaveManager : GenericDeterministicUpdateObject, IThreatLevelListe
 
     void DisabledAIInventoryDeferredAttachUpdate ()
     {
-        AIManager.AIScript[] disabledAIScripts = AIManager.AllDisabledAI;
+        AI[] disabledAIScripts = AIManager.AllDisabledAI;
         for (int i = 0; i < disabledAIScripts.Length; ++i)
         {
             disabledAIScripts[i].Inventory.DoDeferredAttachItemToSpawnLocation();

@@ -41,7 +41,7 @@ public class AchievementSystem : MonoBehaviour, ILevelState, IStatsEventListener
                         // Award returns false, so a failed award is not retried.
                         if (undertaking.Completed && !undertaking.PreviouslyCompleted)
                         {
-                            foreach (IAchievementsImplementer implementer in Helpers.ImplementorsOf<IAchievementsImplementer>(includeScriptsOnInactiveObjects: true))
+                            foreach (IAchievementsImplementer implementer in Helpers.ImplementorsOf<IAchievementsImplementer>(onlyActive: false))
                             {
                                 implementer.Award(undertaking, m_userManager.GetPlayer((UserManager.PlayerNumber)i, false));
                             }

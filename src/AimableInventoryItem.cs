@@ -224,7 +224,7 @@ public abstract class AimableInventoryItem : InventoryItem
 
         // Only weapons set up laser colours, so other item categories must not reach the colour
         // code in LaserSight with an unset laser.
-        if (ItemKing.GetItemCategory(m_itemType) == ItemKing.Category.Weapon)
+        if (ItemKing.GetItemCategory(m_itemType) == ItemKing.ItemCategory.Weapon)
         {
             float laserAlpha = 0.01f;
             laser_startColor = laser_Sight.sharedMaterial.GetColor("_TintColor");
@@ -420,7 +420,7 @@ public abstract class AimableInventoryItem : InventoryItem
 					var collider = entry.Key;
 					Vector3 closestPointOnCollider;
 					var closeness = LanranixMath.ClosestPointOnCollider(collider, origin, out closestPointOnCollider);
-                    if ((closeness == LanranixMath.PointOnColliderCloseness.Outside) &&
+                    if ((closeness == LanranixMath.ClosestPointReturn.Outside) &&
                         collider.Raycast(new Ray(origin - aimDirection * m_maxRange, aimDirection), out hit, m_maxRange))
                     {
 						SetAimPoint(hit.point);

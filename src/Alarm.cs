@@ -190,7 +190,7 @@ public class Alarm : MonoBehaviour
 				Alarm.m_anyAlarmCurrentlyActivated = true;
 				StatEventSystem.ReportStat(StatsEvent.AlarmsTriggered, null, null);
 				Alarm.TriggerAllAlarms();
-				AIWaveManager aiwaveManager = GameLogic.AIWaveManager;
+				AIWaveManager aiwaveManager = (AIWaveManager)GameLogic.AIWaveManager;
 				if (aiwaveManager != null)
 				{
 					aiwaveManager.TriggerEnemies();
@@ -199,7 +199,7 @@ public class Alarm : MonoBehaviour
 				// Shared static array reused for every play call to avoid allocating parameters
 				// per alarm.
 				Alarm.m_audioParams[0] = new KeyValuePair<string, AudioParameterValue>("Area", default(AudioParameterValue).SetInt(Alarm.GetAlarmSoundAreaID()));
-				this.m_audioManager.Play("Env_AlarmGlobal", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(true), false, this.m_alarmAudioClipInstance, null, 1f, 1f, Alarm.m_audioParams, 0U);
+				this.m_audioManager.Play("Env_AlarmGlobal", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(true), false, this.m_alarmAudioClipInstance, null, 1f, 1f, Alarm.m_audioParams, 0);
 			}
 			this.m_AlarmBeenTriggered = true;
 			GameObject[] objectsToActivate = this.m_ObjectsToActivate;

@@ -97,7 +97,7 @@ public class AmmoCrate : MonoBehaviour {
 
         int currentGear = 0;
         foreach( Item[] gear in player.Inventory.StoredGear ) {
-            if( player.Inventory.LastStoredGearItem[currentGear] != ItemKing.Item.None && GetRefillAmount( player, player.Inventory.LastStoredGearItem[currentGear] ) > 0 ) {
+            if( player.Inventory.LastStoredGearItem[currentGear] != ItemKing.Item.Empty && GetRefillAmount( player, player.Inventory.LastStoredGearItem[currentGear] ) > 0 ) {
                 if( gear[0] != null ) {
                     // primary not empty
                     // find if a secondary slot is free

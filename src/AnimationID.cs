@@ -6,6 +6,7 @@ using UnityEngine;
 
 public class AnimationID
 {
+	public const int NONE = 0, _ = 0;
 	//Automatically generated class, do not edit directly, use AnimationID.ssc dynamically generated from your animator controller by using Tools/GenerateAnimParameterIDs
 
     public enum NetAnimID : byte

@@ -55,7 +55,7 @@ public class AudioLocation : PooledObject<AudioLocation>
         return this;
     }
 
-    public AudioLocation Construct(GameObject gameObject, float minYDelta, float maxYDelta, bool occluded, Vector3 position, bool autoDispose, bool preferGameCamera = false)
+    public AudioLocation Construct(GameObject gameObject, float minYDelta, float maxYDelta, bool occluded, Vector3 position, bool autoDispose = true, bool preferGameCamera = false)
     {
         Construct(gameObject, false, minYDelta, maxYDelta, occluded, autoDispose, preferGameCamera);
 
@@ -64,7 +64,7 @@ public class AudioLocation : PooledObject<AudioLocation>
         return this;
     }
 
-    public AudioLocation Construct(GameObject gameObject, bool trackGameObjectPosition, float minYDelta, float maxYDelta, bool occluded, bool autoDispose, bool preferGameCamera = false)
+    public AudioLocation Construct(GameObject gameObject, bool trackGameObjectPosition, float minYDelta, float maxYDelta, bool occluded, bool autoDispose = true, bool preferGameCamera = false)
     {
         for (int i = 0; i < (int)AudioDataType._Count; i++)
         {

@@ -715,7 +715,7 @@ public class AudioManager : GenericDeterministicUpdateObject
         Category categroy,
         bool loop,
         AudioLocation location,
-        bool playWhenPaused,
+        bool playWhenPaused = false,
         AudioClipInstance audioClipInstance = null,
         object metadata = null,
         float volumeMultiplier = 1.0f,
@@ -1016,7 +1016,7 @@ public class AudioManager : GenericDeterministicUpdateObject
 		return null;
 	}
 	
-	public bool Stop( AudioClipInstance inst, bool allowFade )
+	public bool Stop( AudioClipInstance inst, bool allowFade = false )
 	{
 		bool result = false;
 		

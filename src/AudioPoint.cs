@@ -79,7 +79,7 @@ public class AudioPoint : AudioZone
       // as real.
       float maxDistance = (audioClipData != null) ? audioClipData.GetMaxDistance(AudioDataType.Real) : 0;
 
-      return (position - goPosition).sqrMagnitude <= (maxDistance * maxDistance) ? AudioSourceState.AudioPoint_Real : AudioSourceState.AudioPoint_Audio;
+      return (position - goPosition).sqrMagnitude <= (maxDistance * maxDistance) ? AudioSourceState.On : AudioSourceState.CantBeHeard;
    }
 
    protected override void OnDrawGizmos()

@@ -95,7 +95,7 @@ public class AudioVolume : AudioZone
                     Vector3 closestPos;
                     // Any collider reporting Inside ends the search at once, since the listener is
                     // inside the volume and the nearest point no longer matters.
-                    if(LanranixMath.ClosestPointOnCollider(col, goPosition, out closestPos) == LanranixMath.EndPlaneOfCylinder.Inside)
+                    if(LanranixMath.ClosestPointOnCollider(col, goPosition, out closestPos) == LanranixMath.ClosestPointReturn.Inside)
                     {
                         isInsideVolume = true;
                         break;

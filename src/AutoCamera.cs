@@ -298,7 +298,7 @@ public class AutoCamera : MonoBehaviour, ITriggerActionTarget
 		case ActiveState.Waiting:
 			// A triggering-player camera activates at once. Any other waits until no auto camera
 			// is active and the HUD picture-in-picture is idle or missing.
-			if (m_affectTriggeringPlayerOnly || ((m_numActiveInstances == 0) && ((m_HUDGlobal == null) || (m_HUDGlobal.initialised && (m_HUDGlobal.GetPIPState() == HUDGlobal.PIPState.Inactive)))))
+			if (m_affectTriggeringPlayerOnly || ((m_numActiveInstances == 0) && ((m_HUDGlobal == null) || (m_HUDGlobal.initialised && (m_HUDGlobal.GetPIPState() == HUDGlobal.PIPState.Out)))))
 			{
 				Activate();
 

@@ -198,7 +198,7 @@ public class BodyHider : InventoryItem
     private bool CheckCanHideHealthComponent(Health health, GameObject playerOwner)
     { 
 
-        if (playerOwner!= null && health != null && health.bodyHiddenState == Health.BodyHiddenState.reg && !health.Alive())
+        if (playerOwner!= null && health != null && health.bodyHiddenState == Health.BodyHiddenState.notHidden && !health.Alive())
         {
             MovingEntity ME = health.MovingEntity;
             AI aI = ME as AI;

@@ -206,7 +206,7 @@ public class CameraBehaviour : GenericDeterministicUpdateObject {
         // null checks, so Awake must have found both.
         UserManager.Player playerFromGameObject = m_userManager.GetPlayerFromGameObject(UserManager.PlayerKind.Any, base.gameObject);
         UserManager.PlayerNumber playerNum = (UserManager.PlayerNumber)((playerFromGameObject == null) ? (-1) : ((int)playerFromGameObject.PlayerNumber));
-        m_gameCamera.Init(m_camera, m_cameraGO.transform, playerNum, m_cameraZoomParams, m_cameraFramingParams, worldSpaceForces: true);
+        m_gameCamera.Init(m_camera, m_cameraGO.transform, playerNum, m_cameraZoomParams, m_cameraFramingParams, allowOverrideFramingParams: true);
         m_gameCamera.SetTarget(GetTarget(), ConstrainCamera(), false);
     }
 

@@ -76,8 +76,8 @@ public class CameraShow : MonoBehaviour
         m_autoCamera.m_time = -1.0f;
         m_autoCamera.m_pipHoldTime = pipHoldTime;
         m_autoCamera.m_cameraPullHoldTime = cameraPullHoldTime;
-        // Camera pull is allowed only when the caller allowed it. Otherwise the New type is used.
-        m_autoCamera.m_cameraType = allowCameraPull ? AutoCamera.Type.Auto : AutoCamera.Type.New;
+        // Camera pull is allowed only when the caller allowed it. Otherwise it is disallowed.
+        m_autoCamera.m_cameraType = allowCameraPull ? AutoCamera.Type.Auto : AutoCamera.Type.Disallow;
         m_autoCamera.m_pipType = AutoCamera.Type.Auto;
         m_autoCamera.m_pipReason = reason;
     }

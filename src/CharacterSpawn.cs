@@ -66,7 +66,7 @@ public class CharacterSpawn : GameobjectSpawner
 
         MovingEntity me = MovingEntity.GetMovingEntity(spawnedShell, false);
         
-        if (characterModel.characterModelType == CharacterModel.CharacterType.DefaultModel)
+        if (characterModel.characterModelType == CharacterModel.CharacterType.LevelCharacter)
         {
             me.InitialModel = modelPath + model_To_Load;
         }

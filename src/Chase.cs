@@ -82,7 +82,7 @@ public class Chase : AIBehaviour
 	/// Moves state to Init only on success; a chase left Invalid logs an error and kills itself on
 	/// its first update.
 	/// </summary>
-	public bool SetTargetCheckReturnValue(VisionSenseTarget target, bool shouldWaitForPathResultBeforeMoving)
+	public bool SetTargetCheckReturnValue(VisionSenseTarget target, bool shouldWaitForPathResultBeforeMoving = false)
 	{
 		m_target = target;
 		

@@ -516,7 +516,7 @@ public class Combat : MonoBehaviour
         if (weKilledThem)
             {
             // Play the body Falling SFX for the enemy being taken down
-            m_AudioManager.Play("Spec_AIKilled", AudioManager.Category.SFX, force2D: false, position: PooledObject<AudioLocation>.GetInstance().Construct(true));
+            m_AudioManager.Play("Spec_AIKilled", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(true));
             }
 
         // body falls to floor and announces our presense

@@ -61,14 +61,14 @@ public class CombatAttack : CombatBase
             if (updateData.m_okToTakeCover)
             {
                 // Cover and strafing are chosen equally often when cover is allowed.
-                updateReturnData.Set(m_rand.boolean ? Type.MoveToCover : Type.MoveToStrafe);
+                updateReturnData.Set(m_rand.boolean ? Type.RetreatToCover : Type.Retreat);
             }
             else
             {
 				updateReturnData.Set(Type.MoveToTacticalPosition);
             }
         }
-        else if( (int)updateData.m_targetInRangeAndVisible > (int)AIBehaviour.TargetVisibility.CanSeePlayer )
+        else if( (int)updateData.m_targetInRangeAndVisible > (int)CombatBase.RangeState.MinimalDamage )
         {
             updateReturnData.Set(CombatBase.Type.MoveToAttack);
         }

@@ -57,7 +57,7 @@ public abstract class CombatBase : IDisposable
 			m_set = true;
 		}
 
-		public void Set(Vector3 targetPosition, bool waitForPath)
+		public void Set(Vector3 targetPosition, bool waitForPath = false)
 		{
 			m_newState = Type.Invalid;
 			m_targetPosition = targetPosition;
@@ -653,7 +653,7 @@ public abstract class CombatBase : IDisposable
 	protected bool EnoughAIInCombatSessionAttacking()
 	{
 		int num = 0;
-		List<AI> forCombatSession = m_parentBehaviour.AIDirector.GetAIForCombatSession(m_parentBehaviour.TargetPlayer);
+		IEnumerable<AI> forCombatSession = m_parentBehaviour.AIDirector.GetAIForCombatSession(m_parentBehaviour.TargetPlayer);
 		foreach (AI item in forCombatSession)
 		{
 			if (!(item == m_parentBehaviour.AIObj) && item.BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>())

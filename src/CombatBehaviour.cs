@@ -326,7 +326,7 @@ public class CombatBehaviour : AIBehaviour
         if (m_timeSincePlayedInCombatSound >= 1.0f && audio_Manager != null)
         {
             audio_Manager.Play("InCombat", AudioManager.Category.SFX, false,
-                PooledObject<AudioLocation>.GetInstance().Construct(AIObj.gameObject, false, -1.0f, 2.0f), false);
+                PooledObject<AudioLocation>.GetInstance().Construct(AIObj.gameObject, false, -1.0f, 2.0f, false), false);
             m_timeSincePlayedInCombatSound = 0.0f;
         }
 
@@ -828,7 +828,7 @@ public class CombatBehaviour : AIBehaviour
 
         // Combat ends if the target is dead, downed or not in the normal player state, or has been
         // unseen for over 20 seconds.
-        if (m_targetHealth.Dead() || targetDowned || (m_targetPlayerControl != null && m_targetPlayerControl.playerState != PlayerControl.PlayerState.Normal) || m_timeSinceLastSawTarget > 20.0f)
+        if (m_targetHealth.Dead() || targetDowned || (m_targetPlayerControl != null && m_targetPlayerControl.playerState != PlayerControl.PlayerState.Playing) || m_timeSinceLastSawTarget > 20.0f)
         {
             // A downed player who is not yet being interrogated gets an interrogation request
             // before combat ends. This only happens if the decision exists.
@@ -848,7 +848,7 @@ public class CombatBehaviour : AIBehaviour
         {
             // This requires the target to be visible by the vision test while the eyes did not
             // sense it this frame.
-            bool canSeeTarget = (m_target.IsVisible(AIObj) != VisionSenseTarget.IsVisibleResult.NotVisible) && m_timeSinceLastSawTarget > 0.0f;
+            bool canSeeTarget = (m_target.IsVisible(AIObj) != VisionSenseTarget.VisibleState.Invisible) && m_timeSinceLastSawTarget > 0.0f;
 
             // The second case is when the target has moved over 4 units (16 squared) from where
             // combat began, and is at or beyond max attack range.

@@ -144,7 +144,7 @@ public class CombatInCover : CombatBase
 
 	public override void OnEvent(CombatBase.CombatEvent e)
 	{
-		if (e == CombatBase.CombatEvent.Damage)
+		if (e == CombatBase.CombatEvent.TakenDamage)
 		{
 			m_hasTakenDamage = true;
 		}

@@ -58,9 +58,9 @@ public class CombatMoveToAttack : CombatBase
 			return;
 		}
 		
-		// Relies on enum order: every value up to InRangeNotBlocked counts as good enough to
+		// Relies on enum order: every value up to MinimalDamage counts as good enough to
 		// attack.
-		if (updateData.m_targetInRangeAndVisible <= VisualStates.TargetInRangeAndVisible.InRangeNotBlocked)
+		if (updateData.m_targetInRangeAndVisible <= CombatBase.RangeState.MinimalDamage)
 		{
 			updateReturnData.Set(CombatBase.Type.Attack);
 		}
@@ -110,7 +110,7 @@ public class CombatMoveToAttack : CombatBase
 
 	public override void OnEvent(CombatBase.CombatEvent e)
 	{
-		if (e == CombatBase.CombatEvent.Damage)
+		if (e == CombatBase.CombatEvent.TakenDamage)
 		{
 			m_hasTakenDamage = true;
 		}

@@ -120,7 +120,7 @@ public class CombatRetreat : CombatBase
 							// weapon hold type. A hold type of neither leaves 0.
 							if (i == 0)
 							{
-								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.OneHand)
+								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.SingleHand)
 								{
 									coverAnimType = 4;
 								}
@@ -131,7 +131,7 @@ public class CombatRetreat : CombatBase
 							}
 							else
 							{
-								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.OneHand)
+								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.SingleHand)
 								{
 									coverAnimType = 5;
 								}

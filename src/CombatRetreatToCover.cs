@@ -163,7 +163,7 @@ public class CombatRetreatToCover : CombatBase
 							
 							if (i == 0)
 							{
-								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.OneHand)
+								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.SingleHand)
 								{
 									coverAnimType = 4;
 								}
@@ -174,7 +174,7 @@ public class CombatRetreatToCover : CombatBase
 							}
 							else
 							{
-								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.OneHand)
+								if(updateData.m_gun.holdType == ItemKing.WeaponHoldType.SingleHand)
 								{
 									coverAnimType = 5;
 								}

@@ -1,4 +1,4 @@
-using GameAnalytics.GAHelpers;
+using static GameAnalytics.GAHelpers;
 using Assets.Scripts.TuneableData;
 using System;
 using System.Collections.Generic;

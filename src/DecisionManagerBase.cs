@@ -100,7 +100,7 @@ public class DecisionManagerBase : MonoBehaviour, IThreatLevelListener
 
     public virtual void DecisionManagerUpdate(UpdateTime updateTime)
     {
-        AIBehaviour dispositionBehaviour = m_AI.BehaviourStack.dispositionBehaviour;
+        DispositionBehaviour dispositionBehaviour = m_AI.BehaviourStack.dispositionBehaviour;
         // Mannequin-disposition AIs skip sensing and decision updates entirely.
         if (dispositionBehaviour.GetCurrentDisposition() == DispositionOptions.Disposition.Mannequin)
         {

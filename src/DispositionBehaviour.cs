@@ -227,7 +227,7 @@ public class DispositionBehaviour : AIBehaviour
                     while (e.MoveNext())
                     {
                         UserManager.Player player = e.Current;
-                        if (player.PlayerControl != null && player.PlayerControl.playerState == Player.State.Alive)
+                        if (player.PlayerControl != null && player.PlayerControl.playerState == PlayerControl.PlayerState.Playing)
                         {
                             MoveToPlayer destroyBehaviour = CreateInstance<MoveToPlayer>();
                             if (destroyBehaviour.SetTargetCheckReturnValue(player.PlayerControl, true))
@@ -361,7 +361,7 @@ public class DispositionBehaviour : AIBehaviour
         }
     }
 
-    public void EnsureGoodGenericDispositionOrLocalSearch(DispositionOptions.Disposition fallbackDisposition, LocalSearch.Duration localSearchDuration, MovingEntity entityToSearchTowards = null)
+    public void EnsureGoodGenericDispositionOrLocalSearch(DispositionOptions.Disposition fallbackDisposition, LocalSearch.Duration localSearchDuration = LocalSearch.Duration.Long, MovingEntity entityToSearchTowards = null)
     {
         AIBehaviour searchBehaviour = EnsureGoodGenericDispositionOrLocalSearchReturnBehaviour(fallbackDisposition, localSearchDuration, entityToSearchTowards);
 

@@ -110,7 +110,7 @@ public class DispositionOptions
 	/// Leaves Patrol unchanged. A class 4 enemy becomes SearchMap and an NPC becomes Wander;
 	/// enemyOptions takes precedence when both are given.
 	/// </summary>
-	internal bool MigrateLegacyEnemyOrNPCValues(EnemyOptions enemyOptions, NPCOptions npcOptions)
+	internal bool MigrateLegacyEnemyOrNPCValues(EnemyOptions enemyOptions, NPCOptions npcOptions = null)
 	{
 		bool migrated = false;
 		if (m_legacyEnemyOrNPCVersion != currentVersion)

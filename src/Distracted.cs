@@ -39,7 +39,7 @@ public class Distracted : AIBehaviour
     /// Returns false when the path node cannot be initialised at the distraction's current
     /// position.
     /// </summary>
-    public bool SetDistractionPositionCheckReturnValue(Vector3 initialPosition, Distraction distraction)
+    public bool SetDistractionPositionCheckReturnValue(Vector3 initialPosition, Distraction distraction = null)
     {
         m_initialTargetPosition = initialPosition;
         m_targetDistraction = distraction;

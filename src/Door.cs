@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using ExtensionMethods;
-using Keys;
+using static Keys;
 using UnityEngine;
 using Pathfinding;
 
@@ -352,7 +352,7 @@ public class Door : GenericDeterministicUpdateObject, IPunObservable, IHealthLis
 			}
 		}
 
-		if (m_redCondition.m_CollectableClassType != KeyClassType.INVALID)
+		if (m_redCondition.m_CollectableClassType != TriggerCondition.CollectableClassType.none)
 		{
 			OffScreenIndicator[] indicators = this.gameObject.GetComponentsInChildren<OffScreenIndicator>();
 			System.Enum keyClassType = Keys.KeyClassTypeCache.Get((int)m_redCondition.m_CollectableClassType);

@@ -111,7 +111,7 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 			{
 				if (m_surfaceIndices[i] != -1)
 				{
-					m_levelEdges[i].levelEdgeData.SetEdgeSurfaceEnabled(m_surfaceIndices[i], enabled: true);
+					m_levelEdges[i].levelEdgeData.SetEdgeSurfaceEnabled(m_surfaceIndices[i], active: true);
 				}
 			}
 		}
@@ -125,7 +125,7 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 			{
 				if (m_surfaceIndices[i] != -1)
 				{
-					m_levelEdges[i].levelEdgeData.SetEdgeSurfaceEnabled(m_surfaceIndices[i], enabled: false);
+					m_levelEdges[i].levelEdgeData.SetEdgeSurfaceEnabled(m_surfaceIndices[i], active: false);
 				}
 			}
 		}

@@ -152,7 +152,7 @@ public class EscapeVehicleTriggerTarget : TriggerTarget
                             {
                                 PlayerControl playerControl = players.Current.PlayerControl;
 
-                                if (playerControl != null && playerControl != activatingPlayerControl && playerControl.playerState == PlayerControl.PlayerState.Default)
+                                if (playerControl != null && playerControl != activatingPlayerControl && playerControl.playerState == PlayerControl.PlayerState.Playing)
                                 {
                                     hasRemainingPlayers = true;
                                     break;
@@ -224,7 +224,7 @@ public class EscapeVehicleTriggerTarget : TriggerTarget
                     {
                         UserManager.Player allyPlayer = players.Current;
 
-                        if (allyPlayer != player && allyPlayer.Health.Alive() == true && allyPlayer.PlayerControl.playerState == PlayerControl.PlayerState.Default)
+                        if (allyPlayer != player && allyPlayer.Health.Alive() == true && allyPlayer.PlayerControl.playerState == PlayerControl.PlayerState.Playing)
                         {
                             player.Inventory.GiveKeysToInventory(allyPlayer.Inventory);
                             break;

@@ -375,7 +375,7 @@ public class FadeinOut : GenericDeterministicUpdateObject, ILevelState, IFinalOv
                     m_pauseToken = PauseManager.PauseGame(true);
                 }
 
-                if (NetConfig.NetLevelLoadMethod == NetLevelLoadMethod.LOAD_ASYNCHRONOUS)
+                if (NetConfig.NetLevelLoadMethod == NetConfig.LevelLoadingMode.Asynchronous)
                 {
                     StartCoroutine(loadLevelAsync(m_levelToLoad));
                 }

@@ -34,7 +34,7 @@ public class FarFromPlayerSeekPlayer : DecisionBase
             {
                 if (player != null)
                 {
-                    if (player.PlayerControl.playerState == PlayerControl.PlayerState.Normal)
+                    if (player.PlayerControl.playerState == PlayerControl.PlayerState.Playing)
                     {
                         // Squared distance avoids a square root; the 100 threshold below therefore
                         // means 10 units.

@@ -493,7 +493,7 @@ public class GameLogicExecutionPhase : GameAlveTor,  IHealthListener
                     foreach (UserManager.Player player in userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
                     {
                         // Analytics: mission end.
-                        NetAnalytics.Instance.LogGameAnalytics(new GameAnalytics.MissionEnd(player, missionSuccess ? GameAnalytics.MissionEnd.Reason.Success : GameAnalytics.MissionEnd.Reason.Failure));
+                        NetAnalytics.Instance.LogGameAnalytics(new GameAnalytics.MissionEnd(player, missionSuccess ? GameAnalytics.MissionEnd.Reason.endLevelSuccess : GameAnalytics.MissionEnd.Reason.endLevelFail));
                     }
                 }
 

@@ -318,7 +318,7 @@ public class GateTransformTriggerTarget : TriggerTarget
                 m_audioParams[0] = new KeyValuePair<string, AudioParameterValue>(m_audioParamName, new AudioParameterValue().SetFloat(0f));
 
                 m_audioManager.Play(m_audioClipName, AudioManager.Category.SFX, true,
-                    PooledObject<AudioLocation>.GetInstance().Construct(m_targets[0].gameObject, true),
+                    PooledObject<AudioLocation>.GetInstance().Construct(m_targets[0].gameObject, true, -1f, 2f, false),
                     false, m_audioClipInstance, null, 1f, 1f, m_audioParams);
             }
         }
@@ -505,7 +505,7 @@ public class GateTransformTriggerTarget : TriggerTarget
                     m_audioParams[0] = new KeyValuePair<string, AudioParameterValue>(m_audioParamName, new AudioParameterValue().SetFloat(1.1f));
 
                     m_audioManager.Play(m_audioClipName, AudioManager.Category.SFX, false,
-                        PooledObject<AudioLocation>.GetInstance().Construct(m_targets[0], true),
+                        PooledObject<AudioLocation>.GetInstance().Construct(m_targets[0], true, -1f, 2f, false),
                         false, m_audioClipInstance, null, 1f, 1f, m_audioParams);
                 }
             }

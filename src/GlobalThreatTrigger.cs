@@ -103,7 +103,7 @@ public class GlobalThreatTrigger : MonoBehaviour
 		// Points are copied only for CustomThreat; for other events this field is ignored.
 		if (m_threatEvent == AIDirector.ThreatEvent.CustomThreat)
 		{
-			if (m_ThreatPoints == AIDirector.ThreatEvent.None)
+			if (m_ThreatPoints == AIDirector.ThreatEvent.NoThreat)
 			{
 				Debug.LogError("This global threat trigger is set as a *Custom Threat* but its *Points* value is set to *No Threat*. Choose a different points value", base.gameObject);
 			}

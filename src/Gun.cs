@@ -322,7 +322,7 @@ public class Gun : AimableInventoryItem {
 			m_IdleAnimationTypes = new int[] { 6, 7 };
 		}
 
-		if( holdType == ItemKing.WeaponHoldType.OneHanded )
+		if( holdType == ItemKing.WeaponHoldType.SingleHand )
 		{
 			m_ThreatLevelIdleAnimations = new int[] { 8 };
 		}
@@ -729,7 +729,7 @@ public class Gun : AimableInventoryItem {
 	}
 
 	private bool DoShowLight( Animator animator ){
-		if( aiming && HasLight() && animator.IsAnimatorInitialised() ){
+		if( aiming && HasLight() && Helpers.IsAnimatorInitialised(animator) ){
 			if( InternalAnimationOKToFire(animator) )
 			{
 				return true;

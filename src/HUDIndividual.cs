@@ -79,7 +79,7 @@ public class HUDIndividual : GenericDeterministicUpdateObject, ILevelState, ISta
 	{
 		if (state == LevelData.LevelLoadState.Loaded)
 		{
-			m_jobSystem = GameLogic.JobsSystem;
+			m_jobSystem = (JobsSystem)GameLogic.JobsSystem;
 			m_loadedStartUpdates = true;
 		}
 		else if (state == LevelData.LevelLoadState.Unloading)

@@ -80,7 +80,7 @@ public class HUDObjectiveBar : MonoBehaviour
             {
                 // The escape sound plays once reinforcements call for an exit or every objective,
                 // optional ones included, is done; otherwise it sounds like a new objective.
-                if (m_hudGlobal.ReinforcementExitCallout || m_playerScoreTracking.GetAllObjectivesCompleted(includeOptional:true))
+                if (m_hudGlobal.ReinforcementExitCallout || m_playerScoreTracking.GetAllObjectivesCompleted(false, false))
                 {
                     objectiveSound = "UI_Escape";
                 }
@@ -94,7 +94,7 @@ public class HUDObjectiveBar : MonoBehaviour
             {
                 // The audio manager is fetched lazily on the first sound and then reused.
                 if( m_audioManager == null)
-                    m_audioManager = PersistentScripts.AudioManager as AudioManager;
+                    m_audioManager = (AudioManager)PersistentScripts.AudioManager;
 
                 m_audioManager.Play(objectiveSound, AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(true), false);
             }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using ItemKing = Assets.Scripts.TuneableData.ItemKing;
 using Tests.SceneValidation;
 
 [RequireComponent(typeof(NetView))]
@@ -90,7 +89,7 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
         public float m_damageAmount;
         public float m_stunTime;
 
-        public DamageParam(float damage, float stunTime)
+        public DamageParam(float damage, float stunTime = 0f)
         {
             m_damageAmount = damage;
             m_stunTime = stunTime;
@@ -188,18 +187,18 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
             {
                 m_rechargeTable.Clear();
                 float rechargeRate = 0;
-                if (tuneableData.TryGetValue<float>(rechargeType + "/RechargeValues/HealthPerSecond", out rechargeRate))
+                if (TunableHelpers.TryGetValue<float>(tuneableData, rechargeType + "/RechargeValues/HealthPerSecond", out rechargeRate))
                 {
                     m_rechargeRate = rechargeRate;
                 }
                 float rechargeDelay = 0;
-                if (tuneableData.TryGetValue<float>(rechargeType + "/RechargeValues/DelayBeforeRecharge", out rechargeDelay))
+                if (TunableHelpers.TryGetValue<float>(tuneableData, rechargeType + "/RechargeValues/DelayBeforeRecharge", out rechargeDelay))
                 {
                     m_rechargeDelay = rechargeDelay;
                 }
 
                 List<object> rechargeTable = null;
-                tuneableData.TryGetValue<List<object>>(rechargeType + "/RechargeRanges", out rechargeTable);
+                TunableHelpers.TryGetValue<List<object>>(tuneableData, rechargeType + "/RechargeRanges", out rechargeTable);
                 if (rechargeTable != null)
                 {
                     Dictionary<string, object> rangeTable = rechargeTable[0] as Dictionary<string, object>;
@@ -219,7 +218,7 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
 
                 }
 
-                if (!tuneableData.TryGetValue<float>(rechargeType + "/ReviveAmount", out m_reviveAmount))
+                if (!TunableHelpers.TryGetValue<float>(tuneableData, rechargeType + "/ReviveAmount", out m_reviveAmount))
                 {
                     m_reviveAmount = DefaultReviveAmount;
                 }
@@ -357,7 +356,7 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
         this.bodyHiddenState = bodyHiddenState;
     }
 
-    public void SetHealth(float health, float stunTime, DamageDealer doneBy, bool allowIncrement)
+    public void SetHealth(float health, float stunTime, DamageDealer doneBy, bool allowIncrement = false)
     {
         DebugHelpers.LogMethod(DebugHelpers.LogGroup.Health, health, stunTime, doneBy);
 

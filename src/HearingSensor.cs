@@ -184,8 +184,8 @@ public class HearingSensor : Sensor
             if (zone != null)
             {
                 // A zone may replace the source position with a point relative to the listener.
-                // States from TotallyOutside onward count as inaudible.
-                if (zone.GetAudioSourceLocation(listenerPosition, out localSoundSourcePosition) >= AudioZoneBase.AudioSourceState.TotallyOutside)
+                // States from Kill onward count as inaudible.
+                if (zone.GetAudioSourceLocation(listenerPosition, out localSoundSourcePosition) >= AudioZoneBase.AudioSourceState.Kill)
                     doHearingCalculations = false;
             }
 

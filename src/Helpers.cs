@@ -538,7 +538,7 @@ public class Helpers
 	/// A ret passed in is reused and may be grown or shrunk. On return its length equals the number
 	/// of components found.
 	/// </summary>
-	public static void GetComponentsInChildrenUsingStopLayer<T>(ref T[] ret, Transform trans, bool includeInactive) where T : Component
+	public static void GetComponentsInChildrenUsingStopLayer<T>(ref T[] ret, Transform trans, bool includeInactive = true) where T : Component
 	{
 		T[] componentsInChildren = trans.GetComponentsInChildren<T>(includeInactive);
 		int num = componentsInChildren.Length;
@@ -868,7 +868,7 @@ public class Helpers
 		return list2;
 	}
 
-	public static IEnumerable<T> ImplementorsOf<T>(bool onlyActive) where T : class
+	public static IEnumerable<T> ImplementorsOf<T>(bool onlyActive = true) where T : class
 	{
 		IEnumerable<Type> types = from type in Assembly.GetExecutingAssembly().GetTypes()
 		where type.IsClass && !type.IsAbstract && typeof(T).IsAssignableFrom(type)
@@ -1067,7 +1067,7 @@ public class Helpers
 		return (currentSceneData == null) ? SceneManager.GetActiveScene().name : currentSceneData.m_name;
 	}
 
-	public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore)
+	public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true)
 	{
 		// Skips the call when either collider is missing or inactive in the hierarchy.
 		if (collider1 != null && collider1.gameObject != null && collider1.gameObject.activeInHierarchy && collider2 != null && collider2.gameObject != null && collider2.gameObject.activeInHierarchy)

@@ -10,7 +10,7 @@ public class InSuspiciousVolumeSearch : DecisionBase
 
     protected override bool ConditionsSatisfied(SensedObject[] sensedObjects, int numSensedObjects, UpdateTime updateTime)
     {       
-        if (Owner.stateOfMind == AIBehaviour.StateOfMind.Normal)
+        if (Owner.stateOfMind == AIBehaviour.StateOfMind.Calm)
         {
             // Cheap check against all volumes first; the loop below then finds which volume holds
             // the guard.

@@ -240,7 +240,7 @@ public class InfoProjector : MonoBehaviour {
             PlayerControl sensedPlayer = sensedInfoProjector.m_movingEntity as PlayerControl;
             if (sensorAINPC != null) {
                 if (sensedPlayer != null) {
-                    if (sensedPlayer.GetExposedStatus(sensorInfoProjector.m_movingEntity, false) == GhostDispenserManager.ExposedStatus.Shielded || sensedPlayer.GetHealthComponent().Dead()) {
+                    if (sensedPlayer.GetExposedStatus(sensorInfoProjector.m_movingEntity, false) == PlayerControl.ExposedStatus.Shielded || sensedPlayer.GetHealthComponent().Dead()) {
                         return false;
                     }
                 }

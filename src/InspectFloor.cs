@@ -83,7 +83,7 @@ public class InspectFloor : AIBehaviour
 			Gun heldGun = AIObj.inventory.GetGun(AIObj.inventory.m_WeaponSelectState);
 			if(heldGun != null)
 			{
-				if(heldGun.holdType == ItemKing.WeaponHoldType.OneHand)
+				if(heldGun.holdType == ItemKing.WeaponHoldType.SingleHand)
 				{
 					int RandomIndex = Random.Range(0,m_PistolReactions.Length);
 					ReactionType = m_PistolReactions[RandomIndex];

@@ -43,7 +43,7 @@ public class InspectMissingItem : AIBehaviour
 			Gun heldGun = AIObj.inventory.GetGun(AIObj.inventory.m_WeaponSelectState);
 			if(heldGun != null)
 			{
-				if(heldGun.holdType == ItemKing.WeaponHoldType.OneHand)
+				if(heldGun.holdType == ItemKing.WeaponHoldType.SingleHand)
 				{
 					int RandomIndex = Random.Range(0,m_AnimationPistolValues.Length);
 					ReactionType = m_AnimationPistolValues[RandomIndex];

@@ -108,8 +108,7 @@ public class Instruct : AIBehaviour
 			Helpers.ProcessClosestObjectByPathLength<AI>(AIObj.gameObject.transform.position, AIManager.all_AI,
 				Helpers.GetPosition,
 				FindNearestGuardTest,
-				FindNearestGuardProcessResult,
-				null,null
+				FindNearestGuardProcessResult
 				);
 
 			// The nearest guard is searched for again every RepeatSearchTime seconds (2 by

@@ -367,7 +367,7 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 
 			if ((result & PickupResult.PickedUpAmmoOfSameType) == PickupResult.PickedUpAmmoOfSameType)
 			{
-				m_AudioManager.Play(item.GetPickupSound());
+				m_AudioManager.Play(item.GetPickupSound(), AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(true));
 			}
 		}
 	}
@@ -695,7 +695,7 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 						m_WeaponSelectState = i;
 						//and stop the delay on the use of the weapon
 						gun.last_Shot = gun.m_FireRate;
-						m_AudioManager.Play("UI_ChangeWeapon");
+						m_AudioManager.Play("UI_ChangeWeapon", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(true));
 
 						if (gun.m_isSemiAutomatic )
 						{
@@ -1159,7 +1159,7 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 		return HoldAnimationPosition;
 	}
 
-	public virtual void DropItem(Item item, StorageList listType, bool DontDropStack, bool destroyOnDrop)
+	public virtual void DropItem(Item item, StorageList listType, bool DontDropStack, bool destroyOnDrop = false)
     {
 		Item[][] storedList = m_AllStorageLists [(int)listType];
 
@@ -1347,7 +1347,7 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 			if (storedItem.CanUse()) 
 			{
 				//instant use items fork off here
-				if (storedItem.use_Type == Item.Interaction_Type.instant)
+				if (storedItem.use_Type == Item.Interaction_Type.press)
 				{
 					if (storedItem.CanUse ()) 
 					{
@@ -1778,7 +1778,7 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 					case ItemKing.WeaponHoldType.SingleHand:
 						{
 							SetHeldWeaponType(0);
-							if ((m_AIDirector.CurrentThreatLevel > AIManager.ThreatLevel.Calm || m_RequestedLocomotionAnimation) && !isPlayer) {
+							if ((m_AIDirector.CurrentThreatLevel > AIDirector.ThreatLevel.Threat1 || m_RequestedLocomotionAnimation) && !isPlayer) {
 								intendedLocomotionType = m_PistolAlertLocomotion;
 							} else {
 								intendedLocomotionType = m_PistolNormalLocomotion;
@@ -1789,7 +1789,7 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 					case ItemKing.WeaponHoldType.BothHands:
 						{
 							SetHeldWeaponType(2);
-							if ((m_AIDirector.CurrentThreatLevel > AIManager.ThreatLevel.Calm || m_RequestedLocomotionAnimation) && !isPlayer) {
+							if ((m_AIDirector.CurrentThreatLevel > AIDirector.ThreatLevel.Threat1 || m_RequestedLocomotionAnimation) && !isPlayer) {
 								intendedLocomotionType = m_RifleAlertLocomotion;
 							} else {
 								intendedLocomotionType = m_RifleNormalLocomotion;

@@ -25,6 +25,7 @@ public class Investigate : AIBehaviour {
 		Sound, // sneak weapons going off + alcohol stun
 		PostInterrogate, // investigation after having interrogated someone
 		Backup, // the AI is going for backup, so is wandering towards the noise that caused responding to backup
+		FromOutsideTheZone,
 	}
 
 	public enum SearchType
@@ -72,7 +73,7 @@ public class Investigate : AIBehaviour {
 		get { return m_playerToSearchTowards; }
 	}
 
-	public bool InitCheckReturnValue(Vector3 targetPosition, SearchType searchType, EndBehaviour failureEndBehaviour, float threatLevel, Reason reasonIn, Distraction distraction, PlayerControl playerToSearchTowards)
+	public bool InitCheckReturnValue(Vector3 targetPosition, SearchType searchType, EndBehaviour failureEndBehaviour, float threatLevel, Reason reasonIn, Distraction distraction = null, PlayerControl playerToSearchTowards = null)
 	{
 		return InitCheckReturnValue(targetPosition, searchType, failureEndBehaviour, threatLevel, threatLevel, reasonIn, distraction, playerToSearchTowards);
 	}
@@ -285,7 +286,7 @@ public class Investigate : AIBehaviour {
 
 						Gun currentInventoryGun=AIObj.inventory.GetGun(AIObj.inventory.m_WeaponSelectState);
 
-						if (currentInventoryGun==null || currentInventoryGun.holdType==ItemKing.WeaponHoldType.OneHand)
+						if (currentInventoryGun==null || currentInventoryGun.holdType==ItemKing.WeaponHoldType.SingleHand)
 						{
 							AIObj.AnimatedObjComponent.SetAnimationInt( AnimationID.GeneralInteraction, m_AnimationPistolValue );
 

@@ -39,7 +39,7 @@ public class InvestigateKillingOrStunning : Investigate
 		{
 			AIObj.AIThreatEventCache.CacheEventReport( new AIThreatEvent( new StunnedAIThreatId(m_bodyTriggeringInvestigate.GetAI()), m_bodyTriggeringInvestigate.gameObject, threatEvent, VOManager.VO.None, m_bodyTriggeringInvestigate.gameObject, AIObj.m_aiDirector));
 		}
-		else if (threatEvent != AIDirector.ThreatEvent.None)
+		else if (threatEvent != AIDirector.ThreatEvent.NoThreat)
 		{
 			AIObj.AIThreatEventCache.CacheEventReport( new AIThreatEvent( new ObjectAIThreatId(m_bodyTriggeringInvestigate.gameObject), m_bodyTriggeringInvestigate.gameObject, threatEvent, VOManager.VO.None, m_bodyTriggeringInvestigate.gameObject, AIObj.m_aiDirector));
 			AIObj.AIThreatEventCache.CacheBodyFound( m_bodyTriggeringInvestigate.gameObject );

@@ -241,7 +241,7 @@ public class InvestigatePlayer : AIBehaviour {
     {
       return AIManager.MovementSpeed.RunningSpeed;
     }
-    return (m_movementSpeed != InvestigatePlayer.MovementSpeed.Investigate) ? AIManager.MovementSpeed.Walk : AIManager.MovementSpeed.Jog;
+    return (m_movementSpeed != InvestigatePlayer.MovementSpeed.Investigate) ? AIManager.MovementSpeed.WalkingSpeed : AIManager.MovementSpeed.InvestigatingSpeed;
   }
   
   public override AIBehaviour.RaiseGunType RaiseGun(ref MovingEntity targetMovingEntity, ref Vector3 aimPos)
@@ -326,7 +326,7 @@ public class InvestigatePlayer : AIBehaviour {
             {
               int index = 0;
               // use a pistol animation
-              if (gun.holdType == ItemKing.WeaponHoldType.OneHand)
+              if (gun.holdType == ItemKing.WeaponHoldType.SingleHand)
               {
                 index = Random.Range(0, m_AnimationPistolValues.Length);
                 AIObj.AnimatedObjComponent.SetAnimationInt(AnimationID.GeneralInteraction, m_AnimationPistolValues[index], false);

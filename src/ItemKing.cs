@@ -1476,7 +1476,7 @@ public class ItemKing : MonoBehaviour
 	/// Items without unlock data cost nothing. For loaded items the tier is passed straight to
 	/// ItemUnlockData, which holds three tiers, 0..2.
 	/// </summary>
-	public static int GetCreditsRequired(Item item, int tier)
+	public static int GetCreditsRequired(Item item, int tier = 0)
 	{
 		int cost;
 		ItemUnlockData itemUnlockData;

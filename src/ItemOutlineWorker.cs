@@ -66,7 +66,7 @@ public class ItemOutlineWorker : MonoBehaviour
 		{
 			// During a blend-out the swap is forced so the fading outline keeps drawing; otherwise
 			// the item must be sensed as visible and on a floor layer this camera culls in.
-			if (m_blendingOut || (!(m_itemOutline.visionSenseTarget == null) && m_itemOutline.visionSenseTarget.IsVisible(null, false) != VisionSenseTarget.VisibleRetVals.No && (camera.GetCamera().cullingMask & IMultiFloorLayerHelpers.GetCachedObjectAndFloorLayerMask(m_itemOutline.layerObj)) != 0))
+			if (m_blendingOut || (!(m_itemOutline.visionSenseTarget == null) && m_itemOutline.visionSenseTarget.IsVisible(null, false) != VisionSenseTarget.VisibleState.Invisible && (camera.GetCamera().cullingMask & IMultiFloorLayerHelpers.GetCachedObjectAndFloorLayerMask(m_itemOutline.layerObj)) != 0))
 			{
 				// Overdraw is only kept when the item is on the same layer as the camera target,
 				// so items on other floors are not drawn through geometry.

@@ -375,7 +375,7 @@ public class ItemSpawnerManager : Spawner, IRandContainer
                 break;
             }
             ItemKing.Item item = spawner.ChooseRandomItem(category, 0, 100000, false);
-            if (item != ItemKing.Item.None)
+            if (item != ItemKing.Item.Empty)
             {
                 spawner.SpawnItem(item);
                 // The yield lets the spawner's odds change after an item spawns, so the restart
@@ -464,7 +464,7 @@ public class ItemSpawnerManager : Spawner, IRandContainer
                         // no item in range hands the turn to the next one.
                         ItemSpawner spawner = spawners[(spawnerIndex + i) % numSpawners];
                         ItemKing.Item item = spawner.ChooseRandomItem(category, MinLootValueToUse(minValue, idealShare, spawner), maxValueClamped, true);
-                        if (item != ItemKing.Item.None)
+                        if (item != ItemKing.Item.Empty)
                         {
                             // Update the lists to reduce the cost of successful spawns to prevent a single spawner
                             // grabbing all the available loot

@@ -476,13 +476,13 @@ public class LanranixMath {
 			pointInCapsuleSpace -= capsuleInternalTipPoint;
 			
 			Vector3 pointInSphereSpace = DivPerElem(pointInCapsuleSpace,halfExtents);
-			bool wasInside = pointInSphereSpace.sqrMagnitude <= 1.0f;
+			bool wasInsideCap = pointInSphereSpace.sqrMagnitude <= 1.0f;
 			
-			Vector3 closestPointInSphereSpace = pointInSphereSpace.sqrMagnitude != 0.0f ? pointInSphereSpace.normalized : Vector3.forward;
+			Vector3 closestPointInCapSpace = pointInSphereSpace.sqrMagnitude != 0.0f ? pointInSphereSpace.normalized : Vector3.forward;
 			
-			outPos = matNoScale.MultiplyPoint3x4(MulPerElem(closestPointInSphereSpace,halfExtents)+centerLS+capsuleInternalTipPoint);
+			outPos = matNoScale.MultiplyPoint3x4(MulPerElem(closestPointInCapSpace,halfExtents)+centerLS+capsuleInternalTipPoint);
 			
-			return wasInside;
+			return wasInsideCap;
 		}
 		
 		Vector3 capsuleSpineProjectedPoint = direction*pointInCapsuleSpace[directionAxisLSIndex];

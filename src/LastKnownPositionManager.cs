@@ -30,7 +30,7 @@ public class LastKnownPositionManager : MonoBehaviour
         this.TransferKnowledge(reporter.GetInstanceID(), base.GetInstanceID());
     }
 
-    public LastKnownPosition GetLastKnownPosition(UnityEngine.Object reporter, UnityEngine.Object o, bool globalKnowledge)
+    public LastKnownPosition GetLastKnownPosition(UnityEngine.Object reporter, UnityEngine.Object o, bool globalKnowledge = true)
     {
         LastKnownPosition lastKnownPosition = (!globalKnowledge) ? null : this.GetLastKnownPosition(base.GetInstanceID(), o);
         LastKnownPosition lastKnownPosition2 = (!(reporter != null)) ? null : this.GetLastKnownPosition(reporter.GetInstanceID(), o);

@@ -165,11 +165,11 @@ public class LevelData : GenericDeterministicUpdateObject
 
             if (DebugHelpers.LogGroupActive(DebugHelpers.LogGroup.LevelLoadUnloadAsyncProgress))
             {
-                string FromType = NetConfig.NetLevelLoadMethod == NetConfig.NetLoadUnload.Async ? "ASYNC" : "SYNC";
+                string FromType = NetConfig.NetLevelLoadMethod == NetConfig.LevelLoadingMode.Asynchronous ? "ASYNC" : "SYNC";
                 DebugHelpers.LogFormat(DebugHelpers.LogGroup.LevelLoadUnloadAsync, "SetLevelLoadState: [{0}] : {1} : {2} : {3} :--->: {4}", DiffTimeInS, FromType, m_LevelSessionData.LoadedLevelName, m_levelLoadState, newState);
             }
 
-            string FromModeType = NetConfig.NetLevelLoadMethod == NetConfig.NetLoadUnload.Async ? "A" : "S";
+            string FromModeType = NetConfig.NetLevelLoadMethod == NetConfig.LevelLoadingMode.Asynchronous ? "A" : "S";
             NetRoomListManager.Instance.LogOnScreen(DebugHelpers.LogGroup.LogLevelLoadUnloadAsync, "[{0}]:[{1}]:[{2}] :--->: [{3}]", DiffTimeInS, FromModeType, m_levelLoadState, newState);
         }
 
@@ -425,7 +425,7 @@ public class LevelData : GenericDeterministicUpdateObject
             // 2.5. Active combat adds 1 more, giving 3.5.
             float newThreatLevel = (int)threatLevel;
             // The top band gets no fractional part, so its upper bound is never used here.
-            if (threatLevel < AIDirector.ThreatLevel.Level5)
+            if (threatLevel < AIDirector.ThreatLevel.Threat4)
             {
                 newThreatLevel += (float)(currentThreatPoints - lowerBound) / (float)(upperBound - lowerBound);
             }
@@ -1103,13 +1103,13 @@ public class LevelData : GenericDeterministicUpdateObject
 
             if( NetConfig.NetOfflineMode)
             {
-                startOffset = (int)LocalisationID.PRESENCE_PLAYING_TUTORIAL_OFFLINE;
-                endOffset = (int)LocalisationID.PRESENCE_PLAYING_L3_OFFLINE;
+                startOffset = (int)LocalisationID.PRESENCE_SP_BANK;
+                endOffset = (int)LocalisationID.PRESENCE_SP_TOWER_03;
             }
             else
             {
-                startOffset = (int)LocalisationID.PRESENCE_PLAYING_TUTORIAL_ONLINE;
-                endOffset = (int)LocalisationID.PRESENCE_PLAYING_L3_ONLINE;
+                startOffset = (int)LocalisationID.PRESENCE_MP_BANK;
+                endOffset = (int)LocalisationID.PRESENCE_MP_TOWER_03;
             }
 
             // The presence string is found by matching the upper-cased scene name against the end

@@ -121,7 +121,7 @@ public partial class LevelEdgeData
 	/// Reports a hole when the loop is short enough and its signed turning adds up to one full
 	/// revolution in the negative sense. Loops with fewer than 3 points are never holes.
 	/// </summary>
-	public static bool IsHole(ref EdgePointList list, float maxCircumferenceForHole)
+	public static bool IsHole(ref EdgePointList list, float maxCircumferenceForHole = LevelEdges.kMaxCircumferenceForHole)
 	{
 		int numPoints = list.m_points.Length;
 		if (numPoints < 3) {

@@ -27,7 +27,7 @@ public class LightShinedOnInvestigate : DecisionBase
                             // Moves fast when the guard is already suspicious, and keeps the gun
                             // raised if the current behaviour has it raised.
                             if (investigatePlayer.SetTargetCheckReturnValue(light.VisionSenseTarget, true, false,
-                                Owner.stateOfMind == AIBehaviour.StateOfMind.Suspicious ? InvestigatePlayer.MovementSpeed.Fast : InvestigatePlayer.MovementSpeed.Slow,
+                                Owner.stateOfMind == AIBehaviour.StateOfMind.Suspicious ? InvestigatePlayer.MovementSpeed.Run : InvestigatePlayer.MovementSpeed.Walk,
                                 Owner.BehaviourStack.CurrentBehaviour().RaiseGun(ref unusedSeenEntity, ref unusedSeenEntityPosition) == AIBehaviour.RaiseGunType.None ? false : true))
                             {
                                 OutputBehaviour = investigatePlayer;

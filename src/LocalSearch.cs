@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using AI;
+using static AI;
 using TheSearchBlackboard;
 using TheSearchNodeVariables;
 
@@ -95,7 +95,7 @@ public class LocalSearch : AIBehaviour
 
         int m_roomCount;
 
-        public UnguidedPlan(SearchRoomData data, int maxNumberOfRooms)
+        public UnguidedPlan(SearchRoomData data, int maxNumberOfRooms = int.MaxValue)
         {
             m_data = data;
             m_maxNumberOfRooms = maxNumberOfRooms;
@@ -138,7 +138,7 @@ public class LocalSearch : AIBehaviour
 
         bool m_first;
 
-        public InitialPositionPlan(GoToPointData data, MovingEntity entity, int maxNumberOfRooms)
+        public InitialPositionPlan(GoToPointData data, MovingEntity entity, int maxNumberOfRooms = int.MaxValue)
         {
             m_data = data;
 
@@ -564,7 +564,7 @@ public class LocalSearch : AIBehaviour
                 }
                 else
                 {
-                    PlayGiveUpInvestigateAnimation();
+                    PlayGiveUpInvestigateAnimation(false);
                 }
             }
             else

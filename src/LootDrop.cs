@@ -126,7 +126,7 @@ public class LootDrop : MonoBehaviour
                 // Hides the prompt once the player drops everything or is no longer alive, while
                 // still inside the trigger.
                 if (promptRecord.m_collidingPlayer.Inventory.carryableCount == 0
-                    || promptRecord.m_collidingPlayer.PlayerControl.playerState != PlayerControl.PlayerState.Alive)
+                    || promptRecord.m_collidingPlayer.PlayerControl.playerState != PlayerControl.PlayerState.Playing)
                 {
                     promptRecord.m_hudPrompt.HideUIPrompt(ref promptRecord.m_promptHandle);
                     m_promptRecords.Remove(collider);

@@ -11,12 +11,21 @@ public class MissionDB
 {   
     public enum MissionType
     {
-        [EnumValueInt(-1, LocalisationID.Invalid)]
+        [EnumValueInt(-1, LocalisationID.EMPTY_STRING)]
         Steal,
-        [EnumValueInt(-1, LocalisationID.Invalid)]
+        [EnumValueInt(-1, LocalisationID.EMPTY_STRING)]
         Assassinate,
-        [EnumValueInt(-1, LocalisationID.Invalid)]
+        [EnumValueInt(-1, LocalisationID.EMPTY_STRING)]
         Sabotage
+    }
+
+    /// <summary>
+    /// Location menu indices. FirstBank holds flat mission index 12 (UI_LevelSelectScreenController
+    /// m_firstBankMissionIndex) at three missions a location, so it is the fifth entry.
+    /// </summary>
+    public enum Location
+    {
+        FirstBank = 4
     }
 
 	/// <summary>

@@ -66,7 +66,7 @@ public class MoveToPlayer : AIBehaviour
 	/// Returns false without changing state if the player's position can't become a node, so the
 	/// caller should discard the behaviour.
 	/// </summary>
-	public bool SetTargetCheckReturnValue(PlayerControl target, bool shouldWaitForPathResultBeforeMoving)
+	public bool SetTargetCheckReturnValue(PlayerControl target, bool shouldWaitForPathResultBeforeMoving = true)
 	{
 		m_target = target;
 		m_targetSimpleNode = new SimpleNode();

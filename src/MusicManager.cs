@@ -32,7 +32,7 @@ public class MusicManager : MonoBehaviour
         }
     }
 
-    public AudioClipInstance StartMusic(string clipName, float volumeMultiplier, float pausedVolumeMultiplier, float fadeInTime, bool deleteOldAfterBlend)
+    public AudioClipInstance StartMusic(string clipName, float volumeMultiplier, float pausedVolumeMultiplier, float fadeInTime, bool deleteOldAfterBlend = false)
     {
         AudioManager audioManager = (AudioManager)PersistentScripts.AudioManager;
         MusicInstance instance = new MusicInstance(audioManager, clipName, volumeMultiplier, pausedVolumeMultiplier);

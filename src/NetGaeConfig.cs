@@ -21,7 +21,7 @@ public class NetGaeConfig
     {
         // Endpoint paths below start with "/", so they are appended to this address with no
         // separator, and the address must not end with "/".
-        get { return g_serverAddress; }
+        get { return string.IsNullOrEmpty(Bootstrap.CmdLineOptions?.ServerAddress) ? g_serverAddress : Bootstrap.CmdLineOptions.ServerAddress; }
     }
     
     // Encoding

@@ -960,14 +960,14 @@ public class NetGaeLeaderboardManager : MonoBehaviour
 
         if ( cachedLB.Count == 0 )
         {
-            return false; // no entry
+            return true; // no entry : a first score is posted
         }
 
         for ( int i = 0; i < cachedLB.Count; i++ )
         {
             LeaderboardRow row = cachedLB[ i ];
             // Only the logged-in player's row in the pivot view is checked; true means the new
-            // score beats the cached one, and a missing row or table gives false.
+            // score beats the cached one, a missing table gives false and a missing row true.
             if ( row.PlayerId.Equals( playerid ) )
             {
                 if ( score > row.Score )
@@ -982,7 +982,7 @@ public class NetGaeLeaderboardManager : MonoBehaviour
             }
         }
 
-        return false;
+        return true; // no row for this player : a first score is posted
     }
 
     // Post request to Gamedefs for the game

@@ -804,4 +804,26 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
         // this throws.
         OnClientDisconnect();
     }
+
+    static NetworkManagerState.ConnectionState s_lastNetworkState;
+
+    /// <summary>
+    /// Offline outside online mode, Room once joined, otherwise Lobby; HasChanged compares with the
+    /// previous call's reading.
+    /// </summary>
+    public static NetworkState GetNetworkState()
+    {
+        NetworkManagerState.ConnectionState state = !NetOnlineMode ? NetworkManagerState.ConnectionState.Offline
+            : ConnectionDetailed == NetPeerState.Joined ? NetworkManagerState.ConnectionState.Room : NetworkManagerState.ConnectionState.Lobby;
+        NetworkState networkState = new NetworkState(state, s_lastNetworkState);
+        s_lastNetworkState = state;
+        return networkState;
+    }
+
+    public static bool hasLeftTeamLobby { get; private set; }
+
+    public static void SetLobbyHasBeenLeft()
+    {
+        hasLeftTeamLobby = false;
+    }
 }

@@ -797,6 +797,14 @@ public void OnPhotonCustomRoomPropertiesChanged ( Hashtable propertiesThatChange
 		}
 	}
 
+	/// <summary>
+	/// This game has no Dragons Peril rooms.
+	/// </summary>
+	public bool IsCurrentRoomDragonsPerilMode()
+	{
+		return false;
+	}
+
 	// Enumerations
 	public enum RoomModeProperty {
 		Undefined = -1,

@@ -10,6 +10,7 @@ using System.Text;
 public class NetView : NetPhotonSendMonoMessageTarget 
 {	
 	public const float ShowInfoOfPlayerCharacterSize = 0.25f;
+	public const int kInvalidNetworkId = -1;
 	
     public NetShowInfoOfPlayer ShowInfoOfPlayer{ get; private set;}
 	

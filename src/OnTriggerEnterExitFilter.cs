@@ -12,7 +12,7 @@ public class OnTriggerEnterExitFilter : OnTriggerEnterExitFilterBase {
 
     //----------------------------------------------------------
 
-    public void Init(string name, Collider[] sourceColliders, TriggerCallback onTriggerEnterCB, TriggerCallback onTriggerExitCB) {
+    public void Init(string name, Collider[] sourceColliders, TriggerCallback onTriggerEnterCB, TriggerCallback onTriggerExitCB = null) {
         // The name argument is not used.
         Init(sourceColliders, onTriggerEnterCB, onTriggerExitCB, null);
     }

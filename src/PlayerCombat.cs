@@ -1,5 +1,5 @@
 using UnityEngine;
-using ItemKing;
+using static ItemKing;
 
 /// <summary>
 /// Local-player side of combat: each frame it checks for pickpocket and takedown targets and melee
@@ -66,7 +66,7 @@ public class PlayerCombat : Combat
             Gun currGun = m_Inventory.GetGun( m_Inventory.m_WeaponSelectState, false );
             if( currGun != null )
             {
-                if( currGun.holdType == WeaponHoldType.RightHand )
+                if( currGun.holdType == WeaponHoldType.SingleHand )
                 {
                     return -20.0f;
                 }
@@ -130,7 +130,7 @@ public class PlayerCombat : Combat
                     float meleeTypeAnim = 0.0f;         // this is the default (no hand full), which maps to MeleeAttackType_NoWeapon
                     if( !m_Animator.GetBool( AnimationID.LeftArmFull ) )
                     {
-                        if( currGun.holdType == ItemKing.WeaponHoldType.RightHand )
+                        if( currGun.holdType == ItemKing.WeaponHoldType.SingleHand )
                         {
                             // nothing
                         }

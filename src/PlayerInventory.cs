@@ -846,7 +846,7 @@ public class PlayerInventory : Inventory, IHealthListener
 
     private void TrackedColliderCallback(Collider collider, OnTriggerEnterExitFilterBase.ColliderEvent colliderEvent, System.Object userData)
     {
-        if (colliderEvent == OnTriggerEnterExitFilterBase.ColliderEvent.DELETED)
+        if (colliderEvent == OnTriggerEnterExitFilterBase.ColliderEvent.Destroyed)
         {
             FilteredOnTriggerExit(collider);
         }
@@ -871,7 +871,7 @@ public class PlayerInventory : Inventory, IHealthListener
 		
 		if (currentItem != null)
         {
-            if (player != null && player.playerState == MovingEntity.PlayerState.IsAlive && player.PerformingAction == false
+            if (player != null && player.playerState == PlayerControl.PlayerState.Playing && player.PerformingAction == false
 				&& CanPickup(currentItem) && currentItem.CanPickUpRay(gameObject))
             {
 				// Items that can be picked up right away, such as ammo of a type already carried,
@@ -1131,7 +1131,7 @@ public class PlayerInventory : Inventory, IHealthListener
 		if (player != null && player.IsPlayerLocal && m_HUD_Individual != null && m_HUD_Individual.HUDPrompt != null && !m_itemsShowingPrompt.ContainsKey(item))
 		{	
 			PromptHandle prompt = null;
-			m_HUD_Individual.HUDPrompt.ShowUIPrompt(item.m_itemType == ItemKing.Item.Keys ? HUDPrompt.PromptType.BINARY_DOOR : HUDPrompt.PromptType.PET_ITEM, new HUDPromptDetails.ButtonPromptDetails[] { item.GetPickupPromptDetails() }, ref prompt);
+			m_HUD_Individual.HUDPrompt.ShowUIPrompt(item.m_itemType == ItemKing.Item.Keys ? HUDPrompt.PromptType.Key : HUDPrompt.PromptType.Item, new HUDPromptDetails.ButtonPromptDetails[] { item.GetPickupPromptDetails() }, ref prompt);
 			m_itemsShowingPrompt[item] = prompt;
 			item.AddItemDisableDelegate(ItemDisableDelegate);
 		}
@@ -1144,7 +1144,7 @@ public class PlayerInventory : Inventory, IHealthListener
 			PromptHandle prompt = null;
 			if (m_itemsShowingPrompt.TryGetValue(item, out prompt))
 			{
-				m_HUD_Individual.HUDPrompt.UpdatePromptHoldProgress(ref prompt, HUDPrompt.HoldButtonType.HOLD, progress);
+				m_HUD_Individual.HUDPrompt.UpdatePromptHoldProgress(ref prompt, 0, progress);
 			}
 		}
 	}
@@ -1246,7 +1246,7 @@ public class PlayerInventory : Inventory, IHealthListener
 							bool ussItemModed;
 							ItemKing.Item item = m_PlanDetails.GetSlotItem(playerNumber, thirdSlot, ItemKing.ItemInventorySlotType.Gear, out ussItemModed);
 							int totalStackSize = 1;
-							if(item!= ItemKing.Item.Undefined)
+							if(item!= ItemKing.Item.Empty)
 							{
 								TuneableItemValues data = ItemKing.GetBaseTuneableItemValues(item);
 								if(data!=null)

@@ -364,7 +364,7 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
         private PlayerStats m_playerStats;
 
         /// <summary>
-        /// Looks up PlayerStats with allowShared. When there is no manager or player, m_playerStats
+        /// Looks up PlayerStats with silentFail. When there is no manager or player, m_playerStats
         /// stays null and the profile queries return 0 or false.
         /// </summary>
         public void Init(UserManager.PlayerNumber playerNumber)
@@ -374,7 +374,7 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
             UserManager userManager = UserManager.Instance;
             if (userManager != null)
             {
-                UserManager.Player player = userManager.GetPlayer(playerNumber, allowShared: true);
+                UserManager.Player player = userManager.GetPlayer(playerNumber, silentFail: true);
                 if (player != null)
                 {
                     m_playerStats = player.PlayerStats;
@@ -1126,7 +1126,7 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
     /// includeCriteriaMetPendingCompletion set, a registered objective whose criteria are met but
     /// not yet completed also counts.
     /// </summary>
-    public bool GetObjectiveComplete(ObjectiveType type, int missionId, bool allowCheating, bool includeCriteriaMetPendingCompletion)
+    public bool GetObjectiveComplete(ObjectiveType type, int missionId, bool allowCheating = false, bool includeCriteriaMetPendingCompletion = false)
     {
         // HasCompletedObjective grows the arrays to fit missionId, so merely querying an id
         // enlarges the completion records.
@@ -1629,7 +1629,7 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
 
     public void RegisterObjective(Objective objective)
     {
-        Helpers.AddToArray(ref m_objectives[(int) objective.m_objectiveType], toAdd: objective);
+        Helpers.AddToArray(ref m_objectives[(int) objective.m_objectiveType], val: objective);
     }
 
     private void ClearRegisteredObjectives()

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PlayerControls;
+using static PlayerControls;
 using UnityEngine;
 
 /// <summary>

@@ -298,14 +298,14 @@ public class PlayerStats : MonoBehaviour, IPhaseState
 			// them consistent with BestScore.
 			if (m_currentMissionStats.SetProfileValueIfGreater("BestScore", totalMoney))
 			{
-				for (int i = 0; i < (int)PlayerScoreTracking.ScoreCategory.Count; ++i)
+				for (int i = 0; i < (int)PlayerScoreTracking.ScoreCategory.NumCategories; ++i)
 				{
 					PlayerScoreTracking.ScoreCategory scoreCategory = (PlayerScoreTracking.ScoreCategory)i;
 					m_currentMissionStats.SetProfileValue(ProfileKeys.BuildBestSharedMoneyForMissionKey(scoreCategory), sharedScore.GetTotalMoneyForCategory(scoreCategory));
 					m_currentMissionStats.SetProfileValue(ProfileKeys.BuildBestIndividualMoneyForMissionKey(scoreCategory), playerScore.GetTotalMoneyForCategory(scoreCategory));
 				}
 
-				for (int i = 0; i < (int)PlayerScoreTracking.ObjectiveType.Count; ++i)
+				for (int i = 0; i < (int)PlayerScoreTracking.ObjectiveType.NumObjectiveTypes; ++i)
 				{
 					PlayerScoreTracking.ObjectiveType objectiveType = (PlayerScoreTracking.ObjectiveType)i;
 					m_currentMissionStats.SetProfileValue(ProfileKeys.BuildBestSharedObjectivesCompleteForMissionKey(objectiveType), sharedScore.GetObjectiveCompleteCount(objectiveType, false));
@@ -313,7 +313,7 @@ public class PlayerStats : MonoBehaviour, IPhaseState
 				}
 			}
 
-			for (int i = 0; i < (int)PlayerScoreTracking.ObjectiveType.Count; ++i)
+			for (int i = 0; i < (int)PlayerScoreTracking.ObjectiveType.NumObjectiveTypes; ++i)
 			{
 				PlayerScoreTracking.ObjectiveType objectiveType = (PlayerScoreTracking.ObjectiveType)i;
 				int numberOfObjectivesOfThisType = playerScoreTracking.GetNumberOfObjectives(objectiveType);
@@ -604,7 +604,7 @@ public class PlayerStats : MonoBehaviour, IPhaseState
 		}
 	}
 
-	public bool MissionAvailable(MissionDB.MissionData missionData, bool lockedAreAvailable)
+	public bool MissionAvailable(MissionDB.MissionData missionData, bool lockedAreAvailable = false)
 	{
 		if (missionData != null)
 		{

@@ -35,9 +35,9 @@ public class Rand : BasicRand
     {
         Init();
         m_parent = parent;
-        // Rands created between GAMEPLAY_START_DONE and FINISHED, both exclusive, are reported
+        // Rands created between LevelReady and Unloading, both exclusive, are reported
         // because they are not serialised.
-        if ((LevelData.levelLoadState > LevelData.LevelLoadState.GAMEPLAY_START_DONE) && (LevelData.levelLoadState < LevelData.LevelLoadState.FINISHED))
+        if ((LevelData.levelLoadState > LevelData.LevelLoadState.LevelReady) && (LevelData.levelLoadState < LevelData.LevelLoadState.Unloading))
         {
             Debug.LogError("Creating a Rand during gameplay. This will not serialise [click me]", m_parent);
         }
@@ -47,7 +47,7 @@ public class Rand : BasicRand
     {
         base.Init(seed);
         m_parent = parent;
-        if ((LevelData.levelLoadState > LevelData.LevelLoadState.GAMEPLAY_START_DONE) && (LevelData.levelLoadState < LevelData.LevelLoadState.FINISHED))
+        if ((LevelData.levelLoadState > LevelData.LevelLoadState.LevelReady) && (LevelData.levelLoadState < LevelData.LevelLoadState.Unloading))
         {
             Debug.LogError("Creating a Rand during gameplay. This will not serialise [click me]", m_parent);
         }

@@ -79,7 +79,7 @@ public class ReactionAnimationBehaviour : AIBehaviour
 			if (gun != null)
 			{
 				int num = 0;
-				if (gun.holdType == ItemKing.WeaponHoldType.OneHand)
+				if (gun.holdType == ItemKing.WeaponHoldType.SingleHand)
 				{
 					num = UnityEngine.Random.Range(0, m_PistolReactions.Length);
 					value = m_PistolReactions[num];

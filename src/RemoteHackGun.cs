@@ -66,7 +66,7 @@ public class RemoteHackGun : SemiAutomaticGun
             if (m_hackGunAimSound == null || !m_hackGunAimSound.Valid) //Not playing sound
             {
                 m_audioParams[0] = new KeyValuePair<string, AudioParameterValue>("Hacking", new AudioParameterValue().SetInt(aimingAtHackableNow ? 1 : 0));
-                audioManager.Play("Wpn_RemoteHackGun", AudioManager.Category.SFX, true, PooledObject<AudioLocation>.GetInstance().Construct(gameObject, true), false, m_hackGunAimSound, null, 1f, 1f, m_audioParams);
+                audioManager.Play("Wpn_RemoteHackGun", AudioManager.Category.SFX, true, PooledObject<AudioLocation>.GetInstance().Construct(gameObject, true, -1f, 2f, false), false, m_hackGunAimSound, null, 1f, 1f, m_audioParams);
             }
             else if (m_aimingAtHackableLastFrame != aimingAtHackableNow)
             {

@@ -129,8 +129,8 @@ public class ReverbVolume : AudioZoneBase
 				Vector3 point;
 				// Keeps the nearest surface point among active colliders; being inside any
 				// collider ends the search at once.
-				ClosestPointSafeReturn closestPointSafeReturn = LanranixMath.ClosestPointOnCollider(collider, goPosition, out point, true);
-				if (closestPointSafeReturn == ClosestPointSafeReturn.GoPoint_InsideCollider)
+				LanranixMath.ClosestPointReturn closestPointSafeReturn = LanranixMath.ClosestPointOnCollider(collider, goPosition, out point, true);
+				if (closestPointSafeReturn == LanranixMath.ClosestPointReturn.Inside)
 				{
 					flag = true;
 					break;

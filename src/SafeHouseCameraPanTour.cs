@@ -209,7 +209,7 @@ public class SafeHouseCameraPanTour : MonoBehaviour
                     GameCamera.RemovePointOfInterest(m_currentNodePointOfInterest, UserManager.PlayerNumber.P1);
                     m_currentNodePointOfInterest = null;
                 }
-                m_currentNodePointOfInterest = GameCamera.AddPointOfInterest(m_cameraPanNodes[index].gameObject);
+                m_currentNodePointOfInterest = GameCamera.AddPointOfInterest(m_cameraPanNodes[index].gameObject, UserManager.PlayerNumber.P1);
                 break;
         }
             

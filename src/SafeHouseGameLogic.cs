@@ -329,7 +329,7 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
         if (player.PlayerControl != null)
         {
             PlayerControls playerControls = player.PlayerControls;
-            if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Controller)
+            if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
             {
                 PlayerControls.ActionMapType controlScheme = PlayerControls.GetActionMapTypeFromPreferredIndex(playerControls.padMapping);
                 // The prompt is only for pads on the default Xbox mappings; other controllers and
@@ -341,9 +341,9 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
                     if (playerProfile != null)
                     {
                         int controllerPreference = playerProfile.GameOptions.GetIntProfileValue("PreferredJoystickLayout", -1);
-                        // A saved layout other than Default_PC counts as already set up, so the
+                        // A saved layout other than Default_PC_XBox counts as already set up, so the
                         // prompt is skipped; no profile, or a preference of -1, means it is shown.
-                        if (controllerPreference >= 0 && PlayerControls.GetActionMapTypeFromPreferredIndex(controllerPreference) != PlayerControls.ActionMapType.Default_PC)
+                        if (controllerPreference >= 0 && PlayerControls.GetActionMapTypeFromPreferredIndex(controllerPreference) != PlayerControls.ActionMapType.Default_PC_XBox)
                         {
                             showConfigScreen = false;
                         }
@@ -538,7 +538,7 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
                 && secondPlayer.PlayerControl != null
                 && secondPlayer.PlayerControl.m_CurrentVanTransitionController == null
                 && !secondPlayer.PlayerControl.m_VanEntry
-                && secondPlayer.PlayerControl.playerState == PlayerControl.PlayerState.normal
+                && secondPlayer.PlayerControl.playerState == PlayerControl.PlayerState.Playing
                 && secondPlayer.PlayerControls != null
                 && secondPlayer.PlayerControls.GetValue(PlayerControls.ActionMapEntry.LeaveSafehouse, PlayerControls.ActionType.Pressed) > 0.0f)
             {
@@ -951,8 +951,8 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
                     }
                     foreach (ItemKing.Item item in System.Enum.GetValues(typeof(ItemKing.Item)))
                     {
-                        // Items in the Default unlock tier never count as new.
-                        if (ItemKing.GetUnlockTier(item) != ItemKing.UnlockTier.Default && playerStats.IsItemUnlocked(item) && !playerStats.SeenInSafeHouse[item])
+                        // Items in the default unlock tier (Tier0) never count as new.
+                        if (ItemKing.GetUnlockTier(item) != PlayerScoreTracking.Tier.Tier0 && playerStats.IsItemUnlocked(item) && !playerStats.SeenInSafeHouse[item])
                         {
                             m_newItems = true;
 

@@ -482,7 +482,7 @@ public class SearchMap : AIBehaviour
 	
 	public override AIManager.MovementSpeed GetMovementSpeed(){
 		// Walking while waiting for the team wins over the spawn-run hold.
-		return m_waitForTeam ? AIManager.MovementSpeed.WalkingSpeed : (m_SpawnRun ? AIManager.MovementSpeed.Stationary : AIManager.MovementSpeed.SearchingSpeed);
+		return m_waitForTeam ? AIManager.MovementSpeed.WalkingSpeed : (m_SpawnRun ? AIManager.MovementSpeed.Stationary : AIManager.MovementSpeed.GroupSearchSpeed);
 	}
 
 	protected override bool GetCanSpeedUpWithThreatLevel()
@@ -514,7 +514,7 @@ public class SearchMap : AIBehaviour
 			searchID = m_searchOverlord.GetFirstUncheckedPoint(zoneIndex);
 		}
 
-		if (localSearch.InitCheckReturnValue (new LocalSearch.UnguidedPlan(new LocalSearch.SearchRoomData(AIObj, AIObj.transform.position, AIObj.transform.forward, m_objectiveZoneDoor.GetZoneIndex(), searchID), (int)LocalSearch.SearchClass.Normal), float.MaxValue, m_isTeamLeader))
+		if (localSearch.InitCheckReturnValue (new LocalSearch.UnguidedPlan(new LocalSearch.SearchRoomData(AIObj, AIObj.transform.position, AIObj.transform.forward, m_objectiveZoneDoor.GetZoneIndex(), searchID), int.MaxValue), float.MaxValue, m_isTeamLeader))
 		{
 			localSearch.ZonePointCheckedCallbacks += m_searchOverlord.ZonePointCheckedCallback;
 			// The stored id lets SetNeedNewObjectiveZoneDoor and TopOfStack kill this search

@@ -181,7 +181,7 @@ public class SearchOverlord : GenericDeterministicUpdateObject, ILevelState
         float nearestDistance = float.MaxValue;
         UserManager.PlayerNumber nearestLastKnownPlayerNumber = UserManager.PlayerNumber.P1;
 
-        foreach (UserManager.Player player in m_userManager.GetPlayerEnumerator())
+        foreach (UserManager.Player player in m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
         {
             LastKnownPosition lastKnownPlayerPosition = m_lastKnownPositionManager.GetLastKnownPosition(null, player.PlayerGO);
 

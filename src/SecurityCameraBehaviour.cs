@@ -267,7 +267,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
         }
         if (target.m_threatEventOptions != null)
         {
-            if (target.m_threatEventOptions.m_threatEvent != AIDirector.ThreatEvent.NONE)
+            if (target.m_threatEventOptions.m_threatEvent != AIDirector.ThreatEvent.NoThreat)
             {
                 return 0.9f;
             }
@@ -412,7 +412,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
         m_health.Indestructable = true;
         m_health.AddHealthChangeListener(this);
 
-        m_visionSensor = new VisionSensor(16, m_visionDistance, m_visionHorizontalFOVDeg, m_visionVerticalFOVDeg, ShouldTrackWithEyes, delegate () { return false; }, (VisionSenseTarget VisionSenseTarget) => { return -1.0f; });
+        m_visionSensor = new VisionSensor(16, m_visionDistance, m_visionHorizontalFOVDeg, m_visionVerticalFOVDeg, ShouldTrackWithEyes, delegate () { return false; }, (VisionSenseTarget VisionSenseTarget) => { return -1.0f; }, null);
         m_senses.AddSensor(m_visionSensor, 1.0f, new SensorThreshold[] { new SensorThreshold("Seen", 1.0f) }, EstimateTimeUntilSensed);
 
         UpdateSensorUpdateData();
@@ -542,7 +542,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
         bool disableSensing = false;
 
         // Disable when not in a valid game.
-        if (m_userManager.GetNumPlayers() == 0)
+        if (m_userManager.GetNumPlayers(UserManager.PlayerKind.Any) == 0)
         {
             disableSensing = true;
         }
@@ -1048,7 +1048,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
         {
             m_audioParams[0] = new KeyValuePair<string, AudioParameterValue>(AudioParamName, new AudioParameterValue().SetInt((int)newState));
             m_audioManager.Play(SoundEffectName, AudioManager.Category.SFX, true, AudioLocation, false, m_audioClipInstance,
-                audioParameterValues: m_audioParams);
+                defaultParams: m_audioParams);
         }
         else if (m_currentAudioState != newState)
         {
@@ -1060,7 +1060,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
                 m_audioManager.Stop(m_audioClipInstance);
                 m_audioParams[0] = new KeyValuePair<string, AudioParameterValue>(AudioParamName, new AudioParameterValue().SetInt((int)newState));
                 m_audioManager.Play(SoundEffectName, AudioManager.Category.SFX, true, AudioLocation, false, m_audioClipInstance,
-                    audioParameterValues: m_audioParams);
+                    defaultParams: m_audioParams);
             }
             else
             {
@@ -1081,7 +1081,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
         if (isActiveAndEnabled)
         {
             m_audioManager.Play("Wpn_AITurretPowerUp", AudioManager.Category.SFX, true, AudioLocation, false, null,
-                audioParameterValues: null);
+                defaultParams: null);
         }
     }
 
@@ -1185,7 +1185,7 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
 
     private bool AICanBeSummoned(AI ai)
     {
-        return ai.GetHealthComponent().Alive() && !ai.GetHealthComponent().Stunned() && Investigate.CurrentBehaviourCanBeReplacedWithSummonedInvestigate(ai);
+        return ai.GetHealthComponent().Alive() && !ai.GetHealthComponent().Stunned() && Investigate.CurrentBehaviourCanBeReplacedWithSummonedInvestigate(ai, false);
     }
 
     public void ForgetReportedObject(GameObject reported)

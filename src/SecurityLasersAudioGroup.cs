@@ -62,7 +62,7 @@ public class SecurityLasersAudioGroup : GenericDeterministicUpdateObject
 			{
 				// Created on first use from the active lasers audio volume's position; a null
 				// volume there throws.
-				m_audioLocation = PooledObject<AudioLocation>.GetInstance().Construct(m_activeLasersAudioVolume.gameObject, -1f, 2f, false, m_activeLasersAudioVolume.transform.position);
+				m_audioLocation = PooledObject<AudioLocation>.GetInstance().Construct(m_activeLasersAudioVolume.gameObject, -1f, 2f, false, m_activeLasersAudioVolume.transform.position, false);
 			}
 			return m_audioLocation;
 		}

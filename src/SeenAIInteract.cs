@@ -51,7 +51,7 @@ public class SeenAIInteract : DecisionBase
             // The timer only advances on checks where Senses exist.
             m_chanceCooldownTimer += updateTime.deltaTime;
 
-            if (m_chanceCooldownTimer >= m_chanceTimeCooldown && Owner.stateOfMind == AIBehaviour.StateOfMind.Normal)
+            if (m_chanceCooldownTimer >= m_chanceTimeCooldown && Owner.stateOfMind == AIBehaviour.StateOfMind.Calm)
             {
                 if (!AlreadyInConversationOrPreventingBehaviour(Owner))
                 {
@@ -64,7 +64,7 @@ public class SeenAIInteract : DecisionBase
                         {
                             if (aiNormal.IsConsciousNotStunned())
                             {
-                                if (aiNormal.stateOfMind == AIBehaviour.StateOfMind.Normal)
+                                if (aiNormal.stateOfMind == AIBehaviour.StateOfMind.Calm)
                                 {
                                     if (!AlreadyInConversationOrPreventingBehaviour(aiNormal))
                                     {

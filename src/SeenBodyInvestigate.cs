@@ -118,7 +118,7 @@ public class SeenBodyInvestigate : DecisionBase
         }
 
         // iterate all AI and check whether any living AI has already cached this body as a threat event
-        for (int i = 0, n = AIManager.all_AI.Count; i < n; ++i)
+        for (int i = 0, n = AIManager.all_AI.Length; i < n; ++i)
         {
             AI ai = AIManager.all_AI[i];
             if (ai is AINormal && (AINormal) ai != null && ai.ClassType != null && ai.GetHealthComponent().Alive()

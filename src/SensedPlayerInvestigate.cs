@@ -40,7 +40,7 @@ public class SensedPlayerInvestigate : DecisionBase
                         // than reduced to a bool.
                         InvestigatePlayer.InvestigateTargetType investigateTarget = InvestigatePlayer.ValidInvestigateTarget(visionTarget, Owner, m_aiWaveManager);
 
-                        if (investigateTarget != InvestigatePlayer.InvestigateTargetType.Not_Valid)
+                        if (investigateTarget != InvestigatePlayer.InvestigateTargetType.None)
                         {
                             MovingEntity movingTarget = visionTarget.GetMovingEntity();
 

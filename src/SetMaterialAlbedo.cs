@@ -94,7 +94,7 @@ public class SetMaterialAlbedo : MonoBehaviour
         }
         else
         {
-            m_coroutineHoster = CoroutineHoster.Create("SetMaterialAlbedo", useAddComponent:true, anchorObject:true);
+            m_coroutineHoster = CoroutineHoster.Create("SetMaterialAlbedo");
             if (m_coroutineHoster != null)
             {
                 // The fade always starts from the initial colour, not from wherever an interrupted
@@ -120,7 +120,7 @@ public class SetMaterialAlbedo : MonoBehaviour
         }
         else
         {
-            m_coroutineHoster = CoroutineHoster.Create("SetMaterialAlbedo", useAddComponent: true, anchorObject: true);
+            m_coroutineHoster = CoroutineHoster.Create("SetMaterialAlbedo");
             if (m_coroutineHoster != null)
             {
                 m_coroutineHoster.Run(Transition(m_targetColours, m_returnColours, m_transitionTimeOut));

@@ -98,7 +98,7 @@ public class SetMaterialEmission : MonoBehaviour
         }
         else
         {
-            m_coroutineHoster = CoroutineHoster.Create("SetMaterialEmission", useAddComponent: true, anchorObject: true);
+            m_coroutineHoster = CoroutineHoster.Create("SetMaterialEmission");
             if (m_coroutineHoster != null)
             {
                 // Like the albedo version, the fade restarts from the initial colour, not from the
@@ -128,7 +128,7 @@ public class SetMaterialEmission : MonoBehaviour
         }
         else
         {
-            m_coroutineHoster = CoroutineHoster.Create("SetMaterialEmission", useAddComponent: true, anchorObject: true);
+            m_coroutineHoster = CoroutineHoster.Create("SetMaterialEmission");
             if (m_coroutineHoster != null)
             {
                 m_coroutineHoster.Run(Transition(m_targetColours, m_returnColours, m_transitionTimeOut));

@@ -27,7 +27,7 @@ public class SimpleNode : INode
 		return Quaternion.identity;
 	}
 
-	Vector3 INode.GetTargetPosition()
+	public Vector3 GetTargetPosition()
 	{
 		return m_targetPosition;
 	}
@@ -36,7 +36,7 @@ public class SimpleNode : INode
 	/// Returns false, leaving the old position, when snapping is asked for but there is no active
 	/// AstarPath or no nearest node.
 	/// </summary>
-	public bool SetTargetPositionCheckReturnValue(Vector3 position, bool snapToNavMesh)
+	public bool SetTargetPositionCheckReturnValue(Vector3 position, bool snapToNavMesh = true)
 	{
 		if (snapToNavMesh)
 		{

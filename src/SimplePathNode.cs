@@ -18,7 +18,7 @@ public class SimplePathNode : INode
         return true;
     }
 
-    Vector3 INode.GetTargetPosition()
+    public Vector3 GetTargetPosition()
     {
         return m_position;
     }

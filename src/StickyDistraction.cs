@@ -34,7 +34,7 @@ public class StickyDistraction : ThrowableItemWithProjector
 	{
 		base.Awake();
 
-		m_projectorType = m_itemType == ItemKing.Item.StickyDistractionGrenade ? ItemProjector.ProjectorType.tStickyGrenade : ItemProjector.ProjectorType.tStickyRangedFlash;
+		m_projectorType = m_itemType == ItemKing.Item.StickyDistractionGrenade ? ItemProjector.ProjectorType.Grenade : ItemProjector.ProjectorType.DistractionGrenade;
 		m_projectorTexturePrependName = "Sticky";
 
 		// Only the first Distraction found, inactive ones included, is used. It stays disabled

@@ -105,7 +105,7 @@ public class SummonAITriggerTarget : TriggerTarget
 	{
 		return ai.GetHealthComponent().Alive() && 
 			!ai.GetHealthComponent().Stunned() &&
-			(ai.stateOfMind == AIBehaviour.StateOfMind.NrmlCalm || ai.stateOfMind == AIBehaviour.StateOfMind.Suspicious) &&
+			(ai.stateOfMind == AIBehaviour.StateOfMind.Calm || ai.stateOfMind == AIBehaviour.StateOfMind.Suspicious) &&
 			AIMeetsVolumeRequirement(ai);
 	}
 

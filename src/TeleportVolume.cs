@@ -113,7 +113,7 @@ public class TeleportVolume : MonoBehaviour
 				}
 
 				//Make sure the mouselook isn't recoiling the player out. Update it to look at their new position
-				using (var enumerator = CameraBase.m_allCameraBase.GetEnumerator())
+				using (var enumerator = ((System.Collections.Generic.IEnumerable<CameraBase>)CameraBase.m_allCameraBase).GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -121,7 +121,7 @@ public class TeleportVolume : MonoBehaviour
 						GameCamera cam = camBase as GameCamera;
 						if (cam != null && camBase.GetTarget() == obj)
 						{
-							cam.SetTarget(obj);
+							cam.SetTarget(obj, null, true);
 							cam.SnapPosition();
 						}
 					}

@@ -113,7 +113,7 @@ public class ObjectAIThreatId : AIThreatId
 	private float m_reportedTime;
 	private bool m_singleReportEver;
 
-	public ObjectAIThreatId(GameObject threatObject, bool suppressReportsForever)
+	public ObjectAIThreatId(GameObject threatObject, bool suppressReportsForever = false)
 	{
 		m_threatObject = threatObject;
 		UpdateTime();

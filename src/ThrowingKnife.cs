@@ -241,7 +241,7 @@ public class ThrowingKnife : ThrowableItem
 
         // The trail is kept for a second after impact so it does not cut off abruptly.
         StartCoroutine(DisableThrowTrailDelay());
-        m_audioManager.Play("Imp_ThrowingKnife", AudioManager.Category.SFX, true, PooledObject<AudioLocation>.GetInstance().Construct(gameObject, -1f, 2f, false, gameObject.transform.position, true, false), false, null, null, 1f, 1f, new KeyValuePair<string, AudioParameterValue>("Surface", default(AudioParameterValue).SetFloat(audioParamValue)));
+        m_audioManager.Play("Imp_ThrowingKnife", AudioManager.Category.SFX, true, PooledObject<AudioLocation>.GetInstance().Construct(gameObject, -1f, 2f, false, gameObject.transform.position, true, false), false, null, null, 1f, 1f, new[] { new KeyValuePair<string, AudioParameterValue>("Surface", default(AudioParameterValue).SetFloat(audioParamValue)) });
     
     }
 

@@ -230,7 +230,7 @@ public class TriggerActionAnimation : AIBehaviour
                 // Only typing and keypad play the machine sound; button presses play none.
                 if (m_AnimationType == AnimationType.KeyboardTyping || m_AnimationType == AnimationType.Keypadtouch)
                 {
-                    audio_Manager.Play("Int_Machines", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(AIObj.gameObject, false, -1f, 2f, false, true, false), false, m_audioClipInstance, null, 1f, 1f, null, AudioGroup.None);
+                    audio_Manager.Play("Int_Machines", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(AIObj.gameObject, false, -1f, 2f, false, true, false), false, m_audioClipInstance, null, 1f, 1f, null, 0);
                 }
 
                 m_AnimationSet = true;

@@ -942,7 +942,7 @@ public class TriggerCollider : MonoBehaviour , IHealthListener
         // Hold activations end the hold music state. Other reasons leave it untouched.
         if (reason == ActivateReason.Hold)
         {
-            m_levelData.MusicSetHoldParameter(holdInProgress: false);
+            m_levelData.MusicSetHoldParameter(isHeld: false);
         }
 
         if (m_triggerInteractAudio != null)
@@ -993,7 +993,7 @@ public class TriggerCollider : MonoBehaviour , IHealthListener
             m_tcNetView.RPC("RPC_TriggerScript_BeginHoldActivate", NetTargets.Others, (short)primaryPlayerID, NetHelpers.GetNameHash(gameObject.name), NetHelpers.GetNameHash(conditionMet.m_conditionName));
         }
 
-        m_levelData.MusicSetHoldParameter(holdInProgress: true);
+        m_levelData.MusicSetHoldParameter(isHeld: true);
         if (m_triggerInteractAudio != null)
             m_triggerInteractAudio.TriggerHoldBegun();
 
@@ -1031,7 +1031,7 @@ public class TriggerCollider : MonoBehaviour , IHealthListener
             }
         }
 
-        m_levelData.MusicSetHoldParameter(holdInProgress: false);
+        m_levelData.MusicSetHoldParameter(isHeld: false);
 
         if (m_triggerInteractAudio != null)
             m_triggerInteractAudio.TriggerHoldCancelled();

@@ -217,7 +217,7 @@ public class TriggerCondition
         }
 
         if (canTrigger
-            && triggerColliderState.m_playerControl.playerState != PlayerControls.PlayerState.Normal)
+            && triggerColliderState.m_playerControl.playerState != PlayerControl.PlayerState.Playing)
         {
             canTrigger = false;
         }
@@ -271,7 +271,7 @@ public class TriggerCondition
                     if (!item.Consumed && item.GetType() == typeof(Keys))
                     {
                         Keys key = item as Keys;
-                        if (key.m_KeyClassType == m_CollectableClassType)
+                        if (key.m_KeyClassType == (Keys.KeyClassType)m_CollectableClassType)
                         {
                             triggeredByKey = key;
                             break;
@@ -295,7 +295,7 @@ public class TriggerCondition
                 {
                     bool hasItem = false;
                     // The inventory list is fetched again for each required item.
-                    List<Item> allItems = inventory.GetAllKindsOfEverything();
+                    IEnumerable<Item> allItems = inventory.GetAllKindsOfEverything();
                     foreach (Item invItem in allItems)
                     {
                         if (invItem == item)
@@ -497,7 +497,7 @@ public class TriggerCondition
                 foreach (Item item in m_excludedItems)
                 {
                     bool hasItem = false;
-                    List<Item> allItems = inventory.GetAllKindsOfEverything();
+                    IEnumerable<Item> allItems = inventory.GetAllKindsOfEverything();
                     foreach (Item invItem in allItems)
                     {
                         if (invItem == item)
@@ -656,7 +656,7 @@ public class TriggerCondition
                         if (item.GetType() == typeof(Keys))
                         {
                             Keys key = item as Keys;
-                            if (key.m_KeyClassType == m_CollectableClassType)
+                            if (key.m_KeyClassType == (Keys.KeyClassType)m_CollectableClassType)
                             {
                                 key.Use();
                             }

@@ -195,7 +195,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 		{
 			// This Triangle upgrade shortcut exists on gamepad only. Keyboard and mouse reach
 			// upgrades through the item options prompt.
-			if(playerControls != null && playerControls.GetValue(PlayerControls.ActionMapEntry.GUITriangle, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f && playerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+			if(playerControls != null && playerControls.GetValue(PlayerControls.ActionMapEntry.GUITriangle, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f && playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 			{
 				ItemKing.Item slotItem = m_itemSelectPanel.GetSlotItemForMenuIndex(m_itemSelectPanel.m_menu.selectedIndex);
 				// In loadout mode the item in the focused slot is upgraded, not the item-strip
@@ -252,7 +252,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 	{
 		// Arrow highlights are driven only by gamepad input. Unlike the lines below, this
 		// dereferences controls with no null check.
-		if (controls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+		if (controls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 		{
 			// A D-pad press or a stick held past half deflection lights the arrow.
 			if ((controls.GetValue(PlayerControls.ActionMapEntry.GUIDPadX, PlayerControls.ActionType.Pressed,  PlayerControls.CallingContext.Detect) < 0.0f ||
@@ -476,7 +476,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 		
 		if (m_player != null)
 		{
-			if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+			if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 			{
 				m_eventSystem.SetSelectedGameObject(m_previousEventSystemObject);
 			}
@@ -580,7 +580,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 			{
 				if(m_player != null)
 				{
-					if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+					if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 					{
 						if (m_loadoutPanel.CanSelectItem(slotItem, m_loadoutPanel.m_menu.selectedIndex))
 						{
@@ -663,7 +663,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 						MenuCancel(value, actioningMenu, optionIdx, eventData);
 					}
 				}
-				else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+				else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 				{
 					doPurchase = true;
 				}
@@ -691,7 +691,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 							MenuCancel(value, actioningMenu, optionIdx, eventData);
 						}
 					}
-					else if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+					else if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 					{
 						doPurchase = true;
 					}
@@ -731,7 +731,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 					MenuCancel(value, actioningMenu, optionIdx, eventData);
 				}
 			}
-			else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+			else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 			{
 				doPurchase = true;
 			}
@@ -835,7 +835,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 		{
 			if (m_player != null)
 			{
-				if(m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+				if(m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 				{
 					if (m_previousScreenMode == ScreenMode.LoadoutPanelActive)
 					{
@@ -1059,7 +1059,7 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 			//If weapon already selected, dont show upgrade unless it still needs upgrade.
 			if (ItemIsAlreadySelected(curItem) && !m_armouryUpgradePanel.gameObject.activeInHierarchy)
 			{
-				if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.GamePad)
+				if (m_player.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 				{
 					GreyOutConfirmPrompt();
 				}

@@ -46,7 +46,7 @@ public class UI_ArmouryUpgradePanel : Selectable
         // A tier counts as already upgraded only when all three categories are EMPTY. A single
         // non-EMPTY category makes it a purchasable tier.
         bool isUpgraded = true;
-        for(int i = 0; i < upgradeCategories.Length; i++) { if(upgradeCategories[i] != ItemKing.UpgradeCategory.EMPTY) { isUpgraded = false; } }
+        for(int i = 0; i < upgradeCategories.Length; i++) { if(upgradeCategories[i] != ItemKing.UpgradeCategory.empty) { isUpgraded = false; } }
 
         // If the tier is already upgraded, use the tier data from the previous tier and override the description box upgraded states 
         if (isUpgraded)
@@ -85,7 +85,7 @@ public class UI_ArmouryUpgradePanel : Selectable
         // gives "desc0 - desc1".
         for (int i = 1; i < upgradeCategories.Length; i++)
         {
-            if (upgradeCategories[i] != ItemKing.UpgradeCategory.EMPTY)
+            if (upgradeCategories[i] != ItemKing.UpgradeCategory.empty)
             {
                 upgradeValuesDesc += " - " + LocalisationSystem.GetText(ItemKing.GetUpgradeDescription(upgradeCategories[i]));
             }
@@ -137,7 +137,7 @@ public class UI_ArmouryUpgradePanel : Selectable
                 string upgradeImage = ItemKing.GetUpgradeImage(upgradeCategories[i]);
 
                 Sprite upgradeSprite = null;
-                if (upgradeCategories[i] != ItemKing.UpgradeCategory.EMPTY)
+                if (upgradeCategories[i] != ItemKing.UpgradeCategory.empty)
                 {
                     upgradeSprite = FindSpriteForIconImage(upgradeImage);
                 }
@@ -169,7 +169,7 @@ public class UI_ArmouryUpgradePanel : Selectable
 
     private void setStatDisplay(ItemKing.UpgradeCategory category, UI_ItemStatDisplay upgradeStateDisplay, ItemKing.Item slotItem)
     {
-        if (category != ItemKing.UpgradeCategory.EMPTY)
+        if (category != ItemKing.UpgradeCategory.empty)
         {
             // Base and upgrade stats are both read before the switch, so each display compares the
             // item's base value with its upgraded value.

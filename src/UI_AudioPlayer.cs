@@ -54,7 +54,7 @@ public class UI_AudioPlayer : MonoBehaviour
         ItemKing.ItemCategory itemCategory = ItemKing.GetItemCategory(item);
         if (itemCategory == ItemKing.ItemCategory.Weapon)
         {
-            if (ItemKing.GetWeaponHoldType(item) == ItemKing.WeaponHoldType.OneHanded)
+            if (ItemKing.GetWeaponHoldType(item) == ItemKing.WeaponHoldType.SingleHand)
             {
                 return UI_AudioPlayer.UISound.OneHandedWpnSelect;
             }

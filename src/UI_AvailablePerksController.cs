@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
+using ExtensionMethods;
 
 /// <summary>
 /// Fills the right-hand perk grid with every trait and marks each slot as locked, new or plain.

@@ -142,7 +142,7 @@ public class UI_BriefingScreenController : MonoBehaviour
             if (!m_ClosingScreen)
             {
                 // A gamepad closes on GUIAccept from any pad. Keyboard and mouse close on any key.
-                if (m_PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Gamepad)
+                if (m_PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
                 {
                     if (UI_Controls_Helper.GetButtonAnyPad(PlayerControls.ActionMapEntry.GUIAccept, PlayerControls.ActionType.Pressed, false))
                     {

@@ -175,7 +175,7 @@ public class UI_CarouselActionMenu : UI_ActionMenu
 
     private class DelayedSelection
     {
-        public PlayerControls.ActionMapEntry m_selectionButton = null;
+        public PlayerControls.ActionMapEntry m_selectionButton;
         public bool m_increase;
 
         public DelayedSelection(PlayerControls.ActionMapEntry button, bool increase)

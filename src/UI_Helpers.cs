@@ -15,6 +15,7 @@ internal static class UI_Helpers
 		NotSignedIntoPSN,
 		NotPlusMember,
 		CanView,
+		Unknown,
 	}
 	
 	static int m_exclusiveOverlayEnabledCount = 0;

@@ -49,9 +49,9 @@ public class UI_ItemDetailsPanel : MonoBehaviour {
 	{
 		m_playerStats = playerStats;
 		m_initialised = true;
-		// This relies on the default enum value being NONE; an item set before Init is drawn only
-		// if it is not NONE.
-		if (m_currentItemType != ItemKing.Item.NONE)
+		// This relies on the default enum value being Empty; an item set before Init is drawn only
+		// if it is not Empty.
+		if (m_currentItemType != ItemKing.Item.Empty)
 		{
 			ShowCurrentItemDetails();
 		}

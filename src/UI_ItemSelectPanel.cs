@@ -229,7 +229,7 @@ public class UI_ItemSelectPanel : MonoBehaviour
 				bool unlocked = IsItemUnlocked(item);
 				// An item counts as new only if it has an unlock tier and has not been seen in the
 				// safe house.
-				bool newItem = ItemKing.GetUnlockTier(item) != ItemKing.UpgradeTier.None && !GetSeenInSafeHouse(item);
+				bool newItem = ItemKing.GetUnlockTier(item) != PlayerScoreTracking.Tier.Tier0 && !GetSeenInSafeHouse(item);
 				bool purchased = IsItemPurchased(item);
 
 				m_items[idx].DisplayItemDetails(item, unlocked, newItem, purchased, m_playerStats.GetCurrentUpgradeTierForItem(item));
@@ -261,7 +261,7 @@ public class UI_ItemSelectPanel : MonoBehaviour
 				{
 					ItemKing.Item item = m_availableInventoryItems.Values[itemIndex];
 					bool unlocked = IsItemUnlocked(item);
-					bool newItem = ItemKing.GetUnlockTier(item) != ItemKing.UpgradeTier.None && !GetSeenInSafeHouse(item);
+					bool newItem = ItemKing.GetUnlockTier(item) != PlayerScoreTracking.Tier.Tier0 && !GetSeenInSafeHouse(item);
 
 					if (unlocked && newItem)
 					{

@@ -121,7 +121,7 @@ public class UI_MenuOption : Selectable, ISelectableUIElement
         // m_rectTransform is assigned in Start, so calling this earlier fails.
         Vector2 localPosition = m_rectTransform.rect.center;
         // convert to screen space
-        return RectTransformUtility.WorldToScreenPoint(null, m_rectTransform.TransformPoint(new Vector3(localPosition.x, 0, localPosition.y)));
+        return RectTransformUtility.WorldToScreenPoint(null, m_rectTransform.TransformPoint(new Vector3(localPosition.x, localPosition.y, 0)));
     }
 
     Vector2 ISelectableUIElement.SelectableUIElementExtents()

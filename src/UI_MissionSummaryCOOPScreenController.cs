@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using ItemKing;
+using static ItemKing;
 using ExtensionMethods;
 
 public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
@@ -370,8 +370,8 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
             m_titleTypeWriterText.gameObject.SetActive(true);
 
             LocalisationID titleID = m_missionSuccessful
-                ? LocalisationID.HEADING_MISSION_COMPLETE
-                : LocalisationID.HEADING_MISSION_FAILED;
+                ? LocalisationID.HEADING_COMPLETE
+                : LocalisationID.HEADING_FAILED;
 
             m_titleTypeWriterText.StartTypeWriterText(LocalisationSystem.GetText(titleID));
         }
@@ -411,9 +411,9 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
 
         // If we're currently playing the animation, pressing cross/cicle/any key will skip
         bool crossPressed;
-        // PS4 skips only on the accept action. Keyboard/mouse skips on any key, unless input is
+        // A pad skips only on the accept action. Keyboard/mouse skips on any key, unless input is
         // locked.
-        if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.PS4 && m_localLeadPlayer.PlayerControls.GetValue(onCross, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0)
+        if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && m_localLeadPlayer.PlayerControls.GetValue(onCross, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0)
         {
             crossPressed = true;
         }
@@ -444,7 +444,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
                 InstantPopulateScorePanel();
                 InstantPopulateUnlocksPanel();
             }
-            else if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.PS4)
+            else if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
             {
                 // Without a key rank-up, accept opens or confirms the retry. With one, accept
                 // first advances to the rank-up screen and only offers the retry there.
@@ -484,7 +484,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
             && NetManager.isMasterClient
             && m_localLeadPlayer.PlayerControls.GetValue(onCircle, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0 
             && !m_lockInput 
-            && m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.PS4)
+            && m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
         {
             if(m_restartConfirmation.gameObject.activeInHierarchy)
             {
@@ -1359,7 +1359,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
         // localPlayer
         PlayerScoreTracking.Tier localLeadPlayerRank = m_localLeadPlayer.PlayerStats.GetCurrentTier();
         HashSet<PlayerScoreTracking.Tier> localLeadPlayerTier = m_missionSummaryHelper.GetNewTiersForPlayer(localLeadProfile, localLeadPlayerRank);
-        List<Item> localLeadPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(localLeadPlayerTier, localLeadPlayerRank, false);
+        List<ItemKing.Item> localLeadPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(localLeadPlayerTier, localLeadPlayerRank, false);
         // As the name says, this both reads and records newly unlocked missions. It is called on
         // each pass that reaches this line.
         bool localLeadPlayerNewMissionsUnlocked = m_missionSummaryHelper.GetAndSetNewMissionsUnlockedForPlayer(m_missionDB, m_localLeadPlayer, localLeadProfile);
@@ -1368,7 +1368,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
         // OtherPlayer
         PlayerScoreTracking.Tier otherPlayerRank = m_otherPlayer.PlayerStats.GetCurrentTier();
         HashSet<PlayerScoreTracking.Tier> otherPlayerTier = m_missionSummaryHelper.GetNewTiersForPlayer(otherProfile, otherPlayerRank);
-        List<Item> otherPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(otherPlayerTier, otherPlayerRank, false);
+        List<ItemKing.Item> otherPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(otherPlayerTier, otherPlayerRank, false);
         bool otherPlayerNewMissionsUnlocked = m_missionSummaryHelper.GetAndSetNewMissionsUnlockedForPlayer(m_missionDB, m_otherPlayer, otherProfile);
         bool otherPlayerArtifactCollected = m_missionSummaryHelper.GetArtifactCollectedForPlayer(m_otherPlayer);
 
@@ -1432,7 +1432,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
             m_localLeadPlayerDescriptionText.text = LocalisationSystem.GetText(LocalisationID.HEADING_AVAILABLE_SOON);
             HashSet<PlayerScoreTracking.Tier> notRankUpTier = new HashSet<PlayerScoreTracking.Tier>();
             notRankUpTier.Add(localLeadPlayerRank + 1);
-            List<Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, localLeadPlayerRank, true);
+            List<ItemKing.Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, localLeadPlayerRank, true);
             m_localLeadPlayerUnlocksPanel.Show(notRankedUpItems, true);
         }
         /* ----------------------- end local player ----------------------------*/
@@ -1492,7 +1492,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
             m_otherPlayerDescriptionText.text = LocalisationSystem.GetText(LocalisationID.HEADING_AVAILABLE_SOON);
             HashSet<PlayerScoreTracking.Tier> notRankUpTier = new HashSet<PlayerScoreTracking.Tier>();
             notRankUpTier.Add(otherPlayerRank + 1);
-            List<Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, otherPlayerRank, true);
+            List<ItemKing.Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, otherPlayerRank, true);
             m_otherPlayerUnlocksPanel.Show(notRankedUpItems, true);
         }
         /* ----------------------- end other player ----------------------------*/
@@ -1533,14 +1533,14 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
         // localPlayer
         PlayerScoreTracking.Tier localLeadPlayerRank = m_localLeadPlayer.PlayerStats.GetCurrentTier();
         HashSet<PlayerScoreTracking.Tier> localLeadPlayerTier = m_missionSummaryHelper.GetNewTiersForPlayer(localLeadProfile, localLeadPlayerRank);
-        List<Item> localLeadPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(localLeadPlayerTier, localLeadPlayerRank, false);
+        List<ItemKing.Item> localLeadPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(localLeadPlayerTier, localLeadPlayerRank, false);
         bool localLeadPlayerNewMissionsUnlocked = m_missionSummaryHelper.GetAndSetNewMissionsUnlockedForPlayer(m_missionDB, m_localLeadPlayer, localLeadProfile);
         bool localLeadPlayerArtifactCollected = m_missionSummaryHelper.GetArtifactCollectedForPlayer(m_localLeadPlayer);
 
         // OtherPlayer
         PlayerScoreTracking.Tier otherPlayerRank = m_otherPlayer.PlayerStats.GetCurrentTier();
         HashSet<PlayerScoreTracking.Tier> otherPlayerTier = m_missionSummaryHelper.GetNewTiersForPlayer(otherProfile, otherPlayerRank);
-        List<Item> otherPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(otherPlayerTier, otherPlayerRank, false);
+        List<ItemKing.Item> otherPlayerunlockedItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(otherPlayerTier, otherPlayerRank, false);
         bool otherPlayerNewMissionsUnlocked = m_missionSummaryHelper.GetAndSetNewMissionsUnlockedForPlayer(m_missionDB, m_otherPlayer, otherProfile);
         bool otherPlayerArtifactCollected = m_missionSummaryHelper.GetArtifactCollectedForPlayer(m_otherPlayer);
 
@@ -1631,7 +1631,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
             m_localLeadPlayerDescriptionText.text = LocalisationSystem.GetText(LocalisationID.HEADING_AVAILABLE_SOON);
             HashSet<PlayerScoreTracking.Tier> notRankUpTier = new HashSet<PlayerScoreTracking.Tier>();
             notRankUpTier.Add(localLeadPlayerRank + 1);
-            List<Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, localLeadPlayerRank, true);
+            List<ItemKing.Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, localLeadPlayerRank, true);
             yield return StartCoroutine(WaitForTime(m_delayBetweenMenuCatagories));
 
             m_localLeadPlayerUnlocksPanel.Show(notRankedUpItems, false);
@@ -1730,7 +1730,7 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
             m_otherPlayerDescriptionText.text = LocalisationSystem.GetText(LocalisationID.HEADING_AVAILABLE_SOON);
             HashSet<PlayerScoreTracking.Tier> notRankUpTier = new HashSet<PlayerScoreTracking.Tier>();
             notRankUpTier.Add(otherPlayerRank + 1);
-            List<Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, otherPlayerRank, true);
+            List<ItemKing.Item> notRankedUpItems = m_missionSummaryHelper.GetUnlockItemsForPlayer(notRankUpTier, otherPlayerRank, true);
             yield return StartCoroutine(WaitForTime(m_delayBetweenMenuCatagories));
 
             m_otherPlayerUnlocksPanel.Show(notRankedUpItems, false);
@@ -1814,12 +1814,12 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
     #region RetryCode
 
     /// <summary>
-    /// The rank-up screen's copy of the confirmation is only shown for PS4.
+    /// The rank-up screen's copy of the confirmation is only shown for a pad.
     /// </summary>
     private void RetryActive()
     {
         m_restartConfirmation.gameObject.SetActive(true);
-        if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.PS4)
+        if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
         {
             m_rankUpScreenController.m_restartConfirmation.SetActive(true);
         }

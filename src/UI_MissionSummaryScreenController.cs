@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
+using ExtensionMethods;
 using Photon;
 
 public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisconnectionHandler
@@ -436,7 +437,7 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 		if(m_titleTypeWriterText != null)
 		{
 			m_titleTypeWriterText.gameObject.SetActive(true);
-			LocalisationID titleID = m_missionSuccessFul ? LocalisationID.PAUSE_TITLE_SUCCESS : LocalisationID.PAUSE_TITLE_FAILED;
+			LocalisationID titleID = m_missionSuccessFul ? LocalisationID.HEADING_SUCCESS : LocalisationID.HEADING_FAILED;
 			m_titleTypeWriterText.StartTypeWriterText(LocalisationSystem.GetText(titleID));
 		}
 	}
@@ -2072,13 +2073,13 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 			//timeout
 			ReturnToSafeHouse ();
 		}
-		else if((m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput && m_currentPlayer.PlayerControls.GetValue(m_crossKey, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f)
+		else if((m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && m_currentPlayer.PlayerControls.GetValue(m_crossKey, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f)
 		        || (m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.KeyboardMouse && Input.anyKeyDown && !UI_NotificationSystem.IsNotificationShowing ()))
 		{
 			// A gamepad accept while the retry confirmation is open closes it and marks this press
 			// as consumed, so the branches below do not open it again.
 			bool retryActivated = false;
-			if ((m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput && m_restartConfirmation.gameObject.activeInHierarchy) ) {
+			if ((m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && m_restartConfirmation.gameObject.activeInHierarchy) ) {
 				m_restartConfirmation.gameObject.SetActive (false);
 				m_rankUpScreenController.m_restartConfirmation.SetActive (false);
 				retryActivated = true;
@@ -2115,7 +2116,7 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 			{
 				if(m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.KeyboardMouse){
 					SetSelectionMenuActive ();
-				} else if(m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput)
+				} else if(m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 				{
 					RetryActive();
 				}
@@ -2123,27 +2124,27 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 			else if(m_currentResultsScreenState == ResultsScreenState.RankUpVideo || (HostHasntRankedUpAndHasntMadeAChoice() && m_acceptKeyReleasedOnRankUpScreen))
 			{
 				m_rankUpScreenController.AcceptedPressed ();
-				if(NetManager.isMasterClient && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput){
+				if(NetManager.isMasterClient && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick){
 					RetrySelected ();
 				}
 			}
 			else if (!m_showKeyRankUp && !m_firstTimeFinalMissionCompleted)
 			{
-				if(NetManager.isMasterClient && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput){
+				if(NetManager.isMasterClient && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick){
 					RetrySelected ();
 				}
 			} else {
 				SetState(GetNextState());
 			}
 		}
-		else if(m_circlePromptActive && NetManager.isMasterClient && (m_currentPlayer.PlayerControls.GetValue(m_circleKey, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f) && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput)
+		else if(m_circlePromptActive && NetManager.isMasterClient && (m_currentPlayer.PlayerControls.GetValue(m_circleKey, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f) && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 		{
 			GoToHideout();
 		}
 
 		// The gamepad leaderboard toggle hides the leaderboard directly, but opening it waits for
 		// the asynchronous access check. It also snaps the score panel to its final state.
-		if(!m_restartConfirmation.gameObject.activeInHierarchy && !m_animationInProgress && m_currentPlayer.PlayerControls.GetValue(PlayerControls.ActionMapEntry.GUITriangle, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f && !UI_NotificationSystem.IsNotificationShowing() && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput) 
+		if(!m_restartConfirmation.gameObject.activeInHierarchy && !m_animationInProgress && m_currentPlayer.PlayerControls.GetValue(PlayerControls.ActionMapEntry.GUITriangle, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0.0f && !UI_NotificationSystem.IsNotificationShowing() && m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick) 
 		{
 			if(m_leaderboardObj.activeInHierarchy)
 			{
@@ -2166,7 +2167,7 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 
 		if(m_currentResultsScreenState == ResultsScreenState.RankUpVideo)
 		{
-			if (m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.KeyboardMouse && Input.anyKeyDown && !UI_NotificationSystem.IsNotificationShowing () || m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput && m_currentPlayer.PlayerControls.GetValue(m_crossKey, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) == 0.0f) {
+			if (m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.KeyboardMouse && Input.anyKeyDown && !UI_NotificationSystem.IsNotificationShowing () || m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && m_currentPlayer.PlayerControls.GetValue(m_crossKey, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) == 0.0f) {
 				m_acceptKeyReleasedOnRankUpScreen = true;
 			}
 		}
@@ -2222,7 +2223,7 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 	void RetryActive()
 	{
 		m_restartConfirmation.gameObject.SetActive (true);
-		if (m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.DirectInput) {
+		if (m_currentPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick) {
 			m_rankUpScreenController.m_restartConfirmation.SetActive (true);
 		}
 	}

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using I2.Loc;
 
 /// <summary>
 /// Menu that shows the player's progress bar and connection state, and turns on exactly one of the
@@ -152,6 +153,16 @@ public class UI_MultiplayerScreenController : UI_MenuAction, UI_IPlayerNumberDep
 			CloseMultiplayerScreen();
 		}
 	}	
+
+	public override void MenuAction(string value, UI_Menu actioningMenu, int optionIdx, UI_CustomEventData eventData)
+	{
+		switch ((MultiplayerMenuOption)optionIdx)
+		{
+			case MultiplayerMenuOption.Connection: ConnectionButtonPressed(); break;
+			case MultiplayerMenuOption.Join: JoinButtonPressed(); break;
+			case MultiplayerMenuOption.Invite: InviteButtonPressed(); break;
+		}
+	}
 
 	public override void SelectedOption(string value, UI_Menu actioningMenu, int optionIdx)
 	{

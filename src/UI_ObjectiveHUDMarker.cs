@@ -232,7 +232,7 @@ public class UI_ObjectiveHUDMarker : MonoBehaviour, IOnGUIUnderling
 			GameObject objectiveLocation = markerData.m_objective.GetClosestLocation( markerData.m_player.PlayerGO );
 			if (objectiveLocation != null)
 			{
-				if (markerData.m_objectiveType == PlayerScoreTracking.ObjectiveType.HVT)
+				if (markerData.m_objectiveType == PlayerScoreTracking.ObjectiveType.Primary)
 				{
 					m_objectiveImageIcon.color = m_hudGlobal.m_HVTBoxColor;
 					m_boxImage.color = m_hudGlobal.m_HVTBoxColor;
@@ -316,7 +316,7 @@ public class UI_ObjectiveHUDMarker : MonoBehaviour, IOnGUIUnderling
 
 			Objective currentObjective = m_markerData.m_objective;
 			if (currentObjective != null &&
-			    currentObjective.m_objectiveType == PlayerScoreTracking.ObjectiveType.HVT)
+			    currentObjective.m_objectiveType == PlayerScoreTracking.ObjectiveType.Primary)
 			{
 				GameObject objectiveLocation = currentObjective.GetClosestLocation( thisPlayer.PlayerGO );
 				if (objectiveLocation != null &&
@@ -466,7 +466,7 @@ public class UI_ObjectiveHUDMarker : MonoBehaviour, IOnGUIUnderling
 			{
 				activeDistance = m_escapeDistanceObjectiveShow;
 			}
-			else if (objectiveType == PlayerScoreTracking.ObjectiveType.HVT)
+			else if (objectiveType == PlayerScoreTracking.ObjectiveType.Primary)
 			{
 				activeDistance = m_HVTDistanceObjectiveShow;
 			}

@@ -95,7 +95,7 @@ public class UI_OptionsMenuController : UI_MenuAction, IOnGUIUnderling, UI_IPlay
         // Sub menus must know their parent before any of them can be opened or closed.
         for (int i = 0; i < m_subMenus.Length; i++)
         {
-            m_subMenus[i].ParentMenu = m_optionsMenu;
+            m_subMenus[i].ParentMenu = (UI_ActionMenu)m_optionsMenu;
         }
 
         m_toggleCrouchController.RegisterStatusChangeDelegate(

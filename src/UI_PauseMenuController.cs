@@ -214,7 +214,7 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
 
             // Handle back presses from the controller
             if (playerControls != null &&
-                playerControls.deviceCategory == PlayerControls.DeviceCategory.ConsoleController && 
+                playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && 
                 m_show &&
                 !m_restartConfirmation.gameObject.activeInHierarchy &&
                 !m_exitConfirmation.gameObject.activeInHierarchy &&
@@ -303,14 +303,14 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
 
             if (m_loadoutPanel != null)
             {
-                m_loadoutPanel.DisplayLoadout(player);
+                m_loadoutPanel.DisplayLoadout(player, false);
             }
 
             // Enable menu UI
             transform.GetChild(0).gameObject.SetActive(true);
 
             // Now show the menu, pause the game and animate the UI
-            m_pauseToken = PauseManager.PauseGame();
+            m_pauseToken = PauseManager.PauseGame(false);
 
             using (IEnumerator<UserManager.Player> players = m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
             {
@@ -446,7 +446,7 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
 
     public void OnLevelSelect(UI_CustomEventData eventData, bool forceQuitToMainMenu = false)
     {
-        PostMissionEndTelemetry(forceQuitToMainMenu ? GameAnalytics.MissionEnd.Reason.forceQuitToMainMenu : GameAnalytics.MissionEnd.Reason.userQuit);
+        PostMissionEndTelemetry(forceQuitToMainMenu ? GameAnalytics.MissionEnd.Reason.systemQuit : GameAnalytics.MissionEnd.Reason.userQuit);
 
         OnResume(false);
 
@@ -671,7 +671,7 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
                     MenuCancel(value, actioningMenu, optionIdx, eventData);
                 }
             }
-            else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.ConsoleController)
+            else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
             {
                 menuOptionTriggered = true;
             }
@@ -696,7 +696,7 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
                     MenuCancel(value, actioningMenu, optionIdx, eventData);
                 }
             }
-            else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.ConsoleController)
+            else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
             {
                 menuOptionTriggered = true;
             }
@@ -721,7 +721,7 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
                     MenuCancel(value, actioningMenu, optionIdx, eventData);
                 }
             }
-            else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.ConsoleController)
+            else if (playerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
             {
                 menuOptionTriggered = true;
             }

@@ -120,7 +120,7 @@ public class UI_SafeHouseArtefactDecorator : UI_Decorator
 						player.PlayerStats.SetHeardFirstArtifactVO(mission);
 						// Controls stay locked under an empty action map until Update sees the
 						// clip finish and pops this key.
-						m_lockedControlsMapKey = player.PlayerControls.PushActiveMap(PlayerControls.ActionMap.Null);
+						m_lockedControlsMapKey = player.PlayerControls.PushActiveMap(PlayerControls.ActionMap.Null, 30);
 						m_playerWithControlsLocked = player;
 					}
 					else if (m_collectedArtifacts == 3 && !string.IsNullOrEmpty(m_allCollectedAudioClip) && m_audioManager.GetUserVolume(AudioManager.Category.VO) != 0)
@@ -132,7 +132,7 @@ public class UI_SafeHouseArtefactDecorator : UI_Decorator
 						{
 							m_audioManager.Play(m_allCollectedAudioClip, AudioManager.Category.VO, false, PooledObject<AudioLocation>.GetInstance().Construct(true), false, m_audioClipInstance);
 							player.PlayerStats.Profile.PlayerStats.SetProfileValue(artifactsCollectedKey, true);
-							m_lockedControlsMapKey = player.PlayerControls.PushActiveMap(PlayerControls.ActionMap.Null);
+							m_lockedControlsMapKey = player.PlayerControls.PushActiveMap(PlayerControls.ActionMap.Null, 30);
 							m_playerWithControlsLocked = player;
 							player.PlayerStats.SetHeardFirstArtifactVO(mission);
 						}

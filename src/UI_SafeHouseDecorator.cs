@@ -129,7 +129,7 @@ public class UI_SafeHouseDecorator : UI_Decorator
     {
         if (m_UIPrefab != null)
         {
-            UserManager.PlayerNumber playerNumber = player == null ? UserManager.PlayerNumber.INVALID : player.PlayerNumber;
+            UserManager.PlayerNumber playerNumber = player == null ? UserManager.PlayerNumber.Invalid : player.PlayerNumber;
 
             if (playerNumber.IsValid())
             {

@@ -183,8 +183,8 @@ public class UI_UnlocksScreenController : MonoBehaviour, UI_IPlayerNumberDepende
 		int itemIndex = 0;
 		
 		// Only items of the current tier are listed, and only when some lower tier was newly
-		// notified. At BRONZE no items are shown.
-		if (tiersUnlocked.Count > 0 && tier != PlayerScoreTracking.Tier.BRONZE)
+		// notified. At Tier0 no items are shown.
+		if (tiersUnlocked.Count > 0 && tier != PlayerScoreTracking.Tier.Tier0)
 		{
 			 foreach (ItemKing.Item item in ItemKing.cachedItemEnum)
 			 {
@@ -224,7 +224,7 @@ public class UI_UnlocksScreenController : MonoBehaviour, UI_IPlayerNumberDepende
 		// Populate mission names
 		int missionIndex = 0;
 		// The list includes missions flagged indev.
-		foreach(MissionDB.MissionData data in m_missionDB.Missions(indev:true))
+		foreach(MissionDB.MissionData data in m_missionDB.Missions(onlyAvailableInBuild: false))
 		{
 			// Hide starting missions
 			if (!data.m_initalUnlockedLevel)

@@ -105,7 +105,7 @@ public class UI_XboxConfigurationScreenController : UI_MenuAction, UI_IPlayerNum
 		if(PlayerControls.GetKeyboardAvailable(m_player))
 		{
 			setKeyboardLayout = true;
-            m_playerControls.SetDeviceCategory(PlayerControls.DeviceCategory.KeyboardMouse);
+            m_playerControls.SetDeviceCategory(PlayerControls.DeviceCategory.KeyboardMouse, -1);
 
 			// Retrieve the stored keyboard layout
 			int layout = m_playerProfile.GameOptions.GetIntProfileValue("PreferredKeyboardLayout", 0);

@@ -186,7 +186,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 				var code = ((string)value).Split (new [] {','});
 				// An empty field 3 restores a null NpID, mirroring how ConvertTo writes a null
 				// NpID as an empty string.
-				var npid = string.IsNullOrEmpty(code[3]) ? null : Convert.FromBase64String (code[3]);
+				var npid = string.IsNullOrWhiteSpace(code[3]) ? null : Convert.FromBase64String (code[3]);
 				return new NetIDMapping ((PlayerNumber)(int.Parse (code [0])),
 										(PlayerControls.DeviceType)(int.Parse (code [1])),
 										(int.Parse (code [2])),
@@ -1174,8 +1174,8 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 		if (playerNumberInt >= 0 && playerNumberInt < MaxNumPlayers)
 		{
 			// Each slot owns a fixed reserved net view ID, so slot 0 always gets
-			// ReservedNetID.Player1, slot 1 gets the next one, and so on.
-			netViewID = NetConfig.GetReservedNetID(NetConfig.ReservedNetID.Player1 + playerNumberInt);
+			// ReservedNetID.PlayerStart, slot 1 gets the next one, and so on.
+			netViewID = NetConfig.GetReservedNetID(NetConfig.ReservedNetID.PlayerStart + playerNumberInt);
 
 			// The slot is reserved immediately with an Unset device and no GameObject, so a second
 			// request cannot claim the same slot before CreatePlayer runs.
@@ -1814,7 +1814,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 									val = (statusModifiers & PlayerStatusModifier.Invisible) == PlayerStatusModifier.Invisible;
 									if ((playerControl.VisionSenseTarget.m_type == VisionSenseTarget.Type.AlwaysInvisible) != val)
 									{
-										playerControl.VisionSenseTarget.m_type = val ? VisionSenseTarget.Type.AlwaysInvisible : VisionSenseTarget.Type.Normal;
+										playerControl.VisionSenseTarget.m_type = val ? VisionSenseTarget.Type.AlwaysInvisible : VisionSenseTarget.Type.Dynamic;
 										Debug.LogWarning("Invisible being set for " + player.PlayerGO.name + " to " + val.ToString());
 									}
 								}

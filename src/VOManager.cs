@@ -154,6 +154,17 @@ public class VOManager : GenericDeterministicUpdateObject
 		Interrogate
 	}
 
+	public enum VOClass
+	{
+		GuardClass1VO1,
+		GuardClass1VO2,
+		GuardClass23VO1,
+		GuardClass23VO2,
+		GuardClass45VO1,
+		GuardClass45VO2,
+		GuardClass45VO3
+	}
+
 	const float kMetresPerSecondToIgnoreRepeatTime = 3.0f;
 	const int initialVORecordsLen = 1;
 

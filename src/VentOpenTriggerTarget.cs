@@ -39,7 +39,7 @@ public class VentOpenTriggerTarget : GenericPlayerActionTriggerTarget
 		if (audioManager != null)
 		{
 			// Ordinary vents and pipes use different entry sounds.
-			audioManager.Play(m_vent.m_ventType == Vent.Type.VentType
+			audioManager.Play(m_vent.m_ventType == Vent.VentType.Vent
 				? "Act_VentEnter" : "Act_PipeEnterExit",
 				AudioManager.Category.SFX,
 				false,

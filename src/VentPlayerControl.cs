@@ -88,12 +88,12 @@ public class VentPlayerControl : GenericDeterministicUpdateObject
             if (m_pControl.m_HUD_Individual != null && m_pControl.m_HUD_Individual.HUDPrompt != null && m_exitVentPromptHandle == null)
             {
                 m_pControl.m_HUD_Individual.HUDPrompt.ShowUIPrompt(HUDPrompt.PromptType.Environment,
-                    m_userManager.HUDGlobal.HUDPromptDetails.GetButtonPromptDetails(
+                    new HUDPromptDetails.ButtonPromptDetails[] { m_userManager.HUDGlobal.HUDPromptDetails.GetButtonPromptDetails(
                         PlayerControls.ActionMapEntry.ExitVent,
                         PlayerControls.ActionType.Pressed),
                     m_userManager.HUDGlobal.HUDPromptDetails.GetButtonPromptDetails(
                         PlayerControls.ActionMapEntry.ReturnToPreviousVent,
-                        PlayerControls.ActionType.Pressed),
+                        PlayerControls.ActionType.Pressed) },
                     ref m_exitVentPromptHandle);
             }
             

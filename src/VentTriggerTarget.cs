@@ -47,7 +47,7 @@ public class VentTriggerTarget : GenericPlayerActionTriggerTarget
 		AudioManager audioManager = (AudioManager)PersistentScripts.AudioManager;
 		if (audioManager != null)
 		{
-			audioManager.Play(m_ventScript.m_ventType == Vent.Type.VentType
+			audioManager.Play(m_ventScript.m_ventType == Vent.VentType.Vent
 				? "Act_VentEnter" : "Act_PipeEnterExit",
 				AudioManager.Category.SFX,
 				false,

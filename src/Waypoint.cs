@@ -1,6 +1,6 @@
 using UnityEngine;
 using Pathfinding;
-using GameLogic;
+using static GameLogic;
 
 /// <summary>
 /// Scene waypoint for team progress; its position is moved onto the navmesh at Start, so the placed

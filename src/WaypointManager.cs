@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using GameLogic;
+using static GameLogic;
 
 /// <summary>
 /// Tracks waypoints grouped by number; the current number is the lowest number not yet passed,

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Helpers;
+using static Helpers;
 
 
 public class ZoneDoor

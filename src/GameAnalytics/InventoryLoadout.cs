@@ -1,5 +1,5 @@
 using GameAnalytics;
-using ItemKing;
+using static ItemKing;
 
 namespace GameAnalytics
 {
@@ -19,10 +19,10 @@ namespace GameAnalytics
             PlayerInventory activeInventory = player == null ? null : player.Inventory;
             if (activeInventory != null)
             {
-                weapon1Item = activeInventory.GetItem(PlayerInventory.ItemPool.PersistentWeapon, activeInventory.StoredWeapons[0]);
-                weapon2Item = activeInventory.GetItem(PlayerInventory.ItemPool.PersistentWeapon, activeInventory.StoredWeapons[1]);
-                gear1Item = activeInventory.GetItem(PlayerInventory.ItemPool.PersistentWeapon, activeInventory.StoredGear[0]);
-                gear2Item = activeInventory.GetItem(PlayerInventory.ItemPool.PersistentWeapon, activeInventory.StoredGear[1]);
+                weapon1Item = activeInventory.GetItem(0, activeInventory.StoredWeapons[0]);
+                weapon2Item = activeInventory.GetItem(0, activeInventory.StoredWeapons[1]);
+                gear1Item = activeInventory.GetItem(0, activeInventory.StoredGear[0]);
+                gear2Item = activeInventory.GetItem(0, activeInventory.StoredGear[1]);
             }
 
             // An empty slot is reported as the name of Item.Empty, never as null.

@@ -1,0 +1,4 @@
+/// <summary>
+/// Called when a distraction ends.
+/// </summary>
+public delegate void DistractionEndCallBack();

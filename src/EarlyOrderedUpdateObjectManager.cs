@@ -1,0 +1,6 @@
+public class EarlyOrderedUpdateObjectManager : OrderedUpdateObjectManager<EarlyOrderedUpdateObjectManagerT>
+{
+	public EarlyOrderedUpdateObjectManager()
+	{
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Values of the animator's GeneralInteraction for AI.
+/// </summary>
+public enum GeneralInteraction
+{
+	None,
+	CheckPockets
+}

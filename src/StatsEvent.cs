@@ -1,0 +1,40 @@
+/// <summary>
+/// Gameplay events reported to StatEventSystem. The undertaking tuneables name them, so the names
+/// must stay as they are.
+/// </summary>
+public enum StatsEvent
+{
+	AlarmsTriggered,
+	AllUpgrades,
+	AssassinateInOneShot,
+	CarryablesTakenOutOfLevel,
+	DisableTerminal,
+	EnemyDamaged,
+	EnemyKilled,
+	EnemyKilledByExplosive,
+	EnemyStunned,
+	EscapedSuccessfully,
+	ExplodedDoorKilledEnemy,
+	GreedRoomLootCollected,
+	GreedRoomTimerBegan,
+	GreedRoomTimerEnd,
+	GunKill,
+	HVTCompleted,
+	HitSquadTriggered,
+	InThreatLevel4,
+	ItemUpgrade,
+	ItemUsed,
+	LVTCollected,
+	LasersTriggered,
+	LootCreditsCollected,
+	LootbagCollected,
+	MVTCompleted,
+	MoneyCounterDestroyed,
+	NewTier,
+	PickPocketed,
+	PlayerDamaged,
+	SeenByCamera,
+	SeenByEnemy,
+	TakeDown,
+	UndamagedKillStreak,
+}

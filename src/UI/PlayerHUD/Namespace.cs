@@ -1,0 +1,4 @@
+// Declares the namespace that Door.cs imports; no type of the game lives in it.
+namespace UI.PlayerHUD
+{
+}

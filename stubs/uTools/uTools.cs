@@ -1,0 +1,7 @@
+// Stand-in for uTools (tween asset): the game only names the namespace (Grenade.cs).
+namespace uTools
+{
+	static class Namespace
+	{
+	}
+}

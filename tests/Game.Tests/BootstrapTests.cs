@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+public class BootstrapTests : System.IDisposable
+{
+	static readonly List<string> s_calls = new List<string>();
+
+	class CountingObject : GenericDeterministicUpdateObject
+	{
+		public int updates;
+		public override bool DoFixedUpdate { get { return false; } }
+		public override bool DoLateUpdate { get { return false; } }
+		public override bool DoUpdate { get { return true; } }
+		public override void DUOUpdate() { updates++; s_calls.Add("generic"); }
+	}
+
+	class EarlyObject : EarlyOrderedUpdateObject
+	{
+		public override uint updateOrderIndex { get { return 1; } }
+		public override bool DoFixedUpdate { get { return false; } }
+		public override bool DoLateUpdate { get { return false; } }
+		public override bool DoUpdate { get { return true; } }
+		public override void DUOUpdate() { s_calls.Add("early"); }
+	}
+
+	class LateObject : LateOrderedUpdateObject
+	{
+		public override uint updateOrderIndex { get { return 0; } }
+		public override bool DoFixedUpdate { get { return false; } }
+		public override bool DoLateUpdate { get { return false; } }
+		public override bool DoUpdate { get { return true; } }
+		public override void DUOUpdate() { s_calls.Add("late"); }
+	}
+
+	public BootstrapTests()
+	{
+		EngineLoop.Reset();
+		s_calls.Clear();
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		s_calls.Clear();
+	}
+
+	static void Boot()
+	{
+		new GameObject("Bootstrap").AddComponent<Bootstrap>();
+		// The first frame loads the main menu scene.
+		EngineLoop.RunFrame();
+		EngineLoop.RunFrame();
+	}
+
+	[Fact]
+	public void BootUpdatesAGenericDeterministicUpdateObjectEveryFrame()
+	{
+		Boot();
+		Assert.Equal(NetConfig.DefaultMainMenu, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		CountingObject counter = new GameObject("Counter").AddComponent<CountingObject>();
+		for (int i = 0; i < 5; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		Assert.Equal(5, counter.updates);
+	}
+
+	[Fact]
+	public void EarlyObjectsUpdateBeforeGenericOnesAndLateOnesLast()
+	{
+		Boot();
+		new GameObject("Late").AddComponent<LateObject>();
+		new GameObject("Generic").AddComponent<CountingObject>();
+		new GameObject("Early").AddComponent<EarlyObject>();
+		EngineLoop.RunFrame();
+		Assert.Equal(new[] { "early", "generic", "late" }, s_calls);
+	}
+
+	[Fact]
+	public void PersistentScriptsSurviveTheMainMenuLoad()
+	{
+		Boot();
+		LevelData levelData = PersistentScripts.LevelData.value(true);
+		Assert.NotNull(levelData);
+		Assert.Same(levelData, Object.FindObjectOfType<LevelData>());
+		Assert.True(Bootstrap.Instance);
+	}
+
+	[Fact]
+	public void CommandLineReadsOptionsAndIgnoresUnknownArguments()
+	{
+		Bootstrap.CommandLine options = Bootstrap.CommandLine.Parse(new[]
+		{
+			"game", "-unknown", "-serverAddress", "http://127.0.0.1:8080", "-skipBootFlow", "-logGroups", "Gun,VO", "-netLogLevel", "Full", "-logNetGroups",
+		});
+		Assert.Equal("http://127.0.0.1:8080", options.ServerAddress);
+		Assert.True(options.SkipBootFlow);
+		Assert.False(options.UsingPatchables);
+		Assert.Equal(new[] { "Gun", "VO" }, options.ActiveLogGroups);
+		Assert.Empty(options.ActiveLogNetGroups);
+		Assert.Equal(PhotonLogLevel.Full, options.NetLogLevel);
+	}
+}
