@@ -155,11 +155,27 @@ public class Bootstrap : MonoBehaviour
 		ConfigurationControl.PrePopulateLogGroupFlagsCache();
 		PlayerClassStats.PrePopulateTraitsCache();
 		DebugOverlays.PrePopulateDebugOverlayFlagsCache();
-
-		CreateBootScene();
-		PersistentScripts.Create(Persistent("PersistentScripts"));
+		InteractingWithAI.PrePopulateInteractTypeCache();
+		Keys.PrePopulateKeyClassTypeCache();
+		VOManager.PrePopulateVOCache();
+		PlayerControls.PrePopulateActionMapEntryCache();
+		EnemySpawn.PrePopulateEnemyModelKingCache();
+		PlayerScoreTracking.PrePopulateScoreEventCache();
+		PlayerScoreTracking.PrePopulateTierCache();
+		TrophySystem.PrePopulateTrophyCache();
+		ItemKing.PrePopulateItemCache();
+		ItemKing.PrePopulateItemSpriteTypeCache();
+		ItemKing.PrePopulateUpgradeCategoryCache();
+		FadeinOut.PrePopulateLevelLoadAsyncStageCache();
+		UI_AudioPlayer.PrePopulateUISoundCache();
+		AIBehaviour.PrePopulateBehaviourIndicatorCache();
+		EnemyVariants.PrePopulateEnemyVariantsKingCache();
+		EnemyVariants.PrePopulateEnemyCombatRangeCache();
+		TriggerActionAnimation.PrePopulateAnimationTypeCache();
 
 		missionDB = new MissionDB();
+		CreateBootScene();
+		PersistentScripts.Create(Persistent("PersistentScripts"));
 		Debug.Log("Bootstrap: persistent managers started");
 	}
 

@@ -94,6 +94,7 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 	private const string kCharacterModelsPath = "Prefabs/Characters/";
 	private const float kGroundRayLength = 100f;
 	private const float kDefaultStoppingDistance = 0.5f;
+	private const float kCoverHeightFraction = 0.6f;
 
 	public static float m_PlayerMaxSpeed = 4f;
 
@@ -173,6 +174,7 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 	private Color m_visionConeColour = Color.white;
 	private HeadIKPriority m_headIKPriority;
 	private int m_lookAtState = -1;
+	private float m_standingColliderHeight = 1.8f;
 	private Vector3 m_headIKPosition;
 	private int m_headIKFrame = -1;
 	private Dictionary<Camera, int> m_visibleBehindObjectFrame = new Dictionary<Camera, int>();
@@ -422,6 +424,11 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 		}
 		AssignRagdoll();
 		SetLookAtPoints();
+		CapsuleCollider capsule = GetCollider(ColliderType.Collision) as CapsuleCollider;
+		if (capsule != null)
+		{
+			m_standingColliderHeight = capsule.height;
+		}
 		UpdateGroundInfo();
 		m_head.Init(GetHeadTransform(), GroundNormal());
 		UpdateSensorUpdateData();
@@ -436,11 +443,6 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 	{
 		base.OnEnable();
 		m_entities[gameObject] = this;
-	}
-
-	protected override void OnDisable()
-	{
-		base.OnDisable();
 	}
 
 	protected override void OnDestroy()
@@ -600,10 +602,7 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 		{
 			return;
 		}
-		if (m_threadJob != null)
-		{
-			m_threadJob.WaitOnResults();
-		}
+		WaitForSensorThread();
 		UpdateTime updateTime = TakeVisionData();
 		m_senses.FlipBuffers_MAIN(updateTime, updateTime);
 		if (updateTime != null)
@@ -622,13 +621,30 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 		m_threadData.m_dt = Time.deltaTime;
 		m_threadData.m_sensorsActive = !DisableSenses && m_HealthComponent != null && m_HealthComponent.Alive();
 		m_threadData.m_groundNormal = GroundNormal();
-		if (m_threadJob != null)
+		if (SensorThreadRunning())
 		{
 			m_threadJob.SignalReady(false);
 		}
 		else
 		{
 			ThreadFunc(m_threadData);
+		}
+	}
+
+	/// <summary>
+	/// The worker is only waited on while the threading system runs; without it the sensors are
+	/// updated on the main thread.
+	/// </summary>
+	private bool SensorThreadRunning()
+	{
+		return m_threadJob != null && ThreadingSystem.instance != null;
+	}
+
+	private void WaitForSensorThread()
+	{
+		if (SensorThreadRunning())
+		{
+			m_threadJob.WaitOnResults();
 		}
 	}
 
@@ -824,10 +840,7 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 		{
 			return false;
 		}
-		if (m_threadJob != null)
-		{
-			m_threadJob.WaitOnResults();
-		}
+		WaitForSensorThread();
 		m_levelEdgesRequirement = pointRequirement;
 		m_levelEdgesStart = referencePosition;
 		m_levelEdgesNormal = referenceForwards;
@@ -846,10 +859,7 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 	/// </summary>
 	public LevelEdges.GetPointsRetArrayContainer GetLevelEdgesGetPointsResults()
 	{
-		if (m_threadJob != null)
-		{
-			m_threadJob.WaitOnResults();
-		}
+		WaitForSensorThread();
 		if (!m_levelEdgesResultsReady)
 		{
 			return null;
@@ -944,11 +954,11 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 	}
 
 	/// <summary>
-	/// The capsule height and centre for standing, or crouched behind cover when active.
+	/// The capsule height and centre standing (as set up), or crouched behind cover when active.
 	/// </summary>
 	public void GetColliderHeightAndCenter(bool active, out float height, out float centre)
 	{
-		height = active ? 1.1f : 1.8f;
+		height = active ? m_standingColliderHeight * kCoverHeightFraction : m_standingColliderHeight;
 		centre = height * 0.5f;
 	}
 

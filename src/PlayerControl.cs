@@ -220,6 +220,12 @@ public class PlayerControl : MovingEntity
 
 	protected override void MovingEntityUpdate()
 	{
+		// Kept for the sensor thread, which may not ask the animator.
+		if (m_Animator != null && Helpers.IsAnimatorInitialised(m_Animator))
+		{
+			AbilityInteraction = m_Animator.GetInteger(AnimationID.AbilityInteraction);
+			GeneralInteraction = m_Animator.GetInteger(AnimationID.GeneralInteraction);
+		}
 		UpdateInvisibility(Time.deltaTime);
 		if (NetView != null && !NetView.isMine)
 		{
@@ -535,8 +541,8 @@ public class PlayerControl : MovingEntity
 	}
 
 	/// <summary>
-	/// Walks to the interaction point, then completes when the animation reports its end (or after
-	/// kMaxActionTime when no animation does).
+	/// Walks to the interaction point, then completes when the animation reports its end (or, when
+	/// no animation does, after kMaxActionTime or the lever's hold time if longer).
 	/// </summary>
 	private void UpdateAction(float dt)
 	{
@@ -551,7 +557,7 @@ public class PlayerControl : MovingEntity
 			transform.position = Vector3.MoveTowards(transform.position, new Vector3(target.position.x, transform.position.y, target.position.z), m_PlayerMaxSpeed * dt);
 			transform.rotation = Quaternion.RotateTowards(transform.rotation, target.rotation, kTurnSpeedDegrees * dt);
 		}
-		if (TriggerActionAnimationEnded || m_actionTime >= kMaxActionTime)
+		if (TriggerActionAnimationEnded || m_actionTime >= Mathf.Max(kMaxActionTime, m_leaverHoldTime))
 		{
 			IPlayerActionRequester requester = m_actionRequester;
 			m_actionRequester = null;

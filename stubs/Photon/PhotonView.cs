@@ -23,9 +23,11 @@ public interface IPunObservable
 
 public struct PhotonMessageInfo
 {
+    public readonly PhotonPlayer sender;
     public readonly double timestamp;
+    public readonly PhotonView photonView;
 
-    public PhotonMessageInfo(double time) { timestamp = time; }
+    public PhotonMessageInfo(PhotonPlayer player, double time, PhotonView view) { sender = player; timestamp = time; photonView = view; }
 }
 
 public class PhotonStream
@@ -163,7 +165,7 @@ public class PhotonView : Photon.MonoBehaviour
         if (!withInfo) return parameters;
         object[] args = new object[ps.Length];
         parameters.CopyTo(args, 0);
-        args[parameters.Length] = new PhotonMessageInfo(PhotonNetwork.time);
+        args[parameters.Length] = new PhotonMessageInfo(PhotonNetwork.player, PhotonNetwork.time, this);
         return args;
     }
 }

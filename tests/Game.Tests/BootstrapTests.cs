@@ -43,6 +43,9 @@ public class BootstrapTests : System.IDisposable
 	{
 		EngineLoop.Reset();
 		s_calls.Clear();
+		// Destroying the loaded level leaves the static load state at Unloading, which later
+		// tests would inherit (CoroutineHoster refuses to start while unloading).
+		typeof(LevelData).GetField("m_levelLoadState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, LevelData.LevelLoadState.Unloaded);
 	}
 
 	static void Boot()
@@ -85,6 +88,34 @@ public class BootstrapTests : System.IDisposable
 		Assert.NotNull(levelData);
 		Assert.Same(levelData, Object.FindObjectOfType<LevelData>());
 		Assert.True(Bootstrap.Instance);
+	}
+
+	[Fact]
+	public void TheMainMenuLevelDataLoads()
+	{
+		Boot();
+		for (int i = 0; i < 300 && LevelData.levelLoadState != LevelData.LevelLoadState.Loaded; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		Assert.Equal(LevelData.LevelLoadState.Loaded, LevelData.levelLoadState);
+		Assert.NotNull(Bootstrap.Instance.missionDB);
+	}
+
+	[Fact]
+	public void EndOfLevelBonusesPayOnlyWhatTheReportedEventsAllow()
+	{
+		Boot();
+		EndOfLevelBonuses bonuses = new GameObject("Bonuses").AddComponent<EndOfLevelBonuses>();
+		StatEventSystem.ReportStat(StatsEvent.AlarmsTriggered);
+		StatEventSystem.ReportStat(StatsEvent.SeenByCamera);
+		bonuses.AwardEndOfLevelBonuses(true);
+		Assert.False(bonuses.BonusAwarded(PlayerScoreTracking.ScoreEvent.NoAlarmsBonus));
+		Assert.False(bonuses.BonusAwarded(PlayerScoreTracking.ScoreEvent.NotSeenBonus));
+		Assert.True(bonuses.BonusAwarded(PlayerScoreTracking.ScoreEvent.NoDamageBonus));
+		Assert.True(bonuses.BonusAwarded(PlayerScoreTracking.ScoreEvent.EscapedBonus));
+		bonuses.AwardEndOfLevelBonuses(false);
+		Assert.False(bonuses.BonusAwarded(PlayerScoreTracking.ScoreEvent.EscapedBonus));
 	}
 
 	[Fact]

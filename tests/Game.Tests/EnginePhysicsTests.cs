@@ -7,6 +7,10 @@ public class EnginePhysicsTests : System.IDisposable
 	public EnginePhysicsTests()
 	{
 		EngineLoop.Reset();
+		// The trigger filters share static data that an earlier test's boot may leave behind.
+		var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+		typeof(OnTriggerEnterExitFilterBase).GetField("m_instanceCount", flags).SetValue(null, 0);
+		typeof(OnTriggerEnterExitFilterBase).GetField("m_sharedData", flags).SetValue(null, null);
 	}
 
 	public void Dispose()

@@ -25,6 +25,16 @@ public class UIGridSlotTrimmer : MonoBehaviour, UI_IPrefabInterfaceConfigured
     }
 }
 
+public class UIPlayerNumberRecorder : MonoBehaviour, UI_IPlayerNumberDependent
+{
+    public UserManager.PlayerNumber m_playerNumber = UserManager.PlayerNumber.Invalid;
+
+    void UI_IPlayerNumberDependent.SetPlayerNumber(UserManager.PlayerNumber playerNumber)
+    {
+        m_playerNumber = playerNumber;
+    }
+}
+
 public class UITests : IDisposable
 {
     public UITests() { EngineLoop.Reset(); }
@@ -158,5 +168,62 @@ public class UITests : IDisposable
             EngineLoop.RunFrame();
         }
         Assert.Equal(translated, text.text);
+    }
+
+    [Fact]
+    public void LocationPanelRoundsCompletionDownAndHidesSlotsWithoutMissions()
+    {
+        new GameObject("Localisation").AddComponent<LocalisationSystem>();
+        UI_LocationDetailsPanel panel = new GameObject("LocationPanel").AddComponent<UI_LocationDetailsPanel>();
+        panel.m_missionCompletionTexts = new Text[3];
+        panel.m_artifactIcons = new Image[3];
+        for (int i = 0; i < 3; i++)
+        {
+            panel.m_missionCompletionTexts[i] = new GameObject("Completion" + i).AddComponent<Text>();
+            panel.m_artifactIcons[i] = new GameObject("Artifact" + i).AddComponent<Image>();
+        }
+        MissionCompletion.MissionCompletionData[] missions =
+        {
+            new MissionCompletion.MissionCompletionData { completedValue = 299, totalValue = 300, collectedArtifacts = 1 },
+            new MissionCompletion.MissionCompletionData { completedValue = 0, totalValue = 0 },
+        };
+
+        panel.DisplayLocationDetails(LocalisationID.LOCATION_BANK, LocalisationID.LOCATION_BANK, missions, "12/05", "23:40");
+
+        Assert.Equal("99%", panel.m_missionCompletionTexts[0].text);
+        Assert.Equal("0%", panel.m_missionCompletionTexts[1].text);
+        Assert.False(panel.m_missionCompletionTexts[2].gameObject.activeSelf);
+        Assert.True(panel.m_artifactIcons[0].enabled);
+        Assert.False(panel.m_artifactIcons[1].enabled);
+        Assert.False(panel.m_artifactIcons[2].enabled);
+    }
+
+    [Fact]
+    public void SafeHouseScreenTellsEachOfItsPartsWhichPlayerOpenedIt()
+    {
+        new GameObject("Bootstrap").AddComponent<Bootstrap>();
+        EngineLoop.RunFrame();
+        EngineLoop.RunFrame();
+        GameObject screen = new GameObject("ArmouryScreen");
+        Child("Header", screen).AddComponent<UIPlayerNumberRecorder>();
+        Child("Totals", Child("Body", screen)).AddComponent<UIPlayerNumberRecorder>();
+        UI_SafeHouseDecorator decorator = new GameObject("Armoury").AddComponent<UI_SafeHouseDecorator>();
+        decorator.m_decoratorLabelLocalisationID = "SAFEHOUSE_ARMOURY_LABEL";
+        decorator.m_decoratorDescriptionLocalisationID = "SAFEHOUSE_ARMOURY_DESCRIPTION";
+        decorator.m_UIPrefab = screen;
+
+        decorator.Activate(new UserManager.Player(UserManager.PlayerNumber.P2, null, null, null));
+        EngineLoop.RunFrame();
+
+        UIPlayerNumberRecorder[] parts = UnityEngine.Object.FindObjectsOfType<UIPlayerNumberRecorder>();
+        Assert.Equal(4, parts.Length);
+        foreach (UIPlayerNumberRecorder part in parts)
+        {
+            bool inPrefab = part.transform.root == screen.transform;
+            Assert.Equal(inPrefab ? UserManager.PlayerNumber.Invalid : UserManager.PlayerNumber.P2, part.m_playerNumber);
+        }
+        decorator.Deactivate(UI_AudioPlayer.UISound.Back);
+        EngineLoop.RunFrame();
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<UIPlayerNumberRecorder>().Length);
     }
 }

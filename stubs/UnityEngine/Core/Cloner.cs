@@ -15,7 +15,7 @@ namespace UnityEngine
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject src = original as GameObject ?? (original as Component)?.m_gameObject;
-            if (src == null) return original.CloneShallow();
+            if (src == null) return CloneAsset(original);
 
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject root = CloneTree(src, null, map);
@@ -33,6 +33,25 @@ namespace UnityEngine
                 if (o is ISerializationCallbackReceiver r) Call(r.OnAfterDeserialize);
             if (src.m_activeSelf) root.SetActive(true);
             return map[original];
+        }
+
+        // An asset (material, scriptable object, ...): its copy constructor where it has one, else a field-wise copy.
+        static Object CloneAsset(Object original)
+        {
+            Type t = original.GetType();
+            ConstructorInfo ci = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { t }, null);
+            Object c;
+            if (ci != null)
+            {
+                c = (Object)ci.Invoke(new object[] { original });
+                c.name = original.name + "(Clone)";
+                return c;
+            }
+            c = original.CloneShallow();
+            Dictionary<Object, Object> map = new Dictionary<Object, Object> { { original, c } };
+            foreach (FieldInfo f in Fields(t))
+                if (!f.IsStatic) f.SetValue(c, Copy(f.GetValue(original), map, 0));
+            return c;
         }
 
         static void Call(Action a)

@@ -172,7 +172,6 @@ namespace UnityEngine
 
         internal static void ScheduleDestroy(Object obj, float t)
         {
-            obj.m_pendingDestroy = true;
             s_pending.Add((obj, Time.time + t));
         }
 

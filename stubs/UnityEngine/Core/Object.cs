@@ -14,7 +14,6 @@ namespace UnityEngine
         internal static readonly List<Object> s_all = new List<Object>();
         internal int m_id;
         internal bool m_destroyed;
-        internal bool m_pendingDestroy;
         internal bool m_isAsset;
         string m_name;
 
@@ -36,7 +35,6 @@ namespace UnityEngine
             Object o = (Object)MemberwiseClone();
             o.m_id = s_nextId++;
             o.m_isAsset = false;
-            o.m_pendingDestroy = false;
             o.name = name + "(Clone)";
             s_all.Add(o);
             return o;

@@ -29,7 +29,6 @@ namespace UnityEngine
 
         public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
         public bool Contains(Vector3 p) { return Contains((Vector2)p); }
-        public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
         public void Set(float x, float y, float w, float h) { m_x = x; m_y = y; m_w = w; m_h = h; }
 
         public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }

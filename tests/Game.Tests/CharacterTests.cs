@@ -1,0 +1,288 @@
+using Pathfinding;
+using Pathfinding.RVO;
+using UnityEngine;
+using Xunit;
+
+public class CharacterTests : System.IDisposable
+{
+	class Requester : IPlayerActionRequester
+	{
+		public int declined, began, completed;
+		public void RequestDeclined() { declined++; }
+		public void ActionBeginning() { began++; }
+		public void ActionComplete(TriggerParams.TriggerRequirement metRequirements) { completed++; }
+		public void ActionCompleteCond(TriggerCondition conditionMet) { }
+		public GameObject GetInteractionPosition(PlayerControl.PlayerAction playerAction) { return null; }
+	}
+
+	class Observed : CharacterObserved
+	{
+	}
+
+	public CharacterTests()
+	{
+		EngineLoop.Reset();
+		// Single player: this machine owns every character, as in the game's offline mode.
+		NetManager.offlineMode = true;
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		NetManager.offlineMode = false;
+	}
+
+	/// <summary>
+	/// Starts as the host does and lets the level's game logic load the level up to creating the
+	/// players (which need prefabs), then enters the execution phase, the only phase in which
+	/// MovingEntityManager updates the characters. Without players in UserManager, the phase ends
+	/// the level after 0.7 s, so each test stays well inside that.
+	/// </summary>
+	static void BootIntoExecution()
+	{
+		new GameObject("Bootstrap").AddComponent<Bootstrap>();
+		EngineLoop.RunFrame();
+		EngineLoop.RunFrame();
+		GameObject logic = new GameObject("GameLogic");
+		logic.AddComponent<NetView>();
+		logic.AddComponent<AIDirector>();
+		logic.AddComponent<LastKnownPositionManager>();
+		logic.AddComponent<GameLogic>();
+		for (int i = 0; i < 300 && GameLogic.GameplayPhase != GameLogic.Phase.CreatePlayers; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		Assert.Equal(GameLogic.Phase.CreatePlayers, GameLogic.GameplayPhase);
+		GameLogic.GameplayPhase = GameLogic.Phase.Execution;
+		EngineLoop.RunFrame();
+		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
+	}
+
+	static PlayerControl CreatePlayer()
+	{
+		GameObject go = new GameObject("Player1");
+		go.AddComponent<Health>();
+		go.AddComponent<CapsuleCollider>();
+		go.AddComponent<AnimatedObject>();
+		go.AddComponent<VisionSenseTarget>();
+		PlayerControls controls = go.AddComponent<PlayerControls>();
+		PlayerControl player = go.AddComponent<PlayerControl>();
+		// As UserManager tells a player created on this machine.
+		go.SendMessage("set_IsPlayerLocal", true, SendMessageOptions.DontRequireReceiver);
+		controls.PushActiveMap(PlayerControls.ActionMap.Game, 20);
+		EngineLoop.FeedInput("mouse 0 0");
+		controls.deviceType = PlayerControls.DeviceType.KeyboardMouse;
+		controls.keyboardMapping = 0;
+		controls.CheckActionMap();
+		return player;
+	}
+
+	static AINPC CreateAI()
+	{
+		GameObject go = new GameObject("AI0");
+		go.AddComponent<NetView>();
+		go.AddComponent<Health>();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<CapsuleCollider>();
+		go.AddComponent<CapsuleCollider>().isTrigger = true;
+		go.AddComponent<RichAI>();
+		go.AddComponent<RVOController>();
+		go.AddComponent<AnimatedObject>();
+		go.AddComponent<BehaviourStack>();
+		go.AddComponent<DecisionNPC>();
+		go.AddComponent<AINPCObserved>();
+		AINPC ai = go.AddComponent<AINPC>();
+		ai.BehaviourStack.AddToStackWithoutPreservation(ScriptableObject.CreateInstance<NullBehaviour>());
+		return ai;
+	}
+
+	static float StepForwards(PlayerControl player, int frames)
+	{
+		float z = player.transform.position.z;
+		for (int i = 0; i < frames; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		return player.transform.position.z - z;
+	}
+
+	[Fact]
+	public void MovingEntityManagerUpdatesAnAIAndAPlayerEachFrame()
+	{
+		BootIntoExecution();
+		PlayerControl player = CreatePlayer();
+		AINPC ai = CreateAI();
+		EngineLoop.RunFrame();
+
+		EngineLoop.FeedInput("down W");
+		for (int frame = 0; frame < 5; frame++)
+		{
+			// The AI takes the speed its behaviour asks for at once, in the frame after it is asked.
+			ai.EntityMaxSpeed = 1f + frame;
+			// Held W walks the player forwards further every frame.
+			Assert.True(StepForwards(player, 1) > 0f);
+			Assert.Equal(1f + frame, ai.RVOControllerComponent.maxSpeed);
+			Assert.Equal(1f + frame, ai.RichAIComponent.maxSpeed);
+		}
+	}
+
+	[Fact]
+	public void NothingMovesOutsideTheExecutionPhase()
+	{
+		BootIntoExecution();
+		PlayerControl player = CreatePlayer();
+		EngineLoop.RunFrame();
+		GameLogic.GameplayPhase = GameLogic.Phase.Results;
+		EngineLoop.RunFrame();
+		EngineLoop.FeedInput("down W");
+		Assert.Equal(0f, StepForwards(player, 10));
+	}
+
+	[Fact]
+	public void SneakingWalksAtHalfSpeed()
+	{
+		BootIntoExecution();
+		PlayerControl player = CreatePlayer();
+		EngineLoop.FeedInput("down W");
+		// The keys take a quarter of a second to reach full speed.
+		StepForwards(player, 16);
+		float walking = StepForwards(player, 5);
+		EngineLoop.FeedInput("down LeftControl");
+		StepForwards(player, 1);
+		Assert.True(player.SneakingEnabled);
+		float sneaking = StepForwards(player, 5);
+		Assert.Equal(walking * 0.5f, sneaking, 3);
+	}
+
+	[Fact]
+	public void ASecondActionIsDeclinedWhileOneRunsAndTheFirstEndsWithItsAnimation()
+	{
+		BootIntoExecution();
+		PlayerControl player = CreatePlayer();
+		EngineLoop.RunFrame();
+		Requester door = new Requester();
+		Requester lever = new Requester();
+		player.RequestAction(PlayerControl.PlayerAction.Door, door);
+		player.RequestAction(PlayerControl.PlayerAction.DoorKick, lever);
+		Assert.Equal(1, door.began);
+		Assert.Equal(1, lever.declined);
+		Assert.Same(door, player.CurrentActionRequester);
+
+		// The player stands still while acting.
+		EngineLoop.FeedInput("down W");
+		Assert.Equal(0f, StepForwards(player, 3));
+		Assert.Equal(0, door.completed);
+
+		player.TriggerActionAnimationEnded = true;
+		EngineLoop.RunFrame();
+		Assert.Equal(1, door.completed);
+		Assert.False(player.PerformingAction);
+		Assert.True(StepForwards(player, 3) > 0f);
+	}
+
+	[Fact]
+	public void TheCloakShieldsThePlayerFromTheAIUntilItRunsOut()
+	{
+		BootIntoExecution();
+		PlayerControl player = CreatePlayer();
+		EngineLoop.RunFrame();
+		Assert.Equal(PlayerControl.ExposedStatus.exposed, player.GetExposedStatus());
+		player.SetInvisibilityItemUsed(0.2f);
+		StepForwards(player, 5);
+		Assert.Equal(PlayerControl.ExposedStatus.Shielded, player.GetExposedStatus());
+		Assert.False(player.VisionSenseTarget.m_visibleToAI);
+		Assert.True(player.GearInvisibilityTimeRemaining < 0.2f);
+		StepForwards(player, 10);
+		Assert.Equal(PlayerControl.ExposedStatus.exposed, player.GetExposedStatus());
+		Assert.True(player.VisionSenseTarget.m_visibleToAI);
+
+		player.SetInvisibilityItemUsed(10f);
+		player.ForceEndInvisibility();
+		Assert.False(player.GearInvisibilityActive);
+		Assert.True(player.VisionSenseTarget.m_visibleToAI);
+	}
+
+	[Fact]
+	public void PathFindingStaysOffUntilEveryDisablerHasGivenItsKeyBack()
+	{
+		BootIntoExecution();
+		AINPC ai = CreateAI();
+		EngineLoop.RunFrame();
+		int stunned = ai.DisablePathFinding("Stunned");
+		int takedown = ai.DisablePathFinding("Takedown");
+		Assert.NotEqual(stunned, takedown);
+		ai.EnablePathFinding(stunned);
+		Assert.False(ai.PathFindingEnabled());
+		ai.EnablePathFinding(stunned);
+		Assert.False(ai.PathFindingEnabled());
+		ai.EnablePathFinding(takedown);
+		Assert.True(ai.PathFindingEnabled());
+	}
+
+	[Fact]
+	public void ACharacterIsOnTheFloorOfTheGroundBeneathIt()
+	{
+		BootIntoExecution();
+		GameObject ceiling = new GameObject("Ceiling");
+		ceiling.transform.position = new Vector3(0f, 3f, 0f);
+		ceiling.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
+		ceiling.layer = MultiFloor.FloorNumberToLayer(3);
+		GameObject ground = new GameObject("Ground");
+		ground.transform.position = new Vector3(0f, -0.1f, 0f);
+		ground.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
+		ground.layer = MultiFloor.FloorNumberToLayer(2);
+		GameObject below = new GameObject("Below");
+		below.transform.position = new Vector3(0f, -3f, 0f);
+		below.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
+		below.layer = MultiFloor.FloorNumberToLayer(1);
+
+		PlayerControl player = CreatePlayer();
+		EngineLoop.RunFrame();
+		EngineLoop.RunFrame();
+		IMultiFloorLayer layers = player;
+		Assert.Equal(MultiFloor.FloorNumberToLayer(2), layers.GetFloorLayer());
+		Assert.Equal(MultiFloor.FloorNumberToLayer(2), layers.GetCachedFloorLayer());
+		Assert.Same(ceiling.GetComponent<Collider>(), player.roofInfo.collider);
+
+		// Looking down from above the ground, with the ground left out, finds the floor below it.
+		RaycastHit hit;
+		Assert.True(MovingEntity.GroundDetection(new Vector3(0f, 1f, 0f), Vector3.down, out hit, ground.GetComponent<Collider>()));
+		Assert.Same(below.GetComponent<Collider>(), hit.collider);
+	}
+
+	[Fact]
+	public void AKilledPlayerIsDeadAndNoLongerMoves()
+	{
+		BootIntoExecution();
+		PlayerControl player = CreatePlayer();
+		EngineLoop.FeedInput("down W");
+		Assert.True(StepForwards(player, 3) > 0f);
+		Assert.Equal(PlayerControl.PlayerState.Playing, player.playerState);
+
+		player.GetHealthComponent().SetHealth(0f, 0f, null, false);
+		Assert.True(player.GetHealthComponent().Dead());
+		Assert.Equal(PlayerControl.PlayerState.Dead, player.playerState);
+		Assert.Equal(0f, StepForwards(player, 3));
+	}
+
+	[Fact]
+	public void ATeleportReachesTheOtherCopiesOnceAndCarriesTheReceiveTime()
+	{
+		Observed owner = new GameObject("Owner").AddComponent<Observed>();
+		Observed copy = new GameObject("Copy").AddComponent<Observed>();
+		owner.SetTeleportedByCode();
+
+		PhotonStream write = new PhotonStream(true, null);
+		owner.OnPhotonSerializeView(write, new PhotonMessageInfo(null, 12.5, null));
+		PhotonStream second = new PhotonStream(true, null);
+		owner.OnPhotonSerializeView(second, new PhotonMessageInfo(null, 13.0, null));
+
+		copy.OnPhotonSerializeView(new PhotonStream(false, write.ToArray()), new PhotonMessageInfo(null, 12.5, null));
+		copy.OnPhotonSerializeView(new PhotonStream(false, second.ToArray()), new PhotonMessageInfo(null, 13.0, null));
+		Assert.Equal(13.0, copy.LastNetworkDataReceivedTime);
+		// Kept until read, even though the later packet had none; read once.
+		Assert.True(copy.GetTeleportedByCode(true));
+		Assert.True(copy.GetTeleportedByCode(false));
+		Assert.False(copy.GetTeleportedByCode(false));
+	}
+}
