@@ -148,6 +148,7 @@ public class Bootstrap : MonoBehaviour
 		m_lateManager = gameObject.AddComponent<LateOrderedUpdateObjectManager>();
 
 		Helpers.CreateSeekerPool();
+		Gun.CreateBulletTrailPool();
 		LayerMaskHelpers.CreatePlayerLayerMappings();
 		ConfigurationControl.PrePopulateAnalyticTrackerFlagsCache();
 		ConfigurationControl.PrePopulateAnalyticEventFlags();
@@ -219,6 +220,7 @@ public class Bootstrap : MonoBehaviour
 		platform.AddComponent<AchievementSystem>();
 		platform.AddComponent<SteamAchievementSystem>();
 		platform.AddComponent<TrophySystem>();
+		platform.AddComponent<ItemKing>();
 	}
 
 	private static GameObject Persistent(string name)

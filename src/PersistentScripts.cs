@@ -88,6 +88,8 @@ public static class PersistentScripts
 		Add(root, PlayerScoreTracking);
 		Add(root, GameAnalyticsStatsEventListener);
 		Add(root, FadeinOut);
+		// The loading screen the fader shows (a reference the persistent prefab holds).
+		FadeinOut.value(false).m_UIPrefab = Resources.Load<GameObject>("Prefabs/UI/LoadingScreen");
 	}
 
 	private static void Add<T>(GameObject root, PersistentComponent<T> handle) where T : Component

@@ -119,6 +119,35 @@ public class BootstrapTests : System.IDisposable
 	}
 
 	[Fact]
+	public void ConfigurationFlagsCastToTheGroupsAndAnalyticsOfTheSameName()
+	{
+		foreach (ConfigurationControl.LogGroupFlags flag in System.Enum.GetValues(typeof(ConfigurationControl.LogGroupFlags)))
+		{
+			string name = ((DebugHelpers.LogGroup)flag).ToString();
+			Assert.True(name == flag.ToString() || (flag == ConfigurationControl.LogGroupFlags.VOManager && name == "VO"), flag.ToString());
+		}
+		foreach (ConfigurationControl.LogNetGroupFlags flag in System.Enum.GetValues(typeof(ConfigurationControl.LogNetGroupFlags)))
+		{
+			// Two flags are misspelt in ConfigurationControl; the groups keep the spelling their callers use.
+			Assert.Equal(flag.ToString().Replace("LeveL", "Level").Replace("Ownersip", "Ownership"), ((DebugHelpers.LogNetGroup)flag).ToString());
+		}
+		foreach (ConfigurationControl.AnalyticTrackerFlags flag in System.Enum.GetValues(typeof(ConfigurationControl.AnalyticTrackerFlags)))
+		{
+			if (flag != ConfigurationControl.AnalyticTrackerFlags.AT_NONE)
+			{
+				Assert.Equal(flag.ToString(), "AT_" + (NetAnalytics.Tracker)flag);
+			}
+		}
+		foreach (ConfigurationControl.AnalyticEventFlags flag in System.Enum.GetValues(typeof(ConfigurationControl.AnalyticEventFlags)))
+		{
+			if (flag != ConfigurationControl.AnalyticEventFlags.AE_NONE)
+			{
+				Assert.Equal(flag.ToString(), "AE_" + (NetAnalytics.EventCategory)flag);
+			}
+		}
+	}
+
+	[Fact]
 	public void CommandLineReadsOptionsAndIgnoresUnknownArguments()
 	{
 		Bootstrap.CommandLine options = Bootstrap.CommandLine.Parse(new[]

@@ -11,6 +11,7 @@ public class EnginePhysicsTests : System.IDisposable
 		var flags = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
 		typeof(OnTriggerEnterExitFilterBase).GetField("m_instanceCount", flags).SetValue(null, 0);
 		typeof(OnTriggerEnterExitFilterBase).GetField("m_sharedData", flags).SetValue(null, null);
+		typeof(LevelData).GetField("m_levelLoadState", flags).SetValue(null, LevelData.LevelLoadState.Unloaded);
 	}
 
 	public void Dispose()

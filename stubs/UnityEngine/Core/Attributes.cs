@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: serialization and inspector attributes.
+// Stand-in for the Unity engine: serialization and inspector attributes; the Assertions and Profiling namespaces.
 using System;
 
 namespace UnityEngine

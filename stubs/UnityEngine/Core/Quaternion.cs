@@ -61,12 +61,13 @@ namespace UnityEngine
         {
             get
             {
-                Quaternion q = normalized;
-                float m00 = 1 - 2 * (q.y * q.y + q.z * q.z), m02 = 2 * (q.x * q.z + q.y * q.w);
-                float m10 = 2 * (q.x * q.y + q.z * q.w), m11 = 1 - 2 * (q.x * q.x + q.z * q.z), m12 = 2 * (q.y * q.z - q.x * q.w);
-                float m20 = 2 * (q.x * q.z - q.y * q.w), m22 = 1 - 2 * (q.x * q.x + q.y * q.y);
+                Quaternion n = normalized;
+                double x = n.x, y = n.y, z = n.z, w = n.w;
+                double m00 = 1 - 2 * (y * y + z * z), m02 = 2 * (x * z + y * w);
+                double m10 = 2 * (x * y + z * w), m11 = 1 - 2 * (x * x + z * z), m12 = 2 * (y * z - x * w);
+                double m20 = 2 * (x * z - y * w), m22 = 1 - 2 * (x * x + y * y);
                 float ax, ay, az;
-                if (Math.Abs(m12) < 0.99999f)
+                if (Math.Abs(m12) < 1 - 1e-7)
                 {
                     ax = (float)Math.Asin(-m12);
                     ay = (float)Math.Atan2(m02, m22);

@@ -124,16 +124,30 @@ namespace UnityEngine
             }
             else
             {
+                if (kind != null && !type.IsAssignableFrom(kind) && !(kind == EngineType("Texture2D") && type == EngineType("Sprite"))) return null;
                 Type t = kind != null && type.IsAssignableFrom(kind) ? kind : type;
                 if (t == null || t.IsAbstract || t == typeof(Object) || t == typeof(GameObject) || !typeof(Object).IsAssignableFrom(t) || typeof(Component).IsAssignableFrom(t)) return null;
-                try { o = (Object)Activator.CreateInstance(t, true); }
-                catch (Exception) { return null; }
+                o = Blank(t);
+                if (o == null) return null;
             }
             o.name = Path.GetFileNameWithoutExtension(file);
             o.m_isAsset = true;
             s_cache[key] = o;
             return o;
         }
+        // A blank asset of the type: its parameterless constructor, else another with default arguments.
+        static Object Blank(Type t)
+        {
+            foreach (System.Reflection.ConstructorInfo ci in t.GetConstructors(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length))
+            {
+                System.Reflection.ParameterInfo[] ps = ci.GetParameters();
+                if (ps.Any(p => p.ParameterType == t)) continue;
+                try { return (Object)ci.Invoke(ps.Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray()); }
+                catch (Exception) { }
+            }
+            return null;
+        }
+
         static void MarkAsset(GameObject g)
         {
             g.m_isAsset = true;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen, QualitySettings (plain values).
+// Stand-in for the Unity engine: Screen, QualitySettings, Cursor (plain values).
 namespace UnityEngine
 {
     public static class Screen
