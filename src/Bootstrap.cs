@@ -91,7 +91,7 @@ public class Bootstrap : MonoBehaviour
 		}
 	}
 
-	public static CommandLine CmdLineOptions = new CommandLine();
+	public static CommandLine CmdLineOptions = CommandLine.Parse(Environment.GetCommandLineArgs());
 
 	public static bool ApplicationHasFocus = true;
 	public static bool NeoMode = false;
@@ -130,7 +130,6 @@ public class Bootstrap : MonoBehaviour
 		DontDestroyOnLoad(gameObject);
 		PersistentScripts.IsApplicationQuitting = false;
 
-		CmdLineOptions = CommandLine.Parse(Environment.GetCommandLineArgs());
 		ApplyCommandLine();
 
 		// The video camera (off until a video plays) and the camera shown while no game camera is.
@@ -232,12 +231,23 @@ public class Bootstrap : MonoBehaviour
 
 	private void Start()
 	{
+		SceneManager.sceneLoaded += OnSceneLoaded;
 		Debug.Log("Bootstrap: loading " + NetConfig.DefaultMainMenu);
 		SceneManager.LoadScene(NetConfig.DefaultMainMenu);
 	}
 
+	// What the title screen (scene content, not built here) does as it starts: play starts offline.
+	private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+	{
+		if (scene.name == NetConfig.DefaultMainMenu)
+		{
+			UI_TitleScreenController.ResetOnlineStates();
+		}
+	}
+
 	private void OnDestroy()
 	{
+		SceneManager.sceneLoaded -= OnSceneLoaded;
 		if (m_instance == this)
 		{
 			m_instance = null;
@@ -297,6 +307,7 @@ public class Bootstrap : MonoBehaviour
 	private void Update()
 	{
 		timeSinceLevelLoad = Time.timeSinceLevelLoad;
+		TriggerCollider.UpdateHoldTimeUpdating();
 		m_earlyManager.DUOUpdate();
 		m_genericManager.DUOUpdate();
 		m_movingEntityManager.DUOUpdate();

@@ -155,6 +155,8 @@ public class PlayerControl : MovingEntity
 	protected override void Awake()
 	{
 		PrimedSwapLayer = -1;
+		// The player prefab's tag, by which UserManager and the triggers know a player's object.
+		gameObject.tag = "Player";
 		// The player notices guards in front of it, in a wide cone, as far as the camera shows.
 		m_visionConeFrustum = new VisionConeFrustum { m_maxDistance = 20f, m_horizontalFOVDegrees = 160f, m_verticalFOVDegrees = 90f };
 		m_controls = GetComponent<PlayerControls>();
@@ -717,6 +719,16 @@ public class PlayerControl : MovingEntity
 		{
 			StatEventSystem.ReportStat(StatsEvent.PlayerDamaged, this, null);
 		}
+		// Out of health with a team mate still up, the player is downed and bleeds out; hit again
+		// at none (or bled out, which Health reports as a hit to none) the player dies.
+		if (newHealth <= 0f && oldHealth > 0f && !health.Downed && HasTeamMateStanding())
+		{
+			health.Downed = true;
+		}
+		else if (newHealth <= 0f && oldHealth <= 0f && health.Downed)
+		{
+			health.Downed = false;
+		}
 		if (health.Dead() || health.Downed)
 		{
 			ReleaseCover();
@@ -731,6 +743,21 @@ public class PlayerControl : MovingEntity
 		{
 			playerState = PlayerState.Dead;
 		}
+	}
+
+	private bool HasTeamMateStanding()
+	{
+		if (m_userManager != null)
+		{
+			foreach (UserManager.Player other in m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
+			{
+				if (other != null && other.PlayerControl != null && other.PlayerControl != this && other.PlayerControl.IsAliveNotDowned())
+				{
+					return true;
+				}
+			}
+		}
+		return false;
 	}
 
 	public void OnPlayerRespawn(PlayerRespawnEventArgs e)

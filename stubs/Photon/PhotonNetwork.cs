@@ -29,7 +29,7 @@ public static class PhotonNetwork
     public static Room room { get { return s_room; } }
     public static TypedLobby lobby { get; } = new TypedLobby("");
     public static bool inRoom { get { return s_room != null; } }
-    public static PhotonPlayer masterClient { get { return s_room != null ? s_player : null; } }
+    public static PhotonPlayer masterClient { get { return s_offline || s_room != null ? s_player : null; } }
     public static bool isMasterClient { get { return s_offline || (s_room != null); } }
     public static PhotonPlayer[] playerList { get { return s_room != null ? new[] { s_player } : new PhotonPlayer[0]; } }
     public static ClientState connectionStateDetailed { get { return s_state; } }

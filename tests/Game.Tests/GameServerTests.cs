@@ -33,7 +33,7 @@ public class GameServerTests : IDisposable
 		NetGaeLoginManager.OnLoginSuccess -= OnLogin;
 		EngineLoop.Reset();
 		ResetOncePerRunFlags();
-		Bootstrap.CmdLineOptions = new Bootstrap.CommandLine();
+		Bootstrap.CmdLineOptions.ServerAddress = TestSettings.NoServer;
 		m_server.Stop();
 	}
 
@@ -49,8 +49,8 @@ public class GameServerTests : IDisposable
 	// Boots the game pointed at the stand-in, as "-serverAddress <url>" does.
 	void StartGame()
 	{
-		new GameObject("Bootstrap").AddComponent<Bootstrap>();
 		Bootstrap.CmdLineOptions.ServerAddress = m_server.Address;
+		new GameObject("Bootstrap").AddComponent<Bootstrap>();
 	}
 
 	static bool RunUntil(Func<bool> done, int maxFrames = 2000)

@@ -1,27 +1,88 @@
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
+// Online play through the game's net managers, over the Photon stand-in's local server.
 public class NetTests : System.IDisposable
 {
-	readonly ITestOutputHelper m_out;
-	public NetTests(ITestOutputHelper o) { m_out = o; EngineLoop.Reset(); }
-	public void Dispose() { EngineLoop.Reset(); }
+	public NetTests()
+	{
+		EngineLoop.Reset();
+	}
 
-	[Fact]
-	public void Scratch()
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		NetConfig.MadeOnlineOrOfflineChoice = false;
+		NetConfig.NetOnlineMode = false;
+	}
+
+	static void Boot()
 	{
 		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		for (int i = 0; i < 5; i++) EngineLoop.RunFrame();
-		m_out.WriteLine("before: off={0} st={1} mc={2} nmOff={3} choice={4}", PhotonNetwork.offlineMode, PhotonNetwork.connectionStateDetailed, PhotonNetwork.isMasterClient, NetManager.offlineMode, NetConfig.MadeOnlineOrOfflineChoice);
-		NetConfig.SetNetOfflineMode();
-		for (int i = 0; i < 5; i++) EngineLoop.RunFrame();
-		m_out.WriteLine("after: off={0} st={1} mc={2} room={3} id={4}", PhotonNetwork.offlineMode, PhotonNetwork.connectionStateDetailed, PhotonNetwork.isMasterClient, PhotonNetwork.room, PhotonNetwork.player.ID);
-		GameObject guard = new GameObject("Guard");
-		Health h = guard.AddComponent<Health>();
-		NetView nv = guard.GetComponent<NetView>();
-		m_out.WriteLine("guard id={0} mine={1}", nv.netViewID, nv.isMine);
-		nv.netViewID = 500;
-		m_out.WriteLine("guard id={0} mine={1}", nv.netViewID, nv.isMine);
+		RunFrames(5);
+	}
+
+	static void RunFrames(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+	}
+
+	static NetView View(string name, int viewID)
+	{
+		NetView view = new GameObject(name).AddComponent<NetView>();
+		view.netViewID = viewID;
+		return view;
+	}
+
+	[Fact]
+	public void TheGameStartsOfflineInTheOfflineRoomAndADroppedObjectKillsAGuard()
+	{
+		Boot();
+		Assert.True(NetManager.offlineMode);
+		Assert.Equal("offline room", PhotonNetwork.room.name);
+		Assert.NotNull(NetRoomGameView.Instance[NetRoomGameView.CustomProperty.UniqueGameID]);
+
+		Health guard = View("Guard", 501).gameObject.AddComponent<Health>();
+		DamageDealer crate = View("Crate", 502).gameObject.AddComponent<DamageDealer>();
+		RunFrames(1);
+		guard.SetHealth(0f, 0f, crate);
+		Assert.False(guard.Alive());
+	}
+
+	[Fact]
+	public void GoingOnlineConnectsJoinsTheLobbyThenCreatesANamedRoom()
+	{
+		Boot();
+		NetConfig.SetNetOnlineMode();
+		RunFrames(5);
+		Assert.Equal(NetPeerState.JoinedLobby, NetManager.ConnectionDetailed);
+		Assert.True(NetTimeManager.Instance.LobbyServerActive);
+
+		string name = NetConnectAndJoinRoom.Instance.CreateAndJoinRoom("Host", 3);
+		RunFrames(3);
+		Assert.Equal("Host-R3", name);
+		Assert.Equal(name, PhotonNetwork.room.name);
+		Assert.Equal(2, PhotonNetwork.room.maxPlayers);
+		Assert.True(NetTimeManager.Instance.RoomServerActive);
+		Assert.True(NetManager.isMasterClient);
+		Assert.NotNull(NetRoomGameView.Instance[NetRoomGameView.CustomProperty.UniqueGameID]);
+	}
+
+	[Fact]
+	public void LeavingAnOnlineRoomDisconnectsAndFallsBackToOffline()
+	{
+		Boot();
+		NetConfig.SetNetOnlineMode();
+		RunFrames(5);
+		NetConnectAndJoinRoom.Instance.CreateAndJoinRoom("Host", 1);
+		RunFrames(3);
+		NetConnectAndJoinRoom.Instance.ForceLeaveRoom();
+		RunFrames(5);
+		Assert.False(NetManager.NetOnlineMode);
+		Assert.True(NetManager.offlineMode);
+		Assert.Equal("offline room", PhotonNetwork.room.name);
 	}
 }

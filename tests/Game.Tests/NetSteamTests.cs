@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Steamworks;
+using UnityEngine;
+using Xunit;
+
+// Steam through the game's own managers, over the Steamworks stand-in (one local user, files under the data folder).
+public class NetSteamTests : IDisposable
+{
+	readonly string m_folder = Path.Combine(Path.GetTempPath(), "h10-steam-" + Guid.NewGuid().ToString("N"));
+
+	public NetSteamTests()
+	{
+		EngineLoop.Reset();
+		EngineLoop.SetDataFolder(m_folder);
+	}
+
+	public void Dispose()
+	{
+		EngineLoop.Reset();
+		EngineLoop.SetDataFolder(Path.Combine(Directory.GetCurrentDirectory(), "PlayerData"));
+		NetConfig.MadeOnlineOrOfflineChoice = false;
+		NetConfig.NetOnlineMode = false;
+		Directory.Delete(m_folder, true);
+	}
+
+	// Steam starts once a run; each boot here is a run of its own.
+	static void Boot()
+	{
+		typeof(Bootstrap).Assembly.GetType("SteamManager").GetField("s_EverInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		new GameObject("Bootstrap").AddComponent<Bootstrap>();
+	}
+
+	static bool RunUntil(Func<bool> done, int maxFrames = 300)
+	{
+		for (int i = 0; i < maxFrames && !done(); i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		return done();
+	}
+
+	static ProfilePersistence Profiles { get { return (ProfilePersistence)PersistentScripts.ProfilePersistence; } }
+
+	[Fact]
+	public void AProfileChangeIsSavedToSteamCloudAndLoadedOnTheNextRun()
+	{
+		string file = "ProfileData\\" + SteamUser.GetSteamID() + ".json";
+		Boot();
+		Assert.True(RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null), "no profile");
+		Profiles.GetPrimaryUserProfile().PlayerStats.SetProfileValue("XP", 1234);
+		Assert.True(RunUntil(() => SteamRemoteStorage.FileExists(file)), "not saved");
+
+		EngineLoop.Reset();
+		Boot();
+		Assert.True(RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null), "not loaded");
+		Assert.Equal(1234L, Convert.ToInt64(Profiles.GetPrimaryUserProfile().PlayerStats.ProfileValues["XP"]));
+	}
+}
