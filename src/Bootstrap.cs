@@ -148,6 +148,7 @@ public class Bootstrap : MonoBehaviour
 
 		Helpers.CreateSeekerPool();
 		Gun.CreateBulletTrailPool();
+		Item.PreLoadPrefabs();
 		LayerMaskHelpers.CreatePlayerLayerMappings();
 		ConfigurationControl.PrePopulateAnalyticTrackerFlagsCache();
 		ConfigurationControl.PrePopulateAnalyticEventFlags();
@@ -166,6 +167,7 @@ public class Bootstrap : MonoBehaviour
 		ItemKing.PrePopulateItemCache();
 		ItemKing.PrePopulateItemSpriteTypeCache();
 		ItemKing.PrePopulateUpgradeCategoryCache();
+		ItemKing.PreLoadPrefabs();
 		FadeinOut.PrePopulateLevelLoadAsyncStageCache();
 		UI_AudioPlayer.PrePopulateUISoundCache();
 		AIBehaviour.PrePopulateBehaviourIndicatorCache();
@@ -220,6 +222,11 @@ public class Bootstrap : MonoBehaviour
 		platform.AddComponent<SteamAchievementSystem>();
 		platform.AddComponent<TrophySystem>();
 		platform.AddComponent<ItemKing>();
+
+		// The menus' shared parts: mouse hover over menu options and the UI sounds.
+		GameObject ui = Persistent("UI");
+		ui.AddComponent<SelectableUIElementManager>();
+		ui.AddComponent<UI_AudioPlayer>();
 	}
 
 	private static GameObject Persistent(string name)

@@ -96,9 +96,7 @@ public class UI_AudioPlayer : MonoBehaviour
         string clipName = GetClipName(uiSound);
         if (this.GetAudioManager())
         {
-            // Compared with "None", but the None value's attribute holds "NONE"; this uses an
-            // ordinal comparison, which is case-sensitive.
-            if (clipName != "None")
+            if (clipName != "NONE")
             {
                 this.m_audioManager.Play(clipName, category, false, PooledObject<AudioLocation>.GetInstance().Construct(true), true, audioClipInstance, null, 1f, 1f, null, 0);
             }

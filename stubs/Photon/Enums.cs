@@ -5,10 +5,10 @@ public enum ConnectionState { Disconnected, Connecting, Connected, Disconnecting
 
 public enum ClientState
 {
-    Uninitialized, PeerCreated, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver, ConnectingToGameserver,
-    ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver, ConnectingToMasterserver,
-    QueuedComingFromGameserver, Disconnecting, Disconnected, ConnectedToMaster, ConnectingToNameServer,
-    ConnectedToNameServer, DisconnectingFromNameServer, Authenticating, Connecting, Connected, AuthenticatedQueue
+    Uninitialized, PeerCreated, Connecting, Connected, Queued, Authenticated, JoinedLobby, DisconnectingFromMasterserver,
+    ConnectingToGameserver, ConnectedToGameserver, Joining, Joined, Leaving, DisconnectingFromGameserver,
+    ConnectingToMasterserver, QueuedComingFromGameserver, Disconnecting, Disconnected, ConnectedToMaster,
+    ConnectingToNameServer, ConnectedToNameServer, DisconnectingFromNameServer, Authenticating, AuthenticatedQueue
 }
 
 public enum ServerConnection { MasterServer, GameServer, NameServer }

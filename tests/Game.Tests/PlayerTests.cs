@@ -13,10 +13,21 @@ public class PlayerTests : System.IDisposable
 	{
 		EngineLoop.Reset();
 		NetManager.offlineMode = false;
+		NetConfig.MadeOnlineOrOfflineChoice = false;
+		// Bootstrap's bullet trail pool lives as long as the program; a test's ends with it.
+		typeof(Gun).GetField("m_bulletTrailPool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
-	static UserManager.Player BootWithPlayer()
+	/// <summary>
+	/// Boots offline (the title screen's choice) with a mouse and no pads, loads a level that holds a spawn point and
+	/// the player spawner, and lets the level create the local player and enter the execution phase,
+	/// in which the characters update. A second player joins as a second pad would.
+	/// </summary>
+	static UserManager.Player[] BootWithPlayers(int count)
 	{
+		NetConfig.MadeOnlineOrOfflineChoice = true;
+		// A mouse is plugged in, so the local player plays with keyboard and mouse.
+		EngineLoop.FeedInput("mouse 0 0");
 		new GameObject("Bootstrap").AddComponent<Bootstrap>();
 		EngineLoop.RunFrame();
 		EngineLoop.RunFrame();
@@ -25,34 +36,252 @@ public class PlayerTests : System.IDisposable
 		spawn.m_player1SpawnLocation = new GameObject("P1Spawn");
 		spawn.m_player2SpawnLocation = new GameObject("P2Spawn");
 		spawn.m_player2SpawnLocation.transform.position = new Vector3(1f, 0f, 0f);
+		new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
 		GameObject logic = new GameObject("GameLogic");
 		logic.AddComponent<NetView>();
 		logic.AddComponent<AIDirector>();
 		logic.AddComponent<LastKnownPositionManager>();
 		logic.AddComponent<GameLogic>();
-		for (int i = 0; i < 400 && GameLogic.GameplayPhase != GameLogic.Phase.Execution; i++)
+		for (int i = 0; i < 600 && GameLogic.GameplayPhase != GameLogic.Phase.Execution; i++)
 		{
 			EngineLoop.RunFrame();
 		}
-		System.Console.WriteLine("PHASE " + GameLogic.GameplayPhase + " players " + UserManager.Instance.GetNumPlayers(UserManager.PlayerKind.Any));
-		return UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
+		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
+		UserManager.Player[] players = new UserManager.Player[count];
+		players[0] = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
+		for (int i = 1; i < count; i++)
+		{
+			players[i] = UserManager.Instance.CreatePlayer((UserManager.PlayerNumber)i, PlayerControls.DeviceType.KeyboardMouse, PhotonNetwork.player.ID, new byte[0], 2001 + i, 0);
+		}
+		foreach (UserManager.Player player in players)
+		{
+			Assert.Same(player.PlayerControl, MovingEntity.GetPlayer(player.PlayerGO));
+			// The prefab's on-screen display and inventory-full icon.
+			player.Inventory.OSD_Obj = new GameObject("OSD");
+			player.Inventory.inv_Full_Obj = new GameObject("InventoryFull");
+			// The engine stand-in's physics has no contacts, so no floor would hold the player up.
+			player.PlayerControl.rigidBody.useGravity = false;
+			player.PlayerControl.rigidBody.velocity = Vector3.zero;
+		}
+		EngineLoop.RunFrame();
+		return players;
+	}
+
+	static Gun CreatePistol(Vector3 position)
+	{
+		GameObject go = new GameObject("Pistol");
+		go.SetActive(false);
+		go.transform.position = position;
+		go.AddComponent<PhotonView>();
+		go.AddComponent<NetShowInfoOfPlayer>();
+		go.AddComponent<NetView>();
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<MeshRenderer>();
+		Gun gun = go.AddComponent<Gun>();
+		// As the pistol's prefab sets them.
+		gun.m_itemType = ItemKing.Item.Pistol;
+		gun.laser_Sight = go.AddComponent<LineRenderer>();
+		gun.laser_Sight.sharedMaterial = new Material(Shader.Find("Particles/Additive"));
+		gun.laser_Sight.SetVertexCount(2);
+		go.SetActive(true);
+		EngineLoop.RunFrame();
+		return gun;
 	}
 
 	[Fact]
-	public void Explore()
+	public void PickingUpAGunPutsItInTheWeaponSlot()
 	{
-		System.IO.StringWriter w = new System.IO.StringWriter();
-		System.IO.TextWriter old = System.Console.Out;
-		System.Console.SetOut(w);
-		try
+		UserManager.Player player = BootWithPlayers(1)[0];
+		Gun gun = CreatePistol(new Vector3(0f, 0f, 3f));
+		Assert.Equal(6, gun.m_AmmoCount);
+		player.Inventory.PickupItem(gun);
+		EngineLoop.RunFrame();
+		Assert.Same(player.PlayerGO, gun.owner);
+		Assert.Same(gun, player.Inventory.GetGun(player.Inventory.m_WeaponSelectState, false));
+		Assert.Same(gun, player.PlayerControl.AimableInventoryItem);
+	}
+
+	[Fact]
+	public void HealthReachingZeroDownsThePlayerAndATeamMateRevives()
+	{
+		UserManager.Player[] players = BootWithPlayers(2);
+		Health downed = players[1].Health;
+		downed.SetHealth(0f, 0f, null, false);
+		Assert.True(downed.Downed);
+		Assert.False(downed.Dead());
+		Assert.True(players[0].PlayerControl.IsAliveNotDowned());
+
+		EngineLoop.FeedInput("down E");
+		for (int i = 0; i < 120 && downed.Downed; i++)
 		{
-			UserManager.Player p = BootWithPlayer();
-			System.Console.WriteLine("PLAYER " + (p != null) + " " + (p != null && p.PlayerControl != null));
+			EngineLoop.RunFrame();
 		}
-		finally
+		Assert.False(downed.Downed);
+		Assert.True(downed.Alive());
+		Assert.Equal(PlayerControl.PlayerState.Playing, players[1].PlayerControl.playerState);
+	}
+
+	[Fact]
+	public void LettingGoOfReviveStartsTheHoldOver()
+	{
+		UserManager.Player[] players = BootWithPlayers(2);
+		Health downed = players[1].Health;
+		downed.SetHealth(0f, 0f, null, false);
+		EngineLoop.FeedInput("down E");
+		for (int i = 0; i < 60; i++)
 		{
-			System.Console.SetOut(old);
-			System.IO.File.WriteAllText("/tmp/h13/explore.log", w.ToString());
+			EngineLoop.RunFrame();
 		}
+		EngineLoop.FeedInput("up E");
+		EngineLoop.RunFrame();
+		EngineLoop.FeedInput("down E");
+		for (int i = 0; i < 60; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		Assert.True(downed.Downed);
+		for (int i = 0; i < 40; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		Assert.False(downed.Downed);
+	}
+
+	[Fact]
+	public void ALastPlayerOrABledOutOneDies()
+	{
+		UserManager.Player[] players = BootWithPlayers(2);
+		Health second = players[1].Health;
+		second.SetHealth(0f, 0f, null, false);
+		Assert.True(second.Downed);
+		// Health bleeds a downed player out with a hit to none.
+		second.SetHealth(0f, 0f, null, false);
+		Assert.True(second.Dead());
+		Assert.Equal(PlayerControl.PlayerState.Dead, players[1].PlayerControl.playerState);
+
+		// No team mate stands to revive the last one.
+		players[0].Health.SetHealth(0f, 0f, null, false);
+		Assert.True(players[0].Health.Dead());
+	}
+
+	[Fact]
+	public void FiringAGunSpendsAmmoAndDamagesWhatItHits()
+	{
+		UserManager.Player player = BootWithPlayers(1)[0];
+		Gun gun = CreatePistol(Vector3.zero);
+		player.Inventory.PickupItem(gun);
+		GameObject crate = new GameObject("Crate");
+		crate.SetActive(false);
+		crate.transform.position = new Vector3(0f, 1f, 6f);
+		crate.AddComponent<PhotonView>();
+		crate.AddComponent<NetShowInfoOfPlayer>();
+		crate.AddComponent<NetView>();
+		crate.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 1f);
+		Health target = crate.AddComponent<Health>();
+		target.m_initialHealth = 100f;
+		crate.SetActive(true);
+		EngineLoop.RunFrame();
+		// The HUD's noise meter (a UI prefab, not here), which a shot fills.
+		GameObject meterGO = new GameObject("NoiseMeter");
+		meterGO.SetActive(false);
+		UI_NoiseMeter meter = meterGO.AddComponent<UI_NoiseMeter>();
+		meter.m_noiseMeterStaticElements = new UnityEngine.UI.Image[0];
+		meter.m_noiseMeterLoud = new GameObject("Loud").AddComponent<UnityEngine.UI.Image>();
+		meter.m_noiseMeterLoud.gameObject.AddComponent<UI_ScrollingImage>();
+		meter.m_noiseMeterQuiet = new GameObject("Quiet").AddComponent<UnityEngine.UI.Image>();
+		meter.m_noiseMeterQuiet.gameObject.AddComponent<UI_ScrollingImage>();
+		meterGO.SetActive(true);
+		// The player's animator controller (art, not here) in its steady pistol aim.
+		Animator animator = player.PlayerControl.AnimatorComponent;
+		animator.Play(AnimationStateID.AimingPistol, 2);
+		animator.SetBool(AnimationID.AimingGun, true);
+
+		EngineLoop.FeedInput("down Mouse0");
+		for (int i = 0; i < 5; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		EngineLoop.FeedInput("up Mouse0");
+		EngineLoop.RunFrame();
+
+		Assert.Equal(5, gun.m_AmmoCount);
+		Assert.True(target.GetHealth01() < 1f);
+	}
+
+	static void Press(string key)
+	{
+		EngineLoop.FeedInput("down " + key);
+		EngineLoop.RunFrame();
+		EngineLoop.FeedInput("up " + key);
+		EngineLoop.RunFrame();
+	}
+
+	[Fact]
+	public void TakingCoverHoldsTheCoverPointFromTheOthersUntilLeft()
+	{
+		UserManager.Player[] players = BootWithPlayers(2);
+		GameObject go = new GameObject("CoverPoint");
+		go.transform.position = new Vector3(0f, 0f, 1f);
+		go.AddComponent<PhotonView>();
+		go.AddComponent<NetShowInfoOfPlayer>();
+		go.AddComponent<NetView>();
+		go.AddComponent<BoxCollider>().enabled = false;
+		CoverPoint point = go.AddComponent<CoverPoint>();
+		point.m_ShadowVolume = new GameObject("ShadowVolume");
+		EngineLoop.RunFrame();
+
+		Press("E");
+		PlayerControl first = players[0].PlayerControl;
+		Assert.Equal(MovingEntity.CoverStatus.Covering, first.CurrentCoverStatus);
+		Assert.Same(go, first.CurrentCoverPosition);
+		Assert.True(point.CoverPointActive);
+		point.RequestOwnership(players[1].NetView);
+		Assert.Equal(MovingEntity.CoverStatus.None, players[1].PlayerControl.CurrentCoverStatus);
+
+		for (int i = 0; i < 30; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		Press("E");
+		Assert.Equal(MovingEntity.CoverStatus.None, first.CurrentCoverStatus);
+		Assert.False(point.CoverPointActive);
+		point.RequestOwnership(players[1].NetView);
+		Assert.Equal(MovingEntity.CoverStatus.Covering, players[1].PlayerControl.CurrentCoverStatus);
+	}
+
+	[Fact]
+	public void ALootBagIsCarriedAndHoldingDropPutsItDown()
+	{
+		UserManager.Player player = BootWithPlayers(1)[0];
+		GameObject go = new GameObject("LootBag");
+		go.SetActive(false);
+		go.transform.position = new Vector3(0f, 0f, 1f);
+		go.AddComponent<PhotonView>();
+		go.AddComponent<NetShowInfoOfPlayer>();
+		go.AddComponent<NetView>();
+		go.AddComponent<BoxCollider>();
+		go.AddComponent<Rigidbody>();
+		go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
+		LootBag bag = go.AddComponent<LootBag>();
+		bag.m_itemType = ItemKing.Item.LootBag;
+		go.SetActive(true);
+		EngineLoop.RunFrame();
+
+		// The player prefab's drop point.
+		player.Inventory.DropItemPosition = new GameObject("DropPoint");
+		player.Inventory.PickupItem(bag);
+		EngineLoop.RunFrame();
+		Assert.Same(player.PlayerGO, bag.owner);
+		Assert.Same(bag, player.Inventory.StoredCarryables[0][0]);
+
+		EngineLoop.FeedInput("down Z");
+		for (int i = 0; i < 5; i++)
+		{
+			EngineLoop.RunFrame();
+		}
+		EngineLoop.FeedInput("up Z");
+		EngineLoop.RunFrame();
+		Assert.Null(player.Inventory.StoredCarryables[0][0]);
+		Assert.Null(bag.owner);
 	}
 }

@@ -18,6 +18,9 @@ public class WorldTests : System.IDisposable
 	{
 		EngineLoop.Reset();
 		NetManager.offlineMode = false;
+		// Doors keep the loaded materials (assets, which a reset destroys) and every door by object.
+		((System.Collections.IDictionary)typeof(Door).GetField("m_doorMaterialCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
+		Door.m_AllDoors.Clear();
 	}
 
 	/// <summary>
@@ -97,6 +100,16 @@ public class WorldTests : System.IDisposable
 		trigger.m_triggerLogic.m_conditions.Add(condition);
 		trigger.m_triggerLogic.m_triggerTargets = targets;
 		return condition.m_triggerCondition;
+	}
+
+	/// <summary>
+	/// Ground for the characters to stand on (their capsules reach down to y = -1).
+	/// </summary>
+	static void CreateFloor()
+	{
+		GameObject floor = new GameObject("Floor");
+		floor.transform.position = new Vector3(0f, -1.1f, 0f);
+		floor.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
 	}
 
 	static VisibilityTriggerTarget CreateVisibilityTarget(GameObject shown)
@@ -216,6 +229,7 @@ public class WorldTests : System.IDisposable
 		GameObject wall = new GameObject("Wall");
 		wall.transform.position = new Vector3(0f, 0f, 8f);
 		wall.AddComponent<BoxCollider>().size = new Vector3(10f, 4f, 0.2f);
+		CreateFloor();
 		GameObject triggerGO = new GameObject("LaserTrigger");
 		triggerGO.transform.position = new Vector3(50f, 0f, 0f);
 		triggerGO.AddComponent<NetView>();
@@ -299,5 +313,177 @@ public class WorldTests : System.IDisposable
 		Assert.True(kill.m_objective.completed);
 		PlayerScoreTracking tracking = (PlayerScoreTracking)PersistentScripts.PlayerScoreTracking;
 		Assert.True(tracking.GetScoreDataForPlayer(UserManager.PlayerNumber.P1).HasCompletedObjective(PlayerScoreTracking.ObjectiveType.Secondary, 0, false));
+	}
+
+	[Fact]
+	public void AStunnedLaserLetsAPlayerThroughUntilItPowersBackOn()
+	{
+		GameObject player = BootIntoExecution(1)[0].PlayerGO;
+		player.transform.position = new Vector3(5f, 0f, 0f);
+		GameObject hidden = new GameObject("Hidden");
+		hidden.SetActive(false);
+		SecurityLasers lasers = CreateLasers(hidden);
+		RunFrames(3);
+		Health health = lasers.GetComponent<Health>();
+		health.SetHealth(health.m_initialHealth, 0.5f, null, false);
+		RunFrames(2);
+		player.transform.position = Vector3.zero;
+		RunFrames(10);
+		Assert.False(hidden.activeSelf);
+		Assert.False(lasers.m_emitters[0].gameObject.activeSelf);
+
+		RunFrames(30);
+		Assert.True(lasers.m_emitters[0].gameObject.activeSelf);
+		Assert.True(hidden.activeSelf);
+	}
+
+	[Fact]
+	public void ATimedVisibilityTriggerHidesItsTargetsAgainAndWaitsMeanwhile()
+	{
+		BootIntoExecution();
+		GameObject hidden = new GameObject("Hidden");
+		hidden.SetActive(false);
+		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
+		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTimer;
+		target.m_toggleTime = 0.5f;
+		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
+		AINPC ai = CreateAI(Vector3.zero);
+		RunFrames(3);
+		ai.transform.position = new Vector3(0f, 0f, 5f);
+		RunFrames(3);
+		Assert.True(hidden.activeSelf);
+		Assert.False(target.SpecificShouldTrigger(null));
+
+		RunFrames(30);
+		Assert.False(hidden.activeSelf);
+		Assert.True(target.SpecificShouldTrigger(null));
+	}
+
+	[Fact]
+	public void AFireOnceConditionFiresOnlyForTheFirstEntry()
+	{
+		BootIntoExecution();
+		GameObject hidden = new GameObject("Hidden");
+		hidden.SetActive(false);
+		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
+		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
+		TriggerCondition condition = CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.EnterAndExit, TriggerCondition.TriggerBy.AI, target);
+		condition.m_onlyFireOnce = true;
+		AINPC ai = CreateAI(Vector3.zero);
+		RunFrames(3);
+		ai.transform.position = new Vector3(0f, 0f, 5f);
+		RunFrames(3);
+		Assert.True(hidden.activeSelf);
+		ai.transform.position = Vector3.zero;
+		RunFrames(3);
+		ai.transform.position = new Vector3(0f, 0f, 5f);
+		RunFrames(3);
+		Assert.True(hidden.activeSelf);
+		Assert.True(condition.m_preventFurtherActivations);
+	}
+
+	/// <summary>
+	/// A one-leaf door at z = 5, as the door prefab builds it: the frame, the leaf and the door's health.
+	/// </summary>
+	static Door CreateDoor(Door.DoorType type = Door.DoorType.Green, DoorKeypad keypad = null)
+	{
+		GameObject go = new GameObject("Door");
+		go.SetActive(false);
+		go.transform.position = new Vector3(0f, 0f, 5f);
+		go.AddComponent<NetView>();
+		GameObject health = new GameObject("DoorHealth");
+		health.transform.SetParent(go.transform, false);
+		health.AddComponent<Health>();
+		GameObject leaf = new GameObject("Leaf");
+		leaf.transform.SetParent(go.transform, false);
+		leaf.AddComponent<MeshRenderer>();
+		leaf.AddComponent<BoxCollider>().size = new Vector3(1f, 2f, 0.1f);
+		leaf.AddComponent<Rigidbody>().isKinematic = true;
+		GameObject frame = new GameObject("Frame");
+		frame.transform.SetParent(go.transform, false);
+		Door door = go.AddComponent<Door>();
+		door.m_DoorObjects = new[] { leaf };
+		door.m_DoorFrame = frame;
+		door.m_doorOutlineRenderObjects = new[] { leaf };
+		door.m_blackDoorBars = new GameObject[0];
+		door.m_disableDoorObjects = new GameObject[0];
+		door.m_physicsDoors = new GameObject[0];
+		door.m_doorRagdollColliders = new BoxCollider[0];
+		door.m_additionalTargets = new GameObject[0];
+		door.m_doorType = type;
+		door.m_redCondition.m_doorKeypad = keypad;
+		door.m_redCondition.m_additionalDoorKeypads = new DoorKeypad[0];
+		go.SetActive(true);
+		return door;
+	}
+
+	[Fact]
+	public void AGuardWalkingUpToADoorSwingsItOpenAndItClosesOnceHeLeaves()
+	{
+		BootIntoExecution();
+		CreateFloor();
+		Door door = CreateDoor();
+		GameObject go = new GameObject("DoorTarget");
+		go.AddComponent<NetView>();
+		DoorVisibilityTriggerTarget target = go.AddComponent<DoorVisibilityTriggerTarget>();
+		target.m_door = door;
+		target.m_targets = new GameObject[0];
+		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Stay, TriggerCondition.TriggerBy.AI, target);
+		AINPC ai = CreateAI(Vector3.zero);
+		RunFrames(3);
+		Quaternion closed = door.m_DoorObjects[0].transform.localRotation;
+		Assert.False(door.DoorIsOpen);
+
+		ai.transform.position = new Vector3(0f, 0f, 4f);
+		RunFrames(60);
+		Assert.True(door.DoorIsOpen);
+		Assert.True(Quaternion.Angle(closed, door.m_DoorObjects[0].transform.localRotation) > 45f);
+
+		ai.transform.position = Vector3.zero;
+		RunFrames(120);
+		Assert.False(door.DoorIsOpen);
+		Assert.True(Quaternion.Angle(closed, door.m_DoorObjects[0].transform.localRotation) < 1f);
+	}
+
+	[Fact]
+	public void APlayerUsingTheKeypadUnlocksARedDoorAndSwitchesTheKeypadOff()
+	{
+		BootIntoExecution(1);
+		GameObject keypadGO = new GameObject("Keypad");
+		DoorKeypad keypad = keypadGO.AddComponent<DoorKeypad>();
+		GameObject targetGO = new GameObject("KeypadTarget");
+		targetGO.AddComponent<NetView>();
+		DoorKeypadTriggerTarget target = targetGO.AddComponent<DoorKeypadTriggerTarget>();
+		target.m_doorKeypad = keypad;
+		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
+		keypad.m_Trigger = Object.FindObjectOfType<TriggerCollider>().gameObject;
+		Door door = CreateDoor(Door.DoorType.Red, keypad);
+		RunFrames(3);
+		Assert.Equal(Door.DoorType.Red, door.m_doorType);
+
+		EngineLoop.FeedInput("down E");
+		RunFrames(3);
+		Assert.Equal(Door.DoorType.Green, door.m_doorType);
+		Assert.False(keypad.m_Trigger.activeSelf);
+	}
+
+	[Fact]
+	public void AGuardWalkingIntoADeathVolumeIsKilledAndAPlayerIsLeftAloneWhenOnlyGuardsAreAffected()
+	{
+		UserManager.Player player = BootIntoExecution(1)[0];
+		GameObject go = new GameObject("Pit");
+		go.transform.position = new Vector3(0f, 0f, 5f);
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(4f, 2f, 2f);
+		DeathVolume volume = go.AddComponent<DeathVolume>();
+		volume.m_affectAI = true;
+		AINPC ai = CreateAI(new Vector3(1f, 0f, 0f));
+		RunFrames(3);
+		ai.transform.position = new Vector3(1f, 0f, 5f);
+		player.PlayerGO.transform.position = new Vector3(-1f, 0f, 5f);
+		RunFrames(3);
+		Assert.True(ai.GetComponent<Health>().Dead());
+		Assert.True(player.Health.Alive());
 	}
 }

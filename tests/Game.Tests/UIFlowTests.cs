@@ -1,0 +1,483 @@
+using System;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class UIFlowMenuRecorder : UI_MenuAction
+{
+    public string m_pressed;
+    public string m_cancelled;
+    public override void MenuAction(string value, UI_Menu actioningMenu, int optionIdx, UI_CustomEventData eventData) { m_pressed = value; }
+    public override void MenuCancel(string value, UI_Menu actioningMenu, int optionIdx, UI_CustomEventData eventData) { m_cancelled = value; }
+    public override void SelectedOption(string value, UI_Menu actioningMenu, int optionIdx) { }
+}
+
+public class UIFlowTests : IDisposable
+{
+    public UIFlowTests()
+    {
+        EngineLoop.Reset();
+        ClearPauseTokens();
+    }
+
+    static void ClearPauseTokens()
+    {
+        ((System.Collections.Generic.HashSet<PauseManager.PauseToken>)typeof(PauseManager).GetField("m_activePauseTokens", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        ClearPauseTokens();
+        Bootstrap.CmdLineOptions.SkipBootFlow = false;
+        UI_BootflowSkipper.m_bootFlowPlayed = false;
+        NetManager.offlineMode = false;
+        typeof(LevelData).GetField("m_levelLoadState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, LevelData.LevelLoadState.Unloaded);
+    }
+
+    static void Boot()
+    {
+        new GameObject("Bootstrap").AddComponent<Bootstrap>();
+        EngineLoop.RunFrame();
+        EngineLoop.RunFrame();
+    }
+
+    static void WaitForTheProfile()
+    {
+        ProfilePersistence profiles = (ProfilePersistence)PersistentScripts.ProfilePersistence;
+        for (int i = 0; i < 100 && profiles.GetPrimaryUserProfile() == null; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+    }
+
+    // A local player on keyboard and mouse, as the safe house's game logic creates it at its spawn
+    // point, with the UI action map a menu screen pushes.
+    static UserManager.Player LocalPlayer()
+    {
+        NetManager.offlineMode = true;
+        PhotonNetwork.CreateRoom(Helpers.SafeHouseLevelName, new RoomOptions(), null);
+        EngineLoop.RunFrame();
+        WaitForTheProfile();
+        SpawnPoint spawn = new GameObject("SpawnPoint").AddComponent<SpawnPoint>();
+        spawn.m_player1SpawnLocation = new GameObject("Player1Spawn");
+        UserManager userManager = UserManager.Instance;
+        UserManager.PlayerNumber number;
+        int netViewID;
+        userManager.RequestCreatePlayer(NetManager.ClientActorNr, null, out number, out netViewID, 0);
+        EngineLoop.FeedInput("mouse 0 0");
+        UserManager.Player player = userManager.CreatePlayer(number, PlayerControls.DeviceType.KeyboardMouse, NetManager.ClientActorNr, null, netViewID, 0);
+        player.PlayerControls.PushActiveMap(PlayerControls.ActionMap.UI, 30);
+        EngineLoop.RunFrame();
+        return player;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
+    }
+
+    static GameObject Child(string name, GameObject parent)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static UI_ScreenManager Screens(GameObject root, params GameObject[] screens)
+    {
+        root.SetActive(false);
+        UI_ScreenManager manager = root.AddComponent<UI_ScreenManager>();
+        Set(manager, "m_screens", screens);
+        Set(manager, "m_initialScreen", screens[0]);
+        root.SetActive(true);
+        return manager;
+    }
+
+    static UI_MenuOption Option(GameObject menu, string value, GameObject context, float y)
+    {
+        GameObject go = Child(value, menu);
+        go.AddComponent<RectTransform>().sizeDelta = new Vector2(200f, 40f);
+        go.transform.localPosition = new Vector3(0f, y, 0f);
+        UI_MenuOption option = go.AddComponent<UI_MenuOption>();
+        option.m_value = value;
+        option.m_contextGameObject = context;
+        option.m_selectionIndicators = new UI_SelectionIndicator[0];
+        return option;
+    }
+
+    static T Menu<T>(GameObject holder, params UI_MenuOption[] options) where T : UI_Menu
+    {
+        holder.SetActive(false);
+        T menu = holder.AddComponent<T>();
+        menu.menuOptions = options;
+        // Unity gives a serialized array that the scene leaves empty as an empty array.
+        foreach (string field in new[] { "m_selectionIndicators", "m_increaseSelectionIndicators", "m_decreaseSelectionIndicators" })
+        {
+            typeof(UI_Menu).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(menu, new UI_SelectionIndicator[0]);
+        }
+        holder.SetActive(true);
+        return menu;
+    }
+
+    static UI_CustomEventSystem EventSystemFor(GameObject screen, Selectable first)
+    {
+        screen.SetActive(false);
+        UI_CustomEventSystem events = screen.AddComponent<UI_CustomEventSystem>();
+        Set(events, "m_firstSelectedItem", first);
+        screen.SetActive(true);
+        ((UI_IPlayerNumberDependent)events).SetPlayerNumber(UserManager.PlayerNumber.P1);
+        return events;
+    }
+
+    [Fact]
+    public void SwitchBetweenSiblingScreens()
+    {
+        GameObject root = new GameObject("BootFlow");
+        GameObject video = Child("IntroVideo", root);
+        GameObject title = Child("Title", root);
+        UI_ScreenManager manager = Screens(root, video, title);
+        Assert.True(video.activeSelf);
+        Assert.False(title.activeSelf);
+
+        manager.CurrentActiveScreen = title;
+        Assert.False(video.activeSelf);
+        Assert.True(title.activeSelf);
+        Assert.Same(title, manager.CurrentActiveScreen);
+    }
+
+    [Fact]
+    public void SkipTheBootFlow()
+    {
+        Bootstrap.CmdLineOptions.SkipBootFlow = true;
+        GameObject root = new GameObject("BootFlow");
+        GameObject video = Child("IntroVideo", root);
+        GameObject title = Child("Title", root);
+        Button start = Child("Start", title).AddComponent<Button>();
+        UI_ScreenManager manager = Screens(root, video, title);
+        UI_BootflowSkipper skipper = root.AddComponent<UI_BootflowSkipper>();
+        skipper.m_screenManager = manager;
+        skipper.m_skipStartScreen = title;
+        skipper.m_skipFirstSelectedItem = start;
+        skipper.m_customEventSystem = root.AddComponent<UI_CustomEventSystem>();
+        EngineLoop.RunFrame();
+
+        Assert.True(title.activeSelf);
+        Assert.False(video.activeSelf);
+        Assert.Same(start.gameObject, skipper.m_customEventSystem.GetSelectedGameObject());
+    }
+
+    [Fact]
+    public void TitleScreenAnyKeyStartsOfflinePlayInTheSafeHouse()
+    {
+        Boot();
+        GameObject title = new GameObject("Title");
+        title.SetActive(false);
+        UI_TitleScreenWaitUntilMainProfileLoaded waiter = title.AddComponent<UI_TitleScreenWaitUntilMainProfileLoaded>();
+        waiter.m_hideUntilReady = new GameObject[0];
+        waiter.m_PS4Continue = Child("PS4Continue", title);
+        waiter.m_PCContinue = Child("PCContinue", title);
+        waiter.m_Skipper = title.AddComponent<UI_BootflowSkipper>();
+        waiter.m_titleController = title.AddComponent<UI_TitleScreenController>();
+        title.SetActive(true);
+        EngineLoop.RunFrame();
+
+        EngineLoop.FeedInput("press Space");
+        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != Helpers.SafeHouseLevelName; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(UI_BootflowSkipper.m_bootFlowPlayed);
+        Assert.Equal(Helpers.SafeHouseLevelName, SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void NavigateAMenuBackOutWithTheKeyboard()
+    {
+        Boot();
+        LocalPlayer();
+        GameObject screen = new GameObject("StashScreen");
+        UIFlowMenuRecorder action = screen.AddComponent<UIFlowMenuRecorder>();
+        GameObject holder = Child("Options", screen);
+        UI_ActionMenu menu = Menu<UI_ActionMenu>(holder, Option(holder, "Close", screen, 0f));
+        EventSystemFor(screen, menu);
+        EngineLoop.RunFrame();
+
+        EngineLoop.FeedInput("press Escape");
+        EngineLoop.RunFrame();
+        EngineLoop.RunFrame();
+        Assert.Equal("Close", action.m_cancelled);
+        Assert.Null(action.m_pressed);
+    }
+
+    [Fact]
+    public void HoverAndClickAMenuOptionWithTheMouse()
+    {
+        Boot();
+        LocalPlayer();
+        GameObject screen = new GameObject("ArmouryScreen");
+        UIFlowMenuRecorder action = screen.AddComponent<UIFlowMenuRecorder>();
+        GameObject holder = Child("Options", screen);
+        UI_ActionMenu menu = Menu<UI_ActionMenu>(holder, Option(holder, "Equip", screen, 100f), Option(holder, "Buy", screen, 300f));
+        EventSystemFor(screen, menu);
+        EngineLoop.RunFrame();
+
+        EngineLoop.FeedInput("press Mouse0");
+        EngineLoop.RunFrame();
+        Assert.Null(action.m_pressed);
+        EngineLoop.FeedInput("mouse 10 300");
+        EngineLoop.RunFrame();
+        EngineLoop.FeedInput("press Mouse0");
+        EngineLoop.RunFrame();
+        Assert.Equal(1, menu.selectedIndex);
+        Assert.Equal("Buy", action.m_pressed);
+    }
+
+    static UI_Notification NotificationView(string name)
+    {
+        GameObject view = new GameObject(name);
+        UI_Notification notification = view.AddComponent<UI_Notification>();
+        notification.m_messageText = view.AddComponent<Text>();
+        return notification;
+    }
+
+    // The boot scene's notification system with its two views; gives the view named.
+    static UI_Notification NotificationSystem(string view)
+    {
+        GameObject holder = new GameObject("NotificationSystem");
+        holder.SetActive(false);
+        UI_NotificationSystem system = holder.AddComponent<UI_NotificationSystem>();
+        system.m_notificationPrefab = NotificationView("Notification").gameObject;
+        system.m_noInterruptNotificationPrefab = NotificationView("NoInterruptNotification").gameObject;
+        holder.SetActive(true);
+        EngineLoop.RunFrame();
+        return (UI_Notification)typeof(UI_NotificationSystem).GetField(view, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
+    }
+
+    [Fact]
+    public void NotificationWaitsForAKeyThenShowsTheNextInLine()
+    {
+        Boot();
+        EngineLoop.FrameTime = 0.5f;
+        UI_Notification view = NotificationSystem("m_notification");
+        string answered = null;
+        PromptHandle saved = null;
+        PromptHandle pad = null;
+
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.GameInfo, "Saved", true, ref saved, h => answered = "Saved");
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.PadInfo, "Reconnect the pad", true, ref pad, h => answered = "Pad");
+        Assert.Equal("Reconnect the pad", view.m_messageText.text);
+        EngineLoop.FeedInput("press Space");
+        EngineLoop.RunFrame();
+        Assert.Null(answered);
+
+        for (int i = 0; i < 5; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        EngineLoop.FeedInput("press Space");
+        EngineLoop.RunFrame();
+        Assert.Equal("Pad", answered);
+        Assert.Equal("Saved", view.m_messageText.text);
+        Assert.True(UI_NotificationSystem.IsNotificationShowing());
+
+        UI_NotificationSystem.HideNotification(ref saved);
+        Assert.False(UI_NotificationSystem.IsNotificationShowing());
+        Assert.Equal("Pad", answered);
+    }
+
+    static UI_ActionMenu Confirmation(GameObject parent, string name)
+    {
+        GameObject holder = Child(name, parent);
+        UI_ActionMenu menu = Menu<UI_ActionMenu>(holder, Option(holder, "Confirm", parent, 0f), Option(holder, "Cancel", parent, -50f));
+        holder.SetActive(false);
+        return menu;
+    }
+
+    // The pause menu prefab's parts: the controller at the root, the menu UI as its first child.
+    static UI_PauseMenuController PauseMenu()
+    {
+        GameObject root = new GameObject("PauseMenuCanvas");
+        root.SetActive(false);
+        UI_PauseMenuController pause = root.AddComponent<UI_PauseMenuController>();
+        GameObject ui = Child("Menu", root);
+        GameObject holder = Child("Options", ui);
+        pause.m_pauseMenu = Menu<UI_ActionMenu>(holder, Option(holder, "Resume", root, 0f), Option(holder, "Restart", root, -50f), Option(holder, "Options", root, -100f));
+        pause.m_restartConfirmation = Confirmation(root, "RestartConfirm");
+        pause.m_exitConfirmation = Confirmation(root, "ExitConfirm");
+        pause.m_quitGameConfirmation = Confirmation(root, "QuitConfirm");
+        GameObject bar = Child("NPBar", ui);
+        bar.AddComponent<Image>();
+        pause.m_NPBarAnimation = bar.AddComponent<UI_NPBarAnimation>();
+        pause.m_NPBarAnimation.m_fromRankText = Child("FromRank", bar).AddComponent<Text>();
+        pause.m_NPBarAnimation.m_toRankText = Child("ToRank", bar).AddComponent<Text>();
+        pause.m_NPBarAnimation.m_ProgressNPText = Child("Progress", bar).AddComponent<Text>();
+        pause.m_missionDetailsPanel = Child("MissionDetails", ui).AddComponent<UI_PauseMenuMissionDetailsPanel>();
+        pause.m_versionNumberDisplay = Child("Version", ui);
+        pause.m_disableObjects = new GameObject[0];
+        ui.AddComponent<UI_CustomEventSystem>();
+        root.SetActive(true);
+        return pause;
+    }
+
+    [Fact]
+    public void PauseAndResumeFromThePauseMenu()
+    {
+        Boot();
+        UserManager.Player player = LocalPlayer();
+        UI_PauseMenuController pause = PauseMenu();
+        EngineLoop.RunFrame();
+        Assert.False(pause.transform.GetChild(0).gameObject.activeSelf);
+
+        EngineLoop.FeedInput("press Escape");
+        EngineLoop.RunFrame();
+        Assert.True(UI_PauseMenuController.PauseMenuActive);
+        Assert.True(PauseManager.GamePaused);
+        Assert.True(pause.transform.GetChild(0).gameObject.activeSelf);
+
+        EngineLoop.RunFrame();
+        EngineLoop.FrameTime = 0.1f;
+        EngineLoop.FeedInput("press Escape");
+        EngineLoop.RunFrame();
+        Assert.False(pause.transform.GetChild(0).gameObject.activeSelf);
+        Assert.True(PauseManager.GamePaused);
+        for (int i = 0; i < 10; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.False(UI_PauseMenuController.PauseMenuActive);
+        Assert.False(PauseManager.GamePaused);
+    }
+
+    static UI_OnOffController Toggle(GameObject panel, string name)
+    {
+        GameObject go = Child(name, panel);
+        UI_OnOffController toggle = go.AddComponent<UI_OnOffController>();
+        toggle.m_selectionIndicators = new UI_SelectionIndicator[0];
+        toggle.m_checkBox = go.AddComponent<UI_CheckBox>();
+        toggle.m_profileKey = "Options/" + name;
+        return toggle;
+    }
+
+    [Fact]
+    public void PCGeneralOptionsToggleTheMusicAndKeepItInTheProfile()
+    {
+        Boot();
+        UserManager.Player player = LocalPlayer();
+        GameObject screen = new GameObject("OptionsMenuPC");
+        screen.SetActive(false);
+        screen.AddComponent<UI_CustomEventSystem>();
+        GameObject panel = Child("General", screen);
+        UI_PCOptionsGeneralController general = screen.AddComponent<UI_PCOptionsGeneralController>();
+        general.m_toggleCrouchController = Toggle(panel, "Crouch");
+        general.m_toggleVibrationController = Toggle(panel, "Vibration");
+        general.m_toggleVsyncController = Toggle(panel, "Vsync");
+        general.m_toggleMusicController = Toggle(panel, "Music");
+        general.m_toggleSFXController = Toggle(panel, "SFX");
+        screen.SetActive(true);
+        foreach (UI_IPlayerNumberDependent part in ExtensionMethods.GameObjectExtensions.GetInterfacesInChildren<UI_IPlayerNumberDependent>(screen, true))
+        {
+            part.SetPlayerNumber(player.PlayerNumber);
+        }
+        EngineLoop.RunFrame();
+        AudioManager audio = (AudioManager)PersistentScripts.AudioManager;
+        UI_CustomEventData press = new UI_CustomEventData(null, player.PlayerNumber);
+
+        general.MenuAction("Music", null, 0, press);
+        Assert.True(general.m_toggleMusicController.ToggleStatus);
+        Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.Music));
+        Assert.True(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue("Options/Music"));
+
+        general.MenuAction("Music", null, 0, press);
+        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.Music));
+        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.SFX));
+        Assert.False(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue("Options/Music"));
+    }
+
+    [Fact]
+    public void IntroVideoPlaysToItsEndThenTheTitleShows()
+    {
+        Boot();
+        WaitForTheProfile();
+        GameObject root = new GameObject("BootFlow");
+        GameObject video = Child("IntroVideo", root);
+        GameObject title = Child("Title", root);
+        video.SetActive(false);
+        video.AddComponent<RenderHeads.Media.AVProVideo.MediaPlayer>().m_VideoPath = "Video/Intro.mp4";
+        video.AddComponent<RenderHeads.Media.AVProVideo.DisplayUGUI>();
+        UI_VideoController player = video.AddComponent<UI_VideoController>();
+        player.m_screenManager = Screens(root, video, title);
+        player.m_advanceScreen = title;
+        player.m_videoWatchedKey = "IntroVideoWatched";
+        Assert.True(video.activeSelf);
+
+        for (int i = 0; i < 5 && !player.Finished; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(player.Finished);
+        Assert.True(title.activeSelf);
+        Assert.False(video.activeSelf);
+        Assert.True(new VideoPlayerCommon().GetVideoWatchedFromProfile("IntroVideoWatched"));
+    }
+
+    [Fact]
+    public void AttractVideoStartsAfterThirtyIdleSeconds()
+    {
+        EngineLoop.FrameTime = 0.25f;
+        GameObject root = new GameObject("BootFlow");
+        GameObject title = Child("Title", root);
+        GameObject attract = Child("AttractVideo", root);
+        UI_AttractVideoTimeout timeout = title.AddComponent<UI_AttractVideoTimeout>();
+        timeout.m_screenManager = Screens(root, title, attract);
+        timeout.m_attractVideoScreen = attract;
+        EngineLoop.FeedInput("mouse 0 0");
+        for (int i = 0; i < 100; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        EngineLoop.FeedInput("press Mouse0");
+        for (int i = 0; i < 100; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(title.activeSelf);
+
+        for (int i = 0; i < 21; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(attract.activeSelf);
+        Assert.False(title.activeSelf);
+    }
+
+    [Fact]
+    public void TimedNoInterruptNoticesCloseThemselvesInTurnBesideABlockingOne()
+    {
+        Boot();
+        EngineLoop.FrameTime = 0.25f;
+        UI_Notification quiet = NotificationSystem("m_noInterruptNotification");
+        PromptHandle blocking = null;
+        PromptHandle first = null;
+        PromptHandle second = null;
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NetworkInfo, "Connection lost", true, ref blocking);
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 2 joined", 1f, ref first);
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 3 joined", 1f, ref second);
+        Assert.Equal("Player 2 joined", quiet.m_messageText.text);
+
+        for (int i = 0; i < 4; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.Equal("Player 3 joined", quiet.m_messageText.text);
+        for (int i = 0; i < 4; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.False(UI_NotificationSystem.IsNoInterruptNotificationShowing());
+        Assert.True(UI_NotificationSystem.IsNotificationShowing());
+        UI_NotificationSystem.HideNotification(ref blocking);
+    }
+}
