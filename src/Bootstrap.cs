@@ -227,6 +227,23 @@ public class Bootstrap : MonoBehaviour
 		GameObject ui = Persistent("UI");
 		ui.AddComponent<SelectableUIElementManager>();
 		ui.AddComponent<UI_AudioPlayer>();
+
+		GameObject notices = Persistent("NotificationSystem");
+		notices.SetActive(false);
+		UI_NotificationSystem notificationSystem = notices.AddComponent<UI_NotificationSystem>();
+		notificationSystem.m_notificationPrefab = NotificationView("Prefabs/UI/Notification");
+		notificationSystem.m_noInterruptNotificationPrefab = notificationSystem.m_notificationPrefab;
+		notices.SetActive(true);
+	}
+
+	/// <summary>
+	/// The notice prefab, its message text wired to the view as the prefab asset holds it.
+	/// </summary>
+	private static GameObject NotificationView(string path)
+	{
+		GameObject view = Resources.Load<GameObject>(path);
+		view.GetComponent<UI_Notification>().m_messageText = view.GetComponent<UnityEngine.UI.Text>();
+		return view;
 	}
 
 	private static GameObject Persistent(string name)

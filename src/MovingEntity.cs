@@ -577,6 +577,7 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 		if (RichAIComponent != null)
 		{
 			RichAIComponent.target = TargetVec;
+			RichAIComponent.enableRotation = CanBeRotatedByAI();
 			if (RichAIComponent.enabled != move)
 			{
 				RichAIComponent.enabled = move;

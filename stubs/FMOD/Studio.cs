@@ -46,7 +46,7 @@ namespace FMOD.Studio
 			}
 		}
 
-		// No bank gives an event a length, so an event ends at the first update after it starts; a snapshot lasts until stopped.
+		// No bank gives an event a length, so an event ends at the first update after it starts; a snapshot or a looping event lasts until stopped.
 		public RESULT update()
 		{
 			lock (s_Instances)
@@ -72,9 +72,10 @@ namespace FMOD.Studio
 			m_Path = path;
 		}
 
-		internal bool IsSnapshot
+		// Looping is authored in the event, not set by the game (FMODAudioSource.SetLooping does nothing): the game's audio list puts its looping events in event:/Loops/.
+		internal bool Sustains
 		{
-			get { return m_Path.StartsWith("snapshot:/"); }
+			get { return m_Path.StartsWith("snapshot:/") || m_Path.StartsWith("event:/Loops/"); }
 		}
 
 		public RESULT createInstance(out EventInstance instance)
@@ -134,7 +135,7 @@ namespace FMOD.Studio
 		// One update of the system; true once the instance is released and stopped (destroyed).
 		internal bool Advance()
 		{
-			if (m_State == PLAYBACK_STATE.STOPPING || (m_State == PLAYBACK_STATE.PLAYING && !m_Paused && !m_Description.IsSnapshot))
+			if (m_State == PLAYBACK_STATE.STOPPING || (m_State == PLAYBACK_STATE.PLAYING && !m_Paused && !m_Description.Sustains))
 			{
 				m_State = PLAYBACK_STATE.STOPPED;
 			}

@@ -10,6 +10,8 @@ namespace Pathfinding
 		public Vector3 target;
 		public float maxSpeed = 1f;
 		public float repathRate = 0.5f;
+		public bool enableRotation = true;
+		public float rotationSpeed = 360f;
 		public bool targetHasPath;
 		public bool targetPathErrored;
 		public bool mostRecentPathAttemptErrored;
@@ -109,6 +111,13 @@ namespace Pathfinding
 			if (rvo != null)
 			{
 				rvo.velocity = Time.deltaTime > 0f ? (position - start) / Time.deltaTime : Vector3.zero;
+			}
+			// Turns to face the way it walks, at the RVO controller's turn rate where there is one.
+			Vector3 heading = new Vector3(position.x - start.x, 0f, position.z - start.z);
+			if (enableRotation && heading.sqrMagnitude > 1e-8f)
+			{
+				float degrees = (rvo != null ? rvo.RotationSpeed : rotationSpeed) * Time.deltaTime;
+				transform.rotation = Quaternion.RotateTowards(transform.rotation, Quaternion.LookRotation(heading), degrees);
 			}
 		}
 	}

@@ -230,6 +230,23 @@ public class AITests : System.IDisposable
 		Assert.Equal(AIDirector.ThreatLevel.Threat1, decisions.m_currentThreatLevel);
 	}
 
+	[Fact]
+	public void ALevelTriggerReportsItsThreatEventOnce()
+	{
+		BootIntoExecution();
+		GameObject go = new GameObject("AlarmTrigger");
+		go.SetActive(false);
+		AIThreatEventTriggerTarget trigger = go.AddComponent<AIThreatEventTriggerTarget>();
+		trigger.m_aiThreatEvent = new AIThreatEvent { m_threatEvent = AIDirector.ThreatEvent.AlarmActivated };
+		go.SetActive(true);
+
+		trigger.Activate(null, TriggerCollider.ActivateReason.Enter, null);
+		Assert.Equal(10, Director.CurrentThreatPoints);
+		Assert.Same(go, trigger.m_aiThreatEvent.m_eventLocation);
+		trigger.Activate(null, TriggerCollider.ActivateReason.Enter, null);
+		Assert.Equal(10, Director.CurrentThreatPoints);
+	}
+
 	/// <summary>
 	/// A closed route of patrol nodes under one NodeManager, as a level lays them out.
 	/// </summary>

@@ -51,7 +51,7 @@ public class PlayerTests : System.IDisposable
 		players[0] = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
 		for (int i = 1; i < count; i++)
 		{
-			players[i] = UserManager.Instance.CreatePlayer((UserManager.PlayerNumber)i, PlayerControls.DeviceType.KeyboardMouse, PhotonNetwork.player.ID, new byte[0], 2001 + i, 0);
+			players[i] = UserManager.Instance.CreatePlayer((UserManager.PlayerNumber)i, PlayerControls.DeviceType.Joystick1, PhotonNetwork.player.ID, new byte[0], 2001 + i, 0);
 		}
 		foreach (UserManager.Player player in players)
 		{
@@ -206,6 +206,23 @@ public class PlayerTests : System.IDisposable
 
 		Assert.Equal(5, gun.m_AmmoCount);
 		Assert.True(target.GetHealth01() < 1f);
+	}
+
+	[Fact]
+	public void ReloadingRefillsTheMagazineFromTheBulletPool()
+	{
+		UserManager.Player player = BootWithPlayers(1)[0];
+		Gun gun = CreatePistol(Vector3.zero);
+		player.Inventory.PickupItem(gun);
+		EngineLoop.RunFrame();
+		gun.m_AmmoCount = 2;
+		Press("R");
+		Assert.True(player.Inventory.m_Reloading);
+		// The reload animation's event (art, not here) loads the magazine.
+		player.Inventory.ReloadGun();
+		Assert.Equal(6, gun.m_AmmoCount);
+		Assert.Equal(8, gun.m_BulletPool);
+		Assert.False(player.Inventory.m_Reloading);
 	}
 
 	static void Press(string key)

@@ -235,24 +235,10 @@ public class UIFlowTests : IDisposable
         Assert.Equal("Buy", action.m_pressed);
     }
 
-    static UI_Notification NotificationView(string name)
+    // The view the boot scene's notification system shows its blocking or its no-interrupt notices on.
+    static UI_Notification NotificationView(string view)
     {
-        GameObject view = new GameObject(name);
-        UI_Notification notification = view.AddComponent<UI_Notification>();
-        notification.m_messageText = view.AddComponent<Text>();
-        return notification;
-    }
-
-    // The boot scene's notification system with its two views; gives the view named.
-    static UI_Notification NotificationSystem(string view)
-    {
-        GameObject holder = new GameObject("NotificationSystem");
-        holder.SetActive(false);
-        UI_NotificationSystem system = holder.AddComponent<UI_NotificationSystem>();
-        system.m_notificationPrefab = NotificationView("Notification").gameObject;
-        system.m_noInterruptNotificationPrefab = NotificationView("NoInterruptNotification").gameObject;
-        holder.SetActive(true);
-        EngineLoop.RunFrame();
+        UI_NotificationSystem system = UnityEngine.Object.FindObjectOfType<UI_NotificationSystem>();
         return (UI_Notification)typeof(UI_NotificationSystem).GetField(view, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(system);
     }
 
@@ -261,7 +247,7 @@ public class UIFlowTests : IDisposable
     {
         Boot();
         EngineLoop.FrameTime = 0.5f;
-        UI_Notification view = NotificationSystem("m_notification");
+        UI_Notification view = NotificationView("m_notification");
         string answered = null;
         PromptHandle saved = null;
         PromptHandle pad = null;
@@ -273,7 +259,7 @@ public class UIFlowTests : IDisposable
         EngineLoop.RunFrame();
         Assert.Null(answered);
 
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < 100 && !view.m_CanUseInput; i++)
         {
             EngineLoop.RunFrame();
         }
@@ -343,7 +329,7 @@ public class UIFlowTests : IDisposable
         EngineLoop.RunFrame();
         Assert.False(pause.transform.GetChild(0).gameObject.activeSelf);
         Assert.True(PauseManager.GamePaused);
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < 100 && UI_PauseMenuController.PauseMenuActive; i++)
         {
             EngineLoop.RunFrame();
         }
@@ -458,7 +444,7 @@ public class UIFlowTests : IDisposable
     {
         Boot();
         EngineLoop.FrameTime = 0.25f;
-        UI_Notification quiet = NotificationSystem("m_noInterruptNotification");
+        UI_Notification quiet = NotificationView("m_noInterruptNotification");
         PromptHandle blocking = null;
         PromptHandle first = null;
         PromptHandle second = null;
@@ -479,5 +465,35 @@ public class UIFlowTests : IDisposable
         Assert.False(UI_NotificationSystem.IsNoInterruptNotificationShowing());
         Assert.True(UI_NotificationSystem.IsNotificationShowing());
         UI_NotificationSystem.HideNotification(ref blocking);
+    }
+
+    [Fact]
+    public void TitleMenuShowsOnceTheProfileIsLoadedUnlessForcedHidden()
+    {
+        Boot();
+        GameObject title = new GameObject("Title");
+        title.SetActive(false);
+        UI_TitleScreenWaitUntilMainProfileLoaded waiter = title.AddComponent<UI_TitleScreenWaitUntilMainProfileLoaded>();
+        GameObject menu = Child("Menu", title);
+        waiter.m_hideUntilReady = new[] { menu };
+        waiter.m_PS4Continue = Child("PS4Continue", title);
+        waiter.m_PCContinue = Child("PCContinue", title);
+        title.SetActive(true);
+        WaitForTheProfile();
+        EngineLoop.RunFrame();
+        Assert.True(menu.activeSelf);
+
+        waiter.ForceHidden = true;
+        EngineLoop.RunFrame();
+        Assert.False(menu.activeSelf);
+        EngineLoop.FrameTime = 0.1f;
+        waiter.ForceHidden = false;
+        EngineLoop.RunFrame();
+        Assert.False(menu.activeSelf);
+        for (int i = 0; i < 100 && !menu.activeSelf; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(menu.activeSelf);
     }
 }

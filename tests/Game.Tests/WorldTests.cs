@@ -18,6 +18,8 @@ public class WorldTests : System.IDisposable
 	{
 		EngineLoop.Reset();
 		NetManager.offlineMode = false;
+		NetConfig.MadeOnlineOrOfflineChoice = false;
+		typeof(LevelData).GetField("m_levelLoadState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, LevelData.LevelLoadState.Unloaded);
 		// Doors keep the loaded materials (assets, which a reset destroys) and every door by object.
 		((System.Collections.IDictionary)typeof(Door).GetField("m_doorMaterialCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		Door.m_AllDoors.Clear();
@@ -434,7 +436,8 @@ public class WorldTests : System.IDisposable
 		Quaternion closed = door.m_DoorObjects[0].transform.localRotation;
 		Assert.False(door.DoorIsOpen);
 
-		ai.transform.position = new Vector3(0f, 0f, 4f);
+		// Beside the leaf's swing, so the swinging leaf does not push him out again.
+		ai.transform.position = new Vector3(0.9f, 0f, 4.2f);
 		RunFrames(60);
 		Assert.True(door.DoorIsOpen);
 		Assert.True(Quaternion.Angle(closed, door.m_DoorObjects[0].transform.localRotation) > 45f);
@@ -485,5 +488,81 @@ public class WorldTests : System.IDisposable
 		RunFrames(3);
 		Assert.True(ai.GetComponent<Health>().Dead());
 		Assert.True(player.Health.Alive());
+	}
+
+	[Fact]
+	public void APlayerStandingInAShadowIsInTheShadowVolume()
+	{
+		UserManager.Player player = BootIntoExecution(1)[0];
+		GameObject go = new GameObject("Alcove");
+		go.transform.position = new Vector3(0f, 0f, 5f);
+		BoxCollider box = go.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.size = new Vector3(2f, 3f, 2f);
+		ShadowVolume shadow = go.AddComponent<ShadowVolume>();
+		shadow.m_useProjector = false;
+		RunFrames(3);
+		Assert.False(ShadowVolume.TrackableInAnyVolume(player.PlayerControl));
+
+		player.PlayerGO.transform.position = new Vector3(0f, 0f, 5f);
+		RunFrames(3);
+		Assert.True(ShadowVolume.TrackableInAnyVolume(player.PlayerControl));
+		Assert.True(shadow.TrackableInThisVolume(player.PlayerControl));
+
+		player.PlayerGO.transform.position = Vector3.zero;
+		RunFrames(3);
+		Assert.False(ShadowVolume.TrackableInAnyVolume(player.PlayerControl));
+	}
+
+	[Fact]
+	public void APlayerSteppingIntoATeleportVolumeArrivesAtItsDestination()
+	{
+		UserManager.Player player = BootIntoExecution(1)[0];
+		GameObject destination = new GameObject("Destination");
+		destination.transform.position = new Vector3(30f, 0f, 0f);
+		destination.AddComponent<TeleportDestinationVolume>();
+		GameObject go = new GameObject("Teleport");
+		go.SetActive(false);
+		go.transform.position = new Vector3(0f, 0f, 5f);
+		go.AddComponent<BoxCollider>().isTrigger = true;
+		TeleportVolume volume = go.AddComponent<TeleportVolume>();
+		volume.m_player = true;
+		volume.m_destination = destination;
+		go.SetActive(true);
+		RunFrames(3);
+		player.PlayerGO.transform.position = new Vector3(0f, 0f, 5f);
+		RunFrames(2);
+		Assert.Equal(30f, player.PlayerGO.transform.position.x, 3);
+	}
+
+	[Fact]
+	public void APlayerPressingATerminalHacksTheCameraWhichThenSwitchesOff()
+	{
+		BootIntoExecution(1);
+		new GameObject("CameraColours").AddComponent<SecurityCameraColours>();
+		GameObject cameraGO = new GameObject("SecurityCamera");
+		cameraGO.transform.position = new Vector3(10f, 3f, 10f);
+		cameraGO.AddComponent<NetView>();
+		cameraGO.AddComponent<Health>();
+		SecurityCameraBehaviour securityCamera = cameraGO.AddComponent<SecurityCameraBehaviour>();
+		securityCamera.m_hackTimeBeforeDisabled = 0.5f;
+		securityCamera.m_turretToActivate = new Turret[0];
+		GameObject terminal = new GameObject("Terminal");
+		terminal.AddComponent<NetView>();
+		TurretActivationTriggerTarget target = terminal.AddComponent<TurretActivationTriggerTarget>();
+		target.m_securityCameraBehaviours = new[] { securityCamera };
+		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
+		RunFrames(3);
+		System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+		System.Reflection.FieldInfo hacked = typeof(SecurityCameraBehaviour).GetField("m_cameraHacked", flags);
+		System.Reflection.FieldInfo disabled = typeof(SecurityCameraBehaviour).GetField("m_cameraDisabled", flags);
+		Assert.False((bool)hacked.GetValue(securityCamera));
+
+		EngineLoop.FeedInput("down E");
+		RunFrames(3);
+		Assert.True((bool)hacked.GetValue(securityCamera));
+		Assert.False((bool)disabled.GetValue(securityCamera));
+		RunFrames((int)(securityCamera.m_hackTimeBeforeDisabled * 60f) + 5);
+		Assert.True((bool)disabled.GetValue(securityCamera));
 	}
 }
