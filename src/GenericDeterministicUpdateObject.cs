@@ -21,7 +21,7 @@ public abstract class GenericDeterministicUpdateObject : DeterministicUpdateObje
 		// The static counter makes names differ even for objects with the same ToString, though
 		// ids come from the name's hash and so can still collide.
 		this.m_uniqueName = this.ToString() + GenericDeterministicUpdateObject.m_nextUniqueId++;
-		this.m_uniqueId = new DUOUniqueId(this.m_uniqueName.GetHashCode());
+		this.m_uniqueId = new DUOUniqueId(Animator.StringToHash(this.m_uniqueName));
 		base.Awake();
 	}
 

@@ -325,7 +325,7 @@ public class Item : DeterministicUpdateObject<Item>, IPunObservable, IItemSoundO
     protected override void Awake() {
         this.SetName(); 
         this.m_uniqueName = this.ToString();
-        this.m_uniqueId = new DUOUniqueId(this.m_uniqueName.GetHashCode());
+        this.m_uniqueId = new DUOUniqueId(Animator.StringToHash(this.m_uniqueName));
 
         base.Awake();
 

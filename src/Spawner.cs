@@ -50,7 +50,7 @@ public abstract class Spawner : DeterministicUpdateObject<Spawner>
 	{
 		SetName();
 		m_uniqueName = ToString();
-		m_uniqueId = new DUOUniqueId(m_uniqueName.GetHashCode());
+		m_uniqueId = new DUOUniqueId(Animator.StringToHash(m_uniqueName));
 		base.Awake();
 		m_netView = GetComponent<NetView>();
 	}
