@@ -148,7 +148,9 @@ public class Bootstrap : MonoBehaviour
 
 		Helpers.CreateSeekerPool();
 		Gun.CreateBulletTrailPool();
+		ExplosiveBulletDeathVolume.CreateExplosiveBulletPool();
 		Item.PreLoadPrefabs();
+		CameraShow.PreLoadPrefabs();
 		LayerMaskHelpers.CreatePlayerLayerMappings();
 		ConfigurationControl.PrePopulateAnalyticTrackerFlagsCache();
 		ConfigurationControl.PrePopulateAnalyticEventFlags();

@@ -7,32 +7,18 @@ public class AITests : System.IDisposable
 {
 	public AITests()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = true;
+		GameBoot.StartOfflineRun();
 	}
 
 	public void Dispose()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = false;
+		GameBoot.EndRun();
 	}
 
 	static void BootIntoExecution()
 	{
-		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		EngineLoop.RunFrame();
-		EngineLoop.RunFrame();
-		GameObject logic = new GameObject("GameLogic");
-		logic.AddComponent<NetView>();
-		logic.AddComponent<AIDirector>();
-		logic.AddComponent<LastKnownPositionManager>();
-		logic.AddComponent<GameLogic>();
-		for (int i = 0; i < 300 && (GameLogic.GameplayPhase != GameLogic.Phase.CreatePlayers || !LevelData.TuneablesLoaded); i++)
-		{
-			EngineLoop.RunFrame();
-		}
-		GameLogic.GameplayPhase = GameLogic.Phase.Execution;
-		EngineLoop.RunFrame();
+		GameBoot.BootLevelUntil(() => GameLogic.GameplayPhase == GameLogic.Phase.CreatePlayers && LevelData.TuneablesLoaded);
+		GameBoot.EnterExecution();
 		GameObject ground = new GameObject("Ground");
 		ground.transform.position = new Vector3(0f, -0.1f, 0f);
 		ground.AddComponent<BoxCollider>().size = new Vector3(100f, 0.2f, 100f);

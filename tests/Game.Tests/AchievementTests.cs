@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -10,46 +9,20 @@ public class AchievementTests : IDisposable
 {
 	readonly string m_folder = Path.Combine(Path.GetTempPath(), "h14-achievements-" + Guid.NewGuid().ToString("N"));
 
-	// A destroyed level leaves the static load state at Unloading, in which CoroutineHoster (the audio clips' set-up) refuses to start.
-	static void ResetLevelState()
-	{
-		typeof(LevelData).GetField("m_levelLoadState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, LevelData.LevelLoadState.Unloaded);
-	}
-
 	public AchievementTests()
 	{
 		EngineLoop.Reset();
-		ResetLevelState();
+		GameBoot.ResetLevelLoadState();
 		EngineLoop.SetDataFolder(m_folder);
-		typeof(Bootstrap).Assembly.GetType("SteamManager").GetField("s_EverInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		GameBoot.ResetSteamStarted();
 		// Offline, as PlayerTests boots: the level's spawn point and spawner create the local player, whose
 		// achievements are made once the level has loaded.
-		NetConfig.MadeOnlineOrOfflineChoice = true;
-		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		EngineLoop.RunFrame();
-		EngineLoop.RunFrame();
-		SpawnPoint spawn = new GameObject("Spawn").AddComponent<SpawnPoint>();
-		spawn.m_defaultSpawn = true;
-		spawn.m_player1SpawnLocation = new GameObject("P1Spawn");
-		spawn.m_player2SpawnLocation = new GameObject("P2Spawn");
-		new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-		GameObject logic = new GameObject("GameLogic");
-		logic.AddComponent<NetView>();
-		logic.AddComponent<AIDirector>();
-		logic.AddComponent<LastKnownPositionManager>();
-		logic.AddComponent<GameLogic>();
-		for (int i = 0; i < 600 && GameLogic.GameplayPhase != GameLogic.Phase.Execution; i++)
-		{
-			EngineLoop.RunFrame();
-		}
+		GameBoot.BootOfflineWithPlayerSpawner(Vector3.zero);
 	}
 
 	public void Dispose()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = false;
-		NetConfig.MadeOnlineOrOfflineChoice = false;
-		ResetLevelState();
+		GameBoot.EndRun();
 		EngineLoop.SetDataFolder(Path.Combine(Directory.GetCurrentDirectory(), "PlayerData"));
 		Directory.Delete(m_folder, true);
 	}

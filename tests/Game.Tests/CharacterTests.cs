@@ -1,5 +1,3 @@
-using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 using Xunit;
 
@@ -21,15 +19,12 @@ public class CharacterTests : System.IDisposable
 
 	public CharacterTests()
 	{
-		EngineLoop.Reset();
-		// Single player: this machine owns every character, as in the game's offline mode.
-		NetManager.offlineMode = true;
+		GameBoot.StartOfflineRun();
 	}
 
 	public void Dispose()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = false;
+		GameBoot.EndRun();
 	}
 
 	/// <summary>
@@ -40,21 +35,9 @@ public class CharacterTests : System.IDisposable
 	/// </summary>
 	static void BootIntoExecution()
 	{
-		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		EngineLoop.RunFrame();
-		EngineLoop.RunFrame();
-		GameObject logic = new GameObject("GameLogic");
-		logic.AddComponent<NetView>();
-		logic.AddComponent<AIDirector>();
-		logic.AddComponent<LastKnownPositionManager>();
-		logic.AddComponent<GameLogic>();
-		for (int i = 0; i < 300 && GameLogic.GameplayPhase != GameLogic.Phase.CreatePlayers; i++)
-		{
-			EngineLoop.RunFrame();
-		}
+		GameBoot.BootLevelUntil(() => GameLogic.GameplayPhase == GameLogic.Phase.CreatePlayers);
 		Assert.Equal(GameLogic.Phase.CreatePlayers, GameLogic.GameplayPhase);
-		GameLogic.GameplayPhase = GameLogic.Phase.Execution;
-		EngineLoop.RunFrame();
+		GameBoot.EnterExecution();
 		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
 	}
 
@@ -69,31 +52,8 @@ public class CharacterTests : System.IDisposable
 		PlayerControl player = go.AddComponent<PlayerControl>();
 		// As UserManager tells a player created on this machine.
 		go.SendMessage("set_IsPlayerLocal", true, SendMessageOptions.DontRequireReceiver);
-		controls.PushActiveMap(PlayerControls.ActionMap.Game, 20);
-		EngineLoop.FeedInput("mouse 0 0");
-		controls.deviceType = PlayerControls.DeviceType.KeyboardMouse;
-		controls.keyboardMapping = 0;
-		controls.CheckActionMap();
+		GameBoot.UseKeyboardAndMouse(controls);
 		return player;
-	}
-
-	static AINPC CreateAI()
-	{
-		GameObject go = new GameObject("AI0");
-		go.AddComponent<NetView>();
-		go.AddComponent<Health>();
-		go.AddComponent<Rigidbody>();
-		go.AddComponent<CapsuleCollider>();
-		go.AddComponent<CapsuleCollider>().isTrigger = true;
-		go.AddComponent<RichAI>();
-		go.AddComponent<RVOController>();
-		go.AddComponent<AnimatedObject>();
-		go.AddComponent<BehaviourStack>();
-		go.AddComponent<DecisionNPC>();
-		go.AddComponent<AINPCObserved>();
-		AINPC ai = go.AddComponent<AINPC>();
-		ai.BehaviourStack.AddToStackWithoutPreservation(ScriptableObject.CreateInstance<NullBehaviour>());
-		return ai;
 	}
 
 	static float StepForwards(PlayerControl player, int frames)
@@ -111,7 +71,7 @@ public class CharacterTests : System.IDisposable
 	{
 		BootIntoExecution();
 		PlayerControl player = CreatePlayer();
-		AINPC ai = CreateAI();
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		EngineLoop.RunFrame();
 
 		EngineLoop.FeedInput("down W");
@@ -206,7 +166,7 @@ public class CharacterTests : System.IDisposable
 	public void PathFindingStaysOffUntilEveryDisablerHasGivenItsKeyBack()
 	{
 		BootIntoExecution();
-		AINPC ai = CreateAI();
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		EngineLoop.RunFrame();
 		int stunned = ai.DisablePathFinding("Stunned");
 		int takedown = ai.DisablePathFinding("Takedown");

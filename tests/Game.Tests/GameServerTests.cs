@@ -2,9 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -18,12 +15,8 @@ public class GameServerTests : IDisposable
 
 	public GameServerTests()
 	{
-		EngineLoop.Reset();
-		ResetOncePerRunFlags();
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		m_port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
+		GameBoot.StartServerRun();
+		m_port = GameBoot.FreeLoopbackPort();
 		m_server.Start(m_port);
 		NetGaeLoginManager.OnLoginSuccess += OnLogin;
 	}
@@ -31,17 +24,8 @@ public class GameServerTests : IDisposable
 	public void Dispose()
 	{
 		NetGaeLoginManager.OnLoginSuccess -= OnLogin;
-		EngineLoop.Reset();
-		ResetOncePerRunFlags();
-		Bootstrap.CmdLineOptions.ServerAddress = TestSettings.NoServer;
+		GameBoot.EndServerRun();
 		m_server.Stop();
-	}
-
-	// Steam starts and the online log-in begins once a run; each test is a run of its own.
-	static void ResetOncePerRunFlags()
-	{
-		typeof(NetGaeLoginManager).GetField("m_gaeLoginStarted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(NetGaeLoginManager).Assembly.GetType("SteamManager").GetField("s_EverInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	void OnLogin(object sender, EventArgs args) { m_logins++; }
@@ -53,29 +37,17 @@ public class GameServerTests : IDisposable
 		new GameObject("Bootstrap").AddComponent<Bootstrap>();
 	}
 
-	static bool RunUntil(Func<bool> done, int maxFrames = 2000)
-	{
-		for (int i = 0; i < maxFrames && !done(); i++)
-		{
-			EngineLoop.RunFrame();
-			Thread.Sleep(5);
-		}
-		return done();
-	}
-
-	static string Enc(string s) { return Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(s)); }
-
 	[Fact]
 	public void LogsInPostsAScoreAndReadsItBackInTheLeaderboard()
 	{
 		StartGame();
-		Assert.True(RunUntil(() => m_logins > 0), "no login");
+		Assert.True(GameBoot.RunUntilServed(() => m_logins > 0), "no login");
 		Assert.Equal(m_steamUser, NetGaeLoginManager.Instance.GetLoginName);
 
 		NetGaeLeaderboardManager lb = NetGaeLeaderboardManager.Instance;
 		lb.PostLeaderboardScoreWithTime(NetGaeConfig.GlobalID, false, 5000, 95500);
 		List<NetGaeLeaderboardManager.LeaderboardRow> rows = null;
-		Assert.True(RunUntil(() => (rows = lb.GetCachedLeaderBoard(NetGaeConfig.GlobalID, false, NetGaeLeaderboardManager.LBMode.PlayerRanked)).Count > 0), "no rows");
+		Assert.True(GameBoot.RunUntilServed(() => (rows = lb.GetCachedLeaderBoard(NetGaeConfig.GlobalID, false, NetGaeLeaderboardManager.LBMode.PlayerRanked)).Count > 0), "no rows");
 
 		NetGaeLeaderboardManager.LeaderboardRow row = Assert.Single(rows);
 		Assert.Equal(NetGaeLoginManager.Instance.GetLoginID, row.PlayerId);
@@ -90,11 +62,11 @@ public class GameServerTests : IDisposable
 	{
 		using (HttpClient client = new HttpClient())
 		{
-			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "ath", Enc("steam") }, { "unm", Enc(m_steamUser) }, { "pwd", Enc("another") } });
+			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { { "ath", GameBoot.Enc("steam") }, { "unm", GameBoot.Enc(m_steamUser) }, { "pwd", GameBoot.Enc("another") } });
 			Assert.Equal(HttpStatusCode.OK, client.Send(new HttpRequestMessage(HttpMethod.Post, m_server.Address + "/loginb64") { Content = form }).StatusCode);
 		}
 		StartGame();
-		RunUntil(() => m_logins > 0, 200);
+		GameBoot.RunUntilServed(() => m_logins > 0, 200);
 		Assert.Equal(0, m_logins);
 		Assert.False(NetGaeLoginManager.Instance.GetGAELoginStatus);
 
@@ -102,7 +74,7 @@ public class GameServerTests : IDisposable
 		m_server.Stop();
 		m_server = new GameHttpServer.Server();
 		m_server.Start(m_port);
-		Assert.True(RunUntil(() => m_logins > 0), "no login after the refusal");
+		Assert.True(GameBoot.RunUntilServed(() => m_logins > 0), "no login after the refusal");
 		Assert.Equal(m_steamUser, NetGaeLoginManager.Instance.GetLoginName);
 	}
 }

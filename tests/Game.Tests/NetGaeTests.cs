@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Text;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -19,31 +14,17 @@ public class NetGaeTests : IDisposable
 
 	public NetGaeTests()
 	{
-		EngineLoop.Reset();
-		ResetOncePerRunFlags();
-		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-		probe.Start();
-		int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-		probe.Stop();
-		m_server.Start(port);
+		GameBoot.StartServerRun();
+		m_server.Start(GameBoot.FreeLoopbackPort());
 		NetGaeLoginManager.OnLoginSuccess += OnLogin;
 	}
 
 	public void Dispose()
 	{
 		NetGaeLoginManager.OnLoginSuccess -= OnLogin;
-		EngineLoop.Reset();
-		ResetOncePerRunFlags();
-		Bootstrap.CmdLineOptions.ServerAddress = TestSettings.NoServer;
-		NetConfig.MadeOnlineOrOfflineChoice = false;
+		GameBoot.EndServerRun();
 		m_server.Stop();
 		m_client.Dispose();
-	}
-
-	static void ResetOncePerRunFlags()
-	{
-		typeof(NetGaeLoginManager).GetField("m_gaeLoginStarted", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(NetGaeLoginManager).Assembly.GetType("SteamManager").GetField("s_EverInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 	}
 
 	void OnLogin(object sender, EventArgs args) { m_logins++; }
@@ -52,20 +33,8 @@ public class NetGaeTests : IDisposable
 	{
 		new GameObject("Bootstrap").AddComponent<Bootstrap>();
 		Bootstrap.CmdLineOptions.ServerAddress = m_server.Address;
-		Assert.True(RunUntil(() => m_logins > 0), "no login");
+		Assert.True(GameBoot.RunUntilServed(() => m_logins > 0), "no login");
 	}
-
-	static bool RunUntil(Func<bool> done, int maxFrames = 2000)
-	{
-		for (int i = 0; i < maxFrames && !done(); i++)
-		{
-			EngineLoop.RunFrame();
-			Thread.Sleep(5);
-		}
-		return done();
-	}
-
-	static string Enc(string s) { return Convert.ToBase64String(Encoding.ASCII.GetBytes(s)); }
 
 	string Send(HttpMethod method, string path, Dictionary<string, string> form = null)
 	{
@@ -79,7 +48,7 @@ public class NetGaeTests : IDisposable
 
 	string ServerLogin(string platform, string user)
 	{
-		string reply = Send(HttpMethod.Post, "/loginb64", new Dictionary<string, string> { { "ath", Enc(platform) }, { "unm", Enc(user) }, { "pwd", Enc(user) } });
+		string reply = Send(HttpMethod.Post, "/loginb64", new Dictionary<string, string> { { "ath", GameBoot.Enc(platform) }, { "unm", GameBoot.Enc(user) }, { "pwd", GameBoot.Enc(user) } });
 		return (string)((IDictionary<string, object>)((IDictionary<string, object>)MiniJSON.Json.Deserialize(reply))["data"])["playerid"];
 	}
 
@@ -88,12 +57,12 @@ public class NetGaeTests : IDisposable
 	{
 		string pid = ServerLogin("steam", m_steamUser);
 		ServerLogin("windows", "Someone");
-		Send(HttpMethod.Post, "/friendsb64/" + pid, new Dictionary<string, string> { { "ath", Enc("steam") }, { "unm", Enc("Gone") }, { "pwd", Enc("Gone") } });
-		Assert.Contains(Enc("Gone"), Send(HttpMethod.Get, "/friendsb64/" + pid + "?ath=" + Enc("steam")));
+		Send(HttpMethod.Post, "/friendsb64/" + pid, new Dictionary<string, string> { { "ath", GameBoot.Enc("steam") }, { "unm", GameBoot.Enc("Gone") }, { "pwd", GameBoot.Enc("Gone") } });
+		Assert.Contains(GameBoot.Enc("Gone"), Send(HttpMethod.Get, "/friendsb64/" + pid + "?ath=" + GameBoot.Enc("steam")));
 
 		StartGameAndLogIn();
 		Assert.Single(NetGaeLoginManager.Instance.GaeLoginPlayerList);
-		Assert.True(RunUntil(() => !Send(HttpMethod.Get, "/friendsb64/" + pid + "?ath=" + Enc("steam")).Contains(Enc("Gone"))), "friend kept");
+		Assert.True(GameBoot.RunUntilServed(() => !Send(HttpMethod.Get, "/friendsb64/" + pid + "?ath=" + GameBoot.Enc("steam")).Contains(GameBoot.Enc("Gone"))), "friend kept");
 	}
 
 	[Fact]
@@ -102,6 +71,6 @@ public class NetGaeTests : IDisposable
 		StartGameAndLogIn();
 		NetGaePlayerLevelManager.Instance.UploadPlayerLevelSessionData("Museum", "{\"doors\":[1,2]}");
 		string path = "/player/" + NetGaeLoginManager.Instance.GetLoginID + "/level?plname=Museum";
-		Assert.True(RunUntil(() => Send(HttpMethod.Get, path).Contains("doors")), "not uploaded");
+		Assert.True(GameBoot.RunUntilServed(() => Send(HttpMethod.Get, path).Contains("doors")), "not uploaded");
 	}
 }

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Steamworks;
 using UnityEngine;
 using Xunit;
@@ -28,17 +27,8 @@ public class NetSteamTests : IDisposable
 	// Steam starts once a run; each boot here is a run of its own.
 	static void Boot()
 	{
-		typeof(Bootstrap).Assembly.GetType("SteamManager").GetField("s_EverInitialized", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		GameBoot.ResetSteamStarted();
 		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-	}
-
-	static bool RunUntil(Func<bool> done, int maxFrames = 300)
-	{
-		for (int i = 0; i < maxFrames && !done(); i++)
-		{
-			EngineLoop.RunFrame();
-		}
-		return done();
 	}
 
 	static ProfilePersistence Profiles { get { return (ProfilePersistence)PersistentScripts.ProfilePersistence; } }
@@ -48,13 +38,13 @@ public class NetSteamTests : IDisposable
 	{
 		string file = "ProfileData\\" + SteamUser.GetSteamID() + ".json";
 		Boot();
-		Assert.True(RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null), "no profile");
+		Assert.True(GameBoot.RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null, 300), "no profile");
 		Profiles.GetPrimaryUserProfile().PlayerStats.SetProfileValue("XP", 1234);
-		Assert.True(RunUntil(() => SteamRemoteStorage.FileExists(file)), "not saved");
+		Assert.True(GameBoot.RunUntil(() => SteamRemoteStorage.FileExists(file), 300), "not saved");
 
 		EngineLoop.Reset();
 		Boot();
-		Assert.True(RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null), "not loaded");
+		Assert.True(GameBoot.RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null, 300), "not loaded");
 		Assert.Equal(1234L, Convert.ToInt64(Profiles.GetPrimaryUserProfile().PlayerStats.ProfileValues["XP"]));
 	}
 }

@@ -5,15 +5,12 @@ public class PlayerTests : System.IDisposable
 {
 	public PlayerTests()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = true;
+		GameBoot.StartOfflineRun();
 	}
 
 	public void Dispose()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = false;
-		NetConfig.MadeOnlineOrOfflineChoice = false;
+		GameBoot.EndRun();
 		// Bootstrap's bullet trail pool lives as long as the program; a test's ends with it.
 		typeof(Gun).GetField("m_bulletTrailPool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
@@ -25,27 +22,9 @@ public class PlayerTests : System.IDisposable
 	/// </summary>
 	static UserManager.Player[] BootWithPlayers(int count)
 	{
-		NetConfig.MadeOnlineOrOfflineChoice = true;
 		// A mouse is plugged in, so the local player plays with keyboard and mouse.
 		EngineLoop.FeedInput("mouse 0 0");
-		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		EngineLoop.RunFrame();
-		EngineLoop.RunFrame();
-		SpawnPoint spawn = new GameObject("Spawn").AddComponent<SpawnPoint>();
-		spawn.m_defaultSpawn = true;
-		spawn.m_player1SpawnLocation = new GameObject("P1Spawn");
-		spawn.m_player2SpawnLocation = new GameObject("P2Spawn");
-		spawn.m_player2SpawnLocation.transform.position = new Vector3(1f, 0f, 0f);
-		new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-		GameObject logic = new GameObject("GameLogic");
-		logic.AddComponent<NetView>();
-		logic.AddComponent<AIDirector>();
-		logic.AddComponent<LastKnownPositionManager>();
-		logic.AddComponent<GameLogic>();
-		for (int i = 0; i < 600 && GameLogic.GameplayPhase != GameLogic.Phase.Execution; i++)
-		{
-			EngineLoop.RunFrame();
-		}
+		GameBoot.BootOfflineWithPlayerSpawner(new Vector3(1f, 0f, 0f));
 		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
 		UserManager.Player[] players = new UserManager.Player[count];
 		players[0] = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);

@@ -1,5 +1,3 @@
-using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 using Xunit;
 
@@ -10,16 +8,12 @@ public class WorldTests : System.IDisposable
 {
 	public WorldTests()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = true;
+		GameBoot.StartOfflineRun();
 	}
 
 	public void Dispose()
 	{
-		EngineLoop.Reset();
-		NetManager.offlineMode = false;
-		NetConfig.MadeOnlineOrOfflineChoice = false;
-		typeof(LevelData).GetField("m_levelLoadState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, LevelData.LevelLoadState.Unloaded);
+		GameBoot.EndRun();
 		// Doors keep the loaded materials (assets, which a reset destroys) and every door by object.
 		((System.Collections.IDictionary)typeof(Door).GetField("m_doorMaterialCollection", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		Door.m_AllDoors.Clear();
@@ -31,19 +25,9 @@ public class WorldTests : System.IDisposable
 	/// </summary>
 	static UserManager.Player[] BootIntoExecution(int players = 0)
 	{
-		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		EngineLoop.RunFrame();
-		EngineLoop.RunFrame();
-		SpawnPoint spawn = new GameObject("Spawn").AddComponent<SpawnPoint>();
-		spawn.m_defaultSpawn = true;
-		spawn.m_player1SpawnLocation = new GameObject("P1Spawn");
-		spawn.m_player2SpawnLocation = new GameObject("P2Spawn");
-		GameObject logic = new GameObject("GameLogic");
-		logic.AddComponent<NetView>();
-		logic.AddComponent<AIDirector>();
-		logic.AddComponent<LastKnownPositionManager>();
-		logic.AddComponent<ObjectSpawner>();
-		logic.AddComponent<GameLogic>();
+		GameBoot.StartBootstrap();
+		GameBoot.CreateSpawnPoint();
+		GameBoot.CreateGameLogic(withObjectSpawner: true);
 		EngineLoop.RunFrame();
 		GameLogic.GameplayPhase = GameLogic.Phase.Execution;
 		UserManager.Player[] created = new UserManager.Player[players];
@@ -53,35 +37,10 @@ public class WorldTests : System.IDisposable
 		}
 		if (players > 0)
 		{
-			PlayerControls controls = created[0].PlayerControls;
-			controls.PushActiveMap(PlayerControls.ActionMap.Game, 20);
-			EngineLoop.FeedInput("mouse 0 0");
-			controls.deviceType = PlayerControls.DeviceType.KeyboardMouse;
-			controls.keyboardMapping = 0;
-			controls.CheckActionMap();
+			GameBoot.UseKeyboardAndMouse(created[0].PlayerControls);
 		}
 		EngineLoop.RunFrame();
 		return created;
-	}
-
-	static AINPC CreateAI(Vector3 at)
-	{
-		GameObject go = new GameObject("AI0");
-		go.transform.position = at;
-		go.AddComponent<NetView>();
-		go.AddComponent<Health>();
-		go.AddComponent<Rigidbody>();
-		go.AddComponent<CapsuleCollider>();
-		go.AddComponent<CapsuleCollider>().isTrigger = true;
-		go.AddComponent<RichAI>();
-		go.AddComponent<RVOController>();
-		go.AddComponent<AnimatedObject>();
-		go.AddComponent<BehaviourStack>();
-		go.AddComponent<DecisionNPC>();
-		go.AddComponent<AINPCObserved>();
-		AINPC ai = go.AddComponent<AINPC>();
-		ai.BehaviourStack.AddToStackWithoutPreservation(ScriptableObject.CreateInstance<NullBehaviour>());
-		return ai;
 	}
 
 	/// <summary>
@@ -139,7 +98,7 @@ public class WorldTests : System.IDisposable
 		GameObject hidden = new GameObject("Hidden");
 		hidden.SetActive(false);
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, CreateVisibilityTarget(hidden));
-		AINPC ai = CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		RunFrames(3);
 		Assert.False(hidden.activeSelf);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
@@ -211,7 +170,7 @@ public class WorldTests : System.IDisposable
 		GameObject go = new GameObject("GlobalAlarm");
 		go.AddComponent<NetView>();
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, go.AddComponent<GlobalAlarmActivateTriggerTarget>());
-		AINPC ai = CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		RunFrames(3);
 		Assert.False(Alarm.m_anyAlarmCurrentlyActivated);
 
@@ -280,7 +239,7 @@ public class WorldTests : System.IDisposable
 		SpawnObjectTriggerTarget target = go.AddComponent<SpawnObjectTriggerTarget>();
 		target.m_objectToSpawn = prefab;
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
-		AINPC ai = CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
 		RunFrames(3);
@@ -349,7 +308,7 @@ public class WorldTests : System.IDisposable
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTimer;
 		target.m_toggleTime = 0.5f;
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
-		AINPC ai = CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
 		RunFrames(3);
@@ -371,7 +330,7 @@ public class WorldTests : System.IDisposable
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
 		TriggerCondition condition = CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.EnterAndExit, TriggerCondition.TriggerBy.AI, target);
 		condition.m_onlyFireOnce = true;
-		AINPC ai = CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
 		RunFrames(3);
@@ -431,7 +390,7 @@ public class WorldTests : System.IDisposable
 		target.m_door = door;
 		target.m_targets = new GameObject[0];
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Stay, TriggerCondition.TriggerBy.AI, target);
-		AINPC ai = CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.CreateAI(Vector3.zero);
 		RunFrames(3);
 		Quaternion closed = door.m_DoorObjects[0].transform.localRotation;
 		Assert.False(door.DoorIsOpen);
@@ -481,7 +440,7 @@ public class WorldTests : System.IDisposable
 		box.size = new Vector3(4f, 2f, 2f);
 		DeathVolume volume = go.AddComponent<DeathVolume>();
 		volume.m_affectAI = true;
-		AINPC ai = CreateAI(new Vector3(1f, 0f, 0f));
+		AINPC ai = GameBoot.CreateAI(new Vector3(1f, 0f, 0f));
 		RunFrames(3);
 		ai.transform.position = new Vector3(1f, 0f, 5f);
 		player.PlayerGO.transform.position = new Vector3(-1f, 0f, 5f);
