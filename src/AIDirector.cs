@@ -1142,6 +1142,9 @@ public class AIDirector : GenericDeterministicUpdateObject, IHealthListener, ILe
 		{
 			UpdateCombatSessions ();
 			UpdateSearchAISinceKills();
+			HeardThreatInvestigate.StaticUpdate(this);
+			HeardThreatFlee.StaticUpdate();
+			HeardCombatJoinIn.StaticUpdate();
 		}
 	}
 

@@ -46,7 +46,8 @@ namespace FMOD.Studio
 			}
 		}
 
-		// No bank gives an event a length, so an event ends at the first update after it starts; a snapshot or a looping event lasts until stopped.
+		// No bank gives an event a length, so an event ends OneShotUpdates updates after it starts (about half a second, long enough
+		// for the AI to hear it a frame later); a snapshot or a looping event lasts until stopped.
 		public RESULT update()
 		{
 			lock (s_Instances)
@@ -133,9 +134,12 @@ namespace FMOD.Studio
 		}
 
 		// One update of the system; true once the instance is released and stopped (destroyed).
+		internal const int OneShotUpdates = 30;
+		int m_Updates;
+
 		internal bool Advance()
 		{
-			if (m_State == PLAYBACK_STATE.STOPPING || (m_State == PLAYBACK_STATE.PLAYING && !m_Paused && !m_Description.Sustains))
+			if (m_State == PLAYBACK_STATE.STOPPING || (m_State == PLAYBACK_STATE.PLAYING && !m_Paused && !m_Description.Sustains && ++m_Updates >= OneShotUpdates))
 			{
 				m_State = PLAYBACK_STATE.STOPPED;
 			}

@@ -26,25 +26,6 @@ public class AITests : System.IDisposable
 	}
 
 	/// <summary>
-	/// The parameters the characters' animator controller (an art asset) declares, by the types the code sets them with.
-	/// </summary>
-	static void GiveControllerParameters(Animator animator)
-	{
-		foreach (string name in "AimingGunFloat ArmAngle HoldingRifleMask IKGrabAnimationType LevelTransitionType LocomotionType MeleeAttackType ReloadVariantType ShotReactionType SittingIdleType Speed ThrowType TurnAngle VelX VelZ".Split(' '))
-		{
-			animator.SetFloat(name, 0f);
-		}
-		foreach (string name in "AimingGun AimingGunRetracted AimingItem IdlePlaying LeftArmFull LockOutStrafe LowerPistolArms MeleeAttack PickingUpItem PreviousSneakValue Reporting RightStickEngaged Scared ShotFired Throw VentInteractionActive".Split(' '))
-		{
-			animator.SetBool(name, false);
-		}
-		foreach (string name in "AbilityInteraction CoverInteraction DoorInteraction ExplosionReaction GeneralInteraction GunAimType HeldWeaponType HumanInteraction HumanReaction IKGrab IdleType InteractStrafe LadderInteraction LevelTransition MeleeInteraction MeleeReaction PickUpHeight PreviousSitting Reload SeatDeathType ShotBehindReact ShotReaction SneakType Stunned TacticalGesture TakeDownInteraction TakeDownReaction ThreatenInteraction ThreatenReaction TurningIndicator VentInteraction".Split(' '))
-		{
-			animator.SetInteger(name, 0);
-		}
-	}
-
-	/// <summary>
 	/// The level's vision cone tuneables, as a gameplay level's file sets them.
 	/// </summary>
 	static System.Collections.Generic.Dictionary<string, object> LevelTuneables()
@@ -85,40 +66,6 @@ public class AITests : System.IDisposable
 				{ "HorizontalFOVDeg", 90.0 }, { "VerticalFOVDeg", 90.0 }
 			};
 		}
-	}
-
-	static AINormal CreateGuard(Vector3 position, DispositionOptions.Disposition disposition = DispositionOptions.Disposition.Still, GameObject patrolPath = null)
-	{
-		// As a prefab instance: every component is there before any Awake runs.
-		GameObject go = new GameObject("Guard");
-		go.SetActive(false);
-		go.transform.position = position;
-		go.AddComponent<NetView>();
-		go.AddComponent<Health>();
-		go.AddComponent<Rigidbody>().useGravity = false;
-		go.AddComponent<CapsuleCollider>();
-		go.AddComponent<CapsuleCollider>().isTrigger = true;
-		go.AddComponent<RichAI>();
-		go.AddComponent<RVOController>();
-		GiveControllerParameters(go.AddComponent<Animator>());
-		go.AddComponent<AnimatedObject>();
-		go.AddComponent<VisionSenseTarget>();
-		go.AddComponent<BehaviourStack>();
-		go.AddComponent<AIInventory>();
-		go.AddComponent<AITraits>();
-		go.AddComponent<AIThreatEventCache>();
-		go.AddComponent<AIVO>();
-		go.AddComponent<ClassType>();
-		go.AddComponent<AICombat>();
-		go.AddComponent<AINormalObserved>();
-		AINormal guard = go.AddComponent<AINormal>();
-		go.SetActive(true);
-		// As CharacterSpawn.SetupCharacter does.
-		DispositionOptions.Disposition dispositionType = disposition;
-		DispositionBehaviour dispositionBehaviour = ScriptableObject.CreateInstance<DispositionBehaviour>();
-		dispositionBehaviour.Init(new DispositionOptions { m_disposition = dispositionType }, new PatrolOptions { onPatrol = patrolPath != null, pathObj = patrolPath });
-		guard.BehaviourStack.AddToStackWithoutPreservation(dispositionBehaviour);
-		return guard;
 	}
 
 	static PlayerControl CreatePlayer(Vector3 position)
@@ -164,7 +111,7 @@ public class AITests : System.IDisposable
 		BootIntoExecution();
 		LoadFloorNavMesh();
 		SetVisionCones(10.0, 2.0, 1.0);
-		AINormal guard = CreateGuard(Vector3.zero);
+		AINormal guard = GameBoot.CreateGuard(Vector3.zero);
 		PlayerControl player = CreatePlayer(new Vector3(0f, 0f, 5f));
 		// Five metres ahead in the light: a glimpse makes the guard look into it, then, seen, it gives chase.
 		RunFrames(20);
@@ -181,7 +128,7 @@ public class AITests : System.IDisposable
 		BootIntoExecution();
 		LoadFloorNavMesh();
 		SetVisionCones(10.0, 2.0, 1.0);
-		AINormal guard = CreateGuard(Vector3.zero);
+		AINormal guard = GameBoot.CreateGuard(Vector3.zero);
 		PlayerControl behind = CreatePlayer(new Vector3(0f, 0f, -5f));
 		PlayerControl far = CreatePlayer(new Vector3(0f, 0f, 18f));
 		RunFrames(140);
@@ -194,7 +141,7 @@ public class AITests : System.IDisposable
 	public void AThreatEventRaisesTheThreatLevelAndReachesTheGuards()
 	{
 		BootIntoExecution();
-		AINormal guard = CreateGuard(Vector3.zero);
+		AINormal guard = GameBoot.CreateGuard(Vector3.zero);
 		RunFrames(2);
 		DecisionManagerBase decisions = guard.GetComponent<DecisionManagerBase>();
 		GameObject body = new GameObject("Body");
@@ -268,7 +215,7 @@ public class AITests : System.IDisposable
 		// A square, so each turn is one the guard makes while walking (a turn-around needs the turn animation).
 		Vector3[] corners = { new Vector3(0f, 0f, 4f), new Vector3(4f, 0f, 4f), new Vector3(4f, 0f, 8f), new Vector3(0f, 0f, 8f) };
 		GameObject route = CreateRoute(corners);
-		AINormal guard = CreateGuard(Vector3.zero, DispositionOptions.Disposition.Patrol, route);
+		AINormal guard = GameBoot.CreateGuard(Vector3.zero, DispositionOptions.Disposition.Patrol, route);
 		System.Collections.Generic.List<Vector3> reached = new System.Collections.Generic.List<Vector3>();
 		for (int frame = 0; frame < 900 && reached.Count < 5; frame++)
 		{

@@ -52,7 +52,7 @@ public class AudioTests : IDisposable
 		AudioClipInstance oneShot = Play("UI_Revive", false);
 		AudioClipInstance pip = Play("UI_PIP", true);
 		Assert.True(Audio.IsPlaying(oneShot));
-		Run(3);
+		Run(31);
 		Assert.False(Audio.IsPlaying(oneShot));
 		Assert.True(Audio.IsPlaying(pip));
 		Assert.True(Audio.Stop(pip));

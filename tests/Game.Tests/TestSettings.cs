@@ -193,4 +193,57 @@ static class GameBoot
         ai.BehaviourStack.AddToStackWithoutPreservation(ScriptableObject.CreateInstance<NullBehaviour>());
         return ai;
     }
+
+    /// <summary>
+    /// The parameters the characters' animator controller (an art asset) declares, by the types the code sets them with.
+    /// </summary>
+    public static void GiveControllerParameters(Animator animator)
+    {
+        foreach (string name in "AimingGunFloat ArmAngle HoldingRifleMask IKGrabAnimationType LevelTransitionType LocomotionType MeleeAttackType ReloadVariantType ShotReactionType SittingIdleType Speed ThrowType TurnAngle VelX VelZ".Split(' '))
+        {
+            animator.SetFloat(name, 0f);
+        }
+        foreach (string name in "AimingGun AimingGunRetracted AimingItem IdlePlaying LeftArmFull LockOutStrafe LowerPistolArms MeleeAttack PickingUpItem PreviousSneakValue Reporting RightStickEngaged Scared ShotFired Throw VentInteractionActive".Split(' '))
+        {
+            animator.SetBool(name, false);
+        }
+        foreach (string name in "AbilityInteraction CoverInteraction DoorInteraction ExplosionReaction GeneralInteraction GunAimType HeldWeaponType HumanInteraction HumanReaction IKGrab IdleType InteractStrafe LadderInteraction LevelTransition MeleeInteraction MeleeReaction PickUpHeight PreviousSitting Reload SeatDeathType ShotBehindReact ShotReaction SneakType Stunned TacticalGesture TakeDownInteraction TakeDownReaction ThreatenInteraction ThreatenReaction TurningIndicator VentInteraction".Split(' '))
+        {
+            animator.SetInteger(name, 0);
+        }
+    }
+
+    public static AINormal CreateGuard(Vector3 position, DispositionOptions.Disposition disposition = DispositionOptions.Disposition.Still, GameObject patrolPath = null)
+    {
+        // As a prefab instance: every component is there before any Awake runs.
+        GameObject go = new GameObject("Guard");
+        go.SetActive(false);
+        go.transform.position = position;
+        go.AddComponent<NetView>();
+        go.AddComponent<Health>();
+        go.AddComponent<Rigidbody>().useGravity = false;
+        go.AddComponent<CapsuleCollider>();
+        go.AddComponent<CapsuleCollider>().isTrigger = true;
+        go.AddComponent<RichAI>();
+        go.AddComponent<RVOController>();
+        GiveControllerParameters(go.AddComponent<Animator>());
+        go.AddComponent<AnimatedObject>();
+        go.AddComponent<VisionSenseTarget>();
+        go.AddComponent<BehaviourStack>();
+        go.AddComponent<AIInventory>();
+        go.AddComponent<AITraits>();
+        go.AddComponent<AIThreatEventCache>();
+        go.AddComponent<AIVO>();
+        go.AddComponent<ClassType>();
+        go.AddComponent<AICombat>();
+        go.AddComponent<AINormalObserved>();
+        AINormal guard = go.AddComponent<AINormal>();
+        go.SetActive(true);
+        // As CharacterSpawn.SetupCharacter does.
+        DispositionOptions.Disposition dispositionType = disposition;
+        DispositionBehaviour dispositionBehaviour = ScriptableObject.CreateInstance<DispositionBehaviour>();
+        dispositionBehaviour.Init(new DispositionOptions { m_disposition = dispositionType }, new PatrolOptions { onPatrol = patrolPath != null, pathObj = patrolPath });
+        guard.BehaviourStack.AddToStackWithoutPreservation(dispositionBehaviour);
+        return guard;
+    }
 }
