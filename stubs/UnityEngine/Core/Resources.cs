@@ -64,10 +64,11 @@ namespace UnityEngine
             if (ext == ".wav" || ext == ".ogg" || ext == ".mp3" || ext == ".aif") return EngineType("AudioClip");
             if (ext == ".mat") return EngineType("Material");
             if (ext == ".asset") return typeof(ScriptableObject);
+            if (ext == ".controller") return EngineType("RuntimeAnimatorController");
             return null;
         }
 
-        static Type Find(string typeName)
+        internal static Type Find(string typeName)
         {
             foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
             {
@@ -75,22 +76,6 @@ namespace UnityEngine
                 if (t != null) return t;
             }
             return null;
-        }
-
-        // A prefab file lists, a line each, the component types its placeholder object carries.
-        static GameObject Prefab(string file)
-        {
-            GameObject go = new GameObject(Path.GetFileNameWithoutExtension(file));
-            MarkAsset(go);
-            foreach (string line in File.ReadAllLines(file))
-            {
-                string n = line.Trim();
-                if (n.Length == 0 || n.StartsWith("#")) continue;
-                Type t = Find(n);
-                if (t == null || !typeof(Component).IsAssignableFrom(t)) Debug.LogWarning("Prefab " + file + ": no component type " + n);
-                else go.AddComponent(t);
-            }
-            return go;
         }
 
         static Object Make(string file, Type type)
@@ -103,7 +88,7 @@ namespace UnityEngine
             {
                 if (type != typeof(GameObject) && type != typeof(Object) && !typeof(Component).IsAssignableFrom(type)) return null;
                 Object cached;
-                GameObject go = s_cache.TryGetValue(file, out cached) && cached ? (GameObject)cached : (GameObject)(s_cache[file] = Prefab(file));
+                GameObject go = s_cache.TryGetValue(file, out cached) && cached ? (GameObject)cached : (GameObject)(s_cache[file] = PrefabFile.Read(file));
                 if (type == typeof(GameObject) || type == typeof(Object)) return go;
                 return go.GetComponent(type);
             }
@@ -129,6 +114,8 @@ namespace UnityEngine
                 if (t == null || t.IsAbstract || t == typeof(Object) || t == typeof(GameObject) || !typeof(Object).IsAssignableFrom(t) || typeof(Component).IsAssignableFrom(t)) return null;
                 o = Blank(t);
                 if (o == null) return null;
+                // A controller file is JSON of the controller's states and parameters.
+                if (kind == EngineType("RuntimeAnimatorController")) Newtonsoft.Json.JsonConvert.PopulateObject(File.ReadAllText(file), o);
             }
             o.name = Path.GetFileNameWithoutExtension(file);
             o.m_isAsset = true;
@@ -146,12 +133,6 @@ namespace UnityEngine
                 catch (Exception) { }
             }
             return null;
-        }
-
-        static void MarkAsset(GameObject g)
-        {
-            g.m_isAsset = true;
-            foreach (Component c in g.m_components) c.m_isAsset = true;
         }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
