@@ -1,12 +1,13 @@
 /// <summary>
-/// Animator int values of the melee, takedown and threaten interactions; 0 is always none.
+/// Animator int values of the melee, takedown and threaten interactions. A gun melee sets MeleeInteraction_None (-1),
+/// which the animator plays by the held weapon type; 0 is the resting value the resets write.
 /// </summary>
 public static class AnimatedObj
 {
 	public enum MeleeInteraction
 	{
-		MeleeInteraction_None,
-		MeleeInteraction_Unarmed,
+		MeleeInteraction_None = -1,
+		MeleeInteraction_Unarmed = 1,
 		MeleeInteraction_ShortWeapon
 	}
 

@@ -176,6 +176,9 @@ public class Bootstrap : MonoBehaviour
 		EnemyVariants.PrePopulateEnemyVariantsKingCache();
 		EnemyVariants.PrePopulateEnemyCombatRangeCache();
 		TriggerActionAnimation.PrePopulateAnimationTypeCache();
+		UI_Decorator.PrePopulateDecorator2DCache();
+		// The game is laid out for 16:9; the split-screen rectangles and the UI's boxing read this.
+		AspectRatioHelpers.InitAspectRatio(AspectRatioHelpers.SupportedAspectRatioTypes.Type1);
 
 		missionDB = new MissionDB();
 		CreateBootScene();
@@ -189,13 +192,19 @@ public class Bootstrap : MonoBehaviour
 	/// </summary>
 	private static void CreateBootScene()
 	{
+		// The menus' shared parts (mouse hover over menu options, the UI sounds, the OnGUI drawing of the HUD
+		// markers), there before the user manager builds the pause menu.
+		GameObject ui = Persistent("UI");
+		ui.AddComponent<SelectableUIElementManager>();
+		ui.AddComponent<UI_AudioPlayer>();
+		ui.AddComponent<OnGUIOverlord>();
+
 		Persistent("UserManager").AddComponent<UserManager>();
 
 		GameObject room = Persistent("GlobalRoomView");
 		room.AddComponent<PhotonView>();
 		room.AddComponent<NetShowInfoOfPlayer>();
 		room.AddComponent<NetView>().netViewID = NetConfig.GetReservedNetID(NetConfig.ReservedNetID.GlobalRoomView);
-		room.AddComponent<NetRoomGameView>();
 		room.AddComponent<NetRoomManager>();
 		room.AddComponent<NetTokenManager>();
 
@@ -225,27 +234,12 @@ public class Bootstrap : MonoBehaviour
 		platform.AddComponent<TrophySystem>();
 		platform.AddComponent<ItemKing>();
 
-		// The menus' shared parts: mouse hover over menu options and the UI sounds.
-		GameObject ui = Persistent("UI");
-		ui.AddComponent<SelectableUIElementManager>();
-		ui.AddComponent<UI_AudioPlayer>();
-
 		GameObject notices = Persistent("NotificationSystem");
 		notices.SetActive(false);
 		UI_NotificationSystem notificationSystem = notices.AddComponent<UI_NotificationSystem>();
-		notificationSystem.m_notificationPrefab = NotificationView("Prefabs/UI/Notification");
+		notificationSystem.m_notificationPrefab = Resources.Load<GameObject>("Prefabs/UI/Notification");
 		notificationSystem.m_noInterruptNotificationPrefab = notificationSystem.m_notificationPrefab;
 		notices.SetActive(true);
-	}
-
-	/// <summary>
-	/// The notice prefab, its message text wired to the view as the prefab asset holds it.
-	/// </summary>
-	private static GameObject NotificationView(string path)
-	{
-		GameObject view = Resources.Load<GameObject>(path);
-		view.GetComponent<UI_Notification>().m_messageText = view.GetComponent<UnityEngine.UI.Text>();
-		return view;
 	}
 
 	private static GameObject Persistent(string name)
@@ -267,6 +261,12 @@ public class Bootstrap : MonoBehaviour
 	{
 		if (scene.name == NetConfig.DefaultMainMenu)
 		{
+			// The room view wakes as the title screen starts, before the offline room it writes to is joined; its
+			// Start then meets that room's master client.
+			if (NetRoomGameView.Instance == null)
+			{
+				NetRoomManager.Instance.gameObject.AddComponent<NetRoomGameView>();
+			}
 			UI_TitleScreenController.ResetOnlineStates();
 		}
 	}

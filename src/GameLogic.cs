@@ -26,6 +26,7 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 	private bool m_hardcoreMode;
 	[HideInInspector]
 	public ActiveChallengeTracker m_activeChallenge;
+	private UndamagedKillStreakTracker m_undamagedKillStreakTracker;
 	#endregion
 
 	#region Subsystems
@@ -129,6 +130,7 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 		WaypointManager.Awake(this);
 		ObjectSpawner.Awake(this);
 		RestartManager.Awake(this);
+		m_undamagedKillStreakTracker = new UndamagedKillStreakTracker();
 	}
 	#endregion
 	
@@ -407,6 +409,12 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 			m_gameAlveTor=null;
 		}
 		m_gameplayPhase=Phase.Invalid;
+
+		if (m_undamagedKillStreakTracker!=null)
+		{
+			m_undamagedKillStreakTracker.CleanUp();
+			m_undamagedKillStreakTracker=null;
+		}
 
 		AIDirector.OnDestroy();
 		AIWaveManager.OnDestroy();

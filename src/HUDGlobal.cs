@@ -37,7 +37,7 @@ public class HUDGlobal : GenericDeterministicUpdateObject, IPunObservable, IThre
     private HUDObjectiveBar m_currentObjectiveBar;
     private HUDObjectiveBar m_completedObjectiveBar;
 
-    private HUDCompletedAndProgressedObjectivesQueue m_completedAndProgressedObjectivesQueue;
+    private HUDCompletedAndProgressedObjectivesQueue m_completedAndProgressedObjectivesQueue = new HUDCompletedAndProgressedObjectivesQueue();
 
     public GameObject m_splitScreenBar = null;
 
@@ -1058,7 +1058,7 @@ public class HUDGlobal : GenericDeterministicUpdateObject, IPunObservable, IThre
     private const float m_threatDescriptionDiscardTime = 5.0f;
 
     private AIThreatEvent[] m_eventsQueuedForDisplay;
-    private AIThreatEventListComparer m_aiThreatEventListComparer;
+    private AIThreatEventListComparer m_aiThreatEventListComparer = new AIThreatEventListComparer();
 
     void IThreatEventListener.AIThreatEventReceived(AIThreatEvent aithreatEvent)
     {

@@ -513,6 +513,11 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 	public override void DUOLateUpdate()
 	{
 		m_head.UpdateHead_MAIN();
+		if (m_visionSenseTarget != null)
+		{
+			// Others see this entity by its look-at points where they are now, as it moves.
+			m_visionSenseTarget.UpdateCachedPosition();
+		}
 		if (UpdateTransformFromRagdoll && CharacterRootRigidBody != null && !CharacterRootRigidBody.isKinematic)
 		{
 			Vector3 root = CharacterRootRigidBody.transform.position;
@@ -1020,6 +1025,11 @@ public abstract class MovingEntity : DeterministicUpdateObject<MovingEntity>, IT
 		{
 			m_CharacterDetails.SetMovingEntity(this);
 			m_LowerSpine = m_CharacterDetails.lowerSpine;
+			if (m_inventory != null)
+			{
+				// Held items go in the model's right hand (AI.Start_Setup makes the body bag there next).
+				m_inventory.m_RightHand = m_CharacterDetails.RightHandPosition;
+			}
 			if (m_CharacterDetails.characterMesh != null)
 			{
 				m_CharacterMeshRenderer = m_CharacterDetails.characterMesh.GetComponent<Renderer>();

@@ -272,7 +272,7 @@ public class PlayerControl : MovingEntity
 	private bool CanMove()
 	{
 		return IsAliveNotDowned() && !m_LockMovement && !PerformingAction && CurrentCoverStatus == CoverStatus.None
-			&& m_CurrentVanTransitionController == null && !SpectactorModeEnabled && !BeingInterrogated && !m_TakeDownActive
+			&& m_CurrentVanTransitionController == null && !SpectactorModeEnabled && !BeingInterrogated && CurrentEnemyBeingMeleeAttacked == null
 			&& (m_VentPlayerControl == null || !m_VentPlayerControl.VentInteractionActive);
 	}
 

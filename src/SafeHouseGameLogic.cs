@@ -133,6 +133,7 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
 
     void Start()
     {
+        UI_Decorator.CreateDecorator2DPool();
         NetManager.Instance.OnNewMasterClient += OnNewMasterClient;
         GameLogicExecutionPhase.RegisterTimeoutBeganCallBack( OnTimeoutBegin );
     }

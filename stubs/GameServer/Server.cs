@@ -1,4 +1,4 @@
-// Stand-in for the game's HTTP server: the endpoints the NetGae* classes call, with an in-memory store.
+// Stand-in for the game's HTTP server: the endpoints the NetGae* classes call, with an in-memory store and patchable files from a folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -40,6 +40,13 @@ namespace GameHttpServer
         HttpListener m_listener;
 
         public string Address { get; private set; }
+
+        /// <summary>
+        /// The folder of patchable files served as configs and assets, laid out as the game keeps its downloads
+        /// (persistentDataPath/Patchables): localVersions.json (the file set: fileSetId and m_fileset, "dir/name" to
+        /// version) and each file as dir/name.version. Read on each request; none: no configs.
+        /// </summary>
+        public string PatchablesFolder { get; set; }
 
         public void Start(int port)
         {
@@ -140,13 +147,9 @@ namespace GameHttpServer
                 return Rows(Dec(Field(f, "lbn")), p, friends, f);
             }
             if (path == "/configsb64")
-                return new Dictionary<string, object> { { "config", new object[0] } };
+                return Configs(long.Parse(Field(f, "ver")));
             if (path == "/assetsb64")
-            {
-                if (f.ContainsKey("anm"))
-                    throw new Reply(404, NotFound, "asset not found");
-                return new Dictionary<string, object> { { "assetlist", new object[0] } };
-            }
+                return Assets(Dec(Field(f, "dir")), f.ContainsKey("anm") ? Dec(f["anm"]) : null, f.ContainsKey("ver") ? long.Parse(f["ver"]) : -1);
             if (path.StartsWith("/player/") && path.EndsWith("/level"))
                 return PlayerLevel(method, FindPlayer(path.Substring(8, path.Length - 14)), f);
             throw new Reply(404, 404, "no such endpoint");
@@ -266,6 +269,54 @@ namespace GameHttpServer
                 start = Math.Max(0, Math.Min(at - max / 2, rows.Count - max));
             }
             return new Dictionary<string, object> { { "rows", rows.Skip(start).Take(max).Select(r => RowData(r, rows.IndexOf(r) + 1)).ToList() } };
+        }
+
+        class FileSet { public long fileSetId { get; set; } public Dictionary<string, long> m_fileset { get; set; } }
+
+        FileSet Versions()
+        {
+            string file = PatchablesFolder == null ? null : Path.Combine(PatchablesFolder, "localVersions.json");
+            return file != null && File.Exists(file) ? JsonSerializer.Deserialize<FileSet>(File.ReadAllText(file)) : null;
+        }
+
+        // One config, the folder's file set, for the latest (-1) or its own version.
+        object Configs(long version)
+        {
+            FileSet set = Versions();
+            List<object> configs = new List<object>();
+            if (set != null && (version == -1 || version == set.fileSetId))
+                configs.Add(new Dictionary<string, object>
+                {
+                    { "name", Enc(new DirectoryInfo(PatchablesFolder).Name) }, { "keyid", Enc(set.fileSetId.ToString()) }, { "version", set.fileSetId },
+                    { "assets", set.m_fileset.Select(a => Asset(a.Key, a.Value, false)).ToList() }
+                });
+            return new Dictionary<string, object> { { "config", configs } };
+        }
+
+        // The folder's files in a directory, or one of them (name and version) with its text as Base64.
+        object Assets(string dir, string name, long version)
+        {
+            FileSet set = Versions();
+            IEnumerable<KeyValuePair<string, long>> files = set == null ? new KeyValuePair<string, long>[0]
+                : set.m_fileset.Where(a => Path.GetDirectoryName(a.Key) == dir && (name == null || (Path.GetFileName(a.Key) == name && a.Value == version)));
+            if (name != null && !files.Any())
+                throw new Reply(404, NotFound, "asset not found");
+            return new Dictionary<string, object> { { "assetlist", files.Select(a => Asset(a.Key, a.Value, name != null)).ToList() } };
+        }
+
+        // The MD5 is the client's check: over the Base64 text as sent, as lowercase hex.
+        Dictionary<string, object> Asset(string key, long version, bool withText)
+        {
+            string file = Path.Combine(PatchablesFolder, key + "." + version);
+            string text = Convert.ToBase64String(File.ReadAllBytes(file));
+            Dictionary<string, object> asset = new Dictionary<string, object>
+            {
+                { "name", Enc(Path.GetFileName(key)) }, { "dir", Enc(Path.GetDirectoryName(key)) }, { "version", version }, { "keyid", Enc(key) },
+                { "md5", Enc(Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(text)))) }, { "datetime", File.GetLastWriteTimeUtc(file).ToString("u") }
+            };
+            if (withText)
+                asset["b64text"] = text;
+            return asset;
         }
 
         object PlayerLevel(string method, Player p, Dictionary<string, string> f)

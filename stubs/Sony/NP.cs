@@ -1,5 +1,7 @@
-// Stand-in for the Sony NP toolkit (PS4): plain; a signed-in user without PlayStation Plus, and a store that sells nothing.
+// Stand-in for the Sony NP toolkit (PS4): plain; a signed-in user without PlayStation Plus, a store that sells nothing, and an inbox folder of custom-data messages.
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 namespace Sony.NP
 {
@@ -14,7 +16,7 @@ namespace Sony.NP
 
     public static class Messages
     {
-        public enum MessageType { NPInitialized, DialogClosed, MessageSent }
+        public enum MessageType { NPInitialized, ConnectionUp, SignedIn, GotUserProfile, DialogClosed, MessageSent, CustomDataMessageRetrieved }
 
         public class PluginMessage
         {
@@ -25,21 +27,24 @@ namespace Sony.NP
 
         public delegate void EventHandler(PluginMessage msg);
 
-        static readonly List<KeyValuePair<EventHandler, PluginMessage>> s_pending = new List<KeyValuePair<EventHandler, PluginMessage>>();
+        // Each message goes to the handlers subscribed when it is delivered (on the next update), as the toolkit's are.
+        static readonly List<KeyValuePair<global::System.Func<EventHandler>, PluginMessage>> s_pending = new List<KeyValuePair<global::System.Func<EventHandler>, PluginMessage>>();
 
-        internal static void Post(EventHandler handler, MessageType type)
+        internal static void Post(global::System.Func<EventHandler> handler, MessageType type)
         {
-            s_pending.Add(new KeyValuePair<EventHandler, PluginMessage>(handler, new PluginMessage { type = type }));
+            s_pending.Add(new KeyValuePair<global::System.Func<EventHandler>, PluginMessage>(handler, new PluginMessage { type = type }));
         }
 
         internal static void Deliver()
         {
-            KeyValuePair<EventHandler, PluginMessage>[] due = s_pending.ToArray();
+            KeyValuePair<global::System.Func<EventHandler>, PluginMessage>[] due = s_pending.ToArray();
             s_pending.Clear();
-            foreach (KeyValuePair<EventHandler, PluginMessage> m in due)
+            foreach (KeyValuePair<global::System.Func<EventHandler>, PluginMessage> m in due)
             {
                 if (m.Value.type == MessageType.DialogClosed) Dialogs.IsDialogOpen = false;
-                if (m.Key != null) m.Key(m.Value);
+                if (m.Value.type == MessageType.GotUserProfile) User.IsUserProfileBusy = false;
+                EventHandler handler = m.Key();
+                if (handler != null) handler(m.Value);
             }
         }
     }
@@ -50,9 +55,19 @@ namespace Sony.NP
         public static bool enableInternalLogging;
         public static event Messages.EventHandler OnNPInitialized, OnLog, OnLogWarning, OnLogError;
 
-        public static void Initialize(int createFlags) { Messages.Post(OnNPInitialized, Messages.MessageType.NPInitialized); }
+        // The user is signed in and the network is up: both are reported once the toolkit has started.
+        public static void Initialize(int createFlags)
+        {
+            Messages.Post(() => OnNPInitialized, Messages.MessageType.NPInitialized);
+            System.PostConnectionUp();
+            User.PostSignedIn();
+        }
 
-        public static void Update() { Messages.Deliver(); }
+        public static void Update()
+        {
+            Messaging.CheckInbox();
+            Messages.Deliver();
+        }
     }
 
     public static class System
@@ -60,6 +75,8 @@ namespace Sony.NP
         public static event Messages.EventHandler OnConnectionUp, OnConnectionDown, OnSysResume, OnSysNpMessageArrived, OnSysStorePurchase, OnSysStoreRedemption, OnSysEvent;
 
         public static bool IsConnected { get { return true; } }
+
+        internal static void PostConnectionUp() { Messages.Post(() => OnConnectionUp, Messages.MessageType.ConnectionUp); }
 
         public static void GetLastConnectionError(ref ResultCode result) { result = new ResultCode { className = "System" }; }
     }
@@ -69,9 +86,17 @@ namespace Sony.NP
         public static event Messages.EventHandler OnSignedIn, OnSignedOut, OnSignInError;
 
         public static bool IsSignedInPSN { get { return true; } }
-        public static bool IsUserProfileBusy { get { return false; } }
+        public static bool IsUserProfileBusy { get; internal set; }
 
-        public static ErrorCode RequestUserProfile() { return ErrorCode.SCE_NP_COMMON_ERROR_OK; }
+        internal static void PostSignedIn() { Messages.Post(() => OnSignedIn, Messages.MessageType.SignedIn); }
+
+        // The own profile is fetched by the next update; the toolkit is busy until then.
+        public static ErrorCode RequestUserProfile()
+        {
+            IsUserProfileBusy = true;
+            Messages.Post(() => null, Messages.MessageType.GotUserProfile);
+            return ErrorCode.SCE_NP_COMMON_ERROR_OK;
+        }
 
         public static void GetLastSignInError(ref ResultCode result) { result = new ResultCode { className = "User" }; }
 
@@ -103,7 +128,7 @@ namespace Sony.NP
         public static ErrorCode Commerce(CommerceDialogMode mode, Requests.PlusFeature feature)
         {
             IsDialogOpen = true;
-            Messages.Post(OnDlgCommerceClosed, Messages.MessageType.DialogClosed);
+            Messages.Post(() => OnDlgCommerceClosed, Messages.MessageType.DialogClosed);
             return ErrorCode.SCE_NP_COMMON_ERROR_OK;
         }
 
@@ -127,11 +152,25 @@ namespace Sony.NP
 
         public static ErrorCode SendMessage(MsgRequest request)
         {
-            Messages.Post(OnMessageSent, Messages.MessageType.MessageSent);
+            Messages.Post(() => OnMessageSent, Messages.MessageType.MessageSent);
             return ErrorCode.SCE_NP_COMMON_ERROR_OK;
         }
 
-        public static byte[] GetMessageAttachment() { return null; }
+        static byte[] s_attachment;
+
+        // A message the user opens from the system software (an invite from another player): a file put in
+        // <persistentDataPath>/PSN/Inbox holds its attachment; the oldest is taken and retrieved on the next update.
+        internal static void CheckInbox()
+        {
+            string inbox = Path.Combine(UnityEngine.Application.persistentDataPath, "PSN", "Inbox");
+            string file = Directory.Exists(inbox) ? Directory.GetFiles(inbox).OrderBy(File.GetLastWriteTimeUtc).ThenBy(f => f).FirstOrDefault() : null;
+            if (file == null) return;
+            byte[] attachment = File.ReadAllBytes(file);
+            File.Delete(file);
+            Messages.Post(() => { s_attachment = attachment; return OnCustomDataMessageRetrieved; }, Messages.MessageType.CustomDataMessageRetrieved);
+        }
+
+        public static byte[] GetMessageAttachment() { return s_attachment; }
 
         public static int GetErrorFromMessage(Messages.PluginMessage msg) { return 0; }
     }

@@ -71,7 +71,7 @@ public class CharacterTests : System.IDisposable
 	{
 		BootIntoExecution();
 		PlayerControl player = CreatePlayer();
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		EngineLoop.RunFrame();
 
 		EngineLoop.FeedInput("down W");
@@ -166,7 +166,7 @@ public class CharacterTests : System.IDisposable
 	public void PathFindingStaysOffUntilEveryDisablerHasGivenItsKeyBack()
 	{
 		BootIntoExecution();
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		EngineLoop.RunFrame();
 		int stunned = ai.DisablePathFinding("Stunned");
 		int takedown = ai.DisablePathFinding("Takedown");

@@ -1,5 +1,3 @@
-using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 using Xunit;
 
@@ -16,40 +14,13 @@ public class HearingTests : System.IDisposable
 		GameBoot.EndRun();
 	}
 
-	// A flat 40 m navmesh, its AI edges and the zones NavMeshLoader.LoadOrCreate makes from them.
-	static void LoadFloorNavMeshAndZones()
-	{
-		var vertices = new[] { new[] { -20000, 0, -20000 }, new[] { 20000, 0, -20000 }, new[] { 20000, 0, 20000 }, new[] { -20000, 0, 20000 } };
-		var triangles = new[] { new[] { 0, 3, 2 }, new[] { 0, 2, 1 } };
-		string json = Newtonsoft.Json.JsonConvert.SerializeObject(new { graphs = new[] { new { characterRadius = 0.3f, vertices, triangles } } });
-		new GameObject("NavMesh").AddComponent<AstarPath>().astarData.DeserializeGraphs(System.Text.Encoding.UTF8.GetBytes(json));
-		LevelEdges edges = new GameObject("AI").AddComponent<LevelEdges>();
-		edges.GenerateLevelEdgeData("AI");
-		ZoneManager zones = new GameObject("Zones").AddComponent<ZoneManager>();
-		zones.ClearData();
-		zones.CreateZones(edges);
-		GameBoot.RunUntil(() => zones.numInFlightAsyncOperations == 0, 100);
-	}
-
 	// A bag dropped the given distance in front of a standing guard, played as Carryable.OnCollisionEnter plays it.
 	static AINormal DropBagInFrontOfAGuard(float distance)
 	{
-		// As GameBoot.BootOfflineWithPlayerSpawner, with the level's zones, search and investigate overlords.
-		NetConfig.MadeOnlineOrOfflineChoice = true;
-		GameBoot.StartBootstrap();
-		GameBoot.CreateSpawnPoint();
-		new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-		LoadFloorNavMeshAndZones();
-		GameObject logic = new GameObject("GameLogic");
-		logic.AddComponent<NetView>();
-		logic.AddComponent<AIDirector>();
-		logic.AddComponent<LastKnownPositionManager>();
-		logic.AddComponent<SearchOverlord>();
-		logic.AddComponent<InvestigateOverlord>();
-		logic.AddComponent<GameLogic>();
-		GameBoot.RunUntil(() => GameLogic.GameplayPhase == GameLogic.Phase.Execution, 600);
-		AINormal guard = GameBoot.CreateGuard(new Vector3(0f, 0f, 8f));
-		GameBoot.RunUntil(() => LevelData.levelLoadState == LevelData.LevelLoadState.Loaded, 100);
+		// The level holds the search and investigate overlords; its navmesh loader makes the AI edges and zones.
+		EnemySpawn spawn = null;
+		GameBoot.BootLevel(logic => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 8f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
 
 		GameObject bag = new GameObject("Bag");
 		bag.transform.position = new Vector3(0f, 0f, 8f + distance);

@@ -19,16 +19,9 @@ public class NetTests : System.IDisposable
 	static void Boot()
 	{
 		new GameObject("Bootstrap").AddComponent<Bootstrap>();
-		RunFrames(5);
+		GameBoot.RunFrames(5);
 	}
 
-	static void RunFrames(int n)
-	{
-		for (int i = 0; i < n; i++)
-		{
-			EngineLoop.RunFrame();
-		}
-	}
 
 	static NetView View(string name, int viewID)
 	{
@@ -47,7 +40,7 @@ public class NetTests : System.IDisposable
 
 		Health guard = View("Guard", 501).gameObject.AddComponent<Health>();
 		DamageDealer crate = View("Crate", 502).gameObject.AddComponent<DamageDealer>();
-		RunFrames(1);
+		GameBoot.RunFrames(1);
 		guard.SetHealth(0f, 0f, crate);
 		Assert.False(guard.Alive());
 	}
@@ -57,12 +50,12 @@ public class NetTests : System.IDisposable
 	{
 		Boot();
 		NetConfig.SetNetOnlineMode();
-		RunFrames(5);
+		GameBoot.RunFrames(5);
 		Assert.Equal(NetPeerState.JoinedLobby, NetManager.ConnectionDetailed);
 		Assert.True(NetTimeManager.Instance.LobbyServerActive);
 
 		string name = NetConnectAndJoinRoom.Instance.CreateAndJoinRoom("Host", 3);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.Equal("Host-R3", name);
 		Assert.Equal(name, PhotonNetwork.room.name);
 		Assert.Equal(2, PhotonNetwork.room.maxPlayers);
@@ -76,11 +69,11 @@ public class NetTests : System.IDisposable
 	{
 		Boot();
 		NetConfig.SetNetOnlineMode();
-		RunFrames(5);
+		GameBoot.RunFrames(5);
 		NetConnectAndJoinRoom.Instance.CreateAndJoinRoom("Host", 1);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		NetConnectAndJoinRoom.Instance.ForceLeaveRoom();
-		RunFrames(5);
+		GameBoot.RunFrames(5);
 		Assert.False(NetManager.NetOnlineMode);
 		Assert.True(NetManager.offlineMode);
 		Assert.Equal("offline room", PhotonNetwork.room.name);

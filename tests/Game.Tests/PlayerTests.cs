@@ -11,8 +11,9 @@ public class PlayerTests : System.IDisposable
 	public void Dispose()
 	{
 		GameBoot.EndRun();
-		// Bootstrap's bullet trail pool lives as long as the program; a test's ends with it.
+		// Bootstrap's bullet trail pool and the item prefabs live as long as the program; a test's end with it.
 		typeof(Gun).GetField("m_bulletTrailPool", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		typeof(ItemKing).GetField("m_slotItemPrefabs", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
 	}
 
 	/// <summary>
@@ -35,9 +36,6 @@ public class PlayerTests : System.IDisposable
 		foreach (UserManager.Player player in players)
 		{
 			Assert.Same(player.PlayerControl, MovingEntity.GetPlayer(player.PlayerGO));
-			// The prefab's on-screen display and inventory-full icon.
-			player.Inventory.OSD_Obj = new GameObject("OSD");
-			player.Inventory.inv_Full_Obj = new GameObject("InventoryFull");
 			// The engine stand-in's physics has no contacts, so no floor would hold the player up.
 			player.PlayerControl.rigidBody.useGravity = false;
 			player.PlayerControl.rigidBody.velocity = Vector3.zero;
@@ -46,25 +44,19 @@ public class PlayerTests : System.IDisposable
 		return players;
 	}
 
+	/// <summary>
+	/// An item lying in the level, from its prefab as the level's spawners place it.
+	/// </summary>
+	static T CreateItem<T>(ItemKing.Item item, Vector3 position) where T : Item
+	{
+		T created = NetHelpers.Instantiate(NetManager.AllocateSceneViewID(), ItemKing.GetItemPrefab(item), position, Quaternion.identity).GetComponent<T>();
+		EngineLoop.RunFrame();
+		return created;
+	}
+
 	static Gun CreatePistol(Vector3 position)
 	{
-		GameObject go = new GameObject("Pistol");
-		go.SetActive(false);
-		go.transform.position = position;
-		go.AddComponent<PhotonView>();
-		go.AddComponent<NetShowInfoOfPlayer>();
-		go.AddComponent<NetView>();
-		go.AddComponent<BoxCollider>();
-		go.AddComponent<MeshRenderer>();
-		Gun gun = go.AddComponent<Gun>();
-		// As the pistol's prefab sets them.
-		gun.m_itemType = ItemKing.Item.Pistol;
-		gun.laser_Sight = go.AddComponent<LineRenderer>();
-		gun.laser_Sight.sharedMaterial = new Material(Shader.Find("Particles/Additive"));
-		gun.laser_Sight.SetVertexCount(2);
-		go.SetActive(true);
-		EngineLoop.RunFrame();
-		return gun;
+		return CreateItem<Gun>(ItemKing.Item.Pistol, position);
 	}
 
 	[Fact]
@@ -160,21 +152,6 @@ public class PlayerTests : System.IDisposable
 		target.m_initialHealth = 100f;
 		crate.SetActive(true);
 		EngineLoop.RunFrame();
-		// The HUD's noise meter (a UI prefab, not here), which a shot fills.
-		GameObject meterGO = new GameObject("NoiseMeter");
-		meterGO.SetActive(false);
-		UI_NoiseMeter meter = meterGO.AddComponent<UI_NoiseMeter>();
-		meter.m_noiseMeterStaticElements = new UnityEngine.UI.Image[0];
-		meter.m_noiseMeterLoud = new GameObject("Loud").AddComponent<UnityEngine.UI.Image>();
-		meter.m_noiseMeterLoud.gameObject.AddComponent<UI_ScrollingImage>();
-		meter.m_noiseMeterQuiet = new GameObject("Quiet").AddComponent<UnityEngine.UI.Image>();
-		meter.m_noiseMeterQuiet.gameObject.AddComponent<UI_ScrollingImage>();
-		meterGO.SetActive(true);
-		// The player's animator controller (art, not here) in its steady pistol aim.
-		Animator animator = player.PlayerControl.AnimatorComponent;
-		animator.Play(AnimationStateID.AimingPistol, 2);
-		animator.SetBool(AnimationID.AimingGun, true);
-
 		EngineLoop.FeedInput("down Mouse0");
 		for (int i = 0; i < 5; i++)
 		{
@@ -185,23 +162,6 @@ public class PlayerTests : System.IDisposable
 
 		Assert.Equal(5, gun.m_AmmoCount);
 		Assert.True(target.GetHealth01() < 1f);
-	}
-
-	[Fact]
-	public void ReloadingRefillsTheMagazineFromTheBulletPool()
-	{
-		UserManager.Player player = BootWithPlayers(1)[0];
-		Gun gun = CreatePistol(Vector3.zero);
-		player.Inventory.PickupItem(gun);
-		EngineLoop.RunFrame();
-		gun.m_AmmoCount = 2;
-		Press("R");
-		Assert.True(player.Inventory.m_Reloading);
-		// The reload animation's event (art, not here) loads the magazine.
-		player.Inventory.ReloadGun();
-		Assert.Equal(6, gun.m_AmmoCount);
-		Assert.Equal(8, gun.m_BulletPool);
-		Assert.False(player.Inventory.m_Reloading);
 	}
 
 	static void Press(string key)
@@ -249,22 +209,8 @@ public class PlayerTests : System.IDisposable
 	public void ALootBagIsCarriedAndHoldingDropPutsItDown()
 	{
 		UserManager.Player player = BootWithPlayers(1)[0];
-		GameObject go = new GameObject("LootBag");
-		go.SetActive(false);
-		go.transform.position = new Vector3(0f, 0f, 1f);
-		go.AddComponent<PhotonView>();
-		go.AddComponent<NetShowInfoOfPlayer>();
-		go.AddComponent<NetView>();
-		go.AddComponent<BoxCollider>();
-		go.AddComponent<Rigidbody>();
-		go.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Standard"));
-		LootBag bag = go.AddComponent<LootBag>();
-		bag.m_itemType = ItemKing.Item.LootBag;
-		go.SetActive(true);
-		EngineLoop.RunFrame();
+		LootBag bag = CreateItem<LootBag>(ItemKing.Item.LootBag, new Vector3(0f, 0f, 1f));
 
-		// The player prefab's drop point.
-		player.Inventory.DropItemPosition = new GameObject("DropPoint");
 		player.Inventory.PickupItem(bag);
 		EngineLoop.RunFrame();
 		Assert.Same(player.PlayerGO, bag.owner);

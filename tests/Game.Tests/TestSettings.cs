@@ -1,15 +1,14 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using Pathfinding;
-using Pathfinding.RVO;
 using UnityEngine;
 
 // Tests boot the game on this machine: the game server address points at a closed loopback port unless a test
-// starts the game server stand-in.
+// starts the game server stand-in, and the player's data starts empty.
 static class TestSettings
 {
     public const string NoServer = "http://127.0.0.1:9";
@@ -18,6 +17,12 @@ static class TestSettings
     internal static void PointAtThisMachine()
     {
         Bootstrap.CmdLineOptions.ServerAddress = NoServer;
+        // Each test process plays on a machine of its own: no saves, profile or settings from an earlier run.
+        string data = System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "PlayerData");
+        if (System.IO.Directory.Exists(data))
+        {
+            System.IO.Directory.Delete(data, true);
+        }
     }
 }
 
@@ -26,11 +31,9 @@ static class GameBoot
 {
     const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Static;
 
-    // Single player: this machine owns every character, as in the game's offline mode.
     public static void StartOfflineRun()
     {
         EngineLoop.Reset();
-        NetManager.offlineMode = true;
     }
 
     public static void EndRun()
@@ -39,6 +42,16 @@ static class GameBoot
         NetManager.offlineMode = false;
         NetConfig.MadeOnlineOrOfflineChoice = false;
         ResetLevelLoadState();
+        // A run that ends paused (a level loading, a brief or menu open) leaves its pause behind in PauseManager.
+        object pauses = typeof(PauseManager).GetField("m_activePauseTokens", Hidden).GetValue(null);
+        pauses.GetType().GetMethod("Clear").Invoke(pauses, null);
+        // Bootstrap makes the path seekers' pool once a run; the run's seekers went with it.
+        typeof(Helpers).GetField("m_seekerPool", Hidden).SetValue(null, null);
+        ResetOncePerRunFlags();
+        // As a level's unload does: the loaded character models went with the run.
+        MovingEntity.UnloadCharacterModels();
+        // ItemKing loads the item prefabs once a program; they went with the run.
+        typeof(ItemKing).GetField("m_slotItemPrefabs", Hidden).SetValue(null, null);
     }
 
     // A destroyed level leaves the static load state at Unloading, in which CoroutineHoster (the audio clips' set-up) refuses to start.
@@ -81,6 +94,24 @@ static class GameBoot
         int port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
         return port;
+    }
+
+    public static void RunFrames(int frames)
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+    }
+
+    // A level's ground: floor 1, forty metres square, its top at zero.
+    public static GameObject CreateFloor()
+    {
+        GameObject floor = new GameObject("Floor");
+        floor.transform.position = new Vector3(0f, -0.1f, 0f);
+        floor.AddComponent<BoxCollider>().size = new Vector3(40f, 0.2f, 40f);
+        floor.layer = MultiFloor.FloorNumberToLayer(1);
+        return floor;
     }
 
     public static bool RunUntil(Func<bool> done, int maxFrames)
@@ -158,6 +189,52 @@ static class GameBoot
         RunUntil(() => GameLogic.GameplayPhase == GameLogic.Phase.Execution, 600);
     }
 
+    // The level a test loads: its data (tests/Game.Tests/Resources) is a flat 40 m navmesh around the origin
+    // (NavMesh/TestLevel_AI) and tuneables that take the AI's (TuneableFiles/TestLevel).
+    public const string TestLevel = "TestLevel";
+
+    /// <summary>
+    /// Boots offline (the title screen's choice) with the local player's device (<paramref name="device"/>, an input
+    /// line: keyboard and mouse by default, or a pad, "pad 1 NAME"), loads the test level the game's way
+    /// (FadeinOut.FadeOut) and plays into it: the execution phase, with the mission brief closed as the player closes
+    /// it (at most 600 + 300 frames). The level's scene holds a spawn point (player 1 at the origin), the player
+    /// spawner, the game logic object with its subsystems, and what <paramref name="level"/> adds: it is given the
+    /// game logic object, inactive, before GameLogic is added, and the objects it makes are the scene's. The game's
+    /// NavMeshLoader loads the level's navmesh.
+    /// </summary>
+    public static void BootLevel(Action<GameObject> level = null, string device = "mouse 0 0")
+    {
+        NetConfig.MadeOnlineOrOfflineChoice = true;
+        // PlayerControls keeps the pad names it last read for 2 s of game time, which starts again each run.
+        typeof(PlayerControls).GetField("joystickNamesCache", Hidden).SetValue(null, null);
+        EngineLoop.FeedInput(device);
+        EngineLoop.SetSceneContent(TestLevel, () =>
+        {
+            CreateSpawnPoint();
+            new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
+            GameObject logic = new GameObject("GameLogic");
+            logic.SetActive(false);
+            foreach (Type t in new[] { typeof(NetView), typeof(AIDirector), typeof(AIWaveManager), typeof(GameTime), typeof(JobsSystem), typeof(LastKnownPositionManager), typeof(SearchOverlord), typeof(InvestigateOverlord), typeof(VOManager), typeof(WaypointManager), typeof(ObjectSpawner), typeof(RestartManager) })
+            {
+                logic.AddComponent(t);
+            }
+            level?.Invoke(logic);
+            logic.AddComponent<GameLogic>();
+            logic.SetActive(true);
+        });
+        // The game sizes its scene table from the build's scene list once; the level has just joined it.
+        typeof(Helpers).GetField("m_sceneData", Hidden).SetValue(null, null);
+        StartBootstrap();
+        FadeinOut.GetFader().FadeOut(TestLevel);
+        RunUntil(() => GameLogic.GameplayPhase == GameLogic.Phase.Execution && UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() != null, 600);
+        // The mission brief opens play: any key closes it, or a pad's accept button (the second in the PC layout for
+        // the DualShock, which the game gives pads).
+        PlayerControls controls = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControls;
+        EngineLoop.FeedInput(controls.deviceCategory == PlayerControls.DeviceCategory.KeyboardMouse ? "press Return"
+            : "press Joystick" + ((int)controls.deviceType + 1) + (controls.actionMapType == PlayerControls.ActionMapType.Default_PC_DS4 ? "Button1" : "Button0"));
+        RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() == null, 300);
+    }
+
     public static void EnterExecution()
     {
         GameLogic.GameplayPhase = GameLogic.Phase.Execution;
@@ -174,76 +251,68 @@ static class GameBoot
         controls.CheckActionMap();
     }
 
-    public static AINPC CreateAI(Vector3 at)
+    /// <summary>
+    /// A guard's or civilian's spawner as a level's scene holds it (EnemySpawn, NPCSpawn, EnemyReinforcementsSpawn):
+    /// once the level spawns, the game's own spawning makes its character from the AIEnemy or AINPC prefab at
+    /// <paramref name="at"/>, facing along +z, on floor 1, patrolling <paramref name="route"/> (<see cref="Route"/>)
+    /// where given. Named after its place, as a spawner's name is its id.
+    /// </summary>
+    public static T Spawner<T>(Vector3 at, DispositionOptions.Disposition disposition = DispositionOptions.Disposition.Still, GameObject route = null) where T : CharacterSpawn
     {
-        GameObject go = new GameObject("AI0");
+        GameObject go = new GameObject(typeof(T).Name + " " + at);
+        go.SetActive(false);
         go.transform.position = at;
         go.AddComponent<NetView>();
-        go.AddComponent<Health>();
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<CapsuleCollider>();
-        go.AddComponent<CapsuleCollider>().isTrigger = true;
-        go.AddComponent<RichAI>();
-        go.AddComponent<RVOController>();
-        go.AddComponent<AnimatedObject>();
-        go.AddComponent<BehaviourStack>();
-        go.AddComponent<DecisionNPC>();
-        go.AddComponent<AINPCObserved>();
-        AINPC ai = go.AddComponent<AINPC>();
-        ai.BehaviourStack.AddToStackWithoutPreservation(ScriptableObject.CreateInstance<NullBehaviour>());
-        return ai;
+        T spawn = go.AddComponent<T>();
+        spawn.dispositionOptions.m_disposition = disposition;
+        spawn.patrolOptions.onPatrol = route != null;
+        spawn.patrolOptions.pathObj = route;
+        spawn.m_spawnFloorNumber = 1;
+        go.SetActive(true);
+        return spawn;
     }
 
     /// <summary>
-    /// The parameters the characters' animator controller (an art asset) declares, by the types the code sets them with.
+    /// The character a spawner has spawned.
     /// </summary>
-    public static void GiveControllerParameters(Animator animator)
+    public static T Spawned<T>(Spawner spawner) where T : MovingEntity
     {
-        foreach (string name in "AimingGunFloat ArmAngle HoldingRifleMask IKGrabAnimationType LevelTransitionType LocomotionType MeleeAttackType ReloadVariantType ShotReactionType SittingIdleType Speed ThrowType TurnAngle VelX VelZ".Split(' '))
-        {
-            animator.SetFloat(name, 0f);
-        }
-        foreach (string name in "AimingGun AimingGunRetracted AimingItem IdlePlaying LeftArmFull LockOutStrafe LowerPistolArms MeleeAttack PickingUpItem PreviousSneakValue Reporting RightStickEngaged Scared ShotFired Throw VentInteractionActive".Split(' '))
-        {
-            animator.SetBool(name, false);
-        }
-        foreach (string name in "AbilityInteraction CoverInteraction DoorInteraction ExplosionReaction GeneralInteraction GunAimType HeldWeaponType HumanInteraction HumanReaction IKGrab IdleType InteractStrafe LadderInteraction LevelTransition MeleeInteraction MeleeReaction PickUpHeight PreviousSitting Reload SeatDeathType ShotBehindReact ShotReaction SneakType Stunned TacticalGesture TakeDownInteraction TakeDownReaction ThreatenInteraction ThreatenReaction TurningIndicator VentInteraction".Split(' '))
-        {
-            animator.SetInteger(name, 0);
-        }
+        return spawner.ObjectsSpawned().Single().GetComponent<T>();
     }
 
-    public static AINormal CreateGuard(Vector3 position, DispositionOptions.Disposition disposition = DispositionOptions.Disposition.Still, GameObject patrolPath = null)
+    /// <summary>
+    /// A civilian spawned standing at <paramref name="at"/> in the running level, by an NPCSpawn placed there.
+    /// </summary>
+    public static AINPC SpawnCivilian(Vector3 at)
     {
-        // As a prefab instance: every component is there before any Awake runs.
-        GameObject go = new GameObject("Guard");
-        go.SetActive(false);
-        go.transform.position = position;
-        go.AddComponent<NetView>();
-        go.AddComponent<Health>();
-        go.AddComponent<Rigidbody>().useGravity = false;
-        go.AddComponent<CapsuleCollider>();
-        go.AddComponent<CapsuleCollider>().isTrigger = true;
-        go.AddComponent<RichAI>();
-        go.AddComponent<RVOController>();
-        GiveControllerParameters(go.AddComponent<Animator>());
-        go.AddComponent<AnimatedObject>();
-        go.AddComponent<VisionSenseTarget>();
-        go.AddComponent<BehaviourStack>();
-        go.AddComponent<AIInventory>();
-        go.AddComponent<AITraits>();
-        go.AddComponent<AIThreatEventCache>();
-        go.AddComponent<AIVO>();
-        go.AddComponent<ClassType>();
-        go.AddComponent<AICombat>();
-        go.AddComponent<AINormalObserved>();
-        AINormal guard = go.AddComponent<AINormal>();
-        go.SetActive(true);
-        // As CharacterSpawn.SetupCharacter does.
-        DispositionOptions.Disposition dispositionType = disposition;
-        DispositionBehaviour dispositionBehaviour = ScriptableObject.CreateInstance<DispositionBehaviour>();
-        dispositionBehaviour.Init(new DispositionOptions { m_disposition = dispositionType }, new PatrolOptions { onPatrol = patrolPath != null, pathObj = patrolPath });
-        guard.BehaviourStack.AddToStackWithoutPreservation(dispositionBehaviour);
-        return guard;
+        NPCSpawn spawn = Spawner<NPCSpawn>(at);
+        RunUntil(() => spawn.ObjectsSpawned().Any(), 5);
+        return Spawned<AINPC>(spawn);
+    }
+
+    /// <summary>
+    /// A closed route of patrol nodes under one NodeManager, as a level lays them out.
+    /// </summary>
+    public static GameObject Route(params Vector3[] points)
+    {
+        GameObject route = new GameObject("Route");
+        route.SetActive(false);
+        Node[] nodes = new Node[points.Length];
+        for (int i = 0; i < points.Length; i++)
+        {
+            GameObject node = new GameObject("Node" + i);
+            node.transform.SetParent(route.transform, false);
+            node.transform.position = points[i];
+            node.AddComponent<SphereCollider>().isTrigger = true;
+            nodes[i] = node.AddComponent<Node>();
+        }
+        for (int i = 0; i < nodes.Length; i++)
+        {
+            nodes[i].m_nextNode = nodes[(i + 1) % nodes.Length];
+            nodes[i].m_previousNode = nodes[(i + nodes.Length - 1) % nodes.Length];
+        }
+        route.AddComponent<NodeManager>();
+        route.SetActive(true);
+        return route;
     }
 }

@@ -274,46 +274,12 @@ public class UIFlowTests : IDisposable
         Assert.Equal("Pad", answered);
     }
 
-    static UI_ActionMenu Confirmation(GameObject parent, string name)
-    {
-        GameObject holder = Child(name, parent);
-        UI_ActionMenu menu = Menu<UI_ActionMenu>(holder, Option(holder, "Confirm", parent, 0f), Option(holder, "Cancel", parent, -50f));
-        holder.SetActive(false);
-        return menu;
-    }
-
-    // The pause menu prefab's parts: the controller at the root, the menu UI as its first child.
-    static UI_PauseMenuController PauseMenu()
-    {
-        GameObject root = new GameObject("PauseMenuCanvas");
-        root.SetActive(false);
-        UI_PauseMenuController pause = root.AddComponent<UI_PauseMenuController>();
-        GameObject ui = Child("Menu", root);
-        GameObject holder = Child("Options", ui);
-        pause.m_pauseMenu = Menu<UI_ActionMenu>(holder, Option(holder, "Resume", root, 0f), Option(holder, "Restart", root, -50f), Option(holder, "Options", root, -100f));
-        pause.m_restartConfirmation = Confirmation(root, "RestartConfirm");
-        pause.m_exitConfirmation = Confirmation(root, "ExitConfirm");
-        pause.m_quitGameConfirmation = Confirmation(root, "QuitConfirm");
-        GameObject bar = Child("NPBar", ui);
-        bar.AddComponent<Image>();
-        pause.m_NPBarAnimation = bar.AddComponent<UI_NPBarAnimation>();
-        pause.m_NPBarAnimation.m_fromRankText = Child("FromRank", bar).AddComponent<Text>();
-        pause.m_NPBarAnimation.m_toRankText = Child("ToRank", bar).AddComponent<Text>();
-        pause.m_NPBarAnimation.m_ProgressNPText = Child("Progress", bar).AddComponent<Text>();
-        pause.m_missionDetailsPanel = Child("MissionDetails", ui).AddComponent<UI_PauseMenuMissionDetailsPanel>();
-        pause.m_versionNumberDisplay = Child("Version", ui);
-        pause.m_disableObjects = new GameObject[0];
-        ui.AddComponent<UI_CustomEventSystem>();
-        root.SetActive(true);
-        return pause;
-    }
-
     [Fact]
     public void PauseAndResumeFromThePauseMenu()
     {
         Boot();
         UserManager.Player player = LocalPlayer();
-        UI_PauseMenuController pause = PauseMenu();
+        UI_PauseMenuController pause = UI_PauseMenuController.Instance;
         EngineLoop.RunFrame();
         Assert.False(pause.transform.GetChild(0).gameObject.activeSelf);
 
@@ -337,49 +303,29 @@ public class UIFlowTests : IDisposable
         Assert.False(PauseManager.GamePaused);
     }
 
-    static UI_OnOffController Toggle(GameObject panel, string name)
-    {
-        GameObject go = Child(name, panel);
-        UI_OnOffController toggle = go.AddComponent<UI_OnOffController>();
-        toggle.m_selectionIndicators = new UI_SelectionIndicator[0];
-        toggle.m_checkBox = go.AddComponent<UI_CheckBox>();
-        toggle.m_profileKey = "Options/" + name;
-        return toggle;
-    }
-
     [Fact]
     public void PCGeneralOptionsToggleTheMusicAndKeepItInTheProfile()
     {
         Boot();
         UserManager.Player player = LocalPlayer();
-        GameObject screen = new GameObject("OptionsMenuPC");
-        screen.SetActive(false);
-        screen.AddComponent<UI_CustomEventSystem>();
-        GameObject panel = Child("General", screen);
-        UI_PCOptionsGeneralController general = screen.AddComponent<UI_PCOptionsGeneralController>();
-        general.m_toggleCrouchController = Toggle(panel, "Crouch");
-        general.m_toggleVibrationController = Toggle(panel, "Vibration");
-        general.m_toggleVsyncController = Toggle(panel, "Vsync");
-        general.m_toggleMusicController = Toggle(panel, "Music");
-        general.m_toggleSFXController = Toggle(panel, "SFX");
-        screen.SetActive(true);
-        foreach (UI_IPlayerNumberDependent part in ExtensionMethods.GameObjectExtensions.GetInterfacesInChildren<UI_IPlayerNumberDependent>(screen, true))
-        {
-            part.SetPlayerNumber(player.PlayerNumber);
-        }
-        EngineLoop.RunFrame();
-        AudioManager audio = (AudioManager)PersistentScripts.AudioManager;
         UI_CustomEventData press = new UI_CustomEventData(null, player.PlayerNumber);
+        UI_PauseMenuController.Instance.OnOptions(press);
+        EngineLoop.RunFrame();
+        UI_OptionsMenuPC options = UnityEngine.Object.FindObjectOfType<UI_OptionsMenuPC>();
+        options.MenuAction("General", options.m_optionsMenu, 0, press);
+        EngineLoop.RunFrame();
+        UI_PCOptionsGeneralController general = options.m_generalController;
+        AudioManager audio = (AudioManager)PersistentScripts.AudioManager;
 
         general.MenuAction("Music", null, 0, press);
         Assert.True(general.m_toggleMusicController.ToggleStatus);
         Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.Music));
-        Assert.True(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue("Options/Music"));
+        Assert.True(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue(general.m_toggleMusicController.m_profileKey));
 
         general.MenuAction("Music", null, 0, press);
         Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.Music));
         Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.SFX));
-        Assert.False(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue("Options/Music"));
+        Assert.False(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue(general.m_toggleMusicController.m_profileKey));
     }
 
     [Fact]

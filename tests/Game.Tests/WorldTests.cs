@@ -83,13 +83,6 @@ public class WorldTests : System.IDisposable
 		return target;
 	}
 
-	static void RunFrames(int frames)
-	{
-		for (int i = 0; i < frames; i++)
-		{
-			EngineLoop.RunFrame();
-		}
-	}
 
 	[Fact]
 	public void AGuardWalkingIntoAnEnterTriggerShowsItsTargets()
@@ -98,11 +91,11 @@ public class WorldTests : System.IDisposable
 		GameObject hidden = new GameObject("Hidden");
 		hidden.SetActive(false);
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, CreateVisibilityTarget(hidden));
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
+		GameBoot.RunFrames(3);
 		Assert.False(hidden.activeSelf);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(hidden.activeSelf);
 	}
 
@@ -115,15 +108,15 @@ public class WorldTests : System.IDisposable
 		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
 		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.False(hidden.activeSelf);
 		EngineLoop.FeedInput("down E");
-		RunFrames(5);
+		GameBoot.RunFrames(5);
 		Assert.True(hidden.activeSelf);
 		EngineLoop.FeedInput("up E");
-		RunFrames(2);
+		GameBoot.RunFrames(2);
 		EngineLoop.FeedInput("down E");
-		RunFrames(2);
+		GameBoot.RunFrames(2);
 		Assert.False(hidden.activeSelf);
 	}
 
@@ -136,12 +129,12 @@ public class WorldTests : System.IDisposable
 		ObjectiveTriggerTarget target = go.AddComponent<ObjectiveTriggerTarget>();
 		target.m_objective = new Objective { m_objectiveType = PlayerScoreTracking.ObjectiveType.Primary, m_objectiveIndex = 0 };
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.Player, target);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		PlayerScoreTracking tracking = (PlayerScoreTracking)PersistentScripts.PlayerScoreTracking;
 		Assert.False(tracking.GetObjectiveComplete(PlayerScoreTracking.ObjectiveType.Primary, 0));
 
 		UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1).PlayerGO.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(target.m_objective.completed);
 		Assert.True(tracking.GetScoreDataForPlayer(UserManager.PlayerNumber.P1).HasCompletedObjective(PlayerScoreTracking.ObjectiveType.Primary, 0, false));
 		Assert.True(tracking.GetAllObjectivesCompleted(false, false));
@@ -170,12 +163,12 @@ public class WorldTests : System.IDisposable
 		GameObject go = new GameObject("GlobalAlarm");
 		go.AddComponent<NetView>();
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, go.AddComponent<GlobalAlarmActivateTriggerTarget>());
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
+		GameBoot.RunFrames(3);
 		Assert.False(Alarm.m_anyAlarmCurrentlyActivated);
 
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(Alarm.m_anyAlarmCurrentlyActivated);
 		Assert.True(first.AlarmBeenTriggered && second.AlarmBeenTriggered);
 		Assert.True(light1.activeSelf && light2.activeSelf);
@@ -220,11 +213,11 @@ public class WorldTests : System.IDisposable
 		GameObject hidden = new GameObject("Hidden");
 		hidden.SetActive(false);
 		CreateLasers(hidden);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.False(hidden.activeSelf);
 
 		player.transform.position = Vector3.zero;
-		RunFrames(2);
+		GameBoot.RunFrames(2);
 		Assert.True(hidden.activeSelf);
 	}
 
@@ -239,14 +232,14 @@ public class WorldTests : System.IDisposable
 		SpawnObjectTriggerTarget target = go.AddComponent<SpawnObjectTriggerTarget>();
 		target.m_objectToSpawn = prefab;
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
+		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		ai.transform.position = Vector3.zero;
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 
 		GameObject[] crates = System.Array.FindAll(Object.FindObjectsOfType<GameObject>(), g => g.name.StartsWith("Crate") && g != prefab);
 		Assert.Single(crates);
@@ -264,7 +257,7 @@ public class WorldTests : System.IDisposable
 		KillObjective kill = new GameObject("Kill").AddComponent<KillObjective>();
 		kill.m_objective = new Objective { m_objectiveType = PlayerScoreTracking.ObjectiveType.Secondary, m_objectiveIndex = 0 };
 		kill.m_targetObjectWithHealth = target;
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Health health = target.GetComponent<Health>();
 		health.SetHealth(health.m_initialHealth * 0.5f, 0f, null, false);
 		Assert.False(kill.m_objective.completed);
@@ -284,16 +277,16 @@ public class WorldTests : System.IDisposable
 		GameObject hidden = new GameObject("Hidden");
 		hidden.SetActive(false);
 		SecurityLasers lasers = CreateLasers(hidden);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Health health = lasers.GetComponent<Health>();
 		health.SetHealth(health.m_initialHealth, 0.5f, null, false);
-		RunFrames(2);
+		GameBoot.RunFrames(2);
 		player.transform.position = Vector3.zero;
-		RunFrames(10);
+		GameBoot.RunFrames(10);
 		Assert.False(hidden.activeSelf);
 		Assert.False(lasers.m_emitters[0].gameObject.activeSelf);
 
-		RunFrames(30);
+		GameBoot.RunFrames(30);
 		Assert.True(lasers.m_emitters[0].gameObject.activeSelf);
 		Assert.True(hidden.activeSelf);
 	}
@@ -308,14 +301,14 @@ public class WorldTests : System.IDisposable
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTimer;
 		target.m_toggleTime = 0.5f;
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
+		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(hidden.activeSelf);
 		Assert.False(target.SpecificShouldTrigger(null));
 
-		RunFrames(30);
+		GameBoot.RunFrames(30);
 		Assert.False(hidden.activeSelf);
 		Assert.True(target.SpecificShouldTrigger(null));
 	}
@@ -330,15 +323,15 @@ public class WorldTests : System.IDisposable
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
 		TriggerCondition condition = CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.EnterAndExit, TriggerCondition.TriggerBy.AI, target);
 		condition.m_onlyFireOnce = true;
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
+		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(hidden.activeSelf);
 		ai.transform.position = Vector3.zero;
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(hidden.activeSelf);
 		Assert.True(condition.m_preventFurtherActivations);
 	}
@@ -390,19 +383,19 @@ public class WorldTests : System.IDisposable
 		target.m_door = door;
 		target.m_targets = new GameObject[0];
 		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Stay, TriggerCondition.TriggerBy.AI, target);
-		AINPC ai = GameBoot.CreateAI(Vector3.zero);
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
+		GameBoot.RunFrames(3);
 		Quaternion closed = door.m_DoorObjects[0].transform.localRotation;
 		Assert.False(door.DoorIsOpen);
 
 		// Beside the leaf's swing, so the swinging leaf does not push him out again.
 		ai.transform.position = new Vector3(0.9f, 0f, 4.2f);
-		RunFrames(60);
+		GameBoot.RunFrames(60);
 		Assert.True(door.DoorIsOpen);
 		Assert.True(Quaternion.Angle(closed, door.m_DoorObjects[0].transform.localRotation) > 45f);
 
 		ai.transform.position = Vector3.zero;
-		RunFrames(120);
+		GameBoot.RunFrames(120);
 		Assert.False(door.DoorIsOpen);
 		Assert.True(Quaternion.Angle(closed, door.m_DoorObjects[0].transform.localRotation) < 1f);
 	}
@@ -420,11 +413,11 @@ public class WorldTests : System.IDisposable
 		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
 		keypad.m_Trigger = Object.FindObjectOfType<TriggerCollider>().gameObject;
 		Door door = CreateDoor(Door.DoorType.Red, keypad);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.Equal(Door.DoorType.Red, door.m_doorType);
 
 		EngineLoop.FeedInput("down E");
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.Equal(Door.DoorType.Green, door.m_doorType);
 		Assert.False(keypad.m_Trigger.activeSelf);
 	}
@@ -440,11 +433,11 @@ public class WorldTests : System.IDisposable
 		box.size = new Vector3(4f, 2f, 2f);
 		DeathVolume volume = go.AddComponent<DeathVolume>();
 		volume.m_affectAI = true;
-		AINPC ai = GameBoot.CreateAI(new Vector3(1f, 0f, 0f));
-		RunFrames(3);
+		AINPC ai = GameBoot.SpawnCivilian(new Vector3(1f, 0f, 0f));
+		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(1f, 0f, 5f);
 		player.PlayerGO.transform.position = new Vector3(-1f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(ai.GetComponent<Health>().Dead());
 		Assert.True(player.Health.Alive());
 	}
@@ -460,16 +453,16 @@ public class WorldTests : System.IDisposable
 		box.size = new Vector3(2f, 3f, 2f);
 		ShadowVolume shadow = go.AddComponent<ShadowVolume>();
 		shadow.m_useProjector = false;
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.False(ShadowVolume.TrackableInAnyVolume(player.PlayerControl));
 
 		player.PlayerGO.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True(ShadowVolume.TrackableInAnyVolume(player.PlayerControl));
 		Assert.True(shadow.TrackableInThisVolume(player.PlayerControl));
 
 		player.PlayerGO.transform.position = Vector3.zero;
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.False(ShadowVolume.TrackableInAnyVolume(player.PlayerControl));
 	}
 
@@ -488,9 +481,9 @@ public class WorldTests : System.IDisposable
 		volume.m_player = true;
 		volume.m_destination = destination;
 		go.SetActive(true);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		player.PlayerGO.transform.position = new Vector3(0f, 0f, 5f);
-		RunFrames(2);
+		GameBoot.RunFrames(2);
 		Assert.Equal(30f, player.PlayerGO.transform.position.x, 3);
 	}
 
@@ -511,17 +504,17 @@ public class WorldTests : System.IDisposable
 		TurretActivationTriggerTarget target = terminal.AddComponent<TurretActivationTriggerTarget>();
 		target.m_securityCameraBehaviours = new[] { securityCamera };
 		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
 		System.Reflection.FieldInfo hacked = typeof(SecurityCameraBehaviour).GetField("m_cameraHacked", flags);
 		System.Reflection.FieldInfo disabled = typeof(SecurityCameraBehaviour).GetField("m_cameraDisabled", flags);
 		Assert.False((bool)hacked.GetValue(securityCamera));
 
 		EngineLoop.FeedInput("down E");
-		RunFrames(3);
+		GameBoot.RunFrames(3);
 		Assert.True((bool)hacked.GetValue(securityCamera));
 		Assert.False((bool)disabled.GetValue(securityCamera));
-		RunFrames((int)(securityCamera.m_hackTimeBeforeDisabled * 60f) + 5);
+		GameBoot.RunFrames((int)(securityCamera.m_hackTimeBeforeDisabled * 60f) + 5);
 		Assert.True((bool)disabled.GetValue(securityCamera));
 	}
 }

@@ -10,6 +10,7 @@ namespace UnityEngine
     {
         const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         static readonly Dictionary<Type, List<FieldInfo>> s_fields = new Dictionary<Type, List<FieldInfo>>();
+        static readonly Dictionary<Type, List<FieldInfo>> s_fillable = new Dictionary<Type, List<FieldInfo>>();
 
         internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
         {
@@ -117,7 +118,7 @@ namespace UnityEngine
             }
         }
 
-        static bool IsEngine(Type t) { return t.Assembly == typeof(Object).Assembly; }
+        internal static bool IsEngine(Type t) { return t.Assembly == typeof(Object).Assembly; }
 
         // The fields Instantiate copies: the serialized ones (public or [SerializeField], of a type Unity serializes) of
         // the game's classes; every field but delegates of the engine's and SDKs' stand-ins.
@@ -130,10 +131,61 @@ namespace UnityEngine
                 foreach (FieldInfo f in t.GetFields(Flags))
                 {
                     if (f.IsLiteral || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
-                    if (IsEngine(t) || (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && Serializable(f.FieldType)))
+                    if (IsEngine(t) || Serialized(f))
                         l.Add(f);
                 }
             s_fields[type] = l;
+            return l;
+        }
+
+        static bool Serialized(FieldInfo f)
+        {
+            return !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && Serializable(f.FieldType);
+        }
+
+        static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
+
+        // As Unity's serializer does for a game component as it is made: a serialized array or list that holds nothing
+        // gets an empty one, and a serialized [Serializable] class of the game's an instance; the fields of such classes
+        // and structs are filled alike (to the serializer's depth).
+        internal static void FillSerialized(object o, Assembly game, int depth)
+        {
+            if (depth > 7) return;
+            foreach (FieldInfo f in Fillable(o.GetType(), game))
+            {
+                Type t = f.FieldType;
+                object v = f.GetValue(o);
+                if (v == null)
+                {
+                    if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (IsList(t)) v = Activator.CreateInstance(t);
+                    else
+                    {
+                        try { v = Activator.CreateInstance(t, true); }
+                        catch (Exception) { continue; }
+                    }
+                    f.SetValue(o, v);
+                }
+                if (t.IsArray || IsList(t)) continue;
+                FillSerialized(v, game, depth + 1);
+                if (t.IsValueType) f.SetValue(o, v);
+            }
+        }
+
+        static List<FieldInfo> Fillable(Type type, Assembly game)
+        {
+            List<FieldInfo> l;
+            if (s_fillable.TryGetValue(type, out l)) return l;
+            l = new List<FieldInfo>();
+            for (Type t = type; t != null && t != typeof(object) && !IsEngine(t); t = t.BaseType)
+                foreach (FieldInfo f in t.GetFields(Flags))
+                {
+                    Type ft = f.FieldType;
+                    bool collection = (ft.IsArray && !ft.GetElementType().IsArray && !IsList(ft.GetElementType())) || (IsList(ft) && !ft.GetGenericArguments()[0].IsArray && !IsList(ft.GetGenericArguments()[0]));
+                    bool serializable = ft.Assembly == game && ft.IsSerializable && !ft.IsEnum && !ft.IsAbstract && !ft.IsGenericType && !typeof(Object).IsAssignableFrom(ft) && !typeof(Delegate).IsAssignableFrom(ft);
+                    if ((collection || serializable) && Serialized(f)) l.Add(f);
+                }
+            s_fillable[type] = l;
             return l;
         }
 
@@ -141,7 +193,7 @@ namespace UnityEngine
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
             if (t.IsArray) return t.GetArrayRank() == 1 && Serializable(t.GetElementType());
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(t.GetGenericArguments()[0]);
+            if (IsList(t)) return Serializable(t.GetGenericArguments()[0]);
             if (IsEngine(t)) return true;
             return t.IsSerializable && !t.IsAbstract && !t.IsGenericType && !t.IsInterface;
         }

@@ -75,7 +75,13 @@ namespace UnityEngine
                 if (cur is WaitForSeconds ws) { m_wait = Wait.Seconds; m_until = Time.time + ws.m_seconds; }
                 else if (cur is WaitForEndOfFrame) m_wait = Wait.EndOfFrame;
                 else if (cur is WaitForFixedUpdate) m_wait = Wait.Fixed;
-                else if (cur is Coroutine c) { m_wait = Wait.Other; m_other = c; }
+                else if (cur is Coroutine c)
+                {
+                    // As Unity: a coroutine that has already ended does not hold its caller.
+                    if (c.m_done) continue;
+                    m_wait = Wait.Other;
+                    m_other = c;
+                }
                 else if (cur is AsyncOperation op) { m_wait = Wait.Other; m_async = op; }
                 else m_wait = Wait.Frame;
                 return;

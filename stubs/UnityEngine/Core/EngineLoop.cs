@@ -16,6 +16,14 @@ namespace UnityEngine
         public static bool QuitRequested { get { return Application.s_quit; } }
         public static void FeedInput(string line) { Input.s_queue.Enqueue(line); }
 
+        // For the tests, what a scene holds (engine scenes are not written): build runs each time the scene loads, before
+        // sceneLoaded, its objects made in that scene. The scene joins the build's scene list; Reset forgets the content.
+        public static void SetSceneContent(string scene, Action build)
+        {
+            SceneManagement.SceneManager.AddToBuild(scene);
+            SceneManagement.SceneManager.s_content[scene] = build;
+        }
+
         static partial void PhysicsStep(float dt);
         static partial void AnimationStep(float dt);
 
@@ -51,6 +59,7 @@ namespace UnityEngine
             try { AnimationStep(dt); }
             catch (Exception e) { Debug.LogException(e); }
             Call("LateUpdate");
+            Call("OnGUI");
             Coroutines.Run(Coroutine.Wait.EndOfFrame);
             Lifecycle.ProcessDestroys();
             if (Application.s_quit && !s_quitSent) Quit();

@@ -12,6 +12,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_down = new HashSet<KeyCode>();
         static readonly List<KeyCode> s_release = new List<KeyCode>();
         static readonly Dictionary<string, float> s_axes = new Dictionary<string, float>();
+        static readonly List<string> s_pads = new List<string>();
         internal static readonly ConcurrentQueue<string> s_queue = new ConcurrentQueue<string>();
 
         public static Vector3 mousePosition { get; private set; }
@@ -22,7 +23,7 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return s_held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_down.Contains(key); }
-        public static string[] GetJoystickNames() { return new string[0]; }
+        public static string[] GetJoystickNames() { return s_pads.ToArray(); }
         public static float GetAxisRaw(string axisName)
         {
             float v;
@@ -30,7 +31,8 @@ namespace UnityEngine
         }
 
         // Applies the lines fed since the last frame: "down KEY", "up KEY", "press KEY" (down for one frame),
-        // "axis NAME VALUE", "mouse X Y", "scroll X Y"; KEY is a KeyCode name.
+        // "axis NAME VALUE", "mouse X Y", "scroll X Y", "pad N NAME" (pad N, from 1, connects with that name), "pad N"
+        // (it disconnects: as in Unity, its slot keeps an empty name); KEY is a KeyCode name.
         internal static void BeginFrame()
         {
             s_down.Clear();
@@ -63,6 +65,12 @@ namespace UnityEngine
                     case "scroll":
                         if (w.Length > 2) mouseScrollDelta = new Vector2(F(w[1]), F(w[2]));
                         break;
+                    case "pad":
+                        int pad;
+                        if (!int.TryParse(w[1], out pad) || pad < 1) break;
+                        while (s_pads.Count < pad) s_pads.Add("");
+                        s_pads[pad - 1] = string.Join(" ", w, 2, w.Length - 2);
+                        break;
                 }
             }
         }
@@ -70,7 +78,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            s_held.Clear(); s_down.Clear(); s_release.Clear(); s_axes.Clear();
+            s_held.Clear(); s_down.Clear(); s_release.Clear(); s_axes.Clear(); s_pads.Clear();
             while (s_queue.TryDequeue(out _)) { }
             mousePresent = false;
             mousePosition = Vector3.zero;

@@ -93,6 +93,7 @@ namespace UnityEngine
             }
             c.m_gameObject = go;
             c.m_isAsset = go.m_isAsset;
+            if (!Cloner.IsEngine(type)) Cloner.FillSerialized(c, type.Assembly, 0);
             if (c is MonoBehaviour mb && !go.m_isAsset) s_behaviours.Add(mb);
             return c;
         }

@@ -23,7 +23,7 @@ namespace UnityEngine
             s_all.Add(this);
         }
 
-        public string name { get { return m_name ?? ""; } set { m_name = value; } }
+        public virtual string name { get { return m_name ?? ""; } set { m_name = value; } }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return m_id; }
         public override int GetHashCode() { return m_id; }
@@ -97,7 +97,15 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type) { return Live(false).FirstOrDefault(type.IsInstanceOfType); }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object[] FindObjectsOfType(Type type) { return Live(false).Where(type.IsInstanceOfType).ToArray(); }
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            Object[] found = Live(false).Where(type.IsInstanceOfType).ToArray();
+            if (!typeof(Object).IsAssignableFrom(type)) return found;
+            // An array of the requested type, as Unity gives (callers cast it: "as T[]").
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
         public static T[] FindObjectsOfType<T>() where T : Object { return Live(false).OfType<T>().ToArray(); }
     }
 }

@@ -84,10 +84,17 @@ namespace UnityEngine
 
         static void Set(object target, string name, JToken value, GameObject root, string file)
         {
+            // A field of that name; an engine stand-in's value may be a property.
             FieldInfo f = null;
-            for (Type t = target.GetType(); t != null && f == null; t = t.BaseType) f = t.GetField(name, Members);
-            if (f == null) Debug.LogWarning("Prefab " + file + ": " + target.GetType().Name + " has no field " + name);
-            else f.SetValue(target, Value(f.FieldType, value, root, file));
+            PropertyInfo p = null;
+            for (Type t = target.GetType(); t != null && f == null && p == null; t = t.BaseType)
+            {
+                f = t.GetField(name, Members);
+                p = f == null ? t.GetProperty(name, Members) : null;
+            }
+            if (f != null) f.SetValue(target, Value(f.FieldType, value, root, file));
+            else if (p != null && p.CanWrite) p.SetValue(target, Value(p.PropertyType, value, root, file));
+            else Debug.LogWarning("Prefab " + file + ": " + target.GetType().Name + " has no field " + name);
         }
 
         static object Value(Type type, JToken v, GameObject root, string file)

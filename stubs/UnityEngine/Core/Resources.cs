@@ -64,6 +64,7 @@ namespace UnityEngine
             if (ext == ".wav" || ext == ".ogg" || ext == ".mp3" || ext == ".aif") return EngineType("AudioClip");
             if (ext == ".mat") return EngineType("Material");
             if (ext == ".asset") return typeof(ScriptableObject);
+            if (ext == ".compute") return EngineType("ComputeShader");
             if (ext == ".controller") return EngineType("RuntimeAnimatorController");
             return null;
         }
@@ -166,7 +167,14 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.s_all.Where(o => !o.m_destroyed && type.IsInstanceOfType(o)).ToArray(); }
+        public static Object[] FindObjectsOfTypeAll(Type type)
+        {
+            // An array of the requested type, as Unity gives (callers cast it: "as T[]").
+            Object[] found = Object.s_all.Where(o => !o.m_destroyed && type.IsInstanceOfType(o)).ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.s_all.Where(o => !o.m_destroyed).OfType<T>().ToArray(); }
 
         public static AsyncOperation UnloadUnusedAssets()

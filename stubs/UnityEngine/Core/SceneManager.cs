@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: SceneManager, Scene, AsyncOperation (a scene brings no content).
+// Stand-in for the Unity engine: SceneManager, Scene, AsyncOperation (a scene brings no content unless the tests give it some).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +44,8 @@ namespace UnityEngine.SceneManagement
         static int s_nextHandle;
         static List<string> s_build;
         static readonly List<(string name, LoadSceneMode mode, AsyncOperation op)> s_pending = new List<(string, LoadSceneMode, AsyncOperation)>();
+        // What a scene holds, built when it loads (EngineLoop.SetSceneContent): engine scenes are not written.
+        internal static readonly Dictionary<string, Action> s_content = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase);
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
@@ -61,6 +63,7 @@ namespace UnityEngine.SceneManagement
             }
         }
         internal static int BuildIndex(string name) { return Build.FindIndex(n => string.Equals(n, name, StringComparison.OrdinalIgnoreCase)); }
+        internal static void AddToBuild(string name) { if (BuildIndex(name) < 0) Build.Add(name); }
 
         static SceneManager() { Reset(); }
 
@@ -68,6 +71,7 @@ namespace UnityEngine.SceneManagement
         {
             s_loaded.Clear();
             s_pending.Clear();
+            s_content.Clear();
             sceneLoaded = null;
             s_nextHandle = 1;
             s_active = Add(Build[0]).m_handle;
@@ -88,7 +92,7 @@ namespace UnityEngine.SceneManagement
 
         static AsyncOperation Queue(string name, LoadSceneMode mode)
         {
-            if (BuildIndex(name) < 0) Build.Add(name);
+            AddToBuild(name);
             AsyncOperation op = new AsyncOperation();
             s_pending.Add((name, mode, op));
             return op;
@@ -115,11 +119,16 @@ namespace UnityEngine.SceneManagement
                     s_loaded.Remove(l);
                 }
             Loaded n = Add(Build[BuildIndex(name)]);
-            if (mode == LoadSceneMode.Single)
+            int active = s_active;
+            s_active = n.m_handle;
+            Action content;
+            if (s_content.TryGetValue(name, out content))
             {
-                s_active = n.m_handle;
-                Time.s_levelLoadTime = Time.time;
+                try { content(); }
+                catch (Exception e) { Debug.LogException(e); }
             }
+            if (mode == LoadSceneMode.Single) Time.s_levelLoadTime = Time.time;
+            else s_active = active;
             if (sceneLoaded == null) return;
             foreach (Action<Scene, LoadSceneMode> h in sceneLoaded.GetInvocationList())
             {

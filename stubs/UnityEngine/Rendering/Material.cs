@@ -29,7 +29,8 @@ namespace UnityEngine
     public class Material : Object
     {
         Dictionary<int, object> m_props = new Dictionary<int, object>();
-        Material() { }
+        // A material asset always has a shader; a blank one the standard shader.
+        Material() { shader = Shader.Find("Standard"); }
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source)
         {

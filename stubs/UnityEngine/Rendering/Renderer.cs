@@ -68,7 +68,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        Vector3[] m_positions = new Vector3[0];
+        Vector3[] m_positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
         float m_startWidth = 1f, m_endWidth = 1f;
         Color m_startColor = Color.white, m_endColor = Color.white;
         public void SetVertexCount(int count) { Array.Resize(ref m_positions, Math.Max(0, count)); }

@@ -1,0 +1,201 @@
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The steps the characters' animator controllers do: their states' behaviours and their clips' events, played by the
+/// Animator from the spawned player's and a guard's controller.
+/// </summary>
+public class AnimationTests : System.IDisposable
+{
+	public AnimationTests()
+	{
+		GameBoot.StartOfflineRun();
+	}
+
+	public void Dispose()
+	{
+		GameBoot.EndRun();
+	}
+
+	/// <summary>
+	/// Boots into the test level, its scene holding a floor and what the test adds, and plays into it; gives the local
+	/// player, spawned at the origin.
+	/// </summary>
+	static PlayerControl BootLevel(System.Action level = null)
+	{
+		GameBoot.BootLevel(logic =>
+		{
+			GameBoot.CreateFloor();
+			level?.Invoke();
+		});
+		return UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl;
+	}
+
+	static void Press(string key)
+	{
+		EngineLoop.FeedInput("down " + key);
+		EngineLoop.RunFrame();
+		EngineLoop.FeedInput("up " + key);
+		EngineLoop.RunFrame();
+	}
+
+	/// <summary>
+	/// Presses interact in an interaction's volume: the volume reads it in the physics step, which not every frame has.
+	/// </summary>
+	static void Interact()
+	{
+		EngineLoop.FeedInput("down E");
+		GameBoot.RunFrames(3);
+		EngineLoop.FeedInput("up E");
+		EngineLoop.RunFrame();
+	}
+
+	/// <summary>
+	/// A level's interaction: a volume the player presses interact in, firing the target.
+	/// </summary>
+	static T CreateInteraction<T>(Vector3 at) where T : TriggerTarget
+	{
+		GameObject go = new GameObject("Interaction");
+		go.transform.position = at;
+		go.AddComponent<NetView>();
+		go.AddComponent<BoxCollider>().isTrigger = true;
+		go.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
+		TriggerConditionComponent condition = go.AddComponent<TriggerConditionComponent>();
+		condition.m_triggerCondition.m_triggerType = TriggerCondition.TriggerType.ButtonPress;
+		condition.m_triggerCondition.m_triggerBy = TriggerCondition.TriggerBy.Player;
+		T target = go.AddComponent<T>();
+		TriggerCollider trigger = go.AddComponent<TriggerCollider>();
+		trigger.m_triggerLogic.m_conditions.Add(condition);
+		trigger.m_triggerLogic.m_triggerTargets = new TriggerTarget[] { target };
+		return target;
+	}
+
+
+	[Fact]
+	public void ALadderClimbEndsAtTheTop()
+	{
+		PlayerControl player = BootLevel();
+		ClimbLadderTriggerTarget ladder = CreateInteraction<ClimbLadderTriggerTarget>(new Vector3(0f, 0f, 0.5f));
+		ladder.gameObject.AddComponent<LadderAnimations>().m_ClimbPositions = new[] { ladder.gameObject };
+		GameBoot.RunFrames(3);
+
+		Interact();
+		Assert.Same(ladder.gameObject, player.m_LadderClimbObject);
+		float bottom = player.transform.position.y;
+		EngineLoop.FeedInput("down W");
+		Assert.True(GameBoot.RunUntil(() => player.m_LadderClimbObject == null, 300));
+		// The climb state lasts 2 s, climbed at 1.5 m/s.
+		Assert.InRange(player.transform.position.y - bottom, 2.8f, 3.05f);
+		Assert.Equal(0, player.AnimatorComponent.GetInteger(AnimationID.LadderInteraction));
+		Assert.False(player.GetCollider(MovingEntity.ColliderType.Collision).isTrigger);
+		Assert.True(player.rigidBody.useGravity);
+	}
+
+	static Vent CreateVent(Vector3 at)
+	{
+		GameObject go = new GameObject("Vent");
+		go.transform.position = at;
+		go.AddComponent<NetView>();
+		Vent vent = go.AddComponent<Vent>();
+		vent.m_enterPosition = vent.m_exitPosition = go.transform;
+		vent.m_travelTime = 0.5f;
+		return vent;
+	}
+
+	[Fact]
+	public void AVentCrawlEntersAndComesOutOfTheOtherVent()
+	{
+		PlayerControl player = BootLevel();
+		Vent from = CreateVent(new Vector3(0f, 0f, 1f));
+		Vent to = CreateVent(new Vector3(8f, 0f, 8f));
+		from.m_exitVent = to;
+		to.m_exitVent = from;
+		CreateInteraction<VentTriggerTarget>(new Vector3(0f, 0f, 1f)).m_ventScript = from;
+		GameBoot.RunFrames(3);
+
+		Interact();
+		VentPlayerControl vents = player.m_VentPlayerControl;
+		Assert.True(GameBoot.RunUntil(() => vents.VentInteractionActive && vents.m_ActiveVentTransitionEvent.CurrentVentState == VentPlayerControl.VentTransitionEvent.VentState.Waiting, 300));
+		Press("E");
+		Assert.True(GameBoot.RunUntil(() => !vents.VentInteractionActive, 300));
+		// The crawl's last step stops a frame short of the exit.
+		Assert.True(Vector3.Distance(to.transform.position, player.transform.position) < 0.5f);
+		Assert.False(player.GetCollider(MovingEntity.ColliderType.Collision).isTrigger);
+		Assert.True(GameBoot.RunUntil(() => player.AnimatorComponent.GetInteger(AnimationID.VentInteraction) == 0, 30));
+	}
+
+	[Fact]
+	public void AReloadRefillsTheGun()
+	{
+		PlayerControl player = BootLevel();
+		// The gun of the level's loadout, in hand.
+		Gun gun = player.Inventory.GetGun(player.Inventory.m_WeaponSelectState);
+		gun.m_AmmoCount = 2;
+		int pool = gun.m_BulletPool;
+
+		Press("R");
+		Assert.True(player.Inventory.m_Reloading);
+		Assert.True(GameBoot.RunUntil(() => !player.Inventory.m_Reloading, 120));
+		Assert.Equal(gun.m_AmmoCap, gun.m_AmmoCount);
+		Assert.Equal(pool - (gun.m_AmmoCap - 2), gun.m_BulletPool);
+		Assert.Equal(0, player.AnimatorComponent.GetInteger(AnimationID.Reload));
+	}
+
+	[Fact]
+	public void ATakedownFromCoverTakesTheGuardDown()
+	{
+		EnemySpawn spawn = null;
+		PlayerControl player = BootLevel(() =>
+		{
+			GameObject go = new GameObject("CoverPoint");
+			go.transform.position = new Vector3(0f, 0f, 0.3f);
+			go.AddComponent<NetView>();
+			go.AddComponent<BoxCollider>().enabled = false;
+			go.AddComponent<CoverPoint>().m_ShadowVolume = new GameObject("ShadowVolume");
+			// Facing away from the player, whom it has never seen.
+			spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 1.2f));
+		});
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+
+		EngineLoop.FeedInput("down LeftControl");
+		Press("E");
+		Assert.Equal(MovingEntity.CoverStatus.Covering, player.CurrentCoverStatus);
+		Press("Mouse2");
+		Assert.True(GameBoot.RunUntil(() => guard.GetHealthComponent().Dead(), 300));
+		Assert.True(GameBoot.RunUntil(() => player.AnimatorComponent.GetInteger(AnimationID.TakeDownInteraction) == 0, 60));
+		Assert.Null(player.CurrentEnemyBeingMeleeAttacked);
+	}
+
+	[Fact]
+	public void AMeleeHitDamagesTheGuardInFront()
+	{
+		EnemySpawn spawn = null;
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 0.9f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		float health = guard.GetHealthComponent().GetHealth01();
+		// The first swing waits out the cool-down from the start of play.
+		GameBoot.RunUntil(() => Time.time > player.m_MeleeCoolDown, 60);
+
+		Press("Mouse2");
+		Assert.True(GameBoot.RunUntil(() => guard.GetHealthComponent().GetHealth01() < health, 60));
+		Assert.True(GameBoot.RunUntil(() => player.AnimatorComponent.GetInteger(AnimationID.MeleeInteraction) == 0, 60));
+	}
+
+	[Fact]
+	public void AGuardWithACachedThreatReportsItOnTheRadio()
+	{
+		EnemySpawn spawn = null;
+		// Facing away from the player.
+		BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 10f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		AIDirector director = (AIDirector)GameLogic.AIDirector;
+		GameObject body = new GameObject("Body");
+		guard.AIThreatEventCache.CacheEventReport(new AIThreatEvent(new ObjectAIThreatId(body), body, AIDirector.ThreatEvent.FoundDeadBody, VOManager.VO.None, null, director));
+
+		Assert.True(GameBoot.RunUntil(() => guard.BehaviourStack.CurrentBehaviourIsType<ReportThreats>(), 120));
+		Assert.Equal(0, director.CurrentThreatPoints);
+		Assert.True(GameBoot.RunUntil(() => !guard.BehaviourStack.CurrentBehaviourIsType<ReportThreats>(), 300));
+		Assert.True(director.CurrentThreatLevel > AIDirector.ThreatLevel.Threat1);
+		Assert.False(guard.AnimatorComponent.GetBool(AnimationID.Reporting));
+	}
+}

@@ -1,0 +1,157 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+public class ItemTests : IDisposable
+{
+	public ItemTests()
+	{
+		GameBoot.StartOfflineRun();
+	}
+
+	public void Dispose()
+	{
+		GameBoot.EndRun();
+	}
+
+	/// <summary>
+	/// The level's floor under y = 0, a static object as the levels tag what placed items may lie on.
+	/// </summary>
+	static void CreateFloor(GameObject logic)
+	{
+		GameObject floor = new GameObject("Floor");
+		floor.tag = "StaticObject";
+		floor.transform.position = new Vector3(0f, -0.1f, 0f);
+		floor.AddComponent<BoxCollider>().size = new Vector3(40f, 0.2f, 40f);
+	}
+
+	static UserManager.Player LocalPlayer()
+	{
+		UserManager.Player player = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
+		GameBoot.UseKeyboardAndMouse(player.PlayerControls);
+		return player;
+	}
+
+	/// <summary>
+	/// Boots into the test level, its scene holding the floor and a spawner of a class 1 guard (a loud pistol in its
+	/// right hand), standing at <paramref name="at"/> facing along +z; gives the guard.
+	/// </summary>
+	static AINormal BootWithAGuard(Vector3 at)
+	{
+		EnemySpawn spawn = null;
+		GameBoot.BootLevel(logic =>
+		{
+			CreateFloor(logic);
+			spawn = GameBoot.Spawner<EnemySpawn>(at);
+		});
+		return GameBoot.Spawned<AINormal>(spawn);
+	}
+
+	[Fact]
+	public void TheStartLoadsAPrefabOfItsKindForEveryItem()
+	{
+		GameBoot.StartBootstrap();
+		foreach (ItemKing.Item item in ItemKing.cachedItemEnum)
+		{
+			if (ItemKing.IsValidItem(item))
+			{
+				GameObject prefab = (GameObject)ItemKing.GetItemPrefab(item);
+				Assert.Equal(item, prefab.GetComponent<Item>().m_itemType);
+			}
+		}
+	}
+
+	[Fact]
+	public void ALevelsItemSpawnersPlaceAWeaponAndAGearItemThatThePlayerPicksUp()
+	{
+		GameBoot.BootLevel(logic =>
+		{
+			CreateFloor(logic);
+			ItemSpawnerManager manager = new GameObject("ItemSpawnerManager").AddComponent<ItemSpawnerManager>();
+			manager.m_minMax.m_1Player.m_weapons = new ItemSpawnerManager.MinMax { m_min = 1, m_max = 1 };
+			manager.m_minMax.m_1Player.m_items = new ItemSpawnerManager.MinMax { m_min = 1, m_max = 1 };
+			manager.m_loot.m_1Player = new ItemSpawnerManager.LootConstraint();
+			foreach (bool weapons in new[] { true, false })
+			{
+				GameObject go = new GameObject(weapons ? "WeaponSpawner" : "GearSpawner");
+				go.layer = MultiFloor.FloorNumberToLayer(1);
+				go.AddComponent<NetView>();
+				ItemSpawner spawner = go.AddComponent<ItemSpawner>();
+				spawner.m_weaponProbability = weapons ? 1f : 0f;
+				spawner.m_itemProbability = weapons ? 0f : 1f;
+			}
+		});
+		UserManager.Player player = LocalPlayer();
+		ItemSpawner[] spawners = UnityEngine.Object.FindObjectsOfType<ItemSpawner>();
+		Assert.True(GameBoot.RunUntil(() => Array.TrueForAll(spawners, s => s.SpawnedItems.Count == 1), 100));
+
+		// The player takes each as a press at its pickup prompt does (the prompt is the HUD's).
+		foreach (ItemSpawner spawner in spawners)
+		{
+			player.PlayerControl.PlayerInventory.TargetItemForPickup(spawner.SpawnedItems[0]);
+			EngineLoop.RunFrame();
+			Assert.Same(player.PlayerGO, spawner.SpawnedItems[0].owner);
+		}
+		Assert.NotNull(player.Inventory.GetGun(player.Inventory.m_WeaponSelectState));
+		Assert.NotNull(player.Inventory.StoredGear[player.Inventory.m_GearSelectState][0]);
+	}
+
+	[Fact]
+	public void AGuardGivenALoudPistolHoldsItAndFiresAtASeenPlayer()
+	{
+		// Six metres ahead of the player, facing it.
+		AINormal guard = BootWithAGuard(new Vector3(0f, 0f, -6f));
+		UserManager.Player player = LocalPlayer();
+		AIInventory inventory = guard.GetComponent<AIInventory>();
+		Gun gun = inventory.GetGun(inventory.m_WeaponSelectState);
+		Assert.Equal(ItemKing.Item.LoudPistol, gun.m_itemType);
+		Assert.Same(inventory.m_RightHand.transform, gun.transform.parent);
+
+		int ammo = gun.m_AmmoCount;
+		Assert.True(GameBoot.RunUntil(() => gun.m_AmmoCount < ammo, 600));
+		Assert.True(guard.BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>());
+		Assert.True(guard.TimeSensedFor(player.PlayerControl) > 0f);
+	}
+
+	[Fact]
+	public void ARemoteMineIsPlacedThenDetonated()
+	{
+		GameBoot.BootLevel(CreateFloor);
+		UserManager.Player player = LocalPlayer();
+		player.Inventory.CreateAndPickupItem(ItemKing.Item.RemoteMine);
+		EngineLoop.RunFrame();
+		RemoteMine mine = (RemoteMine)player.Inventory.StoredGear[player.Inventory.m_GearSelectState][0];
+		Health crate = new GameObject("Crate").AddComponent<Health>();
+		crate.transform.position = new Vector3(0f, 0.5f, 0.5f);
+		crate.gameObject.AddComponent<BoxCollider>();
+
+		// Used as the held use button does: the first use places it, the next detonates it.
+		int slot = player.Inventory.m_GearSelectState;
+		player.Inventory.UseItem(slot);
+		EngineLoop.RunFrame();
+		PlacedItem placed = UnityEngine.Object.FindObjectOfType<PlacedItem>();
+		Assert.NotNull(placed);
+		Assert.Equal(4, mine.remainingAmmo);
+		Assert.Same(mine, player.Inventory.StoredGear[slot][0]);
+		player.Inventory.UseItem(slot);
+		Assert.True(GameBoot.RunUntil(() => crate.Dead(), 200));
+		Assert.True(placed == null);
+	}
+
+	[Fact]
+	public void ABodyIsBaggedAndCarried()
+	{
+		AINormal guard = BootWithAGuard(new Vector3(0f, 0f, 1f));
+		UserManager.Player player = LocalPlayer();
+		guard.GetHealthComponent().SetHealth(0f, 0f, null, false);
+		EngineLoop.RunFrame();
+
+		// The trigger's press by the player.
+		TriggerCondition press = guard.m_bodyBagTrigger.GetComponent<TriggerConditionComponent>().m_triggerCondition;
+		guard.m_bodyBagTrigger.Activate(new TriggerCollider.TriggerColliderState(player.PlayerControl.GetCollider(MovingEntity.ColliderType.Collision), UserManager.Instance), TriggerCollider.ActivateReason.Press, press);
+		EngineLoop.RunFrame();
+		Assert.True(guard.BodyBag.AIBagged);
+		Assert.Same(guard.BodyBag, player.Inventory.StoredCarryables[0][0]);
+		Assert.Same(player.PlayerGO, guard.BodyBag.owner);
+	}
+}

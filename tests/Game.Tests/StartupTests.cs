@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+// Parts a level's life joins: the kill-streak tracker, the loadout chosen in the safe house.
+public class StartupTests : IDisposable, IStatsEventListener
+{
+	readonly List<int> m_streaks = new List<int>();
+
+	public StartupTests()
+	{
+		EngineLoop.Reset();
+		GameBoot.ResetLevelLoadState();
+		StatEventSystem.RegisterStatsEventListener(this);
+	}
+
+	public void Dispose()
+	{
+		StatEventSystem.UnregisterStatsEventListener(this);
+		GameBoot.EndRun();
+	}
+
+	void IStatsEventListener.StatsEventHappened(StatsEvent eventType, PlayerControl player, StatEventMetaData metaData)
+	{
+		if (eventType == StatsEvent.UndamagedKillStreak)
+		{
+			m_streaks.Add(((IntegerStatEventMetaData)metaData).m_integer);
+		}
+	}
+
+	[Fact]
+	public void TwoKillsWithoutDamageReportAStreakOfOneThenTwo()
+	{
+		EnemySpawn[] spawns = new EnemySpawn[2];
+		GameBoot.BootLevel(logic =>
+		{
+			spawns[0] = GameBoot.Spawner<EnemySpawn>(new Vector3(5f, 0f, 0f));
+			spawns[1] = GameBoot.Spawner<EnemySpawn>(new Vector3(6f, 0f, 0f));
+		});
+		DamageDealer weapon = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerGO.GetComponent<DamageDealer>();
+		foreach (EnemySpawn spawn in spawns)
+		{
+			GameBoot.Spawned<AINormal>(spawn).GetComponent<Health>().SetHealth(0f, 0f, weapon);
+			EngineLoop.RunFrame();
+		}
+		Assert.Equal(new[] { 1, 2 }, m_streaks);
+	}
+
+	// What a level's scene holds for its players: a spawn point, the player spawner and the game logic.
+	static void LevelContent()
+	{
+		GameBoot.CreateSpawnPoint();
+		new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
+		GameBoot.CreateGameLogic();
+	}
+
+	static void FadeTo(string scene)
+	{
+		FadeinOut.GetFader().FadeOut(scene);
+		Assert.True(GameBoot.RunUntil(() => Helpers.IsInScene(scene) && GameLogic.GameplayPhase == GameLogic.Phase.Execution, 600), "no play in " + scene);
+	}
+
+	[Fact]
+	public void APlayerSpawnsHoldingTheLoadoutChosenInTheSafeHouse()
+	{
+		NetConfig.MadeOnlineOrOfflineChoice = true;
+		EngineLoop.SetSceneContent(Helpers.SafeHouseLevelName, LevelContent);
+		EngineLoop.SetSceneContent(GameBoot.TestLevel, LevelContent);
+		typeof(Helpers).GetField("m_sceneData", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
+		GameBoot.StartBootstrap();
+		FadeTo(Helpers.SafeHouseLevelName);
+		// The armoury's choice (PlanDetails.SetSlotItem, as the safe house's UI makes it).
+		PersistentScripts.PlanDetails.value().SetSlotItem(UserManager.PlayerNumber.P1, 0, ItemKing.Item.Revolver, ItemKing.ItemInventorySlotType.Weapon);
+
+		FadeTo(GameBoot.TestLevel);
+		Item weapon = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).Inventory.StoredWeapons[0][0];
+		Assert.Equal(ItemKing.Item.Revolver, weapon.m_itemType);
+	}
+}
+
+// Starts as the README's start does, pointed at the game server stand-in; with -usingpatchables, a newer file set
+// on the stand-in replaces a tuneable file.
+public class ServedStartTests : IDisposable
+{
+	readonly GameHttpServer.Server m_server = new GameHttpServer.Server();
+	readonly string m_folder = Path.Combine(Path.GetTempPath(), "h19-patchables-" + Guid.NewGuid().ToString("N"));
+
+	public ServedStartTests()
+	{
+		GameBoot.StartServerRun();
+		EngineLoop.SetDataFolder(Path.Combine(m_folder, "data"));
+		m_server.Start(GameBoot.FreeLoopbackPort());
+	}
+
+	public void Dispose()
+	{
+		GameBoot.EndServerRun();
+		GameBoot.ResetLevelLoadState();
+		Bootstrap.CmdLineOptions.UsingPatchables = false;
+		m_server.Stop();
+		EngineLoop.SetDataFolder(Path.Combine(Directory.GetCurrentDirectory(), "PlayerData"));
+		Directory.Delete(m_folder, true);
+	}
+
+	[Fact]
+	public void AStartLogsNoException()
+	{
+		Bootstrap.CmdLineOptions.ServerAddress = m_server.Address;
+		TextWriter old = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			GameBoot.StartBootstrap();
+			GameBoot.RunUntilServed(() => false, 100);
+		}
+		finally { Console.SetOut(old); }
+		string[] exceptions = Regex.Matches(log.ToString(), @"^\S*Exception\b.*\n.*", RegexOptions.Multiline).Select(m => m.Value).ToArray();
+		Assert.True(exceptions.Length == 0, string.Join("\n", exceptions));
+		Assert.NotNull(NetRoomGameView.Instance);
+	}
+
+	[Fact]
+	public void ANewerTuneableFileOnTheServerIsDownloadedCheckedAndUsed()
+	{
+		// File set 2 on the server holds the safe house's level file, version 2, in the form the game reads a tuneable file.
+		string served = Path.Combine(m_folder, "served");
+		Directory.CreateDirectory(Path.Combine(served, "TuneableFiles"));
+		File.WriteAllText(Path.Combine(served, "localVersions.json"), "{\"fileSetId\":2,\"m_fileset\":{\"TuneableFiles/SafeHouse.json\":2}}");
+		File.WriteAllText(Path.Combine(served, "TuneableFiles", "SafeHouse.json.2"), GameBoot.Enc("{\"#include\":\"AI\",\"LevelTier\":3}"));
+		m_server.PatchablesFolder = served;
+		Bootstrap.CmdLineOptions.UsingPatchables = true;
+		Bootstrap.CmdLineOptions.ServerAddress = m_server.Address;
+		GameBoot.StartBootstrap();
+		Assert.True(GameBoot.RunUntilServed(() => NetGaeConfigManager.Instance.RecentVersion == 2), "no newer file set");
+
+		// The safe house's level data loads through the patchables.
+		FadeinOut.GetFader().FadeOut(Helpers.SafeHouseLevelName);
+		Assert.True(GameBoot.RunUntilServed(() => Helpers.IsInSafeHouse() && LevelData.levelLoadState >= LevelData.LevelLoadState.LoadingData && LevelData.levelLoadState != LevelData.LevelLoadState.Unloading), "no level data");
+		Assert.Equal(Patchable.System.Status.upToDate, Patchable.System.status);
+		Assert.Equal(2, Patchable.System.fileSetId);
+		Assert.Equal(2, LevelData.levelTier);
+	}
+}
+
+// The PS4 path: the platform object the PS4's first scene holds, over the Sony NP stand-in.
+public class SonyNpTests : IDisposable
+{
+	public SonyNpTests() { EngineLoop.Reset(); }
+	public void Dispose()
+	{
+		GameBoot.EndRun();
+		UI_TitleScreenWaitUntilMainProfileLoaded.CustomDataInvite_RoomToJoin = string.Empty;
+	}
+
+	[Fact]
+	public void OnceTheToolkitStartsTheSignedInUsersProfileAndFriendsAreRequested()
+	{
+		GameObject platform = new GameObject("SonyNp");
+		platform.AddComponent<OnScreenLog>();
+		SonyNpMain np = platform.AddComponent<SonyNpMain>();
+		Assert.True(GameBoot.RunUntil(() => np.GotFriendsList, 5), "no friends list");
+		Assert.True(Sony.NP.User.IsUserProfileBusy, "own profile not requested");
+		EngineLoop.RunFrame();
+		Assert.False(Sony.NP.User.IsUserProfileBusy);
+	}
+
+	[Fact]
+	public void AnInviteOpenedFromTheSystemNamesTheRoomToJoinOnceInvitesAreSafe()
+	{
+		GameBoot.StartBootstrap();
+		GameObject platform = new GameObject("SonyNp");
+		platform.AddComponent<OnScreenLog>();
+		platform.AddComponent<SonyNpMain>();
+		Assert.True(GameBoot.RunUntil(() => LevelData.SafeToAcceptInvite, 600), "invites never safe");
+
+		// The attachment as the sender's game writes it (SonyNpMessaging.Invite).
+		string inbox = Path.Combine(Application.persistentDataPath, "PSN", "Inbox");
+		Directory.CreateDirectory(inbox);
+		using (BinaryWriter writer = new BinaryWriter(File.Create(Path.Combine(inbox, "invite"))))
+		{
+			writer.Write("Room1");
+		}
+		Assert.True(GameBoot.RunUntil(() => UI_TitleScreenWaitUntilMainProfileLoaded.CustomDataInvite_RoomToJoin == "Room1", 5));
+		Assert.False(File.Exists(Path.Combine(inbox, "invite")));
+	}
+}

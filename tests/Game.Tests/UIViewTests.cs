@@ -1,0 +1,185 @@
+using System;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The UI views the code loads by path (src/Resources/Prefabs/UI), as a player meets them in a level: the briefing,
+/// the HUD, the pause menu and its options, and the results screens.
+/// </summary>
+public class UIViewTests : IDisposable
+{
+    public UIViewTests()
+    {
+        GameBoot.StartOfflineRun();
+    }
+
+    public void Dispose()
+    {
+        GameBoot.EndRun();
+    }
+
+    static UserManager.Player P1 { get { return UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, false); } }
+
+
+    /// <summary>
+    /// Boots into the test level on keyboard and mouse, a floor under the player, and closes its briefing, as a
+    /// player does, into play.
+    /// </summary>
+    static void BootIntoPlay(Action<GameObject> level = null)
+    {
+        GameBoot.BootLevel(logic =>
+        {
+            GameObject floor = new GameObject("Floor");
+            floor.transform.position = new Vector3(0f, -1.1f, 0f);
+            floor.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
+            level?.Invoke(logic);
+        });
+        GameBoot.RunFrames(2);
+    }
+
+    // Moves the mouse onto a menu option and clicks it.
+    static void Click(GameObject option)
+    {
+        Vector3 at = option.transform.position;
+        EngineLoop.FeedInput("mouse " + at.x + " " + (at.y + 10f));
+        GameBoot.RunFrames(1);
+        EngineLoop.FeedInput("mouse " + at.x + " " + at.y);
+        GameBoot.RunFrames(1);
+        EngineLoop.FeedInput("press Mouse0");
+        GameBoot.RunFrames(2);
+    }
+
+    static GameObject PauseMenu(string path)
+    {
+        return UI_PauseMenuController.Instance.transform.Find("Menu/" + path).gameObject;
+    }
+
+    static void Press(string key)
+    {
+        EngineLoop.FeedInput("press " + key);
+        GameBoot.RunFrames(5);
+    }
+
+    [Fact]
+    public void TheBriefingOpensOnTheLevelAndAKeyClosesItIntoPlay()
+    {
+        BootIntoPlay();
+        Assert.Contains(Resources.FindObjectsOfTypeAll<UI_BriefingScreenController>(), b => !b.gameObject.activeSelf);
+        Assert.False(PauseManager.GamePaused);
+        Assert.True(P1.Hud.HUDEnabled);
+    }
+
+    [Fact]
+    public void EscapeOpensThePauseMenuAndResumeGoesBackToPlay()
+    {
+        BootIntoPlay();
+        Press("Escape");
+        Assert.True(UI_PauseMenuController.PauseMenuActive);
+        Assert.True(PauseManager.GamePaused);
+        Assert.True(PauseMenu("PauseOptions").activeInHierarchy);
+
+        Click(PauseMenu("PauseOptions/Resume"));
+        Assert.False(PauseMenu("PauseOptions").activeInHierarchy);
+        Assert.True(GameBoot.RunUntil(() => !PauseManager.GamePaused, 100));
+        Assert.True(P1.Hud.HUDEnabled);
+    }
+
+    [Fact]
+    public void RestartInThePauseMenuLoadsTheLevelAgain()
+    {
+        BootIntoPlay();
+        GameLogic before = GameLogic.Instance;
+        Press("Escape");
+        Click(PauseMenu("PauseOptions/Restart"));
+        Click(PauseMenu("RestartConfirm/Confirm"));
+        Assert.True(GameBoot.RunUntil(() => GameLogic.Instance != null && GameLogic.Instance != before && GameLogic.GameplayPhase == GameLogic.Phase.Execution, 600));
+        Assert.Equal(GameBoot.TestLevel, Helpers.GetLoadedSceneName());
+    }
+
+    [Fact]
+    public void OptionsInThePauseMenuOpenThePCOptions()
+    {
+        BootIntoPlay();
+        Press("Escape");
+        Click(PauseMenu("PauseOptions/Options"));
+        UI_OptionsMenuPC options = UnityEngine.Object.FindObjectOfType<UI_OptionsMenuPC>();
+
+        Click(options.transform.Find("OptionsList/General").gameObject);
+        Assert.True(options.transform.Find("General/Panel").gameObject.activeSelf);
+        Click(options.transform.Find("General/Panel/GeneralList/Music").gameObject);
+        Assert.True(options.m_generalController.m_toggleMusicController.ToggleStatus);
+    }
+
+    [Fact]
+    public void TheHUDShowsAHoldPromptAndHoldingFiresTheTrigger()
+    {
+        BootIntoPlay();
+        GameObject shown = new GameObject("Shown");
+        shown.SetActive(false);
+        GameObject go = new GameObject("HoldTrigger");
+        go.AddComponent<NetView>();
+        go.AddComponent<BoxCollider>().isTrigger = true;
+        VisibilityTriggerTarget target = go.AddComponent<VisibilityTriggerTarget>();
+        target.m_targets = new[] { shown };
+        target.m_visibilityAction = VisibilityTriggerTarget.VisibilityAction.On;
+        TriggerConditionComponent condition = go.AddComponent<TriggerConditionComponent>();
+        condition.m_triggerCondition.m_triggerType = TriggerCondition.TriggerType.ButtonHold;
+        condition.m_triggerCondition.m_triggerBy = TriggerCondition.TriggerBy.Player;
+        TriggerCollider trigger = go.AddComponent<TriggerCollider>();
+        trigger.m_triggerLogic.m_conditions.Add(condition);
+        trigger.m_triggerLogic.m_triggerTargets = new TriggerTarget[] { target };
+        GameBoot.RunFrames(3);
+        ButtonPromptDisplay[] prompts = P1.Hud.HUDPrompt.GetComponentsInChildren<ButtonPromptDisplay>(true);
+        Assert.Contains(prompts, p => p.m_inUse && p.m_holdFill.enabled);
+
+        EngineLoop.FeedInput("down E");
+        GameBoot.RunFrames(30);
+        Assert.Contains(prompts, p => p.m_inUse && p.m_holdFill.fillAmount > 0f);
+        Assert.True(GameBoot.RunUntil(() => shown.activeSelf, 400));
+    }
+
+    // The results that escaping leads to: a key skips their animation, two more show the leaderboards, the next
+    // offers a retry or the hideout; the hideout goes back to the safe house.
+    static void LeaveTheResultsForTheHideout(Component results)
+    {
+        for (int i = 0; i < 4; i++)
+        {
+            Press("Space");
+        }
+        Click(results.transform.Find("SelectionConfirm/Hideout").gameObject);
+        Assert.True(GameBoot.RunUntil(() => Helpers.IsInSafeHouse(), 600));
+    }
+
+    [Fact]
+    public void EscapingEndsTheMissionIntoTheResults()
+    {
+        BootIntoPlay(logic => logic.AddComponent<EndOfLevelBonuses>());
+        P1.PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+        Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_MissionSummaryScreenController>() != null, 900));
+        Assert.Equal(GameLogic.Phase.Results, GameLogic.GameplayPhase);
+        LeaveTheResultsForTheHideout(UnityEngine.Object.FindObjectOfType<UI_MissionSummaryScreenController>());
+    }
+
+    [Fact]
+    public void TwoLocalPlayersEscapingEndTheMissionIntoTheCoopResults()
+    {
+        BootIntoPlay(logic => logic.AddComponent<EndOfLevelBonuses>());
+        // A second local player joins (as in the safe house); a level deals its jobs to the players it starts with,
+        // so it restarts with both.
+        UserManager.PlayerNumber number;
+        int netViewID;
+        UserManager.Instance.RequestCreatePlayer(NetManager.ClientActorNr, null, out number, out netViewID, 0);
+        UserManager.Instance.CreatePlayer(number, PlayerControls.DeviceType.Joystick2, NetManager.ClientActorNr, null, netViewID, 0);
+        GameLogic before = GameLogic.Instance;
+        Press("Escape");
+        Click(PauseMenu("PauseOptions/Restart"));
+        Click(PauseMenu("RestartConfirm/Confirm"));
+        Assert.True(GameBoot.RunUntil(() => GameLogic.Instance != before && UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() != null, 900));
+        Press("Return");
+        Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() == null, 300));
+        P1.PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+        UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P2, false).PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+        Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>() != null, 900));
+        LeaveTheResultsForTheHideout(UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>());
+    }
+}
