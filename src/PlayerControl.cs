@@ -724,6 +724,7 @@ public class PlayerControl : MovingEntity
 		if (newHealth <= 0f && oldHealth > 0f && !health.Downed && HasTeamMateStanding())
 		{
 			health.Downed = true;
+			m_Animator.Play(AnimationStateID.WaitingDowned, 0);
 		}
 		else if (newHealth <= 0f && oldHealth <= 0f && health.Downed)
 		{

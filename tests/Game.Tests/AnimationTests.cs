@@ -198,4 +198,81 @@ public class AnimationTests : System.IDisposable
 		Assert.True(director.CurrentThreatLevel > AIDirector.ThreatLevel.Threat1);
 		Assert.False(guard.AnimatorComponent.GetBool(AnimationID.Reporting));
 	}
+
+	static bool Playing(MovingEntity character, string state)
+	{
+		return character.AnimatorComponent.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash(state);
+	}
+
+	/// <summary>
+	/// The local player's gear: <paramref name="item"/> from its prefab, placed where the player stands as the held use
+	/// button does.
+	/// </summary>
+	static void Place(PlayerControl player, ItemKing.Item item)
+	{
+		player.Inventory.CreateAndPickupItem(item);
+		EngineLoop.RunFrame();
+		player.Inventory.UseItem(player.Inventory.m_GearSelectState);
+		EngineLoop.RunFrame();
+	}
+
+	[Fact]
+	public void AGuardOnAStunMineIsStunnedThenRecovers()
+	{
+		EnemySpawn spawn = null;
+		// Facing away from the player, beside the mine.
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 0.6f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+
+		Place(player, ItemKing.Item.StunMine);
+		// It arms, goes off under the guard and stuns it.
+		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Stunned"), 600));
+		Assert.True(guard.GetHealthComponent().Stunned());
+		GameBoot.RunFrames(2);
+		Assert.False(guard.rigidBody.useGravity);
+		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Forwards Locomotion"), 900));
+		Assert.Equal(0, guard.AnimatorComponent.GetInteger(AnimationID.Stunned));
+		Assert.True(guard.rigidBody.useGravity);
+		Assert.False(guard.AnimatorComponent.applyRootMotion);
+		Assert.False(guard.BehaviourStack.CurrentBehaviourIsType<NullBehaviour>());
+	}
+
+	[Fact]
+	public void AGuardNearAnExplosionReactsAndCarriesOn()
+	{
+		EnemySpawn spawn = null;
+		// Facing away, outside the blast.
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 4.5f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		Place(player, ItemKing.Item.RemoteMine);
+		player.transform.position = new Vector3(-8f, 0f, 0f);
+		GameBoot.RunFrames(3);
+
+		player.Inventory.UseItem(player.Inventory.m_GearSelectState);
+		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Explosion Reaction"), 200));
+		Assert.True(guard.BehaviourStack.CurrentBehaviourIsType<ExplosionReactionAnimationBehaviour>());
+		Assert.False(guard.GetHealthComponent().Dead());
+		Assert.True(GameBoot.RunUntil(() => !guard.BehaviourStack.CurrentBehaviourIsType<ExplosionReactionAnimationBehaviour>(), 200));
+		Assert.True(Playing(guard, "Forwards Locomotion"));
+		Assert.Equal(0, guard.AnimatorComponent.GetInteger(AnimationID.ExplosionReaction));
+	}
+
+	[Fact]
+	public void ADownedPlayerWaitsReadyForInterrogationUntilRevived()
+	{
+		BootLevel();
+		// A second player beside the first, as a second pad joins.
+		PlayerControl downed = UserManager.Instance.CreatePlayer(UserManager.PlayerNumber.P2, PlayerControls.DeviceType.Joystick1, PhotonNetwork.player.ID, new byte[0], 2002, 0).PlayerControl;
+		GameBoot.RunFrames(3);
+
+		downed.GetHealthComponent().SetHealth(0f, 0f, null, false);
+		Assert.True(GameBoot.RunUntil(() => Playing(downed, "Waiting Downed"), 5));
+		Assert.True(downed.ReadyForInterrogation);
+		// The first player holds revive beside it.
+		EngineLoop.FeedInput("down E");
+		Assert.True(GameBoot.RunUntil(() => !downed.GetHealthComponent().Downed, 200));
+		EngineLoop.FeedInput("up E");
+		Assert.True(Playing(downed, "Revived"));
+		Assert.True(GameBoot.RunUntil(() => Playing(downed, "Forwards Locomotion"), 120));
+	}
 }

@@ -1,35 +1,38 @@
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
 // A level as its scene holds it, loaded the game's way (GameBoot.BootLevel), and a local player on a pad.
 public class LevelLoadTests : System.IDisposable
 {
+	readonly StringWriter m_log = new StringWriter();
+	readonly TextWriter m_out = System.Console.Out;
+
 	public LevelLoadTests()
 	{
 		GameBoot.StartOfflineRun();
+		System.Console.SetOut(m_log);
 	}
 
 	public void Dispose()
 	{
+		System.Console.SetOut(m_out);
 		GameBoot.EndRun();
 	}
 
-	// A pistol lying in the level, named as the scene names it.
-	static void Pistol(string name, Vector3 position)
+	// Pistols lying in the level, from the item's prefab, each named as the scene names it before it wakes.
+	static void Pistols(params Vector3[] positions)
 	{
-		GameObject go = new GameObject(name);
-		go.SetActive(false);
-		go.transform.position = position;
-		go.AddComponent<PhotonView>();
-		go.AddComponent<NetShowInfoOfPlayer>();
-		go.AddComponent<NetView>();
-		go.AddComponent<BoxCollider>();
-		go.AddComponent<MeshRenderer>();
-		Gun gun = go.AddComponent<Gun>();
-		gun.m_itemType = ItemKing.Item.Pistol;
-		gun.laser_Sight = go.AddComponent<LineRenderer>();
-		go.SetActive(true);
+		GameObject items = new GameObject("Items");
+		items.SetActive(false);
+		for (int i = 0; i < positions.Length; i++)
+		{
+			GameObject pistol = (GameObject)Object.Instantiate(ItemKing.GetItemPrefab(ItemKing.Item.Pistol), positions[i], Quaternion.identity, items.transform);
+			pistol.name = i == 0 ? "Pistol" : "Pistol (" + i + ")";
+		}
+		items.SetActive(true);
 	}
 
 	static void GuardSpawn(string name, Vector3 position)
@@ -47,12 +50,12 @@ public class LevelLoadTests : System.IDisposable
 		{
 			ItemManager items = Object.FindObjectOfType<ItemManager>();
 			itemsBefore = items.numObjects;
-			Pistol("Pistol", new Vector3(2f, 0f, 0f));
-			Pistol("Pistol (1)", new Vector3(3f, 0f, 0f));
+			Pistols(new Vector3(2f, 0f, 0f), new Vector3(3f, 0f, 0f));
 			itemsAfter = items.numObjects;
 			GuardSpawn("EnemySpawn", new Vector3(0f, 0f, 8f));
 			GuardSpawn("EnemySpawn (1)", new Vector3(4f, 0f, 8f));
 		});
+		GameBoot.RunFrames(30);
 
 		Assert.Equal(LevelData.LevelLoadState.Loaded, LevelData.levelLoadState);
 		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
@@ -62,6 +65,9 @@ public class LevelLoadTests : System.IDisposable
 		EnemySpawn[] spawns = Object.FindObjectsOfType<EnemySpawn>();
 		Assert.Equal(2, spawns.Length);
 		Assert.All(spawns, spawn => Assert.Single(spawn.ObjectsSpawned()));
+		// Nothing on the way threw: the engine logs an exception from a message (its type, then its stack) and goes on.
+		string[] thrown = Regex.Matches(m_log.ToString(), @"^\w*Exception: .*\r?\n   at .*", RegexOptions.Multiline).Select(m => m.Value).ToArray();
+		Assert.True(thrown.Length == 0, string.Join("\n", thrown));
 	}
 
 	[Fact]

@@ -152,17 +152,19 @@ static class GameBoot
         return spawn;
     }
 
-    public static void CreateGameLogic(bool withObjectSpawner = false)
+    // The level's game logic object with its subsystems, as a level's scene holds it; <paramref name="level"/> is given
+    // it, inactive, before GameLogic is added, and the objects it makes are the scene's.
+    public static void CreateGameLogic(Action<GameObject> level = null)
     {
         GameObject logic = new GameObject("GameLogic");
-        logic.AddComponent<NetView>();
-        logic.AddComponent<AIDirector>();
-        logic.AddComponent<LastKnownPositionManager>();
-        if (withObjectSpawner)
+        logic.SetActive(false);
+        foreach (Type t in new[] { typeof(NetView), typeof(AIDirector), typeof(AIWaveManager), typeof(GameTime), typeof(JobsSystem), typeof(LastKnownPositionManager), typeof(SearchOverlord), typeof(InvestigateOverlord), typeof(VOManager), typeof(WaypointManager), typeof(ObjectSpawner), typeof(RestartManager) })
         {
-            logic.AddComponent<ObjectSpawner>();
+            logic.AddComponent(t);
         }
+        level?.Invoke(logic);
         logic.AddComponent<GameLogic>();
+        logic.SetActive(true);
     }
 
     /// <summary>
@@ -212,15 +214,7 @@ static class GameBoot
         {
             CreateSpawnPoint();
             new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-            GameObject logic = new GameObject("GameLogic");
-            logic.SetActive(false);
-            foreach (Type t in new[] { typeof(NetView), typeof(AIDirector), typeof(AIWaveManager), typeof(GameTime), typeof(JobsSystem), typeof(LastKnownPositionManager), typeof(SearchOverlord), typeof(InvestigateOverlord), typeof(VOManager), typeof(WaypointManager), typeof(ObjectSpawner), typeof(RestartManager) })
-            {
-                logic.AddComponent(t);
-            }
-            level?.Invoke(logic);
-            logic.AddComponent<GameLogic>();
-            logic.SetActive(true);
+            CreateGameLogic(level);
         });
         // The game sizes its scene table from the build's scene list once; the level has just joined it.
         typeof(Helpers).GetField("m_sceneData", Hidden).SetValue(null, null);

@@ -27,7 +27,7 @@ public class WorldTests : System.IDisposable
 	{
 		GameBoot.StartBootstrap();
 		GameBoot.CreateSpawnPoint();
-		GameBoot.CreateGameLogic(withObjectSpawner: true);
+		GameBoot.CreateGameLogic();
 		EngineLoop.RunFrame();
 		GameLogic.GameplayPhase = GameLogic.Phase.Execution;
 		UserManager.Player[] created = new UserManager.Player[players];
