@@ -320,13 +320,7 @@ namespace UnityEngine
                 }
                 StateMachineBehaviour b = (StateMachineBehaviour)ScriptableObject.CreateInstance(t);
                 foreach (JProperty p in o.Properties())
-                {
-                    if (p.Name == "type") continue;
-                    FieldInfo f = null;
-                    for (Type bt = t; bt != null && f == null; bt = bt.BaseType) f = bt.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                    if (f == null) Debug.LogWarning("Animator: " + t.Name + " has no field " + p.Name);
-                    else f.SetValue(b, p.Value.ToObject(f.FieldType));
-                }
+                    if (p.Name != "type") PrefabFile.Set(b, p.Name, p.Value, null, "controller " + m_Controller.name);
                 l.Add(b);
             }
             return l;

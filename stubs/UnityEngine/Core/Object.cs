@@ -97,11 +97,13 @@ namespace UnityEngine
 
         public static Object FindObjectOfType(Type type) { return Live(false).FirstOrDefault(type.IsInstanceOfType); }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-        public static Object[] FindObjectsOfType(Type type)
+        public static Object[] FindObjectsOfType(Type type) { return Typed(Live(false), type); }
+
+        // The objects of a type in an array of that type, as Unity gives (callers cast it: "as T[]").
+        internal static Object[] Typed(IEnumerable<Object> all, Type type)
         {
-            Object[] found = Live(false).Where(type.IsInstanceOfType).ToArray();
+            Object[] found = all.Where(type.IsInstanceOfType).ToArray();
             if (!typeof(Object).IsAssignableFrom(type)) return found;
-            // An array of the requested type, as Unity gives (callers cast it: "as T[]").
             Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
             Array.Copy(found, typed, found.Length);
             return typed;

@@ -54,9 +54,7 @@ namespace UnityEngine
                 Debug.LogWarning("Prefab " + file + ": no component type " + typeName);
                 return null;
             }
-            Component c = go.AddComponent(t) ?? go.GetComponent(t);
-            go.m_transform.m_isAsset = true;
-            return c;
+            return go.AddComponent(t) ?? go.GetComponent(t);
         }
 
         static GameObject Node(JObject n, GameObject root, Transform parent, string name, string file, List<Action> links)
@@ -82,7 +80,7 @@ namespace UnityEngine
             return go;
         }
 
-        static void Set(object target, string name, JToken value, GameObject root, string file)
+        internal static void Set(object target, string name, JToken value, GameObject root, string file)
         {
             // A field of that name; an engine stand-in's value may be a property.
             FieldInfo f = null;

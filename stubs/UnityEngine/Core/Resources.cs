@@ -167,14 +167,7 @@ namespace UnityEngine
             return r.ToArray();
         }
 
-        public static Object[] FindObjectsOfTypeAll(Type type)
-        {
-            // An array of the requested type, as Unity gives (callers cast it: "as T[]").
-            Object[] found = Object.s_all.Where(o => !o.m_destroyed && type.IsInstanceOfType(o)).ToArray();
-            Object[] typed = (Object[])Array.CreateInstance(type, found.Length);
-            Array.Copy(found, typed, found.Length);
-            return typed;
-        }
+        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.Typed(Object.s_all.Where(o => !o.m_destroyed), type); }
         public static T[] FindObjectsOfTypeAll<T>() where T : Object { return Object.s_all.Where(o => !o.m_destroyed).OfType<T>().ToArray(); }
 
         public static AsyncOperation UnloadUnusedAssets()
