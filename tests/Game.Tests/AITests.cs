@@ -39,7 +39,6 @@ public class AITests : System.IDisposable
 		return GameBoot.Spawned<AINormal>(spawn);
 	}
 
-
 	static AIDirector Director { get { return (AIDirector)GameLogic.AIDirector; } }
 
 	[Fact]

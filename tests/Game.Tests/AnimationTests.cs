@@ -55,21 +55,11 @@ public class AnimationTests : System.IDisposable
 	/// </summary>
 	static T CreateInteraction<T>(Vector3 at) where T : TriggerTarget
 	{
-		GameObject go = new GameObject("Interaction");
-		go.transform.position = at;
-		go.AddComponent<NetView>();
-		go.AddComponent<BoxCollider>().isTrigger = true;
-		go.GetComponent<BoxCollider>().size = new Vector3(2f, 2f, 2f);
-		TriggerConditionComponent condition = go.AddComponent<TriggerConditionComponent>();
-		condition.m_triggerCondition.m_triggerType = TriggerCondition.TriggerType.ButtonPress;
-		condition.m_triggerCondition.m_triggerBy = TriggerCondition.TriggerBy.Player;
-		T target = go.AddComponent<T>();
-		TriggerCollider trigger = go.AddComponent<TriggerCollider>();
-		trigger.m_triggerLogic.m_conditions.Add(condition);
+		TriggerCollider trigger = GameBoot.CreateTrigger(at, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player);
+		T target = trigger.gameObject.AddComponent<T>();
 		trigger.m_triggerLogic.m_triggerTargets = new TriggerTarget[] { target };
 		return target;
 	}
-
 
 	[Fact]
 	public void ALadderClimbEndsAtTheTop()
@@ -260,18 +250,24 @@ public class AnimationTests : System.IDisposable
 	[Fact]
 	public void ADownedPlayerWaitsReadyForInterrogationUntilRevived()
 	{
-		BootLevel();
+		PlayerControl first = BootLevel();
 		// A second player beside the first, as a second pad joins.
 		PlayerControl downed = UserManager.Instance.CreatePlayer(UserManager.PlayerNumber.P2, PlayerControls.DeviceType.Joystick1, PhotonNetwork.player.ID, new byte[0], 2002, 0).PlayerControl;
 		GameBoot.RunFrames(3);
 
-		downed.GetHealthComponent().SetHealth(0f, 0f, null, false);
+		Health health = downed.GetHealthComponent();
+		health.SetHealth(0f, 0f, null, false);
+		Assert.True(health.Downed);
+		Assert.False(health.Dead());
+		Assert.True(first.IsAliveNotDowned());
 		Assert.True(GameBoot.RunUntil(() => Playing(downed, "Waiting Downed"), 5));
 		Assert.True(downed.ReadyForInterrogation);
 		// The first player holds revive beside it.
 		EngineLoop.FeedInput("down E");
-		Assert.True(GameBoot.RunUntil(() => !downed.GetHealthComponent().Downed, 200));
+		Assert.True(GameBoot.RunUntil(() => !health.Downed, 200));
 		EngineLoop.FeedInput("up E");
+		Assert.True(health.Alive());
+		Assert.Equal(PlayerControl.PlayerState.Playing, downed.playerState);
 		Assert.True(Playing(downed, "Revived"));
 		Assert.True(GameBoot.RunUntil(() => Playing(downed, "Forwards Locomotion"), 120));
 	}

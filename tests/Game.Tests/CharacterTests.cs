@@ -41,19 +41,14 @@ public class CharacterTests : System.IDisposable
 		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
 	}
 
-	static PlayerControl CreatePlayer()
+	/// <summary>
+	/// Boots into the test level, its scene holding what <paramref name="level"/> makes, and plays into it; gives the
+	/// local player the level spawns at the origin.
+	/// </summary>
+	static PlayerControl BootWithPlayer(System.Action<GameObject> level = null)
 	{
-		GameObject go = new GameObject("Player1");
-		go.AddComponent<Health>();
-		go.AddComponent<CapsuleCollider>();
-		go.AddComponent<AnimatedObject>();
-		go.AddComponent<VisionSenseTarget>();
-		PlayerControls controls = go.AddComponent<PlayerControls>();
-		PlayerControl player = go.AddComponent<PlayerControl>();
-		// As UserManager tells a player created on this machine.
-		go.SendMessage("set_IsPlayerLocal", true, SendMessageOptions.DontRequireReceiver);
-		GameBoot.UseKeyboardAndMouse(controls);
-		return player;
+		GameBoot.BootLevel(level);
+		return UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl;
 	}
 
 	static float StepForwards(PlayerControl player, int frames)
@@ -69,18 +64,20 @@ public class CharacterTests : System.IDisposable
 	[Fact]
 	public void MovingEntityManagerUpdatesAnAIAndAPlayerEachFrame()
 	{
-		BootIntoExecution();
-		PlayerControl player = CreatePlayer();
+		PlayerControl player = BootWithPlayer();
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		EngineLoop.RunFrame();
 
 		EngineLoop.FeedInput("down W");
+		float speed = 0f;
 		for (int frame = 0; frame < 5; frame++)
 		{
 			// The AI takes the speed its behaviour asks for at once, in the frame after it is asked.
 			ai.EntityMaxSpeed = 1f + frame;
-			// Held W walks the player forwards further every frame.
-			Assert.True(StepForwards(player, 1) > 0f);
+			// Held W speeds the player up every frame (it moves in the physics steps, which not every frame has).
+			EngineLoop.RunFrame();
+			Assert.True(player.rigidBody.velocity.z > speed);
+			speed = player.rigidBody.velocity.z;
 			Assert.Equal(1f + frame, ai.RVOControllerComponent.maxSpeed);
 			Assert.Equal(1f + frame, ai.RichAIComponent.maxSpeed);
 		}
@@ -89,8 +86,7 @@ public class CharacterTests : System.IDisposable
 	[Fact]
 	public void NothingMovesOutsideTheExecutionPhase()
 	{
-		BootIntoExecution();
-		PlayerControl player = CreatePlayer();
+		PlayerControl player = BootWithPlayer();
 		EngineLoop.RunFrame();
 		GameLogic.GameplayPhase = GameLogic.Phase.Results;
 		EngineLoop.RunFrame();
@@ -101,24 +97,21 @@ public class CharacterTests : System.IDisposable
 	[Fact]
 	public void SneakingWalksAtHalfSpeed()
 	{
-		BootIntoExecution();
-		PlayerControl player = CreatePlayer();
+		PlayerControl player = BootWithPlayer();
 		EngineLoop.FeedInput("down W");
 		// The keys take a quarter of a second to reach full speed.
-		StepForwards(player, 16);
-		float walking = StepForwards(player, 5);
+		GameBoot.RunFrames(16);
+		float walking = player.rigidBody.velocity.z;
 		EngineLoop.FeedInput("down LeftControl");
-		StepForwards(player, 1);
+		EngineLoop.RunFrame();
 		Assert.True(player.SneakingEnabled);
-		float sneaking = StepForwards(player, 5);
-		Assert.Equal(walking * 0.5f, sneaking, 3);
+		Assert.Equal(walking * 0.5f, player.rigidBody.velocity.z, 3);
 	}
 
 	[Fact]
 	public void ASecondActionIsDeclinedWhileOneRunsAndTheFirstEndsWithItsAnimation()
 	{
-		BootIntoExecution();
-		PlayerControl player = CreatePlayer();
+		PlayerControl player = BootWithPlayer();
 		EngineLoop.RunFrame();
 		Requester door = new Requester();
 		Requester lever = new Requester();
@@ -143,8 +136,7 @@ public class CharacterTests : System.IDisposable
 	[Fact]
 	public void TheCloakShieldsThePlayerFromTheAIUntilItRunsOut()
 	{
-		BootIntoExecution();
-		PlayerControl player = CreatePlayer();
+		PlayerControl player = BootWithPlayer();
 		EngineLoop.RunFrame();
 		Assert.Equal(PlayerControl.ExposedStatus.exposed, player.GetExposedStatus());
 		player.SetInvisibilityItemUsed(0.2f);
@@ -182,23 +174,22 @@ public class CharacterTests : System.IDisposable
 	[Fact]
 	public void ACharacterIsOnTheFloorOfTheGroundBeneathIt()
 	{
-		BootIntoExecution();
-		GameObject ceiling = new GameObject("Ceiling");
-		ceiling.transform.position = new Vector3(0f, 3f, 0f);
-		ceiling.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
-		ceiling.layer = MultiFloor.FloorNumberToLayer(3);
-		GameObject ground = new GameObject("Ground");
-		ground.transform.position = new Vector3(0f, -0.1f, 0f);
-		ground.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
-		ground.layer = MultiFloor.FloorNumberToLayer(2);
-		GameObject below = new GameObject("Below");
-		below.transform.position = new Vector3(0f, -3f, 0f);
-		below.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
-		below.layer = MultiFloor.FloorNumberToLayer(1);
-
-		PlayerControl player = CreatePlayer();
-		EngineLoop.RunFrame();
-		EngineLoop.RunFrame();
+		GameObject ceiling = null, ground = null, below = null;
+		PlayerControl player = BootWithPlayer(logic =>
+		{
+			ceiling = new GameObject("Ceiling");
+			ceiling.transform.position = new Vector3(0f, 3f, 0f);
+			ceiling.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
+			ceiling.layer = MultiFloor.FloorNumberToLayer(3);
+			ground = new GameObject("Ground");
+			ground.transform.position = new Vector3(0f, -0.1f, 0f);
+			ground.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
+			ground.layer = MultiFloor.FloorNumberToLayer(2);
+			below = new GameObject("Below");
+			below.transform.position = new Vector3(0f, -3f, 0f);
+			below.AddComponent<BoxCollider>().size = new Vector3(10f, 0.2f, 10f);
+			below.layer = MultiFloor.FloorNumberToLayer(1);
+		});
 		IMultiFloorLayer layers = player;
 		Assert.Equal(MultiFloor.FloorNumberToLayer(2), layers.GetFloorLayer());
 		Assert.Equal(MultiFloor.FloorNumberToLayer(2), layers.GetCachedFloorLayer());
@@ -213,8 +204,7 @@ public class CharacterTests : System.IDisposable
 	[Fact]
 	public void AKilledPlayerIsDeadAndNoLongerMoves()
 	{
-		BootIntoExecution();
-		PlayerControl player = CreatePlayer();
+		PlayerControl player = BootWithPlayer();
 		EngineLoop.FeedInput("down W");
 		Assert.True(StepForwards(player, 3) > 0f);
 		Assert.Equal(PlayerControl.PlayerState.Playing, player.playerState);
@@ -222,6 +212,8 @@ public class CharacterTests : System.IDisposable
 		player.GetHealthComponent().SetHealth(0f, 0f, null, false);
 		Assert.True(player.GetHealthComponent().Dead());
 		Assert.Equal(PlayerControl.PlayerState.Dead, player.playerState);
+		// The next physics step still carries the last walking speed.
+		EngineLoop.RunFrame();
 		Assert.Equal(0f, StepForwards(player, 3));
 	}
 

@@ -24,8 +24,6 @@ public class DataTests : IDisposable
 	public void EveryLocalisedLookupFindsItsEntry()
 	{
 		GameBoot.StartBootstrap();
-		Assert.Equal("PRESENCE_SAFEHOUSE_OFFLINE", LocalisationSystem.GetText(LocalisationID.PRESENCE_SAFEHOUSE_OFFLINE));
-		Assert.Equal("SCREENTITLE_MULTIPLAYER", LocalisationSystem.GetText(LocalisationID.SCREENTITLE_MULTIPLAYER));
 		Assert.DoesNotContain(Enum.GetValues<LocalisationID>(), id => LocalisationSystem.GetText(id) == "LOCALISED_TEXT_NOT_FOUND");
 	}
 
@@ -46,18 +44,7 @@ public class DataTests : IDisposable
 	{
 		// The safe house's scene holds a spawn point, the player spawner and the game logic; its navmesh is test data.
 		NetConfig.MadeOnlineOrOfflineChoice = true;
-		EngineLoop.SetSceneContent(Helpers.SafeHouseLevelName, () =>
-		{
-			GameBoot.CreateSpawnPoint();
-			new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-			GameObject logic = new GameObject("GameLogic");
-			logic.SetActive(false);
-			foreach (Type t in new[] { typeof(NetView), typeof(AIDirector), typeof(AIWaveManager), typeof(GameTime), typeof(JobsSystem), typeof(LastKnownPositionManager), typeof(SearchOverlord), typeof(InvestigateOverlord), typeof(VOManager), typeof(WaypointManager), typeof(ObjectSpawner), typeof(RestartManager), typeof(GameLogic), typeof(SafeHouseGameLogic) })
-			{
-				logic.AddComponent(t);
-			}
-			logic.SetActive(true);
-		});
+		GameBoot.SetLevelContent(Helpers.SafeHouseLevelName, logic => logic.AddComponent<SafeHouseGameLogic>());
 		StringWriter log = new StringWriter();
 		TextWriter console = Console.Out;
 		Console.SetOut(log);

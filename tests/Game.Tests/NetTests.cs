@@ -22,7 +22,6 @@ public class NetTests : System.IDisposable
 		GameBoot.RunFrames(5);
 	}
 
-
 	static NetView View(string name, int viewID)
 	{
 		NetView view = new GameObject(name).AddComponent<NetView>();

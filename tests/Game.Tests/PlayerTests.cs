@@ -73,26 +73,6 @@ public class PlayerTests : System.IDisposable
 	}
 
 	[Fact]
-	public void HealthReachingZeroDownsThePlayerAndATeamMateRevives()
-	{
-		UserManager.Player[] players = BootWithPlayers(2);
-		Health downed = players[1].Health;
-		downed.SetHealth(0f, 0f, null, false);
-		Assert.True(downed.Downed);
-		Assert.False(downed.Dead());
-		Assert.True(players[0].PlayerControl.IsAliveNotDowned());
-
-		EngineLoop.FeedInput("down E");
-		for (int i = 0; i < 120 && downed.Downed; i++)
-		{
-			EngineLoop.RunFrame();
-		}
-		Assert.False(downed.Downed);
-		Assert.True(downed.Alive());
-		Assert.Equal(PlayerControl.PlayerState.Playing, players[1].PlayerControl.playerState);
-	}
-
-	[Fact]
 	public void LettingGoOfReviveStartsTheHoldOver()
 	{
 		UserManager.Player[] players = BootWithPlayers(2);

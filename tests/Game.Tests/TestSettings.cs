@@ -196,6 +196,23 @@ static class GameBoot
     public const string TestLevel = "TestLevel";
 
     /// <summary>
+    /// What the level <paramref name="scene"/> holds for its players, built on each load of it: a spawn point (player 1
+    /// at the origin), the player spawner and the game logic object with its subsystems, given <paramref name="level"/>
+    /// as <see cref="CreateGameLogic"/> gives it.
+    /// </summary>
+    public static void SetLevelContent(string scene, Action<GameObject> level = null)
+    {
+        EngineLoop.SetSceneContent(scene, () =>
+        {
+            CreateSpawnPoint();
+            new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
+            CreateGameLogic(level);
+        });
+        // The game sizes its scene table from the build's scene list once; the level has just joined it.
+        typeof(Helpers).GetField("m_sceneData", Hidden).SetValue(null, null);
+    }
+
+    /// <summary>
     /// Boots offline (the title screen's choice) with the local player's device (<paramref name="device"/>, an input
     /// line: keyboard and mouse by default, or a pad, "pad 1 NAME"), loads the test level the game's way
     /// (FadeinOut.FadeOut) and plays into it: the execution phase, with the mission brief closed as the player closes
@@ -210,14 +227,7 @@ static class GameBoot
         // PlayerControls keeps the pad names it last read for 2 s of game time, which starts again each run.
         typeof(PlayerControls).GetField("joystickNamesCache", Hidden).SetValue(null, null);
         EngineLoop.FeedInput(device);
-        EngineLoop.SetSceneContent(TestLevel, () =>
-        {
-            CreateSpawnPoint();
-            new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
-            CreateGameLogic(level);
-        });
-        // The game sizes its scene table from the build's scene list once; the level has just joined it.
-        typeof(Helpers).GetField("m_sceneData", Hidden).SetValue(null, null);
+        SetLevelContent(TestLevel, level);
         StartBootstrap();
         FadeinOut.GetFader().FadeOut(TestLevel);
         RunUntil(() => GameLogic.GameplayPhase == GameLogic.Phase.Execution && UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() != null, 600);
@@ -308,5 +318,25 @@ static class GameBoot
         route.AddComponent<NodeManager>();
         route.SetActive(true);
         return route;
+    }
+
+    /// <summary>
+    /// A level's trigger: a 2 m volume at <paramref name="at"/> with one condition, firing <paramref name="targets"/>.
+    /// </summary>
+    public static TriggerCollider CreateTrigger(Vector3 at, TriggerCondition.TriggerType type, TriggerCondition.TriggerBy by, params TriggerTarget[] targets)
+    {
+        GameObject go = new GameObject("Trigger");
+        go.transform.position = at;
+        go.AddComponent<NetView>();
+        BoxCollider box = go.AddComponent<BoxCollider>();
+        box.isTrigger = true;
+        box.size = new Vector3(2f, 2f, 2f);
+        TriggerConditionComponent condition = go.AddComponent<TriggerConditionComponent>();
+        condition.m_triggerCondition.m_triggerType = type;
+        condition.m_triggerCondition.m_triggerBy = by;
+        TriggerCollider trigger = go.AddComponent<TriggerCollider>();
+        trigger.m_triggerLogic.m_conditions.Add(condition);
+        trigger.m_triggerLogic.m_triggerTargets = targets;
+        return trigger;
     }
 }

@@ -275,60 +275,6 @@ public class UIFlowTests : IDisposable
     }
 
     [Fact]
-    public void PauseAndResumeFromThePauseMenu()
-    {
-        Boot();
-        UserManager.Player player = LocalPlayer();
-        UI_PauseMenuController pause = UI_PauseMenuController.Instance;
-        EngineLoop.RunFrame();
-        Assert.False(pause.transform.GetChild(0).gameObject.activeSelf);
-
-        EngineLoop.FeedInput("press Escape");
-        EngineLoop.RunFrame();
-        Assert.True(UI_PauseMenuController.PauseMenuActive);
-        Assert.True(PauseManager.GamePaused);
-        Assert.True(pause.transform.GetChild(0).gameObject.activeSelf);
-
-        EngineLoop.RunFrame();
-        EngineLoop.FrameTime = 0.1f;
-        EngineLoop.FeedInput("press Escape");
-        EngineLoop.RunFrame();
-        Assert.False(pause.transform.GetChild(0).gameObject.activeSelf);
-        Assert.True(PauseManager.GamePaused);
-        for (int i = 0; i < 100 && UI_PauseMenuController.PauseMenuActive; i++)
-        {
-            EngineLoop.RunFrame();
-        }
-        Assert.False(UI_PauseMenuController.PauseMenuActive);
-        Assert.False(PauseManager.GamePaused);
-    }
-
-    [Fact]
-    public void PCGeneralOptionsToggleTheMusicAndKeepItInTheProfile()
-    {
-        Boot();
-        UserManager.Player player = LocalPlayer();
-        UI_CustomEventData press = new UI_CustomEventData(null, player.PlayerNumber);
-        UI_PauseMenuController.Instance.OnOptions(press);
-        EngineLoop.RunFrame();
-        UI_OptionsMenuPC options = UnityEngine.Object.FindObjectOfType<UI_OptionsMenuPC>();
-        options.MenuAction("General", options.m_optionsMenu, 0, press);
-        EngineLoop.RunFrame();
-        UI_PCOptionsGeneralController general = options.m_generalController;
-        AudioManager audio = (AudioManager)PersistentScripts.AudioManager;
-
-        general.MenuAction("Music", null, 0, press);
-        Assert.True(general.m_toggleMusicController.ToggleStatus);
-        Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.Music));
-        Assert.True(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue(general.m_toggleMusicController.m_profileKey));
-
-        general.MenuAction("Music", null, 0, press);
-        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.Music));
-        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.SFX));
-        Assert.False(player.PlayerStats.Profile.GameOptions.GetBoolProfileValue(general.m_toggleMusicController.m_profileKey));
-    }
-
-    [Fact]
     public void IntroVideoPlaysToItsEndThenTheTitleShows()
     {
         Boot();

@@ -20,7 +20,6 @@ public class UIViewTests : IDisposable
 
     static UserManager.Player P1 { get { return UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, false); } }
 
-
     /// <summary>
     /// Boots into the test level on keyboard and mouse, a floor under the player, and closes its briefing, as a
     /// player does, into play.
@@ -73,6 +72,7 @@ public class UIViewTests : IDisposable
     public void EscapeOpensThePauseMenuAndResumeGoesBackToPlay()
     {
         BootIntoPlay();
+        Assert.False(PauseMenu("PauseOptions").activeInHierarchy);
         Press("Escape");
         Assert.True(UI_PauseMenuController.PauseMenuActive);
         Assert.True(PauseManager.GamePaused);
@@ -80,7 +80,9 @@ public class UIViewTests : IDisposable
 
         Click(PauseMenu("PauseOptions/Resume"));
         Assert.False(PauseMenu("PauseOptions").activeInHierarchy);
+        Assert.True(PauseManager.GamePaused);
         Assert.True(GameBoot.RunUntil(() => !PauseManager.GamePaused, 100));
+        Assert.False(UI_PauseMenuController.PauseMenuActive);
         Assert.True(P1.Hud.HUDEnabled);
     }
 
@@ -97,7 +99,7 @@ public class UIViewTests : IDisposable
     }
 
     [Fact]
-    public void OptionsInThePauseMenuOpenThePCOptions()
+    public void ThePauseMenusPCOptionsToggleTheMusicAndKeepItInTheProfile()
     {
         BootIntoPlay();
         Press("Escape");
@@ -106,8 +108,18 @@ public class UIViewTests : IDisposable
 
         Click(options.transform.Find("OptionsList/General").gameObject);
         Assert.True(options.transform.Find("General/Panel").gameObject.activeSelf);
-        Click(options.transform.Find("General/Panel/GeneralList/Music").gameObject);
-        Assert.True(options.m_generalController.m_toggleMusicController.ToggleStatus);
+        GameObject music = options.transform.Find("General/Panel/GeneralList/Music").gameObject;
+        UI_OnOffController toggle = options.m_generalController.m_toggleMusicController;
+        AudioManager audio = (AudioManager)PersistentScripts.AudioManager;
+        Click(music);
+        Assert.True(toggle.ToggleStatus);
+        Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.Music));
+        Assert.True(P1.PlayerStats.Profile.GameOptions.GetBoolProfileValue(toggle.m_profileKey));
+
+        Click(music);
+        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.Music));
+        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.SFX));
+        Assert.False(P1.PlayerStats.Profile.GameOptions.GetBoolProfileValue(toggle.m_profileKey));
     }
 
     [Fact]
@@ -116,17 +128,10 @@ public class UIViewTests : IDisposable
         BootIntoPlay();
         GameObject shown = new GameObject("Shown");
         shown.SetActive(false);
-        GameObject go = new GameObject("HoldTrigger");
-        go.AddComponent<NetView>();
-        go.AddComponent<BoxCollider>().isTrigger = true;
-        VisibilityTriggerTarget target = go.AddComponent<VisibilityTriggerTarget>();
+        TriggerCollider trigger = GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonHold, TriggerCondition.TriggerBy.Player);
+        VisibilityTriggerTarget target = trigger.gameObject.AddComponent<VisibilityTriggerTarget>();
         target.m_targets = new[] { shown };
         target.m_visibilityAction = VisibilityTriggerTarget.VisibilityAction.On;
-        TriggerConditionComponent condition = go.AddComponent<TriggerConditionComponent>();
-        condition.m_triggerCondition.m_triggerType = TriggerCondition.TriggerType.ButtonHold;
-        condition.m_triggerCondition.m_triggerBy = TriggerCondition.TriggerBy.Player;
-        TriggerCollider trigger = go.AddComponent<TriggerCollider>();
-        trigger.m_triggerLogic.m_conditions.Add(condition);
         trigger.m_triggerLogic.m_triggerTargets = new TriggerTarget[] { target };
         GameBoot.RunFrames(3);
         ButtonPromptDisplay[] prompts = P1.Hud.HUDPrompt.GetComponentsInChildren<ButtonPromptDisplay>(true);

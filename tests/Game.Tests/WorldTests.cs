@@ -44,26 +44,6 @@ public class WorldTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// A trigger volume at the given place with one condition and the given targets.
-	/// </summary>
-	static TriggerCondition CreateTrigger(Vector3 at, TriggerCondition.TriggerType type, TriggerCondition.TriggerBy by, params TriggerTarget[] targets)
-	{
-		GameObject go = new GameObject("Trigger");
-		go.transform.position = at;
-		go.AddComponent<NetView>();
-		BoxCollider box = go.AddComponent<BoxCollider>();
-		box.isTrigger = true;
-		box.size = new Vector3(2f, 2f, 2f);
-		TriggerConditionComponent condition = go.AddComponent<TriggerConditionComponent>();
-		condition.m_triggerCondition.m_triggerType = type;
-		condition.m_triggerCondition.m_triggerBy = by;
-		TriggerCollider trigger = go.AddComponent<TriggerCollider>();
-		trigger.m_triggerLogic.m_conditions.Add(condition);
-		trigger.m_triggerLogic.m_triggerTargets = targets;
-		return condition.m_triggerCondition;
-	}
-
-	/// <summary>
 	/// Ground for the characters to stand on (their capsules reach down to y = -1).
 	/// </summary>
 	static void CreateFloor()
@@ -83,14 +63,13 @@ public class WorldTests : System.IDisposable
 		return target;
 	}
 
-
 	[Fact]
 	public void AGuardWalkingIntoAnEnterTriggerShowsItsTargets()
 	{
 		BootIntoExecution();
 		GameObject hidden = new GameObject("Hidden");
 		hidden.SetActive(false);
-		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, CreateVisibilityTarget(hidden));
+		GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, CreateVisibilityTarget(hidden));
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		GameBoot.RunFrames(3);
 		Assert.False(hidden.activeSelf);
@@ -107,7 +86,7 @@ public class WorldTests : System.IDisposable
 		hidden.SetActive(false);
 		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
-		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
+		GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
 		GameBoot.RunFrames(3);
 		Assert.False(hidden.activeSelf);
 		EngineLoop.FeedInput("down E");
@@ -128,7 +107,7 @@ public class WorldTests : System.IDisposable
 		go.AddComponent<NetView>();
 		ObjectiveTriggerTarget target = go.AddComponent<ObjectiveTriggerTarget>();
 		target.m_objective = new Objective { m_objectiveType = PlayerScoreTracking.ObjectiveType.Primary, m_objectiveIndex = 0 };
-		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.Player, target);
+		GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.Player, target);
 		GameBoot.RunFrames(3);
 		PlayerScoreTracking tracking = (PlayerScoreTracking)PersistentScripts.PlayerScoreTracking;
 		Assert.False(tracking.GetObjectiveComplete(PlayerScoreTracking.ObjectiveType.Primary, 0));
@@ -162,7 +141,7 @@ public class WorldTests : System.IDisposable
 		Alarm second = CreateAlarm("Alarm2", light2);
 		GameObject go = new GameObject("GlobalAlarm");
 		go.AddComponent<NetView>();
-		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, go.AddComponent<GlobalAlarmActivateTriggerTarget>());
+		GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, go.AddComponent<GlobalAlarmActivateTriggerTarget>());
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		GameBoot.RunFrames(3);
 		Assert.False(Alarm.m_anyAlarmCurrentlyActivated);
@@ -231,7 +210,7 @@ public class WorldTests : System.IDisposable
 		go.transform.position = new Vector3(0f, 0f, 5f);
 		SpawnObjectTriggerTarget target = go.AddComponent<SpawnObjectTriggerTarget>();
 		target.m_objectToSpawn = prefab;
-		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
+		GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
@@ -300,7 +279,7 @@ public class WorldTests : System.IDisposable
 		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTimer;
 		target.m_toggleTime = 0.5f;
-		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
+		GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.AI, target);
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		GameBoot.RunFrames(3);
 		ai.transform.position = new Vector3(0f, 0f, 5f);
@@ -321,7 +300,7 @@ public class WorldTests : System.IDisposable
 		hidden.SetActive(false);
 		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
 		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
-		TriggerCondition condition = CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.EnterAndExit, TriggerCondition.TriggerBy.AI, target);
+		TriggerCondition condition = GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.EnterAndExit, TriggerCondition.TriggerBy.AI, target).m_triggerLogic.m_conditions[0].m_triggerCondition;
 		condition.m_onlyFireOnce = true;
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		GameBoot.RunFrames(3);
@@ -382,7 +361,7 @@ public class WorldTests : System.IDisposable
 		DoorVisibilityTriggerTarget target = go.AddComponent<DoorVisibilityTriggerTarget>();
 		target.m_door = door;
 		target.m_targets = new GameObject[0];
-		CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Stay, TriggerCondition.TriggerBy.AI, target);
+		GameBoot.CreateTrigger(new Vector3(0f, 0f, 5f), TriggerCondition.TriggerType.Stay, TriggerCondition.TriggerBy.AI, target);
 		AINPC ai = GameBoot.SpawnCivilian(Vector3.zero);
 		GameBoot.RunFrames(3);
 		Quaternion closed = door.m_DoorObjects[0].transform.localRotation;
@@ -410,7 +389,7 @@ public class WorldTests : System.IDisposable
 		targetGO.AddComponent<NetView>();
 		DoorKeypadTriggerTarget target = targetGO.AddComponent<DoorKeypadTriggerTarget>();
 		target.m_doorKeypad = keypad;
-		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
+		GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
 		keypad.m_Trigger = Object.FindObjectOfType<TriggerCollider>().gameObject;
 		Door door = CreateDoor(Door.DoorType.Red, keypad);
 		GameBoot.RunFrames(3);
@@ -503,7 +482,7 @@ public class WorldTests : System.IDisposable
 		terminal.AddComponent<NetView>();
 		TurretActivationTriggerTarget target = terminal.AddComponent<TurretActivationTriggerTarget>();
 		target.m_securityCameraBehaviours = new[] { securityCamera };
-		CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
+		GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
 		GameBoot.RunFrames(3);
 		System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
 		System.Reflection.FieldInfo hacked = typeof(SecurityCameraBehaviour).GetField("m_cameraHacked", flags);

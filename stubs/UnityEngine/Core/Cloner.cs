@@ -143,7 +143,7 @@ namespace UnityEngine
             return !f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null) && Serializable(f.FieldType);
         }
 
-        static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
+        internal static bool IsList(Type t) { return t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>); }
 
         // As Unity's serializer does for a game component as it is made: a serialized array or list that holds nothing
         // gets an empty one, and a serialized [Serializable] class of the game's an instance; the fields of such classes
@@ -215,7 +215,7 @@ namespace UnityEngine
                 for (int i = 0; i < a.Length; i++) r.SetValue(Copy(a.GetValue(i), map, depth + 1), i);
                 return r;
             }
-            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            if (IsList(t))
             {
                 IList r = (IList)Activator.CreateInstance(t);
                 foreach (object e in (IList)v) r.Add(Copy(e, map, depth + 1));

@@ -100,7 +100,7 @@ namespace UnityEngine
             if (v.Type == JTokenType.Null) return null;
             if (typeof(Object).IsAssignableFrom(type)) return Reference(type, (string)v, root, file);
             Type element = type.IsArray ? type.GetElementType()
-                : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
+                : Cloner.IsList(type) ? type.GetGenericArguments()[0] : null;
             if (element != null && v is JArray items)
             {
                 IList l = type.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(type);
