@@ -193,11 +193,13 @@ public class Bootstrap : MonoBehaviour
 	private static void CreateBootScene()
 	{
 		// The menus' shared parts (mouse hover over menu options, the UI sounds, the OnGUI drawing of the HUD
-		// markers), there before the user manager builds the pause menu.
+		// markers, the network prompts of a disconnect or failed join), there before the user manager builds the
+		// pause menu.
 		GameObject ui = Persistent("UI");
 		ui.AddComponent<SelectableUIElementManager>();
 		ui.AddComponent<UI_AudioPlayer>();
 		ui.AddComponent<OnGUIOverlord>();
+		ui.AddComponent<NetDisconnectUI>();
 
 		Persistent("UserManager").AddComponent<UserManager>();
 

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The mission's optional jobs, a private copy per local player: built when the level has loaded
-/// from the mission's job list (MissionDB) and the "Jobs" tuneables, progressed by stats events,
-/// and paid out in credits at the end of the level. A job done on an earlier run is not paid again.
+/// The mission's optional jobs, a private copy per player, local or remote: dealt once the level has
+/// loaded (and to a player created later) from the mission's job list (MissionDB) and the "Jobs"
+/// tuneables, progressed by stats events, and paid out in credits at the end of the level. A job
+/// done on an earlier run is not paid again.
 /// </summary>
 public class JobsSystem : MonoBehaviour, ILevelState, IStatsEventListener
 {
@@ -14,6 +15,9 @@ public class JobsSystem : MonoBehaviour, ILevelState, IStatsEventListener
 	public JobSet[] m_allPlayerJobs = new JobSet[c_maxPlayers];
 
 	private UserManager m_userManager;
+	private MissionDB.MissionData m_missionData;
+	private string m_levelName;
+	private readonly PlayerControl[] m_dealtTo = new PlayerControl[c_maxPlayers];
 	private Dictionary<string, Undertaking> m_allJobs = new Dictionary<string, Undertaking>(StringComparer.Ordinal);
 	private readonly HashSet<Undertaking> m_rewarded = new HashSet<Undertaking>();
 	private static readonly JobSet s_noJobs = new JobSet(new Undertaking[0]);
@@ -30,11 +34,20 @@ public class JobsSystem : MonoBehaviour, ILevelState, IStatsEventListener
 		StatEventSystem.UnregisterStatsEventListener(this);
 	}
 
+	// A player created after the level loaded (a partner joining, a second local player) gets the jobs too.
+	private void Update()
+	{
+		if (m_missionData != null)
+		{
+			DealPlayerJobs();
+		}
+	}
+
 	void ILevelState.LevelLoadStateChanged(LevelData.LevelLoadState state)
 	{
 		if (state == LevelData.LevelLoadState.Loaded)
 		{
-			CreatePlayerJobs();
+			StartPlayerJobs();
 		}
 	}
 
@@ -121,32 +134,45 @@ public class JobsSystem : MonoBehaviour, ILevelState, IStatsEventListener
 	}
 
 	/// <summary>
-	/// Copies the mission's jobs from the templates for each local player; slots with no local
-	/// player stay empty.
+	/// Looks up the mission's jobs and deals them to the players the level has.
 	/// </summary>
-	private void CreatePlayerJobs()
+	private void StartPlayerJobs()
 	{
 		m_allPlayerJobs = new JobSet[c_maxPlayers];
+		Array.Clear(m_dealtTo, 0, c_maxPlayers);
 		m_rewarded.Clear();
 		Bootstrap bootstrap = Bootstrap.Instance;
-		string levelName = Helpers.GetLoadedSceneName();
-		MissionDB.MissionData missionData = (bootstrap != null && bootstrap.missionDB != null) ? bootstrap.missionDB.GetMissionData(levelName) : null;
-		if (missionData == null || m_userManager == null)
+		m_levelName = Helpers.GetLoadedSceneName();
+		m_missionData = (bootstrap != null && bootstrap.missionDB != null) ? bootstrap.missionDB.GetMissionData(m_levelName) : null;
+		if (m_missionData != null)
+		{
+			DealPlayerJobs();
+		}
+	}
+
+	/// <summary>
+	/// Copies the mission's jobs from the templates, in the mission's order, for each player (local
+	/// or remote) not yet dealt them; slots with no player stay empty.
+	/// </summary>
+	private void DealPlayerJobs()
+	{
+		if (m_userManager == null)
 		{
 			return;
 		}
-		using (IEnumerator<UserManager.Player> players = m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Local))
+		using (IEnumerator<UserManager.Player> players = m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
 		{
 			while (players.MoveNext())
 			{
 				UserManager.Player player = players.Current;
-				if (player.PlayerNumber == UserManager.PlayerNumber.Invalid)
+				int index = (int)player.PlayerNumber;
+				if (index < 0 || index >= c_maxPlayers || player.PlayerControl == null || m_dealtTo[index] == player.PlayerControl)
 				{
 					continue;
 				}
 				PlayerProfile profile = (player.PlayerStats != null) ? player.PlayerStats.Profile : null;
 				List<Undertaking> jobs = new List<Undertaking>();
-				foreach (string jobName in missionData.m_jobs)
+				foreach (string jobName in m_missionData.m_jobs)
 				{
 					Undertaking template;
 					if (jobName == null || !m_allJobs.TryGetValue(jobName, out template))
@@ -155,11 +181,12 @@ public class JobsSystem : MonoBehaviour, ILevelState, IStatsEventListener
 					}
 					Undertaking job = new Undertaking(template);
 					job.Player = player.PlayerControl;
-					object done = (profile != null && profile.Jobs != null) ? profile.Jobs.GetProfileValue(ProfileKeys.BuildJobCompletedKey(jobName, levelName)) : null;
+					object done = (profile != null && profile.Jobs != null) ? profile.Jobs.GetProfileValue(ProfileKeys.BuildJobCompletedKey(jobName, m_levelName)) : null;
 					job.PreviouslyCompleted = (done is bool) && (bool)done;
 					jobs.Add(job);
 				}
-				m_allPlayerJobs[(int)player.PlayerNumber] = new JobSet(jobs.ToArray());
+				m_allPlayerJobs[index] = new JobSet(jobs.ToArray());
+				m_dealtTo[index] = player.PlayerControl;
 			}
 		}
 	}

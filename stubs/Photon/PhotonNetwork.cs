@@ -284,14 +284,12 @@ public static class PhotonNetwork
         Dispatch(() => { if (s_state == expected) answer(); });
     }
 
+    // One call delivers what was pending when it began; answers queued meanwhile wait for the next.
     internal static void Service()
     {
-        while (s_pending.Count > 0)
-        {
-            Action answer = s_pending[0];
-            s_pending.RemoveAt(0);
-            answer();
-        }
+        List<Action> answers = new List<Action>(s_pending);
+        s_pending.Clear();
+        foreach (Action answer in answers) answer();
     }
 
     internal static void SendMonoMessage(string methodName, params object[] parameters)

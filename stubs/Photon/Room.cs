@@ -51,7 +51,8 @@ public class Room : RoomInfo
         }
     }
 
-    // The local client is the whole room: the properties are kept at once and the change is reported back to it.
+    // The local client is the whole room: the properties are kept at once and the change is reported back to it, on
+    // the next service call, or at once in offline mode, where no server answers.
     public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null, bool webForward = false)
     {
         if (propertiesToSet == null) return;
@@ -60,7 +61,8 @@ public class Room : RoomInfo
                 if (!Equals(m_properties[entry.Key], entry.Value)) return;
         Merge(m_properties, propertiesToSet);
         Hashtable changed = new Hashtable(propertiesToSet);
-        PhotonNetwork.Dispatch(() => PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", changed));
+        if (PhotonNetwork.offlineMode) PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", changed);
+        else PhotonNetwork.Dispatch(() => PhotonNetwork.SendMonoMessage("OnPhotonCustomRoomPropertiesChanged", changed));
     }
 }
 

@@ -1,4 +1,4 @@
-// Stand-in for the Sony NP toolkit (PS4): plain; a signed-in user without PlayStation Plus, a store that sells nothing, and an inbox folder of custom-data messages.
+// Stand-in for the Sony NP toolkit (PS4): plain; a signed-in user without PlayStation Plus, profiles that are not officially verified, a store that sells nothing, and an inbox folder of custom-data messages.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -16,7 +16,7 @@ namespace Sony.NP
 
     public static class Messages
     {
-        public enum MessageType { NPInitialized, ConnectionUp, SignedIn, GotUserProfile, DialogClosed, MessageSent, CustomDataMessageRetrieved }
+        public enum MessageType { NPInitialized, ConnectionUp, SignedIn, GotUserProfile, GotRemoteUserProfile, DialogClosed, MessageSent, CustomDataMessageRetrieved }
 
         public class PluginMessage
         {
@@ -42,7 +42,7 @@ namespace Sony.NP
             foreach (KeyValuePair<global::System.Func<EventHandler>, PluginMessage> m in due)
             {
                 if (m.Value.type == MessageType.DialogClosed) Dialogs.IsDialogOpen = false;
-                if (m.Value.type == MessageType.GotUserProfile) User.IsUserProfileBusy = false;
+                if (m.Value.type == MessageType.GotUserProfile || m.Value.type == MessageType.GotRemoteUserProfile) User.IsUserProfileBusy = false;
                 EventHandler handler = m.Key();
                 if (handler != null) handler(m.Value);
             }
@@ -83,20 +83,55 @@ namespace Sony.NP
 
     public static class User
     {
-        public static event Messages.EventHandler OnSignedIn, OnSignedOut, OnSignInError;
+        public class UserProfile
+        {
+            public string onlineID;
+        }
+
+        public class RemoteUserProfile
+        {
+            public string onlineID;
+            public bool isOfficiallyVerified;
+        }
+
+        public static event Messages.EventHandler OnSignedIn, OnSignedOut, OnSignInError, OnGotUserProfile, OnGotRemoteUserProfile;
+
+        // The signed-in user's online id.
+        const string c_onlineID = "SignedInUser";
+
+        static UserProfile s_profile;
+        static RemoteUserProfile s_remoteProfile;
 
         public static bool IsSignedInPSN { get { return true; } }
         public static bool IsUserProfileBusy { get; internal set; }
 
         internal static void PostSignedIn() { Messages.Post(() => OnSignedIn, Messages.MessageType.SignedIn); }
 
-        // The own profile is fetched by the next update; the toolkit is busy until then.
+        // A profile is fetched by the next update, one at a time; the toolkit is busy until then.
         public static ErrorCode RequestUserProfile()
         {
             IsUserProfileBusy = true;
-            Messages.Post(() => null, Messages.MessageType.GotUserProfile);
+            Messages.Post(() => { s_profile = new UserProfile { onlineID = c_onlineID }; return OnGotUserProfile; }, Messages.MessageType.GotUserProfile);
             return ErrorCode.SCE_NP_COMMON_ERROR_OK;
         }
+
+        public static UserProfile GetCachedUserProfile() { return s_profile; }
+
+        // Every other user's profile is found, and none is officially verified.
+        public static ErrorCode RequestRemoteUserProfileForOnlineID(string onlineID)
+        {
+            IsUserProfileBusy = true;
+            Messages.Post(() => { s_remoteProfile = new RemoteUserProfile { onlineID = onlineID }; return OnGotRemoteUserProfile; }, Messages.MessageType.GotRemoteUserProfile);
+            return ErrorCode.SCE_NP_COMMON_ERROR_OK;
+        }
+
+        // An NP id begins with its user's online id (16 characters at most, the rest zeros).
+        public static ErrorCode RequestRemoteUserProfileForNpID(byte[] npID)
+        {
+            return RequestRemoteUserProfileForOnlineID(global::System.Text.Encoding.ASCII.GetString(npID, 0, global::System.Math.Min(16, npID.Length)).TrimEnd('\0'));
+        }
+
+        public static RemoteUserProfile GetCachedRemoteUserProfile() { return s_remoteProfile; }
 
         public static void GetLastSignInError(ref ResultCode result) { result = new ResultCode { className = "User" }; }
 

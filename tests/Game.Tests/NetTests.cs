@@ -77,4 +77,23 @@ public class NetTests : System.IDisposable
 		Assert.True(NetManager.offlineMode);
 		Assert.Equal("offline room", PhotonNetwork.room.name);
 	}
+
+	[Fact]
+	public void AnInvitedJoinThatFailsShowsTheNetworkPrompt()
+	{
+		Boot();
+		NetConfig.SetNetOnlineMode();
+		GameBoot.RunFrames(5);
+		// The title screen's join of an invite's room; no such room is on the server.
+		NetConnectAndJoinRoom.Instance.AttemptJoinRoom("Elsewhere-R1", true);
+		Assert.True(GameBoot.RunUntil(() => NetDisconnectUI.DisconnectNotificationShowing, 10), "no prompt");
+		UI_Notification prompt = System.Array.Find(Object.FindObjectsOfType<UI_Notification>(), n => n.m_messageText.text == LocalisationSystem.GetText(LocalisationID.NETWORK_FAILED_TO_CREATEJOIN_ROOM));
+		Assert.NotNull(prompt);
+		Assert.True(PauseManager.GamePaused);
+		// A key, once the prompt takes one, accepts it: the room is left and the pause released.
+		Assert.True(GameBoot.RunUntil(() => prompt.m_CanUseInput, 300));
+		EngineLoop.FeedInput("press Space");
+		Assert.True(GameBoot.RunUntil(() => !NetDisconnectUI.DisconnectNotificationShowing, 10), "prompt not answered");
+		Assert.False(PauseManager.GamePaused);
+	}
 }

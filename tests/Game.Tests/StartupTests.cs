@@ -71,6 +71,54 @@ public class StartupTests : IDisposable, IStatsEventListener
 		Item weapon = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).Inventory.StoredWeapons[0][0];
 		Assert.Equal(ItemKing.Item.Revolver, weapon.m_itemType);
 	}
+
+	static GameObject Child(GameObject parent, string name)
+	{
+		GameObject child = new GameObject(name);
+		child.transform.SetParent(parent.transform, false);
+		return child;
+	}
+
+	// The safe house's scene beside what a level holds for its players: the safe house's game logic, and the van the crew
+	// leaves in (its transition points and doors, the mission decorator, the entry trigger, the lift's sounds).
+	static void SafeHouseContent(GameObject logic)
+	{
+		logic.AddComponent<SafeHouseGameLogic>();
+		GameObject van = new GameObject("Van");
+		van.SetActive(false);
+		van.AddComponent<NetView>();
+		VanTransitionController transitions = van.AddComponent<VanTransitionController>();
+		transitions.m_MultiPlayerTransitionPoints[0].insidePosition = Child(van, "Inside").transform;
+		transitions.m_DoorAnimators = new[] { Child(van, "DoorL").AddComponent<Animator>(), Child(van, "DoorR").AddComponent<Animator>() };
+		SafeHouseVanSwapper swapper = van.AddComponent<SafeHouseVanSwapper>();
+		swapper.m_EscapeVan = transitions;
+		swapper.m_vanDecorator = Child(van, "ExecuteMission").AddComponent<UI_ExecuteMissionSafeHouseDecorator>();
+		BoxCollider entry = van.AddComponent<BoxCollider>();
+		entry.isTrigger = true;
+		swapper.m_VanEnterTrigger = entry;
+		swapper.m_LiftAudio = Child(van, "LiftAudio");
+		swapper.m_LiftAudioParameter = Child(van, "LiftAudioParameter");
+		van.SetActive(true);
+	}
+
+	[Fact]
+	public void TheSafeHouseFromTheOfflineStartPlaysOnAndAMissionChosenThereLoads()
+	{
+		NetConfig.MadeOnlineOrOfflineChoice = true;
+		GameBoot.SetLevelContent(Helpers.SafeHouseLevelName, SafeHouseContent);
+		GameBoot.SetLevelContent(GameBoot.TestLevel);
+		GameBoot.StartBootstrap();
+		// The title screen's offline start.
+		UI_TitleScreenController.LoadLevelOffline(Helpers.SafeHouseLevelName);
+		Assert.True(GameBoot.RunUntil(() => Helpers.IsInSafeHouse() && GameLogic.GameplayPhase == GameLogic.Phase.Execution, 600), "no play in the safe house");
+		// Play goes on past its start (the van's flags set into the room come back once, not round and round).
+		GameBoot.RunFrames(30);
+
+		// The level select screen's choice; then the crew leaves by the van.
+		PersistentScripts.PlanDetails.value().m_missionString = GameBoot.TestLevel;
+		UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+		Assert.True(GameBoot.RunUntil(() => Helpers.IsInScene(GameBoot.TestLevel) && GameLogic.GameplayPhase == GameLogic.Phase.Execution, 900), "the mission did not load");
+	}
 }
 
 // Starts as the README's start does, pointed at the game server stand-in; with -usingpatchables, a newer file set
@@ -156,6 +204,44 @@ public class SonyNpTests : IDisposable
 		SonyNpMain np = platform.AddComponent<SonyNpMain>();
 		Assert.True(GameBoot.RunUntil(() => np.GotFriendsList, 5), "no friends list");
 		Assert.True(Sony.NP.User.IsUserProfileBusy, "own profile not requested");
+	}
+
+	[Fact]
+	public void TheResultsLeaderboardFillsWithTheToolkitsProfilesOfItsPlayers()
+	{
+		GameHttpServer.Server server = new GameHttpServer.Server();
+		server.Start(GameBoot.FreeLoopbackPort());
+		try
+		{
+			Bootstrap.CmdLineOptions.ServerAddress = server.Address;
+			GameBoot.BootLevel(logic => logic.AddComponent<EndOfLevelBonuses>());
+			GameObject platform = new GameObject("SonyNp");
+			platform.AddComponent<OnScreenLog>();
+			SonyNpMain np = platform.AddComponent<SonyNpMain>();
+			Assert.True(GameBoot.RunUntilServed(() => NetGaeLoginManager.Instance.GetGAELoginStatus), "no login");
+
+			// The player escapes (the run's score goes to the level's leaderboard); two keys show the leaderboard.
+			UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+			Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_MissionSummaryScreenController>() != null, 900));
+			Transform leaderboard = UnityEngine.Object.FindObjectOfType<UI_MissionSummaryScreenController>().transform.Find("Leaderboard");
+			for (int i = 0; i < 2; i++)
+			{
+				EngineLoop.FeedInput("press Space");
+				GameBoot.RunFrames(5);
+			}
+			UI_LeaderboardEntryPanel row = leaderboard.Find("Row0").GetComponent<UI_LeaderboardEntryPanel>();
+			Assert.True(GameBoot.RunUntilServed(() => row.m_scoreTexts[0].text != string.Empty), "no rows");
+			Assert.True(row.m_scoreTexts[0].enabled);
+			// The player's own row, checked against the profile the toolkit found: not officially verified.
+			bool verified;
+			Assert.True(np.TryGetIsOfficiallyVerified(NetGaeLoginManager.Instance.GetLoginName, out verified));
+			Assert.False(verified || row.m_verifiedTick.enabled || np.ErrorGettingRemoteUserProfiles);
+		}
+		finally
+		{
+			server.Stop();
+			Bootstrap.CmdLineOptions.ServerAddress = TestSettings.NoServer;
+		}
 	}
 
 	[Fact]

@@ -166,25 +166,24 @@ public class UIViewTests : IDisposable
     }
 
     [Fact]
-    public void TwoLocalPlayersEscapingEndTheMissionIntoTheCoopResults()
+    public void APlayerCreatedAfterTheLevelLoadedHasItsJobsInTheCoopResults()
     {
         BootIntoPlay(logic => logic.AddComponent<EndOfLevelBonuses>());
-        // A second local player joins (as in the safe house); a level deals its jobs to the players it starts with,
-        // so it restarts with both.
+        // A second local player joins during the level (as a partner does online) and collects loot: its own job.
         UserManager.PlayerNumber number;
         int netViewID;
         UserManager.Instance.RequestCreatePlayer(NetManager.ClientActorNr, null, out number, out netViewID, 0);
-        UserManager.Instance.CreatePlayer(number, PlayerControls.DeviceType.Joystick2, NetManager.ClientActorNr, null, netViewID, 0);
-        GameLogic before = GameLogic.Instance;
-        Press("Escape");
-        Click(PauseMenu("PauseOptions/Restart"));
-        Click(PauseMenu("RestartConfirm/Confirm"));
-        Assert.True(GameBoot.RunUntil(() => GameLogic.Instance != before && UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() != null, 900));
-        Press("Return");
-        Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_BriefingScreenController>() == null, 300));
+        PlayerControl p2 = UserManager.Instance.CreatePlayer(number, PlayerControls.DeviceType.Joystick2, NetManager.ClientActorNr, null, netViewID, 0).PlayerControl;
+        GameBoot.RunFrames(2);
+        StatEventSystem.ReportStat(StatsEvent.LootCreditsCollected, p2, new IntegerStatEventMetaData(1));
         P1.PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
-        UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P2, false).PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+        p2.playerState = PlayerControl.PlayerState.Escaped;
         Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>() != null, 900));
-        LeaveTheResultsForTheHideout(UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>());
+        UI_MissionSummaryCOOPScreenController results = UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>();
+        // The test level's two jobs (TakeDown, LootCreditsCollected), each panel both players' copies.
+        UI_MissionSummaryJobPanel takeDown = results.transform.Find("Job0").GetComponent<UI_MissionSummaryJobPanel>();
+        Assert.True(GameBoot.RunUntil(() => results.transform.Find("Job1").GetComponent<UI_MissionSummaryJobPanel>().Completed, 300));
+        Assert.False(takeDown.Completed);
+        LeaveTheResultsForTheHideout(results);
     }
 }
