@@ -210,13 +210,16 @@ public class AnimationTests : System.IDisposable
 	public void AGuardOnAStunMineIsStunnedThenRecovers()
 	{
 		EnemySpawn spawn = null;
-		// Facing away from the player, beside the mine.
-		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 0.6f)));
+		// Facing away from the player, out of reach of the mine until it is armed.
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 3f)));
 		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
 
 		Place(player, ItemKing.Item.StunMine);
-		// It arms, goes off under the guard and stuns it.
-		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Stunned"), 600));
+		PlacedItem mine = Object.FindObjectOfType<PlacedItem>();
+		Assert.True(GameBoot.RunUntil(mine.Activated, 600));
+		// The guard steps onto it: it goes off under him and stuns him.
+		guard.transform.position = mine.transform.position;
+		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Stunned"), 300));
 		Assert.True(guard.GetHealthComponent().Stunned());
 		GameBoot.RunFrames(2);
 		Assert.False(guard.rigidBody.useGravity);

@@ -42,12 +42,12 @@ public class CharacterTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// Boots into the test level, its scene holding what <paramref name="level"/> makes, and plays into it; gives the
-	/// local player the level spawns at the origin.
+	/// Boots into the test level, its scene holding what <paramref name="level"/> makes (by default the floor), and plays
+	/// into it; gives the local player the level spawns at the origin.
 	/// </summary>
 	static PlayerControl BootWithPlayer(System.Action<GameObject> level = null)
 	{
-		GameBoot.BootLevel(level);
+		GameBoot.BootLevel(level ?? (logic => GameBoot.CreateFloor()));
 		return UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl;
 	}
 
@@ -92,20 +92,6 @@ public class CharacterTests : System.IDisposable
 		EngineLoop.RunFrame();
 		EngineLoop.FeedInput("down W");
 		Assert.Equal(0f, StepForwards(player, 10));
-	}
-
-	[Fact]
-	public void SneakingWalksAtHalfSpeed()
-	{
-		PlayerControl player = BootWithPlayer();
-		EngineLoop.FeedInput("down W");
-		// The keys take a quarter of a second to reach full speed.
-		GameBoot.RunFrames(16);
-		float walking = player.rigidBody.velocity.z;
-		EngineLoop.FeedInput("down LeftControl");
-		EngineLoop.RunFrame();
-		Assert.True(player.SneakingEnabled);
-		Assert.Equal(walking * 0.5f, player.rigidBody.velocity.z, 3);
 	}
 
 	[Fact]

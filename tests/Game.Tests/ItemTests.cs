@@ -14,17 +14,6 @@ public class ItemTests : IDisposable
 		GameBoot.EndRun();
 	}
 
-	/// <summary>
-	/// The level's floor under y = 0, a static object as the levels tag what placed items may lie on.
-	/// </summary>
-	static void CreateFloor(GameObject logic)
-	{
-		GameObject floor = new GameObject("Floor");
-		floor.tag = "StaticObject";
-		floor.transform.position = new Vector3(0f, -0.1f, 0f);
-		floor.AddComponent<BoxCollider>().size = new Vector3(40f, 0.2f, 40f);
-	}
-
 	static UserManager.Player LocalPlayer()
 	{
 		UserManager.Player player = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
@@ -41,7 +30,7 @@ public class ItemTests : IDisposable
 		EnemySpawn spawn = null;
 		GameBoot.BootLevel(logic =>
 		{
-			CreateFloor(logic);
+			GameBoot.CreateFloor();
 			spawn = GameBoot.Spawner<EnemySpawn>(at);
 		});
 		return GameBoot.Spawned<AINormal>(spawn);
@@ -66,7 +55,7 @@ public class ItemTests : IDisposable
 	{
 		GameBoot.BootLevel(logic =>
 		{
-			CreateFloor(logic);
+			GameBoot.CreateFloor();
 			ItemSpawnerManager manager = new GameObject("ItemSpawnerManager").AddComponent<ItemSpawnerManager>();
 			manager.m_minMax.m_1Player.m_weapons = new ItemSpawnerManager.MinMax { m_min = 1, m_max = 1 };
 			manager.m_minMax.m_1Player.m_items = new ItemSpawnerManager.MinMax { m_min = 1, m_max = 1 };
@@ -116,7 +105,7 @@ public class ItemTests : IDisposable
 	[Fact]
 	public void ARemoteMineIsPlacedThenDetonated()
 	{
-		GameBoot.BootLevel(CreateFloor);
+		GameBoot.BootLevel(logic => GameBoot.CreateFloor());
 		UserManager.Player player = LocalPlayer();
 		player.Inventory.CreateAndPickupItem(ItemKing.Item.RemoteMine);
 		EngineLoop.RunFrame();

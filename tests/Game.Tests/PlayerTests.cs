@@ -36,9 +36,6 @@ public class PlayerTests : System.IDisposable
 		foreach (UserManager.Player player in players)
 		{
 			Assert.Same(player.PlayerControl, MovingEntity.GetPlayer(player.PlayerGO));
-			// The engine stand-in's physics has no contacts, so no floor would hold the player up.
-			player.PlayerControl.rigidBody.useGravity = false;
-			player.PlayerControl.rigidBody.velocity = Vector3.zero;
 		}
 		EngineLoop.RunFrame();
 		return players;
@@ -205,5 +202,32 @@ public class PlayerTests : System.IDisposable
 		EngineLoop.RunFrame();
 		Assert.Null(player.Inventory.StoredCarryables[0][0]);
 		Assert.Null(bag.owner);
+		// It comes to rest on the floor (the bag a metre cube).
+		GameBoot.RunFrames(120);
+		Assert.InRange(bag.transform.position.y, 0.5f, 0.51f);
+		Assert.Equal(0f, bag.rigidBody.velocity.magnitude, 2);
+	}
+
+	/// <summary>
+	/// The level's player, spawned onto its floor, stands on it and walks with a held key, and sneaks at half speed.
+	/// </summary>
+	[Fact]
+	public void ThePlayerStandsOnTheFloorAndWalksAndSneaksOnIt()
+	{
+		GameBoot.BootLevel(logic => GameBoot.CreateFloor());
+		Transform player = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerGO.transform;
+		Assert.InRange(player.position.y, 0f, 0.01f);
+		EngineLoop.FeedInput("down W");
+		GameBoot.RunFrames(20);
+		Vector3 from = player.position;
+		GameBoot.RunFrames(30);
+		float walked = (player.position - from).magnitude;
+		EngineLoop.FeedInput("down LeftControl");
+		GameBoot.RunFrames(2);
+		from = player.position;
+		GameBoot.RunFrames(30);
+		Assert.True(walked > 1f);
+		Assert.Equal(walked * 0.5f, (player.position - from).magnitude, 2);
+		Assert.InRange(player.position.y, 0f, 0.01f);
 	}
 }

@@ -104,10 +104,12 @@ static class GameBoot
         }
     }
 
-    // A level's ground: floor 1, forty metres square, its top at zero.
+    // A level's ground: floor 1, forty metres square, its top at zero, a static object as the levels tag what placed
+    // items may lie on.
     public static GameObject CreateFloor()
     {
         GameObject floor = new GameObject("Floor");
+        floor.tag = "StaticObject";
         floor.transform.position = new Vector3(0f, -0.1f, 0f);
         floor.AddComponent<BoxCollider>().size = new Vector3(40f, 0.2f, 40f);
         floor.layer = MultiFloor.FloorNumberToLayer(1);
@@ -178,13 +180,14 @@ static class GameBoot
     }
 
     /// <summary>
-    /// Boots offline (the title screen's choice), loads a level that holds a spawn point and the player spawner, and
-    /// lets the level create the local player and enter the execution phase (at most 600 frames).
+    /// Boots offline (the title screen's choice), loads a level that holds the floor, a spawn point and the player
+    /// spawner, and lets the level create the local player and enter the execution phase (at most 600 frames).
     /// </summary>
     public static void BootOfflineWithPlayerSpawner(Vector3 player2SpawnAt)
     {
         NetConfig.MadeOnlineOrOfflineChoice = true;
         StartBootstrap();
+        CreateFloor();
         CreateSpawnPoint().m_player2SpawnLocation.transform.position = player2SpawnAt;
         new GameObject("PlayerSpawner").AddComponent<PlayerSpawner>();
         CreateGameLogic();

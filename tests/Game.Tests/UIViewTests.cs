@@ -28,9 +28,7 @@ public class UIViewTests : IDisposable
     {
         GameBoot.BootLevel(logic =>
         {
-            GameObject floor = new GameObject("Floor");
-            floor.transform.position = new Vector3(0f, -1.1f, 0f);
-            floor.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
+            GameBoot.CreateFloor();
             level?.Invoke(logic);
         });
         GameBoot.RunFrames(2);

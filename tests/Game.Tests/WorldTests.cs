@@ -43,16 +43,6 @@ public class WorldTests : System.IDisposable
 		return created;
 	}
 
-	/// <summary>
-	/// Ground for the characters to stand on (their capsules reach down to y = -1).
-	/// </summary>
-	static void CreateFloor()
-	{
-		GameObject floor = new GameObject("Floor");
-		floor.transform.position = new Vector3(0f, -1.1f, 0f);
-		floor.AddComponent<BoxCollider>().size = new Vector3(20f, 0.2f, 20f);
-	}
-
 	static VisibilityTriggerTarget CreateVisibilityTarget(GameObject shown)
 	{
 		GameObject go = new GameObject("Show");
@@ -162,7 +152,7 @@ public class WorldTests : System.IDisposable
 		GameObject wall = new GameObject("Wall");
 		wall.transform.position = new Vector3(0f, 0f, 8f);
 		wall.AddComponent<BoxCollider>().size = new Vector3(10f, 4f, 0.2f);
-		CreateFloor();
+		GameBoot.CreateFloor();
 		GameObject triggerGO = new GameObject("LaserTrigger");
 		triggerGO.transform.position = new Vector3(50f, 0f, 0f);
 		triggerGO.AddComponent<NetView>();
@@ -354,7 +344,7 @@ public class WorldTests : System.IDisposable
 	public void AGuardWalkingUpToADoorSwingsItOpenAndItClosesOnceHeLeaves()
 	{
 		BootIntoExecution();
-		CreateFloor();
+		GameBoot.CreateFloor();
 		Door door = CreateDoor();
 		GameObject go = new GameObject("DoorTarget");
 		go.AddComponent<NetView>();
@@ -495,5 +485,32 @@ public class WorldTests : System.IDisposable
 		Assert.False((bool)disabled.GetValue(securityCamera));
 		GameBoot.RunFrames((int)(securityCamera.m_hackTimeBeforeDisabled * 60f) + 5);
 		Assert.True((bool)disabled.GetValue(securityCamera));
+	}
+
+	/// <summary>
+	/// A level's fog of war over an unreachable area, a region of three points under it, projects its fog.
+	/// </summary>
+	[Fact]
+	public void AnUnreachableFogOfWarRegionCreatesItsProjector()
+	{
+		FogOfWarRegion region = null;
+		GameBoot.BootLevel(logic =>
+		{
+			GameObject go = new GameObject("Region");
+			go.SetActive(false);
+			go.transform.SetParent(new GameObject("FogOfWar", typeof(FogOfWar)).transform);
+			foreach (Vector3 at in new[] { new Vector3(0f, 0f, 0f), new Vector3(4f, 0f, 0f), new Vector3(0f, 0f, 4f) })
+			{
+				GameObject point = new GameObject("Point", typeof(FogOfWarPoint));
+				point.transform.SetParent(go.transform);
+				point.transform.position = at;
+			}
+			region = go.AddComponent<FogOfWarRegion>();
+			region.m_unreachable = true;
+			go.SetActive(true);
+		});
+		Projector projector = region.GetComponentInChildren<Projector>();
+		Assert.NotNull(projector);
+		Assert.True(projector.enabled);
 	}
 }

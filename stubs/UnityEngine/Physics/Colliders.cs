@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Collider and its shapes (box, sphere, capsule, mesh as its bounds), with real ray and overlap tests.
+// Stand-in for the Unity engine: Collider and its shapes (box, sphere, capsule, mesh as its bounds), with real ray, overlap and sweep tests.
 using System;
 using System.Collections.Generic;
 
@@ -43,7 +43,16 @@ namespace UnityEngine
         internal Vector3 Scale { get { Vector3 s = transform.lossyScale; return new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)); } }
         internal virtual Vector3 HalfExtents { get { return Vector3.Scale(LocalSize * 0.5f, Scale); } }
 
-        // Ray (unit direction) against the shape grown by r; a ray starting inside finds nothing, as in Unity.
+        // The shape as a body's move sweeps it: a box, its three half-axes.
+        internal virtual Shape WorldShape
+        {
+            get { Quaternion q = transform.rotation; Vector3 he = HalfExtents; return new Shape(WorldCenter, new[] { q * new Vector3(he.x, 0, 0), q * new Vector3(0, he.y, 0), q * new Vector3(0, 0, he.z) }, 0f); }
+        }
+
+        // Nearer than this a cast's start is on the shape.
+        internal const float Touch = 1e-5f;
+
+        // Ray (unit direction) against the shape grown by r; a ray starting inside or on it finds nothing, as in Unity.
         internal virtual bool Cast(Vector3 o, Vector3 d, float max, float r, ref RaycastHit hit)
         {
             Quaternion inv = Quaternion.Inverse(transform.rotation);
@@ -59,7 +68,7 @@ namespace UnityEngine
                 if (t2 < tmax) tmax = t2;
                 if (tmin > tmax) return false;
             }
-            if (axis < 0 || tmin < 0f || tmin > max) return false;
+            if (axis < 0 || tmin < Touch || tmin > max) return false;
             Vector3 n = Vector3.zero;
             n[axis] = ld[axis] > 0 ? -1f : 1f;
             return Hit(ref hit, o, d, tmin, transform.rotation * n, r);
@@ -86,7 +95,7 @@ namespace UnityEngine
             Vector3 oc = o - c;
             float b = Vector3.Dot(oc, d), cc = oc.sqrMagnitude - rad * rad, disc = b * b - cc;
             t = -b - (float)Math.Sqrt(Math.Max(0f, disc));
-            return cc > 0f && disc >= 0f && t >= 0f;
+            return cc > 0f && disc >= 0f && t > Touch;
         }
     }
 
@@ -112,6 +121,7 @@ namespace UnityEngine
         internal override Vector3 LocalCenter { get { return center; } }
         internal float WorldRadius { get { Vector3 s = Scale; return radius * Math.Max(s.x, Math.Max(s.y, s.z)); } }
         internal override Vector3 HalfExtents { get { return Vector3.one * WorldRadius; } }
+        internal override Shape WorldShape { get { return new Shape(WorldCenter, new Vector3[0], WorldRadius); } }
 
         internal override bool Cast(Vector3 o, Vector3 d, float max, float r, ref RaycastHit hit)
         {
@@ -152,6 +162,7 @@ namespace UnityEngine
         {
             get { Vector3 e = Vector3.one * WorldRadius; e[direction] += HalfLine; return e; }
         }
+        internal override Shape WorldShape { get { Segment(out Vector3 a, out Vector3 b); return new Shape((a + b) * 0.5f, new[] { (b - a) * 0.5f }, WorldRadius); } }
 
         internal override Vector3 ClosestPoint(Vector3 p)
         {
@@ -171,7 +182,7 @@ namespace UnityEngine
         {
             Segment(out Vector3 a, out Vector3 b);
             float rad = WorldRadius + r;
-            if ((o - OnSegment(a, b, o)).magnitude <= rad) return false;
+            if ((o - OnSegment(a, b, o)).magnitude <= rad + Touch) return false;
             float best = float.PositiveInfinity;
             Vector3 n = Vector3.zero;
             foreach (Vector3 c in new[] { a, b })

@@ -14,6 +14,7 @@ namespace UnityEngine
 
         internal bool m_sleeping;
         public Vector3 velocity { get; set; }
+        public float mass { get; set; } = 1f;
         public Vector3 angularVelocity { get; set; }
         public float maxAngularVelocity { get; set; } = 7f;
         public bool isKinematic { get; set; }
@@ -24,9 +25,10 @@ namespace UnityEngine
         public void Sleep() { m_sleeping = true; velocity = Vector3.zero; angularVelocity = Vector3.zero; }
         public void WakeUp() { m_sleeping = false; }
 
-        // The velocity change a force makes on a body of unit mass (the game sets no mass).
-        static Vector3 Change(Vector3 f, ForceMode mode)
+        // The velocity change a force makes on the body (a force and an impulse by its mass).
+        Vector3 Change(Vector3 f, ForceMode mode)
         {
+            if (mode == ForceMode.Force || mode == ForceMode.Impulse) f /= mass;
             return mode == ForceMode.Force || mode == ForceMode.Acceleration ? f * Time.fixedDeltaTime : f;
         }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)

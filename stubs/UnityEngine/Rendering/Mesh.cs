@@ -43,6 +43,8 @@ namespace UnityEngine
         {
             get
             {
+                // As Unity: a filter without a mesh makes a new empty one of its own.
+                if (sharedMesh == null) { sharedMesh = new Mesh(); m_own = true; }
                 if (sharedMesh != null && !m_own)
                 {
                     Mesh m = new Mesh { name = sharedMesh.name + " Instance", vertices = sharedMesh.vertices, triangles = sharedMesh.triangles, uv = sharedMesh.uv, normals = sharedMesh.normals };
