@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET: a local Steam client with one user (STEAM_USER_ID / STEAM_USER_NAME), files and stats under Application.persistentDataPath/Steam.
+// Stand-in for Steamworks.NET: a local Steam client with one user (STEAM_USER_ID / STEAM_USER_NAME) and its game language (STEAM_LANGUAGE), files and stats under Application.persistentDataPath/Steam.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -70,7 +70,11 @@ namespace Steamworks
 
     public static class SteamApps
     {
-        public static string GetCurrentGameLanguage() { return "english"; }
+        public static string GetCurrentGameLanguage()
+        {
+            string language = Environment.GetEnvironmentVariable("STEAM_LANGUAGE");
+            return string.IsNullOrEmpty(language) ? "english" : language;
+        }
     }
 
     public static class SteamUtils

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -40,6 +41,24 @@ public class AITests : System.IDisposable
 	}
 
 	static AIDirector Director { get { return (AIDirector)GameLogic.AIDirector; } }
+
+	[Fact]
+	public void TwoCalmGuardsFacingEachOtherGreet()
+	{
+		// The player stands well off to the guards' side, unseen.
+		AINormal first = BootWithAGuard(new Vector3(18f, 0f, 1f));
+		GameBoot.RunFrames(30);
+		Assert.False(first.AIVO.IsPlayingVO(VOManager.VO.Greeting));
+
+		// A second guard, spawned two metres in front of the first, facing him; each looks for the other along the
+		// floor, from root to root, every tenth frame.
+		EnemySpawn spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 2f));
+		spawn.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+		Assert.True(GameBoot.RunUntil(() => spawn.ObjectsSpawned().Any(), 5));
+		AINormal[] guards = { first, GameBoot.Spawned<AINormal>(spawn) };
+		Assert.All(guards, guard => Assert.Equal(AIBehaviour.StateOfMind.Calm, guard.stateOfMind));
+		Assert.True(GameBoot.RunUntil(() => System.Array.Exists(guards, guard => guard.AIVO.IsPlayingVO(VOManager.VO.Greeting)), 30));
+	}
 
 	[Fact]
 	public void APlayerBehindTheGuardOrBeyondItsConeIsNotSeen()

@@ -28,6 +28,22 @@ public class DataTests : IDisposable
 	}
 
 	[Fact]
+	public void AnUnknownSteamLanguageFallsBackToEnglishUSAndItsPlaceholderText()
+	{
+		Environment.SetEnvironmentVariable("STEAM_LANGUAGE", "klingon");
+		try
+		{
+			GameBoot.StartBootstrap();
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("STEAM_LANGUAGE", null);
+		}
+		Assert.Equal(Language.EnglishUS, LocalisationSystem.GetCurrentLanguage());
+		Assert.Equal("SCREENTITLE_MULTIPLAYER", LocalisationSystem.GetText(LocalisationID.SCREENTITLE_MULTIPLAYER));
+	}
+
+	[Fact]
 	public void ALevelsJobsGoToThePlayerAndOneCompletes()
 	{
 		GameBoot.BootLevel();

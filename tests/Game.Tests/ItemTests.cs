@@ -130,17 +130,36 @@ public class ItemTests : IDisposable
 	[Fact]
 	public void ABodyIsBaggedAndCarried()
 	{
-		AINormal guard = BootWithAGuard(new Vector3(0f, 0f, 1f));
+		AINormal guard = BootWithAGuard(new Vector3(0f, 0f, 1.2f));
 		UserManager.Player player = LocalPlayer();
 		guard.GetHealthComponent().SetHealth(0f, 0f, null, false);
-		EngineLoop.RunFrame();
+		GameBoot.RunFrames(3);
 
-		// The trigger's press by the player.
-		TriggerCondition press = guard.m_bodyBagTrigger.GetComponent<TriggerConditionComponent>().m_triggerCondition;
-		guard.m_bodyBagTrigger.Activate(new TriggerCollider.TriggerColliderState(player.PlayerControl.GetCollider(MovingEntity.ColliderType.Collision), UserManager.Instance), TriggerCollider.ActivateReason.Press, press);
-		EngineLoop.RunFrame();
-		Assert.True(guard.BodyBag.AIBagged);
-		Assert.Same(guard.BodyBag, player.Inventory.StoredCarryables[0][0]);
-		Assert.Same(player.PlayerGO, guard.BodyBag.owner);
+		// Beside the body, a press of pickup (F, read in the physics step) bags it into the player's hands; carried, then
+		// put down (Z held), the bagged body is judged by the senses (a round every 15 frames) without an exception.
+		System.IO.TextWriter console = Console.Out;
+		System.IO.StringWriter log = new System.IO.StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			EngineLoop.FeedInput("down F");
+			GameBoot.RunFrames(3);
+			EngineLoop.FeedInput("up F");
+			EngineLoop.RunFrame();
+			Assert.True(guard.BodyBag.AIBagged);
+			Assert.Same(guard.BodyBag, player.Inventory.StoredCarryables[0][0]);
+			Assert.Same(player.PlayerGO, guard.BodyBag.owner);
+			GameBoot.RunFrames(30);
+			EngineLoop.FeedInput("down Z");
+			GameBoot.RunFrames(5);
+			EngineLoop.FeedInput("up Z");
+			GameBoot.RunFrames(30);
+			Assert.Null(guard.BodyBag.owner);
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.DoesNotMatch(@"(?m)^\w+Exception: ", log.ToString());
 	}
 }

@@ -141,6 +141,40 @@ public class UIViewTests : IDisposable
         Assert.True(GameBoot.RunUntil(() => shown.activeSelf, 400));
     }
 
+    [Fact]
+    public void ATakedownCompletesTheLevelsJobAndItsPopupShowsItsDescriptionAndTick()
+    {
+        EnemySpawn spawn = null;
+        GameBoot.BootLevel(logic =>
+        {
+            GameBoot.CreateFloor();
+            GameObject go = new GameObject("CoverPoint");
+            go.transform.position = new Vector3(0f, 0f, 0.3f);
+            go.AddComponent<NetView>();
+            go.AddComponent<BoxCollider>().enabled = false;
+            go.AddComponent<CoverPoint>().m_ShadowVolume = new GameObject("ShadowVolume");
+            // Facing away from the player, whom he has never seen.
+            spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 1.2f));
+        });
+        AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+        UI_HUD_Job popup = Array.Find(P1.Hud.GetComponentsInChildren<UI_HUD_Job>(true), job => job.AssignedJobs != null);
+        Assert.False(popup.Showing);
+
+        // A takedown from cover (sneak, cover, takedown) completes the level's first job, JobTakeDown.
+        EngineLoop.FeedInput("down LeftControl");
+        foreach (string key in new[] { "E", "Mouse2" })
+        {
+            EngineLoop.FeedInput("down " + key);
+            EngineLoop.RunFrame();
+            EngineLoop.FeedInput("up " + key);
+            EngineLoop.RunFrame();
+        }
+        Assert.True(GameBoot.RunUntil(() => guard.GetHealthComponent().Dead(), 300));
+        Assert.True(GameBoot.RunUntil(() => popup.Showing, 60));
+        Assert.Equal(LocalisationSystem.GetText(LocalisationID.CHALLENGE_1QUIETTAKEDOWN), popup.m_descriptionText.text);
+        Assert.True(GameBoot.RunUntil(() => popup.m_checkBox.m_checkedImage.enabled, 120));
+    }
+
     // The results that escaping leads to: a key skips their animation, two more show the leaderboards, the next
     // offers a retry or the hideout; the hideout goes back to the safe house.
     static void LeaveTheResultsForTheHideout(Component results)

@@ -306,13 +306,15 @@ public class WorldTests : System.IDisposable
 	}
 
 	/// <summary>
-	/// A one-leaf door at z = 5, as the door prefab builds it: the frame, the leaf and the door's health.
+	/// A one-leaf door at z = 5 (or <paramref name="at"/>), as the door prefab builds it: the frame, the leaf, the
+	/// door's health and the distraction it sets off when broken; with <paramref name="playerTrigger"/>, the trigger
+	/// that takes players' presses, three metres deep across the doorway.
 	/// </summary>
-	static Door CreateDoor(Door.DoorType type = Door.DoorType.Green, DoorKeypad keypad = null)
+	static Door CreateDoor(Door.DoorType type = Door.DoorType.Green, DoorKeypad keypad = null, bool playerTrigger = false, Vector3? at = null)
 	{
 		GameObject go = new GameObject("Door");
 		go.SetActive(false);
-		go.transform.position = new Vector3(0f, 0f, 5f);
+		go.transform.position = at ?? new Vector3(0f, 0f, 5f);
 		go.AddComponent<NetView>();
 		GameObject health = new GameObject("DoorHealth");
 		health.transform.SetParent(go.transform, false);
@@ -324,9 +326,13 @@ public class WorldTests : System.IDisposable
 		leaf.AddComponent<Rigidbody>().isKinematic = true;
 		GameObject frame = new GameObject("Frame");
 		frame.transform.SetParent(go.transform, false);
+		GameObject distraction = new GameObject("Distraction");
+		distraction.transform.SetParent(go.transform, false);
+		distraction.SetActive(false);
 		Door door = go.AddComponent<Door>();
 		door.m_DoorObjects = new[] { leaf };
 		door.m_DoorFrame = frame;
+		door.m_Distraction = distraction;
 		door.m_doorOutlineRenderObjects = new[] { leaf };
 		door.m_blackDoorBars = new GameObject[0];
 		door.m_disableDoorObjects = new GameObject[0];
@@ -336,8 +342,57 @@ public class WorldTests : System.IDisposable
 		door.m_doorType = type;
 		door.m_redCondition.m_doorKeypad = keypad;
 		door.m_redCondition.m_additionalDoorKeypads = new DoorKeypad[0];
+		if (playerTrigger)
+		{
+			GameObject trigger = new GameObject("Player_Trigger");
+			trigger.transform.SetParent(go.transform, false);
+			trigger.AddComponent<NetView>();
+			BoxCollider box = trigger.AddComponent<BoxCollider>();
+			box.isTrigger = true;
+			box.size = new Vector3(2f, 2f, 3f);
+			DoorVisibilityTriggerTarget target = trigger.AddComponent<DoorVisibilityTriggerTarget>();
+			target.m_door = door;
+			target.m_targets = new GameObject[0];
+			trigger.AddComponent<TriggerCollider>().m_triggerLogic.m_triggerTargets = new TriggerTarget[] { target };
+		}
 		go.SetActive(true);
 		return door;
+	}
+
+	[Fact]
+	public void HoldingThePromptedButtonsPicksAYellowDoorAndKicksAnother()
+	{
+		Door picked = null;
+		Door kicked = null;
+		GameBoot.BootLevel(logic =>
+		{
+			GameBoot.CreateFloor();
+			picked = CreateDoor(Door.DoorType.Yellow, null, true, new Vector3(0f, 0f, 1f));
+			kicked = CreateDoor(Door.DoorType.Yellow, null, true, new Vector3(10f, 0f, 1f));
+		});
+		UserManager.Player player = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
+		HUDPrompt prompt = player.Hud.HUDPrompt;
+		GameBoot.RunFrames(3);
+
+		// In the doorway the prompt offers the lock pick (interact, E) and the kick (square, Q), each held (the level's
+		// radial lengths: half a second).
+		Assert.True(prompt.m_crossPromptDisplay.m_inUse);
+		Assert.True(prompt.m_squarePromptDisplay.m_inUse);
+		EngineLoop.FeedInput("down E");
+		GameBoot.RunFrames(10);
+		Assert.Equal(Door.DoorType.Yellow, picked.m_doorType);
+		Assert.True(GameBoot.RunUntil(() => picked.m_doorType == Door.DoorType.Green, 60));
+		EngineLoop.FeedInput("up E");
+		Assert.False(picked.GetComponentInChildren<Health>().Dead());
+
+		player.PlayerGO.transform.position = new Vector3(10f, 0f, 0f);
+		GameBoot.RunFrames(3);
+		Assert.True(prompt.m_squarePromptDisplay.m_inUse);
+		EngineLoop.FeedInput("down Q");
+		GameBoot.RunFrames(10);
+		Assert.False(kicked.GetComponentInChildren<Health>().Dead());
+		Assert.True(GameBoot.RunUntil(() => kicked.GetComponentInChildren<Health>().Dead(), 60));
+		EngineLoop.FeedInput("up Q");
 	}
 
 	[Fact]
