@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -135,16 +139,7 @@ public class AnimationTests : System.IDisposable
 	public void ATakedownFromCoverTakesTheGuardDown()
 	{
 		EnemySpawn spawn = null;
-		PlayerControl player = BootLevel(() =>
-		{
-			GameObject go = new GameObject("CoverPoint");
-			go.transform.position = new Vector3(0f, 0f, 0.3f);
-			go.AddComponent<NetView>();
-			go.AddComponent<BoxCollider>().enabled = false;
-			go.AddComponent<CoverPoint>().m_ShadowVolume = new GameObject("ShadowVolume");
-			// Facing away from the player, whom it has never seen.
-			spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 1.2f));
-		});
+		PlayerControl player = BootLevel(() => spawn = GameBoot.CoverWithAGuardBehind());
 		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
 
 		EngineLoop.FeedInput("down LeftControl");
@@ -189,6 +184,145 @@ public class AnimationTests : System.IDisposable
 		Assert.False(guard.AnimatorComponent.GetBool(AnimationID.Reporting));
 	}
 
+	[Fact]
+	public void AGuardWhoSeesADeadGuardInspectsItAndRadiosItIn()
+	{
+		EnemySpawn watcherSpawn = null, victimSpawn = null;
+		// Both facing away from the player, the body in front of the watcher.
+		BootLevel(() =>
+		{
+			watcherSpawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 4f));
+			victimSpawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 9f));
+		});
+		AINormal watcher = GameBoot.Spawned<AINormal>(watcherSpawn);
+		AINormal victim = GameBoot.Spawned<AINormal>(victimSpawn);
+		AIDirector director = (AIDirector)GameLogic.AIDirector;
+		GameBoot.RunFrames(3);
+
+		victim.GetHealthComponent().SetHealth(0f, 0f, null, false);
+		Assert.True(GameBoot.RunUntil(() => watcher.BehaviourStack.CurrentBehaviourIsType<InspectFloor>(), 300));
+		// The reaction plays, then the guard goes to the body, and once done with it reports it on the radio.
+		Assert.True(GameBoot.RunUntil(() => watcher.BehaviourStack.CurrentBehaviourIsType<ReportThreats>(), 900));
+		Assert.True(Vector3.Distance(watcher.transform.position, victim.transform.position) < 2.5f);
+		Assert.True(GameBoot.RunUntil(() => director.CurrentThreatLevel > AIDirector.ThreatLevel.Threat1, 300));
+	}
+
+	[Fact]
+	public void AGuardPressesTheAlarmButtonAndTheAlarmSounds()
+	{
+		EnemySpawn spawn = null;
+		Alarm alarm = null;
+		BootLevel(() =>
+		{
+			spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 6f));
+			// An alarm box on a wall, the spot to press it from in front of it.
+			GameObject box = new GameObject("Alarm");
+			box.transform.position = new Vector3(3f, 1.2f, 9f);
+			box.AddComponent<NetView>();
+			GameObject point = new GameObject("TargetPoint");
+			point.transform.position = new Vector3(3f, 0f, 8.2f);
+			point.transform.SetParent(box.transform, true);
+			alarm = box.AddComponent<Alarm>();
+			alarm.m_AlarmMesh = box;
+			alarm.m_TargetPoint = point;
+			alarm.m_ObjectsToActivate = new GameObject[0];
+			alarm.m_ObjectsToDeactivate = new GameObject[0];
+		});
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		GameBoot.RunFrames(3);
+
+		// As a chasing guard with the alarm near asks for it.
+		TriggerAlarm pressAlarm = ScriptableObject.CreateInstance<TriggerAlarm>();
+		pressAlarm.Init(alarm, null, false);
+		guard.DecisionManager.GetDecisionOfType<TriggerAlarmRequested>().SetBehaviour(pressAlarm);
+		Assert.True(GameBoot.RunUntil(() => guard.BehaviourStack.CurrentBehaviourIsType<TriggerAlarm>(), 60));
+		Assert.True(GameBoot.RunUntil(() => alarm.AlarmBeenTriggered, 600));
+		Assert.True(Alarm.m_anyAlarmCurrentlyActivated);
+		Assert.True(Vector3.Distance(guard.transform.position, alarm.m_TargetPoint.transform.position) < 1f);
+		Assert.True(GameBoot.RunUntil(() => !guard.BehaviourStack.CurrentBehaviourIsType<TriggerAlarm>(), 120));
+		Assert.Equal(0, guard.AnimatorComponent.GetInteger(AnimationID.GeneralInteraction));
+	}
+
+	[Fact]
+	public void AGuardInterrogatesADownedPlayerAndExecutesHim()
+	{
+		EnemySpawn spawn = null;
+		// Facing away from the first player.
+		BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 7f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		PlayerControl downed = UserManager.Instance.CreatePlayer(UserManager.PlayerNumber.P2, PlayerControls.DeviceType.Joystick1, PhotonNetwork.player.ID, new byte[0], 2002, 0).PlayerControl;
+		// Downed in front of the guard.
+		downed.transform.position = new Vector3(0f, 0f, 9f);
+		GameBoot.RunFrames(3);
+
+		downed.GetHealthComponent().SetHealth(0f, 0f, null, false);
+		Assert.True(GameBoot.RunUntil(() => guard.BehaviourStack.CurrentBehaviourIsType<Interrogate>(), 300));
+		Assert.True(GameBoot.RunUntil(() => Playing(downed, "Interrogated"), 600));
+		Assert.False(downed.ReadyForInterrogation);
+		Assert.True(GameBoot.RunUntil(() => downed.GetHealthComponent().Dead(), 300));
+		Assert.True(GameBoot.RunUntil(() => !guard.BehaviourStack.CurrentBehaviourIsType<Interrogate>(), 300));
+	}
+
+	[Fact]
+	public void ATakedownTriedOnAnArmouredGuardGetsThePlayerShovedOff()
+	{
+		EnemySpawn spawn = null;
+		PlayerControl player = BootLevel(() =>
+		{
+			GameObject go = new GameObject("CoverPoint");
+			go.transform.position = new Vector3(0f, 0f, 0.3f);
+			go.AddComponent<NetView>();
+			go.AddComponent<BoxCollider>().enabled = false;
+			go.AddComponent<CoverPoint>().m_ShadowVolume = new GameObject("ShadowVolume");
+			// An armoured guard facing away from the player, whom it has never seen.
+			spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 1.2f));
+			spawn.enemyOptions.enemyType = EnemyOptions.EnemyType.Class4;
+		});
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		Assert.Equal(ClassType.type.type4, guard.ClassType.StartingType);
+
+		EngineLoop.FeedInput("down LeftControl");
+		Press("E");
+		Assert.Equal(MovingEntity.CoverStatus.Covering, player.CurrentCoverStatus);
+		Press("Mouse2");
+		Assert.True(GameBoot.RunUntil(() => Playing(player, "Shove Reaction"), 60));
+		Assert.True(player.DisableSenses);
+		Assert.True(GameBoot.RunUntil(() => Playing(player, "Forwards Locomotion"), 300));
+		Assert.False(player.DisableSenses);
+		Assert.Equal(0, player.AnimatorComponent.GetInteger(AnimationID.MeleeReaction));
+		Assert.Equal(0, guard.AnimatorComponent.GetInteger(AnimationID.MeleeInteraction));
+		Assert.Null(guard.CurrentEnemyBeingMeleeAttacked);
+		Assert.False(guard.GetHealthComponent().Dead());
+	}
+
+	/// <summary>
+	/// The game's state scripts (each StateMachineBehaviour no other derives from) each sit on a state of the
+	/// characters' controllers, as the player's and a guard's animators load them; the jobs above run some, while
+	/// others are on steps these tests do not reach (a seated guard and its takedown, guards' talks, idles and turns,
+	/// the player's throws, pick-ups and door actions).
+	/// </summary>
+	[Fact]
+	public void EveryStateScriptOfTheGameIsOnAStateOfTheCharactersControllers()
+	{
+		EnemySpawn spawn = null;
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 10f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		HashSet<string> onStates = new HashSet<string>();
+		foreach (RuntimeAnimatorController controller in new[] { player.AnimatorComponent.runtimeAnimatorController, guard.AnimatorComponent.runtimeAnimatorController })
+		{
+			foreach (JToken script in JObject.FromObject(controller).SelectTokens("layers[*].states[*].behaviours[*].type"))
+			{
+				onStates.Add((string)script);
+			}
+		}
+
+		Type[] scripts = typeof(PlayerControl).Assembly.GetTypes().Where(t => typeof(StateMachineBehaviour).IsAssignableFrom(t) && !t.IsAbstract).ToArray();
+		foreach (Type script in scripts.Where(t => !scripts.Any(other => other.BaseType == t)))
+		{
+			Assert.Contains(script.Name, onStates);
+		}
+	}
+
 	static bool Playing(MovingEntity character, string state)
 	{
 		return character.AnimatorComponent.GetCurrentAnimatorStateInfo(0).shortNameHash == Animator.StringToHash(state);
@@ -215,7 +349,7 @@ public class AnimationTests : System.IDisposable
 		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
 
 		Place(player, ItemKing.Item.StunMine);
-		PlacedItem mine = Object.FindObjectOfType<PlacedItem>();
+		PlacedItem mine = UnityEngine.Object.FindObjectOfType<PlacedItem>();
 		Assert.True(GameBoot.RunUntil(mine.Activated, 600));
 		// The guard steps onto it: it goes off under him and stuns him.
 		guard.transform.position = mine.transform.position;

@@ -11,8 +11,7 @@ public class CameraShowTests : System.IDisposable
 
     public void Dispose()
     {
-        EngineLoop.Reset();
-        NetManager.offlineMode = false;
+        GameBoot.EndRun();
     }
 
     // As TriggerAlarm shows the guard who raises the alarm: a picture-in-picture show that ends after its hold time,
@@ -32,5 +31,37 @@ public class CameraShowTests : System.IDisposable
             EngineLoop.RunFrame();
         }
         Assert.True(show == null);
+    }
+
+    static GameObject ShowGuard(AINormal guard, CameraShow.CameraShowPriority priority)
+    {
+        return CameraShow.Create(guard.gameObject, guard.VisionSenseTarget.Colliders, new float[1], 2f, 2f, CameraShow.CameraPullType.OnlyIfSingleLocalPlayer, LocalisationID.PIPREASON_TRIGGER_ALARM, priority);
+    }
+
+    // In a level the show plays in the shared HUD's picture-in-picture, whose view blends in and out: the show ends
+    // after its hold once the view has blended in, and once it has blended out the next show is shown.
+    [Fact]
+    public void APictureInPictureShowEndsAfterItsTimeAndTheNextIsThenShown()
+    {
+        EnemySpawn spawn = null;
+        // A guard far off the player's screen.
+        GameBoot.BootLevel(logic =>
+        {
+            GameBoot.CreateFloor();
+            spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(18f, 0f, -18f));
+        });
+        AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+        HUDGlobal hud = UserManager.Instance.HUDGlobal;
+
+        GameObject first = ShowGuard(guard, CameraShow.CameraShowPriority.AlarmTrigger);
+        Assert.NotNull(first);
+        Assert.True(GameBoot.RunUntil(() => hud.GetPIPState() == HUDGlobal.PIPState.In, 120));
+        Assert.Null(ShowGuard(guard, CameraShow.CameraShowPriority.Normal));
+        Assert.True(GameBoot.RunUntil(() => first == null, 400));
+
+        GameObject second = ShowGuard(guard, CameraShow.CameraShowPriority.Normal);
+        Assert.NotNull(second);
+        Assert.True(GameBoot.RunUntil(() => hud.GetPIPState() == HUDGlobal.PIPState.In, 120));
+        Assert.True(GameBoot.RunUntil(() => second == null, 400));
     }
 }

@@ -112,9 +112,8 @@ public class CharacterTests : System.IDisposable
 		Assert.Equal(0f, StepForwards(player, 3));
 		Assert.Equal(0, door.completed);
 
-		player.TriggerActionAnimationEnded = true;
-		EngineLoop.RunFrame();
-		Assert.Equal(1, door.completed);
+		// The door's animation ends the action.
+		Assert.True(GameBoot.RunUntil(() => door.completed == 1, 120));
 		Assert.False(player.PerformingAction);
 		Assert.True(StepForwards(player, 3) > 0f);
 	}

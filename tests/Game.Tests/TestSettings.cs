@@ -280,6 +280,20 @@ static class GameBoot
     }
 
     /// <summary>
+    /// A cover point just ahead of player 1's spawn with a guard's spawner behind it: the guard faces away from the
+    /// player, whom he has never seen.
+    /// </summary>
+    public static EnemySpawn CoverWithAGuardBehind()
+    {
+        GameObject go = new GameObject("CoverPoint");
+        go.transform.position = new Vector3(0f, 0f, 0.3f);
+        go.AddComponent<NetView>();
+        go.AddComponent<BoxCollider>().enabled = false;
+        go.AddComponent<CoverPoint>().m_ShadowVolume = new GameObject("ShadowVolume");
+        return Spawner<EnemySpawn>(new Vector3(0f, 0f, 1.2f));
+    }
+
+    /// <summary>
     /// The character a spawner has spawned.
     /// </summary>
     public static T Spawned<T>(Spawner spawner) where T : MovingEntity

@@ -96,13 +96,19 @@ public class UIViewTests : IDisposable
         Assert.Equal(GameBoot.TestLevel, Helpers.GetLoadedSceneName());
     }
 
-    [Fact]
-    public void ThePauseMenusPCOptionsToggleTheMusicAndKeepItInTheProfile()
+    // In play, the pause menu's options (the PC options menu).
+    static UI_OptionsMenuPC OpenThePCOptions()
     {
         BootIntoPlay();
         Press("Escape");
         Click(PauseMenu("PauseOptions/Options"));
-        UI_OptionsMenuPC options = UnityEngine.Object.FindObjectOfType<UI_OptionsMenuPC>();
+        return UnityEngine.Object.FindObjectOfType<UI_OptionsMenuPC>();
+    }
+
+    [Fact]
+    public void ThePauseMenusPCOptionsToggleTheMusicAndKeepItInTheProfile()
+    {
+        UI_OptionsMenuPC options = OpenThePCOptions();
 
         Click(options.transform.Find("OptionsList/General").gameObject);
         Assert.True(options.transform.Find("General/Panel").gameObject.activeSelf);
@@ -118,6 +124,20 @@ public class UIViewTests : IDisposable
         Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.Music));
         Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.SFX));
         Assert.False(P1.PlayerStats.Profile.GameOptions.GetBoolProfileValue(toggle.m_profileKey));
+    }
+
+    [Fact]
+    public void TheCreditsInThePCOptionsRollToTheirEndByThemselves()
+    {
+        UI_OptionsMenuPC options = OpenThePCOptions();
+
+        Click(options.transform.Find("OptionsList/Credits").gameObject);
+        Assert.True(options.transform.Find("Credits/Panel").gameObject.activeSelf);
+        bool rolledToTheEnd = false;
+        options.transform.Find("Credits/Panel/Scroll").GetComponent<UI_CreditsScreenController>().AddCreditsFinishedCallback(() => rolledToTheEnd = true);
+        // The game stays paused under the menu.
+        Assert.True(GameBoot.RunUntil(() => rolledToTheEnd, 900));
+        Assert.True(PauseManager.GamePaused);
     }
 
     [Fact]
@@ -148,13 +168,7 @@ public class UIViewTests : IDisposable
         GameBoot.BootLevel(logic =>
         {
             GameBoot.CreateFloor();
-            GameObject go = new GameObject("CoverPoint");
-            go.transform.position = new Vector3(0f, 0f, 0.3f);
-            go.AddComponent<NetView>();
-            go.AddComponent<BoxCollider>().enabled = false;
-            go.AddComponent<CoverPoint>().m_ShadowVolume = new GameObject("ShadowVolume");
-            // Facing away from the player, whom he has never seen.
-            spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 1.2f));
+            spawn = GameBoot.CoverWithAGuardBehind();
         });
         AINormal guard = GameBoot.Spawned<AINormal>(spawn);
         UI_HUD_Job popup = Array.Find(P1.Hud.GetComponentsInChildren<UI_HUD_Job>(true), job => job.AssignedJobs != null);

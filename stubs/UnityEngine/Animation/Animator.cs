@@ -10,6 +10,8 @@ namespace UnityEngine
 {
     public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
+    public enum AnimatorUpdateMode { Normal = 0, AnimatePhysics = 1, UnscaledTime = 2 }
+
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
@@ -115,6 +117,8 @@ namespace UnityEngine
 
         // The controller asset (Unity's serialized m_Controller, which a prefab names).
         internal RuntimeAnimatorController m_Controller;
+        // Unity's serialized m_UpdateMode: an UnscaledTime animator plays on while time is scaled (a paused game's menus).
+        internal AnimatorUpdateMode m_UpdateMode;
         Playback m_play;
 
         public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
