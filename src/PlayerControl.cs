@@ -456,6 +456,15 @@ public class PlayerControl : MovingEntity
 		Gun gun = AimableInventoryItem as Gun;
 		bool fireHeld = m_controls.GetValue(PlayerControls.ActionMapEntry.FireWeapon, PlayerControls.ActionType.Held) > 0f;
 		bool aimHeld = m_controls.GetValue(PlayerControls.ActionMapEntry.Aiming, PlayerControls.ActionType.Held) > 0f;
+		// Aiming while use is held readies the selected throwable: its arc is drawn and its release
+		// is a long throw, played by the animator.
+		ThrowableItem throwable = PlayerInventory != null ? PlayerInventory.StoredGear[PlayerInventory.m_GearSelectState][0] as ThrowableItem : null;
+		if (throwable != null && aimHeld && m_controls.GetValue(PlayerControls.ActionMapEntry.UseItem, PlayerControls.ActionType.Held) > 0f
+			&& IsConsciousNotStunned() && PlayerInventory.AllowedToUseGear() && CanMove())
+		{
+			throwable.SetAiming(true, false);
+			return true;
+		}
 		bool allowed = IsConsciousNotStunned() && (PlayerInventory == null || PlayerInventory.AllowedToUseGun()) && CanMove();
 		if (gun != null && m_controls.GetValue(PlayerControls.ActionMapEntry.FireWeapon, PlayerControls.ActionType.Released) > 0f)
 		{

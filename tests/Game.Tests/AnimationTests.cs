@@ -344,16 +344,21 @@ public class AnimationTests : System.IDisposable
 	public void AGuardOnAStunMineIsStunnedThenRecovers()
 	{
 		EnemySpawn spawn = null;
-		// Facing away from the player, out of reach of the mine until it is armed.
-		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 3f)));
+		// A patrol round beside the player, one side of it through where the player stands; the guard walks it from
+		// its far corner, away from the player.
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(10f, 0f, -6f), DispositionOptions.Disposition.Patrol,
+			GameBoot.Route(new Vector3(0f, 0f, -3f), new Vector3(0f, 0f, 3f), new Vector3(10f, 0f, 3f), new Vector3(10f, 0f, -6f))));
 		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
 
 		Place(player, ItemKing.Item.StunMine);
-		PlacedItem mine = UnityEngine.Object.FindObjectOfType<PlacedItem>();
-		Assert.True(GameBoot.RunUntil(mine.Activated, 600));
-		// The guard steps onto it: it goes off under him and stuns him.
-		guard.transform.position = mine.transform.position;
-		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Stunned"), 300));
+		// The player sneaks off out of the guard's sight; the guard's round takes him onto the mine, armed by then.
+		EngineLoop.FeedInput("down LeftControl");
+		EngineLoop.FeedInput("down A");
+		GameBoot.RunFrames(540);
+		EngineLoop.FeedInput("up A");
+		EngineLoop.FeedInput("up LeftControl");
+		Assert.True(guard.BehaviourStack.CurrentBehaviourIsType<Patrol>());
+		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Stunned"), 900));
 		Assert.True(guard.GetHealthComponent().Stunned());
 		GameBoot.RunFrames(2);
 		Assert.False(guard.rigidBody.useGravity);

@@ -162,4 +162,36 @@ public class ItemTests : IDisposable
 		}
 		Assert.DoesNotMatch(@"(?m)^\w+Exception: ", log.ToString());
 	}
+
+	[Fact]
+	public void AGrenadeThrownByHoldingUseComesToRestOnTheFloorAndItsBurstKillsTheGuardBesideIt()
+	{
+		// Facing away from the player, three metres ahead.
+		AINormal guard = BootWithAGuard(new Vector3(0f, 0f, 3f));
+		UserManager.Player player = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true);
+		player.Inventory.CreateAndPickupItem(ItemKing.Item.HEGrenade);
+		EngineLoop.RunFrame();
+		Grenade grenade = (Grenade)player.Inventory.StoredGear[player.Inventory.m_GearSelectState][0];
+
+		// Use (Space) held cooks it and, past a quarter second, aims it where the cursor points (the top of the screen,
+		// ahead); let go, the player's throw plays and releases it.
+		EngineLoop.FeedInput("mouse 960 1080");
+		EngineLoop.FeedInput("down Space");
+		GameBoot.RunFrames(30);
+		Assert.True(grenade.aiming);
+		EngineLoop.FeedInput("up Space");
+		EngineLoop.RunFrame();
+		Assert.True(player.Inventory.Throwing);
+		Assert.True(GameBoot.RunUntil(() => grenade.thrown, 60));
+		Assert.True(GameBoot.RunUntil(() => grenade.rigidBody.velocity == Vector3.zero, 120));
+		Assert.InRange(grenade.transform.position.y, 0f, 0.1f);
+		Assert.InRange(grenade.transform.position.z, 2f, 4f);
+		Assert.False(player.PlayerControl.AnimatorComponent.GetBool(AnimationID.Throw));
+		Assert.False(player.Inventory.Throwing);
+		Assert.False(guard.GetHealthComponent().Dead());
+
+		Assert.True(GameBoot.RunUntil(() => !grenade.gameObject.activeSelf, 180));
+		GameBoot.RunFrames(3);
+		Assert.True(guard.GetHealthComponent().Dead());
+	}
 }
