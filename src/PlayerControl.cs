@@ -922,6 +922,10 @@ public class PlayerControl : MovingEntity
 
 	public void VanTransitionCompleteAnimationListener()
 	{
+		if (m_CurrentVanTransitionController != null)
+		{
+			m_CurrentVanTransitionController.EndTransitionEvent(this);
+		}
 		m_CurrentVanTransitionController = null;
 		PrimedSwapLayer = -1;
 		m_LockMovement = false;

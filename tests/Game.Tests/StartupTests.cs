@@ -79,23 +79,35 @@ public class StartupTests : IDisposable, IStatsEventListener
 		return child;
 	}
 
-	// The safe house's scene beside what a level holds for its players: the safe house's game logic, and the van the crew
-	// leaves in (its transition points and doors, the mission decorator, the entry trigger, the lift's sounds).
+	// The safe house's scene beside what a level holds for its players: a floor, the safe house's game logic, and the van
+	// the crew leaves in, 4 m ahead of the player (its transition points and doors, the lift's animator that reports the
+	// top, the mission decorator, the entry trigger that takes a player in, the lift's sounds).
 	static void SafeHouseContent(GameObject logic)
 	{
+		GameBoot.CreateFloor();
 		logic.AddComponent<SafeHouseGameLogic>();
 		GameObject van = new GameObject("Van");
 		van.SetActive(false);
+		van.transform.position = new Vector3(0f, 0f, 4f);
 		van.AddComponent<NetView>();
 		VanTransitionController transitions = van.AddComponent<VanTransitionController>();
 		transitions.m_MultiPlayerTransitionPoints[0].insidePosition = Child(van, "Inside").transform;
+		transitions.m_SinglePlayerTransitionPoints[0].outsidePosition = Child(van, "Outside").transform;
 		transitions.m_DoorAnimators = new[] { Child(van, "DoorL").AddComponent<Animator>(), Child(van, "DoorR").AddComponent<Animator>() };
 		SafeHouseVanSwapper swapper = van.AddComponent<SafeHouseVanSwapper>();
 		swapper.m_EscapeVan = transitions;
+		GameObject body = Child(van, "Body");
+		Animator lift = body.AddComponent<Animator>();
+		lift.runtimeAnimatorController = Resources.Load<RuntimeAnimatorController>("Animation/SafeHouseVan");
+		body.AddComponent<SafeHouseVanReporter>();
+		swapper.m_vanAnimators = new[] { lift };
 		swapper.m_vanDecorator = Child(van, "ExecuteMission").AddComponent<UI_ExecuteMissionSafeHouseDecorator>();
-		BoxCollider entry = van.AddComponent<BoxCollider>();
-		entry.isTrigger = true;
-		swapper.m_VanEnterTrigger = entry;
+		TriggerCollider entry = GameBoot.CreateTrigger(van.transform.position, TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.Player);
+		entry.transform.SetParent(van.transform, true);
+		EscapeVehicleTriggerTarget enter = entry.gameObject.AddComponent<EscapeVehicleTriggerTarget>();
+		enter.m_VanTransitionController = transitions;
+		entry.m_triggerLogic.m_triggerTargets = new TriggerTarget[] { enter };
+		swapper.m_VanEnterTrigger = entry.GetComponent<BoxCollider>();
 		swapper.m_LiftAudio = Child(van, "LiftAudio");
 		swapper.m_LiftAudioParameter = Child(van, "LiftAudioParameter");
 		van.SetActive(true);
@@ -105,6 +117,8 @@ public class StartupTests : IDisposable, IStatsEventListener
 	public void TheSafeHouseFromTheOfflineStartPlaysOnAndAMissionChosenThereLoads()
 	{
 		NetConfig.MadeOnlineOrOfflineChoice = true;
+		// The player plays with keyboard and mouse.
+		EngineLoop.FeedInput("mouse 0 0");
 		GameBoot.SetLevelContent(Helpers.SafeHouseLevelName, SafeHouseContent);
 		GameBoot.SetLevelContent(GameBoot.TestLevel);
 		GameBoot.StartBootstrap();
@@ -114,9 +128,14 @@ public class StartupTests : IDisposable, IStatsEventListener
 		// Play goes on past its start (the van's flags set into the room come back once, not round and round).
 		GameBoot.RunFrames(30);
 
-		// The level select screen's choice; then the crew leaves by the van.
+		// The level select screen's choice, which opens the van (UI_LevelSelectScreenController.OpenVan); then the player
+		// walks into the van and the crew leaves in it.
 		PersistentScripts.PlanDetails.value().m_missionString = GameBoot.TestLevel;
-		UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+		SafeHouseVanSwapper.Instance.SetCorrectVanActive(false, true);
+		PlayerControl player = UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl;
+		EngineLoop.FeedInput("down W");
+		Assert.True(GameBoot.RunUntil(() => player.playerState == PlayerControl.PlayerState.Escaped, 600), "the player did not get into the van");
+		EngineLoop.FeedInput("up W");
 		Assert.True(GameBoot.RunUntil(() => Helpers.IsInScene(GameBoot.TestLevel) && GameLogic.GameplayPhase == GameLogic.Phase.Execution, 900), "the mission did not load");
 	}
 }
