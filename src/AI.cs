@@ -1541,7 +1541,7 @@ public abstract class AI : MovingEntity
 			// caused by an explosion or a door.
 			if ((currentAnimatorStateInfo.IsID(AnimationStateID.SitDownLeftWait) || currentAnimatorStateInfo.IsID(AnimationStateID.SitDownRightWait) || currentAnimatorStateInfo.IsID(AnimationStateID.SatDownStunTaserHit) || currentAnimatorStateInfo.IsID(AnimationStateID.SittingIdles) || currentAnimatorStateInfo.IsID(AnimationStateID.StrangleSeatTakedown) || currentAnimatorStateInfo.IsID(AnimationStateID.SlamSeatTakedown) || currentAnimatorStateInfo.IsID(AnimationStateID.SatDownStunTaserLoop)) && damageType != DamageDealer.DamageType.Explosive && damageType != DamageDealer.DamageType.Door)
 			{
-				if (damageType != DamageDealer.DamageType.QuietTakedownSeated || damageType != DamageDealer.DamageType.LoudTakedownSeated)
+				if (damageType != DamageDealer.DamageType.QuietTakedownSeated && damageType != DamageDealer.DamageType.LoudTakedownSeated)
 				{
 					this.m_AnimatedObjComponent.SetAnimationInt(AnimationID.SeatDeathType, 1, false);
 				}
