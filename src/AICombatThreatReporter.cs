@@ -16,9 +16,10 @@ public class AICombatThreatReporter
     public void Init(AINormal owner, LevelData levelData)
     {
         m_owner = owner;
-        levelData.TryGetValue("AICombatThreatReporting/CombatThreatReportCooldownTime", out m_combatThreatReportCooldownTime);
-        levelData.TryGetValue("AICombatThreatReporting/CombatThreatReportDelayTime", out m_combatThreatReportDelayTime);
-        levelData.TryGetValue("AICombatThreatReporting/CombatThreatCallDurationTime", out m_combatThreatReportCallDurationTime);
+        float value;
+        if (levelData.TryGetValue("AICombatThreatReporting/CombatThreatReportCooldownTime", out value)) m_combatThreatReportCooldownTime = value;
+        if (levelData.TryGetValue("AICombatThreatReporting/CombatThreatReportDelayTime", out value)) m_combatThreatReportDelayTime = value;
+        if (levelData.TryGetValue("AICombatThreatReporting/CombatThreatCallDurationTime", out value)) m_combatThreatReportCallDurationTime = value;
     }
 
     public void CleanUp()
