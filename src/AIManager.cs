@@ -352,14 +352,21 @@ public class AIManager : MonoBehaviour, ILevelState, IOnGUIUnderling
             m_offscreenIndicatorArrowTex = sprite.texture;
         }
 
-        // The handler is attached in Start and never removed.
-        LevelData.OnTuneablesLoaded += ((LevelData levelData) =>
-        {
-            ParseClassInfo(levelData);
-            ParseSpeedInfo(levelData);
-            ParseEnemyModelTypes(levelData);
-            ParseClass5Tuneables(levelData);
-        });
+        // The handler is attached in Start and removed in OnDestroy.
+        LevelData.OnTuneablesLoaded += OnTuneablesLoaded;
+    }
+
+    private void OnTuneablesLoaded(LevelData levelData)
+    {
+        ParseClassInfo(levelData);
+        ParseSpeedInfo(levelData);
+        ParseEnemyModelTypes(levelData);
+        ParseClass5Tuneables(levelData);
+    }
+
+    void OnDestroy()
+    {
+        LevelData.OnTuneablesLoaded -= OnTuneablesLoaded;
     }
 
     public void Awake()
