@@ -124,6 +124,10 @@ public class AINPC : AI
         // Removed before the base disable, mirroring OnEnable, which adds only after the base
         // enable.
         Helpers.RemoveFromArrayQuick<AINPC>(ref AIManager.all_NPCs, this);
+        if (m_npcPlayingTannoyVO == this)
+        {
+            m_npcPlayingTannoyVO = null;
+        }
         base.OnDisable();
     }
 
