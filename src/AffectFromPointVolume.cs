@@ -33,6 +33,7 @@ public abstract class AffectFromPointVolume : MonoBehaviour
 	bool m_playerNearAffectHasRan;
 	bool m_fixedUpdateHasRun;
 	bool m_lateUpdateHasRun;
+	bool m_hasStarted;
 	OnTriggerEnterExitStayFilterSELECTIVE m_onTriggerFilter;
 	UserManager m_userManager;
 	float m_radiusScale = 1f;
@@ -89,10 +90,20 @@ public abstract class AffectFromPointVolume : MonoBehaviour
 		// Pooled volumes are reactivated, so the set of already-affected objects resets on each
 		// enable.
 		m_affectedGameObjects.Clear();
+		OnTriggerStayHasRan = false;
+		AINearAffectHasRan = false;
+		m_playerNearAffectHasRan = false;
+		m_fixedUpdateHasRun = false;
+		m_lateUpdateHasRun = false;
+		if (m_hasStarted && m_autoDestroyVolume)
+		{
+			StartCoroutine(KillAtEndOfLife());
+		}
 	}
 
 	protected virtual void Start()
 	{
+		m_hasStarted = true;
 		if (m_autoDestroyVolume)
 		{
 			StartCoroutine(KillAtEndOfLife());
@@ -399,8 +410,8 @@ public abstract class AffectFromPointVolume : MonoBehaviour
 			{
 				float oldRadius = capsule.radius;
 				float newRadius = tuneableItemsValues.m_explosiveRadius.Value;
-				// Capsule height grows by twice old plus new radius, e.g. 1 to 2 adds 6.
-				float heightExtension = newRadius + oldRadius;
+				// Capsule height grows by twice the change in radius, e.g. 1 to 2 adds 2.
+				float heightExtension = newRadius - oldRadius;
 				capsule.radius = newRadius;
 				capsule.height += heightExtension * 2f;
 				m_radiusScale = newRadius / oldRadius;
