@@ -411,8 +411,8 @@ public abstract class AimableInventoryItem : InventoryItem
             m_startingAimDirection = forwardPlever;
 
 			// Player path: first, any healthy collider that the aim line passes through while the
-			// origin lies outside it wins at once. The ray starts m_maxRange behind the origin, so
-			// a target overlapping the muzzle is still found.
+			// origin lies outside it wins at once. The ray starts at the origin and reaches
+			// m_maxRange ahead.
 			if (m_ownerIsPlayer)
 			{
 				foreach (var entry in HealthlyColliders())
@@ -421,7 +421,7 @@ public abstract class AimableInventoryItem : InventoryItem
 					Vector3 closestPointOnCollider;
 					var closeness = LanranixMath.ClosestPointOnCollider(collider, origin, out closestPointOnCollider);
                     if ((closeness == LanranixMath.ClosestPointReturn.Outside) &&
-                        collider.Raycast(new Ray(origin - aimDirection * m_maxRange, aimDirection), out hit, m_maxRange))
+                        collider.Raycast(new Ray(origin, aimDirection), out hit, m_maxRange))
                     {
 						SetAimPoint(hit.point);
 						m_aimTarget = hit.collider.gameObject;
