@@ -43,8 +43,8 @@ public class AnimatedObject : GenericDeterministicUpdateObject
         {
             m_id = id;
             m_parameterType = parameterType;
-            (this as IAnimatorParameter).UpdatePreviousSent();
             this.current = current;
+            (this as IAnimatorParameter).UpdatePreviousSent();
             lastFrame = 0;
             lastFrameAppliedQueuedValue = 0;
             this.maxSendRate = maxSendRate;
@@ -95,13 +95,13 @@ public class AnimatedObject : GenericDeterministicUpdateObject
         }
 
         /// <summary>
-        /// Gives false when this parameter was already set this frame; the value is then queued and
+        /// Gives false when this parameter was already set this frame or still has values queued; the value is then queued and
         /// the parameter added to queuedList. One parameter can sit in the list once for each value
         /// it has queued.
         /// </summary>
         public bool SetCurrentOrQueue(T value, ref IAnimatorParameter[] queuedList, ref int queuedListSize)
         {
-            if (lastFrame == Time.frameCount)
+            if (lastFrame == Time.frameCount || m_queuedValues.Count > 0)
             {
                 if (m_queuedValues.Count == MAX_QUEUED_VALUES)
                 {
@@ -213,7 +213,8 @@ public class AnimatedObject : GenericDeterministicUpdateObject
     {
         base.DUOUpdate();
         // Sending has to come before the queued values are applied. CheckAnimatorStateChange also
-        // resets m_sendListSize, which the setters fill again before the next update.
+        // trims m_sendList to the entries still held back by the rate limit, and the setters add to
+        // it again before the next update.
         CheckAnimatorStateChange();
 
         ProcessQueuedAnimParams();
@@ -364,11 +365,12 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 
     /// <summary>
     /// The owner sends each changed parameter once it has waited maxSendRate seconds since its last
-    /// send. A parameter skipped here by the rate limit is dropped, because the list is cleared at
-    /// the end.
+    /// send. A changed parameter skipped here by the rate limit stays in the list for a later
+    /// update.
     /// </summary>
     private void CheckAnimatorStateChange()
     {
+        int keep = 0;
         if (m_netView != null)
         {
             if (NetRoomManager.Instance.NetworkReadyForRpcAndSerialisation() && m_netView.netViewID != 0 && m_netView.isMine)
@@ -391,6 +393,10 @@ public class AnimatedObject : GenericDeterministicUpdateObject
                                     m_netView.RPC("RPC_AnimationStateChangedb", NetTargets.Others, new object[] { id, val });
                                     apb.UpdatePreviousSent();
                                 }
+                                else if (aps.current != aps.previousSent)
+                                {
+                                    m_sendList[keep++] = apb;
+                                }
                             }
                             break;
                         case AnimatorControllerParameterType.Float:
@@ -401,6 +407,10 @@ public class AnimatedObject : GenericDeterministicUpdateObject
                                     byte id = (byte)AnimationID.NetAnimIDLookup(apb.id);
                                     m_netView.RPC("RPC_AnimationStateChangedf", NetTargets.Others, new object[] { id, aps.current });
                                     apb.UpdatePreviousSent();
+                                }
+                                else if (aps.current != aps.previousSent)
+                                {
+                                    m_sendList[keep++] = apb;
                                 }
                             }
                             break;
@@ -422,6 +432,10 @@ public class AnimatedObject : GenericDeterministicUpdateObject
                                     m_netView.RPC("RPC_AnimationStateChangedi", NetTargets.Others, new object[] { id, val });
                                     apb.UpdatePreviousSent();
                                 }
+                                else if (aps.current != aps.previousSent)
+                                {
+                                    m_sendList[keep++] = apb;
+                                }
                             }
                             break;
                         default:
@@ -435,8 +449,8 @@ public class AnimatedObject : GenericDeterministicUpdateObject
         {
             DebugHelpers.LogErrorFormatOnceOnly(this, "CheckAnimatorStateChange : NetView component missing from {0}", gameObject.name);
         }
-        // list will be the same size next update so no need to resize down
-        m_sendListSize = 0;
+        // entries still held back by the rate limit stay for the next update; no need to resize down
+        m_sendListSize = keep;
     }
 
     public void PlayAnimationAudio(string AudioClipName)
@@ -468,8 +482,8 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 					AnimatorParameter<int> p = (val as AnimatorParameter<int>);
 					float time = Time.realtimeSinceStartup;
 					// The Animator is set every time. Only whether the parameter goes on the send
-					// list depends on the change and the rate limit.
-					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent && (time - p.previousSentTime) >= p.maxSendRate));
+					// list depends on the change.
+					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent));
 				}
 				else
 				{
@@ -492,7 +506,7 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 				{
 					AnimatorParameter<float> p = (val as AnimatorParameter<float>);
 					float time = Time.realtimeSinceStartup;
-					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent && (time - p.previousSentTime) >= p.maxSendRate));
+					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent));
 				}
 				else
 				{
@@ -514,7 +528,7 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 				{
 					AnimatorParameter<bool> p = (val as AnimatorParameter<bool>);
 					float time = Time.realtimeSinceStartup;
-					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent && (time - p.previousSentTime) >= p.maxSendRate));
+					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent));
 				}
 				else
 				{
@@ -541,7 +555,7 @@ public class AnimatedObject : GenericDeterministicUpdateObject
             {
                 var p = (val as AnimatorParameter<float>);
 
-                // false means the parameter was already set this frame so the new value was queued to apply later
+                // false means the parameter was already set this frame or has values queued so the new value was queued to apply later
                 if (p.SetCurrentOrQueue(value, ref m_queuedList, ref m_queuedListSize))
                 {
                     m_animator.SetFloat(id, value);
@@ -567,7 +581,7 @@ public class AnimatedObject : GenericDeterministicUpdateObject
             {
                 var p = (val as AnimatorParameter<int>);
 
-                // false means the parameter was already set this frame so the new value was queued to apply later
+                // false means the parameter was already set this frame or has values queued so the new value was queued to apply later
                 if (p.SetCurrentOrQueue(value, ref m_queuedList, ref m_queuedListSize))
                 {
                     m_animator.SetInteger(id, value);
@@ -594,7 +608,7 @@ public class AnimatedObject : GenericDeterministicUpdateObject
             {
                 var p = (val as AnimatorParameter<bool>);
 
-                // false means the parameter was already set this frame so the new value was queued to apply later
+                // false means the parameter was already set this frame or has values queued so the new value was queued to apply later
                 if (p.SetCurrentOrQueue(value, ref m_queuedList, ref m_queuedListSize))
                 {
                     m_animator.SetBool(id, value);
