@@ -33,8 +33,8 @@ public class AnimationLogicBase : StateMachineBehaviour
 	// OnStateUpdate is called on each Update frame between OnStateEnter and OnStateExit callbacks
 	override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
-		// Slow rotation turns both characters a little each frame; it needs m_TargetObject set, as
-		// it is used without a null check.
+		// Slow rotation turns both characters a little each frame; the target is only turned when
+		// m_TargetObject is set.
 		if (m_UseSlowRotation)
 		{
 			Quaternion desiredRotation = Quaternion.LookRotation(m_DesiredRotationDirecton, Vector3.up);
@@ -48,8 +48,9 @@ public class AnimationLogicBase : StateMachineBehaviour
 
 			Quaternion desiredRotation2 = Quaternion.LookRotation(m_DesiredTargetObjRotationDirecton, Vector3.up);
 			desiredRotation2.x = 0.0f;
-			m_TargetObject.transform.rotation = Quaternion.Slerp(m_TargetObject.transform.rotation, desiredRotation2,
-				Time.deltaTime * m_RotationSpeed);
+			if (m_TargetObject != null)
+				m_TargetObject.transform.rotation = Quaternion.Slerp(m_TargetObject.transform.rotation, desiredRotation2,
+					Time.deltaTime * m_RotationSpeed);
 		}
 	}
 
