@@ -30,6 +30,8 @@ public class AspectRatioHelpers : MonoBehaviour {
 	static float m_TargetAspectRatio;
 	static float m_CurrentAspectRatio;
 	static bool m_LetterBoxingActive;
+	static Texture2D m_BlackTexture;
+	static GUIStyle m_BlackTextureStyle;
 	
 	public static void InitAspectRatio(SupportedAspectRatioTypes aspectRatioType)
 	{
@@ -57,21 +59,24 @@ public class AspectRatioHelpers : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Must be called from OnGUI; each call creates a new 1x1 texture and style.
+	/// Must be called from OnGUI; the 1x1 texture and style are created once and reused.
 	/// </summary>
 	public static void DrawBoxing()
 	{
 		if(m_LetterBoxingActive)
 	    {
 	        GUI.color = Color.black;
-	        Texture2D blackTexture;
-	        blackTexture = new Texture2D( 1, 1 );
-	        GUIStyle blackTextureStyle = new GUIStyle();
-	      
-	        blackTexture.SetPixel(0, 0, Color.black );
-	        blackTexture.Apply();
-	       
-	        blackTextureStyle.normal.background = blackTexture; 
+	        if(m_BlackTexture == null || m_BlackTextureStyle == null)
+	        {
+	            m_BlackTexture = new Texture2D( 1, 1 );
+	            m_BlackTextureStyle = new GUIStyle();
+	          
+	            m_BlackTexture.SetPixel(0, 0, Color.black );
+	            m_BlackTexture.Apply();
+	           
+	            m_BlackTextureStyle.normal.background = m_BlackTexture; 
+	        }
+	        GUIStyle blackTextureStyle = m_BlackTextureStyle;
 	      
 			BoxingType type = GetBoxingType;
 			if(type == BoxingType.Letterbox)
