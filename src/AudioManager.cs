@@ -577,10 +577,10 @@ public class AudioManager : GenericDeterministicUpdateObject
             // Each frame moves a tenth of the way toward the target. Example: a cached value of 0
             // and a target of 1 give 0.1, then 0.19, then 0.271.
             float lerpVal = 0.1f; // smooths environmentScaler so it doesn't jump between 0 and 1
-            float updatedClipVolume = (clipVolume * lerpVal) + (updateData.m_cachedVolume * (1 - lerpVal));
+            float updatedClipVolume = clipVolume * m_userVolume[(int)updateData.m_category] * m_gamePhaseVolume[(int)updateData.m_category];
             float updatedEnvironmentScale = (environmentScaler * lerpVal) + (updateData.m_environmentScaler * (1 - lerpVal));
 
-            float volume = updatedClipVolume * updatedEnvironmentScale * m_userVolume[(int)updateData.m_category] * m_gamePhaseVolume[(int)updateData.m_category];
+            float volume = (updatedClipVolume * environmentScaler * lerpVal) + (updateData.m_cachedVolume * (1 - lerpVal));
 
             // The source is only told about volume, occlusion or PIP changes larger than 0.001, so
             // steady sounds cost no call.
