@@ -24,7 +24,9 @@ public class AutoCamera : MonoBehaviour, ITriggerActionTarget
 	float m_timeToUse;
 	public float m_defaultCameraDelay = 0.5f;
 	public float[] m_perCameraDelay;
+	[SerializeField]
 	float m_furthestDistanceToStayInGameCamera;
+	[SerializeField]
 	float m_furthestDistanceToStayInGameCameraAfterTriggering;
 	public bool m_affectTriggeringPlayerOnly;
 	public LocalisationID m_pipReason;
@@ -115,6 +117,13 @@ public class AutoCamera : MonoBehaviour, ITriggerActionTarget
 		int cameraCount = m_cameras.Length;
 		m_fromCameraRect = new Rect[cameraCount];
 		m_toCameraRect = new Rect[cameraCount];
+		if (m_renderTextures != null)
+		{
+			foreach (RenderTexture renderTexture in m_renderTextures)
+			{
+				Destroy( renderTexture );
+			}
+		}
 		m_renderTextures = new RenderTexture[cameraCount];
 		m_currentRenderTexture = 0;
 		const int k_PipDimens = 512;
