@@ -163,9 +163,9 @@ public class BodyBagTriggerTarget  : TriggerTarget
             triggerColliderState.m_gameObject.transform.position.y - transform.position.y,
             triggerColliderState.m_gameObject.transform.position.z - transform.position.z);
 
-        // The ray length is the squared distance, so it reaches past the player; the ordered hits
+        // The ray length is the distance to the player; the ordered hits
         // are then scanned from the nearest.
-        PhysicsHelper.RaycastAllInOrder(transform.position, toPlayer, toPlayer.sqrMagnitude, hits, false, -5, QueryTriggerInteraction.UseGlobal);
+        PhysicsHelper.RaycastAllInOrder(transform.position, toPlayer, toPlayer.magnitude, hits, false, -5, QueryTriggerInteraction.UseGlobal);
         // The hits buffer is reused between calls, and entries without a collider are skipped.
         foreach (RaycastHit hit in hits)
         {
