@@ -202,6 +202,12 @@ public abstract class CameraBase : GenericDeterministicUpdateObject
 		Bootstrap.EnsureFallbackActiveState(false);
 
 		Helpers.AddToArray(ref m_allCameraBase, this);
+
+		CacheCameras(); // Update the cache
+		if(m_camera != null)
+		{
+			m_cameraToCameraBase[m_camera] = this;
+		}
 	}
 
 	protected override void OnDisable()
