@@ -169,7 +169,10 @@ public class CameraHelpers : MonoBehaviour
 				float dotBottom = -Vector3.Dot(bottomPlane.normal, forwardVector);
 				
 				// translate along forward vector based on distance between dot products of the plane vectors and main direction
-				return ((bottomDistance - topDistance) / (dotTop - dotBottom));
+				if(Mathf.Approximately(dotTop, dotBottom) == false)
+				{
+					return ((bottomDistance - topDistance) / (dotTop - dotBottom));
+				}
 			}
 		}
 		
