@@ -425,6 +425,15 @@ public class CameraPostProConfig : MonoBehaviour
                                     {
                                         this.propertyValue = string.Empty;
                                     }
+                                    else
+                                    {
+                                        string assetPath = obj.name;
+#if UNITY_EDITOR
+                                        assetPath = UnityEditor.AssetDatabase.GetAssetPath(obj);
+#endif
+                                        this.propertyValue = assetPath;
+                                        assetPaths.Add(obj, assetPath);
+                                    }
                                     break;
                                 }
 
