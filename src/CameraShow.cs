@@ -163,6 +163,11 @@ public class CameraShow : MonoBehaviour
         {
             UserManager userMgr = UserManager.Instance;
 
+            if (userMgr == null)
+            {
+                return true;
+            }
+
             using (IEnumerator<UserManager.Player> players = userMgr.GetPlayerEnumerator(UserManager.PlayerKind.Local))
             {
                 while (players.MoveNext())
