@@ -15,7 +15,10 @@ public class CarAlarm : MonoBehaviour
         {
             m_distraction.SetActive(true);
         }
-        StartCoroutine(DelayTurnOffAlarm());        
+        if (m_triggeredCount == 1)
+        {
+            StartCoroutine(DelayTurnOffAlarm());
+        }
     }
 
     /// <summary>
@@ -27,8 +30,8 @@ public class CarAlarm : MonoBehaviour
     }
 
     /// <summary>
-    /// Each trigger starts another copy of this loop. Every copy decrements the shared count, and
-    /// whichever copy sees zero turns the alarm off.
+    /// Only the first trigger starts this loop; later triggers add to the shared count, and
+    /// the loop turns the alarm off once the count reaches zero.
     /// </summary>
     private IEnumerator DelayTurnOffAlarm()
     {
