@@ -120,9 +120,9 @@ public class CheckOnResponsibility : AIBehaviour
             EscortBehaviour escortBeh = StackParent.GetBehaviourOfType<EscortBehaviour>();
             if (escortBeh != null && escortBeh.EscortTarget != null && escortBeh.EscortTarget.gameObject == m_responsibility.GetCheckGameObject())
             {
-                // Continues after reporting OK for an escort, so a report can be sent twice in one
-                // frame.
+                // Stops after reporting OK for an escort, so only one report is sent in one frame.
                 AIResponsibility.ReportResponsibilityOK(m_responsibility);
+                return;
             }
 
             // Seeing the object for 2 seconds, or walking within 1.5 units of the target, settles
