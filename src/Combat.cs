@@ -342,13 +342,13 @@ public class Combat : MonoBehaviour
 
         MovingEntity MeleeTarget = null;
 
-        // Only an invalid ID is rejected. If Find returns null for a valid ID, MeleeTarget is
-        // null, and MeleeTarget.CombatComponent below would then be read on null.
+        // An invalid ID or an entity not found on this peer leaves MeleeTarget null, and the
+        // RPC then returns before any attack state is set.
         if (targetNetViewID != NetView.kInvalidNetworkId)
             {
             MeleeTarget = NetView.Find<MovingEntity>(targetNetViewID);
             }
-        else
+        if (MeleeTarget == null)
             {
             DebugHelpers.LogErrorFormatOnceOnly(this, "Combat (MeleeAttckBegin) - Found no Movingentity with netviewID - {0}", targetNetViewID);
             return;
@@ -400,7 +400,7 @@ public class Combat : MonoBehaviour
             {
             m_TargetObject = NetView.Find<MovingEntity>(m_TargetObjectNetviewID);
             }
-        else
+        if (m_TargetObject == null)
             {
             DebugHelpers.LogErrorFormatOnceOnly(this, "Combat (SetupInteraction) - Found no Moving Entity with netviewID - {0}", m_TargetObjectNetviewID);
             return;
@@ -615,8 +615,9 @@ public class Combat : MonoBehaviour
 
             // Normal movement has been re-established, we have to set this else drift will occur in the update of object
             MeleeTarget.m_NetworkForcePositionRotation.SetTransformData(MeleeTarget.transform.position, MeleeTarget.transform.rotation, false);
-            m_MovingEntity.m_NetworkForcePositionRotation.SetTransformData(m_MovingEntity.transform.position, m_MovingEntity.transform.rotation, false);
             }
+
+        m_MovingEntity.m_NetworkForcePositionRotation.SetTransformData(m_MovingEntity.transform.position, m_MovingEntity.transform.rotation, false);
         }
 
     /// <summary>
