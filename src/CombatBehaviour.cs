@@ -799,6 +799,10 @@ public class CombatBehaviour : AIBehaviour
                 && (unadjustedTargetPos - m_targetMovingEntity.transform.position).sqrMagnitude < 1.0f * 1.0f;
 
             m_raiseGunType = (shootType == CombatBase.ShootType.CanShoot_ConstantAim || constantAim) ? AIBehaviour.RaiseGunType.AtTargetFire : AIBehaviour.RaiseGunType.AtTargetFireRequireSight;
+            if (!m_canShoot)
+            {
+                m_raiseGunType = AIBehaviour.RaiseGunType.AtTarget;
+            }
 
             if (m_canShoot
                 && !AIObj.AnimatorComponent.GetBool(AnimationID.Throw)
