@@ -114,9 +114,9 @@ public class CombatRetreatToCover : CombatBase
 					m_state = State.GotFallbackCoverPoint;
 				
 					m_targetCoverSpot.m_position = coverPosition;
-					// The fallback spot has no surface normal, so one pointing toward the ally is
+					// The fallback spot has no surface normal, so one pointing away from the ally is
 					// made for the cover rays.
-					m_targetCoverSpot.m_normal = (m_aiToCover.transform.position - this.m_parentBehaviour.AIObj.transform.position).normalized;
+					m_targetCoverSpot.m_normal = (coverPosition - m_aiToCover.transform.position).normalized;
 					
 					updateReturnData.Set(coverPosition);
 				}
