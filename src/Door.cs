@@ -368,7 +368,7 @@ public class Door : GenericDeterministicUpdateObject, IPunObservable, IHealthLis
 
 	private void SetupOutlineObjects()
 	{
-		if (m_doorOutlineRenderObjects.Length > 0)
+		if (m_doorOutlineRenderObjects.Length > 0 || m_redCondition.m_doorKeypad != null || (m_redCondition.m_additionalDoorKeypads != null && m_redCondition.m_additionalDoorKeypads.Count() > 0))
 		{
 			int additionalOutlines = 0;
 			if (m_redCondition.m_doorKeypad != null)
