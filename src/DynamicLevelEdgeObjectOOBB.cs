@@ -139,7 +139,7 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 		{
 			Init();
 		}
-		if (!Initialised())
+		if (!Initialised() || m_surfaceIndices == null)
 		{
 			return;
 		}
