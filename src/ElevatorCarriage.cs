@@ -54,8 +54,8 @@ public class ElevatorCarriage : GenericDeterministicUpdateObject, IHealthListene
     private bool m_doingBoing;
 
     public Dictionary<GameObject, TriggerCollider.TriggerColliderState> m_collidersInTrigger = new Dictionary<GameObject, TriggerCollider.TriggerColliderState>();
-    private List<Collider> m_occupants = null;
-    private List<Collider> m_contents = null;
+    private List<Collider> m_occupants = new List<Collider>();
+    private List<Collider> m_contents = new List<Collider>();
 
     private Collider m_collider;
 
