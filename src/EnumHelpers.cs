@@ -13,23 +13,23 @@ public static class EnumHelpers
 	{
 		TAttribute      result = null;
 		Attribute       cached;
-		if (m_sAttributeLookup.TryGetValue(value, out cached))
+		if (m_sAttributeLookup.TryGetValue(value, out cached) && cached is TAttribute)
 		{
-			// A value cached under a different attribute type yields null here and is never looked
+			// Only a cached attribute of the requested type is used; any other type is looked
 			// up again.
 			result = cached as TAttribute;
 		}
 		else
 		{
 			Type            enumType = value.GetType();
-			// Values with no name, such as combined flags, give a null name and GetField throws.
+			// Values with no name, such as combined flags, give a null name and have no attribute.
 			// Lookups that find nothing are not cached, so they use reflection every time.
 			string          name = Enum.GetName(enumType, value);
-			object[]        attributes = enumType.GetField(name).GetCustomAttributes(typeof(TAttribute), false);
+			object[]        attributes = name == null ? new object[0] : enumType.GetField(name).GetCustomAttributes(typeof(TAttribute), false);
 			if (attributes.Length > 0)
 			{
 				result = attributes[0] as TAttribute;
-				m_sAttributeLookup.Add(value, result);
+				m_sAttributeLookup[value] = result;
 			}
 		}
 		return result;
