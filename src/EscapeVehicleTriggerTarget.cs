@@ -144,7 +144,7 @@ public class EscapeVehicleTriggerTarget : TriggerTarget
 
                     // Only a single escapee looks for teammates still playing; in a two-player
                     // escape no one remains, so nobody is hidden.
-                    if (m_LastActivatedCollectedPlayerCount == 1)
+                    if (m_LastActivatedCollectedPlayerCount <= 1)
                     {
                         using (IEnumerator<UserManager.Player> players = m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
                         {
