@@ -138,7 +138,7 @@ public class EvadeGrenade : AIBehaviour
 		// forward would pass it unless the AI is already well clear.
 		bool facingGrenade = awayDotForward < -0.707f;
 		bool outsideHalfAffectRadius = distanceFromGrenade > m_grenade.AffectRadius / 2f;
-		bool skipForward = facingGrenade && outsideHalfAffectRadius;
+		bool skipForward = facingGrenade && !outsideHalfAffectRadius;
 		if (!skipForward && TrySetEvadeDirection(AIObj.transform.forward, evadeDistance))
 		{
 			return true;
