@@ -258,8 +258,8 @@ public class FMODClip
 
         EventInstance eventInstance = GetEventInstance(eventInstanceIndex);
         PLAYBACK_STATE state = PLAYBACK_STATE.PLAYING;
-        RESULT result = eventInstance.getPlaybackState(out state);
-        if(state == PLAYBACK_STATE.PLAYING)
+        RESULT result = (eventInstance != null) ? eventInstance.getPlaybackState(out state) : RESULT.ERR_INVALID_HANDLE;
+        if(eventInstance != null && state == PLAYBACK_STATE.PLAYING)
         {
             DebugHelpers.LogErrorFormatOnceOnly("Reusing currently playing playing clip '{0}'. Do you need to specify more concurrent instances for this clip type?", name);
         }
