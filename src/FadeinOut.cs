@@ -23,6 +23,7 @@ public class FadeinOut : GenericDeterministicUpdateObject, ILevelState, IFinalOv
 
     // Target level.
     private string m_levelToLoad;
+    private string m_synchronousLevelToLoad;
     private LevelLoading m_levelLoadingDelegate;
     private bool m_uiInstanceActive;
     private bool m_doneHUDEnable;
@@ -386,20 +387,20 @@ public class FadeinOut : GenericDeterministicUpdateObject, ILevelState, IFinalOv
                         m_levelData.SetSceneLoading();
                     }
                     Helpers.LoadScene(m_levelToLoad);
+                    m_synchronousLevelToLoad = m_levelToLoad;
                     SynchronousLoadNeedsToRunDelegate = true;
                 }
             }
 
-            // Cleared on both paths so the load runs once. This happens before the synchronous
-            // branch below invokes the delegate on the next update, so the delegate receives an
-            // empty name there.
+            // Cleared on both paths so the load runs once. The synchronous branch below invokes
+            // the delegate on the next update with the name saved before this clear.
             m_levelToLoad = String.Empty;
         }
         else if (SynchronousLoadNeedsToRunDelegate == true)
         {
             if (m_levelLoadingDelegate != null)
             {
-                m_levelLoadingDelegate(m_levelToLoad);
+                m_levelLoadingDelegate(m_synchronousLevelToLoad);
             }
             SynchronousLoadNeedsToRunDelegate = false;
         }
