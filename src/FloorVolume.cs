@@ -24,7 +24,7 @@ public class FloorVolume : MonoBehaviour {
         // This empties the shared list whenever any single volume is destroyed.
         if (m_InitalPlayerFloorSetComplete.Length > 0)
         {
-            for (int i=0; i<m_InitalPlayerFloorSetComplete.Length; i++)
+            for (int i=m_InitalPlayerFloorSetComplete.Length-1; i>=0; i--)
             {
                 Helpers.RemoveFromArrayQuick(ref m_InitalPlayerFloorSetComplete, m_InitalPlayerFloorSetComplete[i]);
             }
