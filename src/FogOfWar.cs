@@ -81,10 +81,10 @@ public class FogOfWar : GenericDeterministicUpdateObject
             for(int i = 0; i < m_fogOfWarLevels.Length; i++)
             {
                 // floorLayer holds a mask, so the layer index is turned into a single bit. For
-                // example, layer 9 matches only a mask of exactly 512, and a mask covering several
-                // layers never matches.
+                // example, layer 9 matches any mask that includes the bit 512, including a mask
+                // covering several layers.
                 int floorLayer = 1 << layer;
-                if((int)m_fogOfWarLevels[i].floorLayer == floorLayer)
+                if(((int)m_fogOfWarLevels[i].floorLayer & floorLayer) != 0)
                 {
                     fogOfWarHeight = m_fogOfWarLevels[i].fogOfWarHeight;
                     return true;
@@ -102,8 +102,7 @@ public class FogOfWar : GenericDeterministicUpdateObject
     {
         public float fogOfWarHeight;
         /// <summary>
-        /// The default -1 is all layers, which never equals a single-bit mask and so matches
-        /// nothing until it is set.
+        /// The default -1 is all layers, so it matches every layer until it is set.
         /// </summary>
         public LayerMask floorLayer = -1;
     }
