@@ -292,8 +292,8 @@ public class FogOfWarRegion : MonoBehaviour
         // determine bounds of camera shot in world space
         float minX = float.MaxValue, minY = float.MaxValue, minZ = float.MaxValue;
         float maxX = float.MinValue, maxY = float.MinValue, maxZ = float.MinValue;
-        // m_vertices3D holds local coordinates, yet the bounds centre is later used as a world
-        // position, so this assumes the region's transform has no offset.
+        // m_vertices3D holds local coordinates; the bounds centre is converted to world space
+        // when the camera is placed.
         Bounds bounds = new Bounds(m_vertices3D[0], Vector3.zero);
         foreach (Vector3 vertex in m_vertices3D)
         {        
@@ -380,7 +380,7 @@ public class FogOfWarRegion : MonoBehaviour
         m_projector.enabled = m_unreachable; // only projecting for unreachable FOW
 
         m_camera.transform.rotation = Quaternion.LookRotation(Vector3.down);
-        m_camera.transform.position = bounds.center; // center camera over patch
+        m_camera.transform.position = transform.TransformPoint(bounds.center); // center camera over patch
         // Moving back along local z after looking down raises the camera along world y to
         // cameraHeight above the centre.
         m_camera.transform.Translate(0, 0, -cameraHeight, Space.Self); // lower camera down the y axis to be slightly above the top bounds of the patch
