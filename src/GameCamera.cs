@@ -250,12 +250,12 @@ public class GameCamera : CameraBase
 			{
 				m_constrain = constrain.Value;
 			}
-			m_targetPosition = CalculateTargetPosition(ref m_targetPositionContrainDelta, m_constrain, true);
+			m_targetPosition = m_target!=null ? CalculateTargetPosition(ref m_targetPositionContrainDelta, m_constrain, true) : m_targetPosition;
 			m_targetVelocity = Vector3.zero;
 			// A large negative timer starts the pull-out at the bottom, so a new target never
 			// inherits the previous target's pull-out.
 			m_speedPullOutThresholdTimer = Single.MinValue;
-			m_cachedTargetLayer = m_target.layer;
+			m_cachedTargetLayer = m_target!=null ? m_target.layer : m_cachedTargetLayer;
 		}
 	}
 	private Vector3 CalculateTargetPosition(ref Vector3 targetPositionContrainDelta, bool constrain, bool initialUpdate)
