@@ -199,8 +199,11 @@ public class GameLogicCreatePlayersPhase : GameAlveTor
 	internal void PlayerCreated(UserManager.Player player)
 	{
 		// Every creation, local or remote, reduces the outstanding count, matching the increments
-		// made when requests were sent.
-		m_inProgress --;
+		// made when requests were sent; it never drops below zero.
+		if (m_inProgress > 0)
+		{
+			m_inProgress --;
+		}
 
 		NetView netView = player.NetView;
 		// Only a player whose network view this client owns counts as the local player.
