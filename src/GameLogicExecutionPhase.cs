@@ -299,7 +299,10 @@ public class GameLogicExecutionPhase : GameAlveTor,  IHealthListener
     public override void Update()
     {
         // End game?
-        EndLevelLogic();
+        if (playing)
+        {
+            EndLevelLogic();
+        }
     }
 
     void EndLevelLogic()
