@@ -12,7 +12,7 @@ public class HTTPResponse
 		SUCCESS = 200,
 		Ok = 200,
 		Created = 201,
-		Accepted = 203,
+		Accepted = 202,
 		
 		REDIRECT = 300,
 		
