@@ -711,6 +711,7 @@ public class HUDGlobal : GenericDeterministicUpdateObject, IPunObservable, IThre
                 if (m_eventsQueuedForDisplay.Length > 0)
                 {
                     AIThreatEvent aithreatEvent = m_eventsQueuedForDisplay[0];
+                    m_networkData.threatEvent = aithreatEvent.m_threatEvent;
 
                     m_networkData.threatEventDisplayedPending++;
                     m_remainingThreatDisplayTime = m_threatDescriptionDisplayTime;
@@ -782,9 +783,9 @@ public class HUDGlobal : GenericDeterministicUpdateObject, IPunObservable, IThre
         if (m_userManager != null)
         {
             Health downedLocalPlayerHealth = null;
-            // Any player counts here, not only local ones, and the first downed player found
-            // drives the indicator.
-            using (IEnumerator<UserManager.Player> players = m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Any))
+            // Only local players count here, and the first downed player found drives the
+            // indicator.
+            using (IEnumerator<UserManager.Player> players = m_userManager.GetPlayerEnumerator(UserManager.PlayerKind.Local))
             {
                 while (players.MoveNext())
                 {
