@@ -844,8 +844,9 @@ public class HUDIndividual : GenericDeterministicUpdateObject, ILevelState, ISta
 				break;
 		}
 
-		// Resets the score display to 0 for the new element set; m_displayedScore is not reset, so
-		// the next changed score refreshes both texts.
+		// Resets the score display to 0 for the new element set; m_displayedScore is reset too, so
+		// the next update ticks both texts back up to the current score.
+		m_displayedScore = 0f;
 		m_currentHUDElements.m_scoreTextUpToThreeDigits.text = m_currentHUDElements.m_scoreTextOverThreeDigits.text = "0";
 		m_currentHUDElements.m_scoreTextUpToThreeDigits.gameObject.SetActive(true);
 		m_currentHUDElements.m_scoreTextOverThreeDigits.gameObject.SetActive(false);
