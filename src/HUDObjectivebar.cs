@@ -139,13 +139,14 @@ public class HUDObjectiveBar : MonoBehaviour
 				// before the latest gain and can animate up later.
 				completeProgress = (int)previousProgress;
 			}
-			// The progress counters are cached here, but nothing in this class writes them to
-			// m_progressText.
+			// The progress counters are cached here, and m_progressText is only rewritten when
+			// they change.
 			if (m_currentProgressTextComplete != completeProgress ||
 			    m_currentProgressTextTotal != totalProgress) 
 			{
 				m_currentProgressTextComplete = completeProgress;
 				m_currentProgressTextTotal = totalProgress;
+				m_progressText.text = completeProgress + "/" + totalProgress;
 			}
 			m_progressText.enabled = true;
 
