@@ -165,6 +165,10 @@ public class HUDPlayerID : GenericDeterministicUpdateObject
 			{
 				SetAlpha (0f);
 			}
+			else if (!doFade && m_nameText.color.a != m_targetAlpha)
+			{
+				SetAlpha (m_targetAlpha);
+			}
 		}
 	}
 	
