@@ -40,6 +40,7 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
     [TestNullGameObjectReferences]
     public GameObject[] m_disableObjectsWhileStunned;
     bool m_stunned;
+    int m_stunGeneration = 0;
 
     float m_lastRecoveredFromStunnedTime = 0.0f;
     public bool HasBeenStunned { get; private set; }
@@ -546,10 +547,14 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
 
     IEnumerator Stun(float stunTime)
     {
+        int generation = ++m_stunGeneration;
         UpdateStunnedEnableDisableObjects(true);
         yield return new WaitForSeconds(stunTime);
-        UpdateStunnedEnableDisableObjects(false);
-        m_lastRecoveredFromStunnedTime = Time.timeSinceLevelLoad;
+        if (generation == m_stunGeneration)
+        {
+            UpdateStunnedEnableDisableObjects(false);
+            m_lastRecoveredFromStunnedTime = Time.timeSinceLevelLoad;
+        }
     }
 
     void UpdateStunnedEnableDisableObjects(bool stunned)
@@ -770,6 +775,8 @@ public class Health : GenericDeterministicUpdateObject, ILevelState
         {
             m_playerControl.playerState = PlayerControl.PlayerState.Playing;
             _SetHealth(health, 0, null, DamageDealer.DamageType.Normal, ItemKing.Item.Empty, Vector3.zero, true);
+            m_baseHealthNoRecharge = m_health;
+            CalculateRechargeAmount();
 
             m_animator.enabled = true;
 
