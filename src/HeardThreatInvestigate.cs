@@ -23,8 +23,7 @@ public class HeardThreatInvestigate : DecisionBase
     private static Dictionary<AudioManager.AudioSourceData, List<HeardThreatInvestigate>> m_currentlySensed = new Dictionary<AudioManager.AudioSourceData, List<HeardThreatInvestigate>>(64);
     private static Dictionary<GameObject, AudioTrackingData> m_dealtWithThreats = new Dictionary<GameObject, AudioTrackingData>();
     /// <summary>
-    /// A fixed 32 slots: more than 32 distinct sensed sources in one update would overflow this
-    /// array.
+    /// Starts with 32 slots and grows when more distinct sources are sensed in one update.
     /// </summary>
     private static AudioManager.AudioSourceData[] m_sortedCurrentlySensedScratch = new AudioManager.AudioSourceData[32];
     private static AudioSourceDataComparer m_audioSourceDataComparer = new AudioSourceDataComparer();
@@ -169,6 +168,10 @@ public class HeardThreatInvestigate : DecisionBase
     private static void StaticCrunchData(AIDirector aiDirector)
     {
         int entriesCount = 0;
+        if (m_sortedCurrentlySensedScratch.Length < m_currentlySensed.Count)
+        {
+            Array.Resize(ref m_sortedCurrentlySensedScratch, m_currentlySensed.Count);
+        }
         foreach (var kvp in m_currentlySensed)
         {
             AudioManager.AudioSourceData source = kvp.Key;
