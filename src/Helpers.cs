@@ -813,7 +813,7 @@ public class Helpers
 						return;
 					}
 					// A chosenTarget outside the range means no target was reached. In that case
-					// process is never called for this request.
+					// process is called with an empty ProcessObject.
 					if (multiTargetPath2.chosenTarget >= 0 && multiTargetPath2.chosenTarget < numAcceptedObjects)
 					{
 						List<Vector3> list = multiTargetPath2.vectorPaths[multiTargetPath2.chosenTarget];
@@ -823,6 +823,10 @@ public class Helpers
 							num2 += (list[k + 1] - list[k]).magnitude;
 						}
 						process(new Helpers.ProcessObject<T>(acceptedObjects[multiTargetPath2.chosenTarget], num2, list));
+					}
+					else
+					{
+						process(new Helpers.ProcessObject<T>());
 					}
 					p.Release(targetPoints, false);
 					Helpers.PutSeeker(seeker);
@@ -853,9 +857,14 @@ public class Helpers
 		{
 			if (accept(objectsToTest[i]))
 			{
-				// The distance is used as the dictionary key, so two accepted objects at exactly
-				// the same distance make Add throw.
-				dictionary.Add(Vector3.Distance(objectsToTest[i].transform.position, position), objectsToTest[i]);
+				// The distance is used as the dictionary key, so an accepted object at exactly the
+				// same distance as an earlier one is keyed at the next larger representable value.
+				float key = Vector3.Distance(objectsToTest[i].transform.position, position);
+				while (dictionary.ContainsKey(key))
+				{
+					key = BitConverter.ToSingle(BitConverter.GetBytes(BitConverter.ToInt32(BitConverter.GetBytes(key), 0) + 1), 0);
+				}
+				dictionary.Add(key, objectsToTest[i]);
 			}
 		}
 		List<KeyValuePair<float, T>> list = Helpers.SortDictionaryOnKey<T>(dictionary);
