@@ -14,6 +14,12 @@ public class HostMigrationNotifier : MonoBehaviour
 
 	void OnDestroy()
 	{
+		if (NetManager.Instance != null)
+		{
+			NetManager.Instance.OnNewMasterClient -= OnNewMasterClient;
+			NetManager.Instance.OnClientDisconnect -= OnClientDisconnected;
+		}
+
 		// A notification still held by this object is hidden when the object is destroyed.
 		if ( m_promptHandle != null )
 		{
