@@ -286,7 +286,7 @@ public class InfoProjector : MonoBehaviour {
         // round-robin number, and scales dt by 3 so fades keep their real-time speed.
         if (!IsPlayer && m_numSeeingUs == 0) {
             //save CPU by not updating every frame, but still make sure it gets faded out
-            if (frameCount % 3 == (m_ai.AIRoundRobinNumber % 3)) {
+            if (frameCount % 3 == ((m_ai != null ? m_ai.AIRoundRobinNumber : 0) % 3)) {
                 dt *= 3f;
             } else {
                 return;
@@ -320,7 +320,7 @@ public class InfoProjector : MonoBehaviour {
         } else {
             // While aggressive the cutoff ramps between 0 and 1 at the pulse rate, flipping the
             // rate's sign at each end; with a rate of 2 one full sweep takes half a second.
-            if (m_ai.stateOfMind == AIBehaviour.StateOfMind.Agro) {
+            if (m_ai != null && m_ai.stateOfMind == AIBehaviour.StateOfMind.Agro) {
                 m_agroCutoff += m_agroCutOffPulseRate * dt;
                 if (m_agroCutOffPulseRate > 0f && m_agroCutoff >= 1f) {
                     // The rate field itself is negated, so it is left negative whenever the pulse
