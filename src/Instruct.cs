@@ -153,6 +153,7 @@ public class Instruct : AIBehaviour
 				else
 				{
 					Debug.LogWarning("Can't get to target so giving up", AIObj);
+					if(m_coroutine != null)	AIObj.StopCoroutine(m_coroutine);
 					Kill();
 				}
 			}
