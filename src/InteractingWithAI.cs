@@ -283,11 +283,12 @@ public class InteractingWithAI : AIBehaviour
 	public override void ExecuteBehaviour(UpdateTime updateTime)
 	{
 		base.ExecuteBehaviour(updateTime);
-		// The update goes on after KillSelf, so the partner fields are still read for the rest of
+		// The update stops after KillSelf, so the partner fields are not read for the rest of
 		// this update.
 		if(ConversationTargetValid() == false)
 		{
 			KillSelf();
+			return;
 		}
 
 		if(CurrentInteractionStatus == InteractionStatus.Transimitter)
@@ -308,6 +309,15 @@ public class InteractingWithAI : AIBehaviour
 					m_AnimationsSet = true;
 					if(AIObj.AIVO != null)
 						AIObj.AIVO.RequestPlayVO(VOManager.VO.Conversation, GetVOScenario(m_InteractType), true);
+				}
+				else if(m_targetNode == null)
+				{
+					SimpleNode simpleNode = new SimpleNode();
+					if(simpleNode.SetTargetPositionCheckReturnValue( m_InteractingAI.transform.position, true ))
+					{
+						PopulateTargetNodeList(simpleNode, false, -1);
+						m_targetNode = simpleNode;
+					}
 				}
 				else if((targetPos - m_InteractingAI.transform.position).sqrMagnitude >= 0.5f)
 				{
