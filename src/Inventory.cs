@@ -467,9 +467,9 @@ public class Inventory : Photon.MonoBehaviour, IPunObservable
 									//where there is space in slots
 									foreach (Item[] weaponSlot in m_StoredWeapons)
 									{
-										if (weaponSlot != null && weaponSlot.Length > m_WeaponSelectState)
+										if (weaponSlot != null && weaponSlot.Length > 0)
 										{
-											Item arrItem = weaponSlot[m_WeaponSelectState];
+											Item arrItem = weaponSlot[0];
 											if (arrItem != null && gun.m_itemType == arrItem.m_itemType) //can't carry two same guns
 											{
 												result &= ~PickupResult.CanPickUp;
