@@ -50,7 +50,7 @@ public class InventoryDropsBag : MonoBehaviour
     Helpers.AddToArray(ref m_all, this);
   }
   
-  private void Destroy()
+  private void OnDestroy()
   {
       Helpers.RemoveFromArrayQuick(ref m_all, this);
   }
