@@ -18,9 +18,9 @@ public class ItemHighlight : MonoBehaviour
         m_renderer = GetComponent<Renderer>();
 
         m_time = 0.0f;
-        // The loop length is the product of the two curves' last key times. For example, 2 and 1.5
-        // give 3. Each curve needs at least one key.
-        m_maxTime = m_scaleFCurve.keys[m_scaleFCurve.length - 1].time * m_alphaFCurve.keys[m_alphaFCurve.length - 1].time;
+        // The loop length is the longer of the two curves' last key times. For example, 2 and 1.5
+        // give 2. Each curve needs at least one key.
+        m_maxTime = Mathf.Max(m_scaleFCurve.keys[m_scaleFCurve.length - 1].time, m_alphaFCurve.keys[m_alphaFCurve.length - 1].time);
 	}
 
     private void OnDestroy()
