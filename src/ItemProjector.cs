@@ -82,6 +82,11 @@ public class ItemProjector : System.IDisposable
     private float m_radiusScaler = 1.0f;
 
     /// <summary>
+    /// Time within m_timeActive at which this mine's outer circle starts moving; float.MaxValue means it has not started.
+    /// </summary>
+    private float m_mineMoveOutTime = float.MaxValue;
+
+    /// <summary>
     /// Sets the overall alpha of the projector material.
     /// </summary>
     /// <param name="alpha">Alpha value to use.</param>
@@ -236,7 +241,7 @@ public class ItemProjector : System.IDisposable
         // instance; the source material is shared and never changed here.
         m_projectionMaterial = GameObject.Instantiate(m_sourceProjectionMaterial);
         // The returned data is shared by every projector with the same type and prepend name, so
-        // state stored on it (such as the mine move-out time) is seen by all of them.
+        // state stored on it is seen by all of them.
         m_localData = GetData(m_type, texturePrependName);
 
         // Cookie texture
@@ -458,7 +463,7 @@ public class ItemProjector : System.IDisposable
                 MineData mineData = (m_localData as MineData);
                 // Starts the outer circle anim from now: (m_timeActive - m_moveOutTime) / 0.3
                 // reaches 1 after 0.3 s.
-                mineData.m_moveOutTime = m_timeActive;
+                m_mineMoveOutTime = m_timeActive;
             }
             break;
             case ProjectorType.BodyHider:
@@ -565,7 +570,7 @@ public class ItemProjector : System.IDisposable
                         m_localData.m_computeShader.SetFloat("centerFlashLerpVal", lerpValue);
 
                         // Outer circle anim
-                        float percent = Mathf.Clamp01((m_timeActive - data.m_moveOutTime) / 0.3f);
+                        float percent = Mathf.Clamp01((m_timeActive - m_mineMoveOutTime) / 0.3f);
                         m_localData.m_computeShader.SetFloat("outerCircleLerpVal", percent);
                         m_localData.m_computeShader.SetFloat("outerCircleSizeScaler", m_radiusScaler);
 
@@ -595,7 +600,7 @@ public class ItemProjector : System.IDisposable
                         m_localData.m_computeShader.SetTexture(m_localData.m_computeShaderKernel, "outerTexture", data.m_outerTexture);
 
                         // Outer circle anim
-                        float percent = m_timeActive % 0.6f;
+                        float percent = Mathf.Clamp01(m_timeActive / 0.6f);
                         InternalSetProjectorAlpha(1f - percent);
                         m_localData.m_computeShader.SetFloat("outerCircleLerpVal", percent);
                         m_localData.m_computeShader.SetFloat("outerCircleSizeScaler", m_radiusScaler);
@@ -748,6 +753,7 @@ public class ItemProjector : System.IDisposable
             // activation replays the animation.
             m_requiresCompute = true;
             m_timeActive = 0f;
+            m_mineMoveOutTime = float.MaxValue;
         }
     }
 
