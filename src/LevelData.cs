@@ -166,7 +166,7 @@ public class LevelData : GenericDeterministicUpdateObject
             if (DebugHelpers.LogGroupActive(DebugHelpers.LogGroup.LevelLoadUnloadAsyncProgress))
             {
                 string FromType = NetConfig.NetLevelLoadMethod == NetConfig.LevelLoadingMode.Asynchronous ? "ASYNC" : "SYNC";
-                DebugHelpers.LogFormat(DebugHelpers.LogGroup.LevelLoadUnloadAsync, "SetLevelLoadState: [{0}] : {1} : {2} : {3} :--->: {4}", DiffTimeInS, FromType, m_LevelSessionData.LoadedLevelName, m_levelLoadState, newState);
+                DebugHelpers.LogFormat(DebugHelpers.LogGroup.LevelLoadUnloadAsync, "SetLevelLoadState: [{0}] : {1} : {2} : {3} :--->: {4}", DiffTimeInS, FromType, m_LevelSessionData != null ? m_LevelSessionData.LoadedLevelName : string.Empty, m_levelLoadState, newState);
             }
 
             string FromModeType = NetConfig.NetLevelLoadMethod == NetConfig.LevelLoadingMode.Asynchronous ? "A" : "S";
