@@ -97,7 +97,7 @@ public partial class LevelEdgeData
 	public static float GetDeviationAngleDegrees(Vector3 leftPos, Vector3 ourPos, Vector3 rightPos)
 	{
 		Vector3 toThis = (ourPos - leftPos).normalized, toRight = (rightPos - ourPos).normalized;
-		return Mathf.Acos(Vector3.Dot(toThis, toRight)) * Mathf.Rad2Deg;
+		return Mathf.Acos(Mathf.Clamp(Vector3.Dot(toThis, toRight), -1.0f, 1.0f)) * Mathf.Rad2Deg;
 	}
 
 	/// <summary>
@@ -150,7 +150,7 @@ public partial class LevelEdgeData
 		for (int index = 0; index < numPoints; ++index) {
 			// Acos gives only the size of the turn, from 0 to pi. The sign is taken on the next
 			// line.
-			float amountTurned = Mathf.Acos( Vector2.Dot(prevDir, nextDir) );
+			float amountTurned = Mathf.Acos( Mathf.Clamp(Vector2.Dot(prevDir, nextDir), -1.0f, 1.0f) );
 			float sign = Mathf.Sign( Vector2.Dot(prevNorm, nextDir) );
 			amountTurnedInTotal += amountTurned * sign;
 			length += toNextLength;
@@ -943,6 +943,10 @@ public partial class LevelEdgeData
 
 	public bool FirstLineIntersection(Vector3 start, Vector3 end, float maxYDelta, out SurfaceLineIntersectionData hit)
 	{
+		if (!HasEdgeSurfaces()) {
+			hit = new SurfaceLineIntersectionData();
+			return false;
+		}
 		return FirstLineIntersection(start, end, maxYDelta, ref m_data, out hit);
 	}
 
