@@ -240,8 +240,8 @@ public class LevelEdges : GenericDeterministicUpdateObject
 			// toP0 is negated so both vectors follow the walking direction. A straight
 			// continuation then gives an angle of 0, and minPointAngleRadians rejects corners that
 			// are too shallow.
-			Vector2	toP0Normalised2D = -new Vector2(toP0Normalised.x, toP0Normalised.z);
-			Vector2	toP2Normalised2D = new Vector2(toP2Normalised.x, toP2Normalised.z);
+			Vector2	toP0Normalised2D = -new Vector2(toP0Normalised.x, toP0Normalised.z).normalized;
+			Vector2	toP2Normalised2D = new Vector2(toP2Normalised.x, toP2Normalised.z).normalized;
 
 			//	Only try to get a point on the edge if the angle isn't too shallow
 			if(Mathf.Acos(Vector2.Dot(toP0Normalised2D, toP2Normalised2D)) >= vapp.minPointAngleRadians)
@@ -286,15 +286,16 @@ public class LevelEdges : GenericDeterministicUpdateObject
 						  float minPointAngleDegrees)
 	{
 		// The delegate and parameter object are created lazily per thread, since the fields are
-		// ThreadStatic. They are reused on each call, so calls on the same thread must not
-		// overlap.
-		if(m_getPointsSurfaceDelegate==null)
+		// ThreadStatic, and again when another instance calls. They are reused on each call, so
+		// calls on the same thread must not overlap.
+		if(m_getPointsSurfaceDelegate==null || m_getPointsSurfaceDelegate.Target != this)
 		{
 			m_getPointsSurfaceDelegate = GetPointsSurfaceDelegate;
 			m_validateAddPointParams = new ValidateAddPointParams();
 		}	
 		Vector3	referenceForwardNoY = referenceForwards;
-		// This does nothing when the reference is outside every surface or when forwards cannot be
+		ret.arrayCount = 0;
+		// This finds no points when the reference is outside every surface or when forwards cannot be
 		// flattened in Y, for example when it points straight up.
 		if(levelEdgeData.PointInWorld(referencePosition, maxYDelta) != -1 && CameraHelpers.FlattenNormaliseVectorInY(ref referenceForwardNoY))
 		{
