@@ -73,7 +73,7 @@ public class LoadDataAsync
         private FileStream m_fileStream;
         private int m_len;
         private byte[] m_bytes;
-        private bool m_finished = false;
+        private volatile bool m_finished = false;
 
         public LoadDataAsyncFileIO(int userId, string dir, string filename)
         {
@@ -124,8 +124,6 @@ public class LoadDataAsync
             /// don't forget to call Close on the file stream.
             myFileStream.Close();
 
-            myself.m_finished = true;
-
             // Data is set only when one read returned the whole file; a short read leaves data
             // null while still reporting finished.
             if (read == m_len)
@@ -134,6 +132,8 @@ public class LoadDataAsync
                 // survive the round trip.
                 myself.data = Encoding.ASCII.GetString(m_bytes);
             }
+
+            myself.m_finished = true;
         }
 
         public override bool Finished()
@@ -212,9 +212,16 @@ public class LoadDataAsync
                     // convert back from our base-64 encoding
                     string b64 = Encoding.ASCII.GetString( m_bytes );
                     // The saver stores base-64 text, so this reverses that; a malformed file
-                    // throws FormatException here before m_finished is set.
-                    m_bytes = Convert.FromBase64String( b64 );
-                    data = Encoding.ASCII.GetString(m_bytes);
+                    // is logged and leaves data null.
+                    try
+                    {
+                        m_bytes = Convert.FromBase64String( b64 );
+                        data = Encoding.ASCII.GetString(m_bytes);
+                    }
+                    catch (FormatException)
+                    {
+                        Debug.LogErrorFormat( "Steam Async Read returned data that is not valid base-64.");
+                    }
                 }
                 else
                 {
