@@ -254,6 +254,8 @@ public class LocalSearch : AIBehaviour
 
     HashSet<int> m_searchedZones = new HashSet<int>();
 
+    INode m_pendingPath = null;
+
     public LocalSearch() : base(Type.LocalSearch)
     { }
 
@@ -481,7 +483,8 @@ public class LocalSearch : AIBehaviour
                 }
                 else
                 {
-                    INode path = GetPath();
+                    INode path = m_pendingPath != null ? m_pendingPath : GetPath();
+                    m_pendingPath = null;
                     if (path != null)
                     {
                         float lookAheadDistance = CalculateLookAheadDistance(path);
@@ -491,6 +494,10 @@ public class LocalSearch : AIBehaviour
                             // The current node list is finished, so the next room's route replaces
                             // it.
                             PopulateTargetNodeList(path, false, int.MaxValue);
+                        }
+                        else
+                        {
+                            m_pendingPath = path;
                         }
                     }
                     else
@@ -706,6 +713,7 @@ public class LocalSearch : AIBehaviour
                 {
                     startingZone = otherDoor.m_zoneIndex;
                     zone = otherZone;
+                    startingZonePoint = -1;
                     break;
                 }
             }
