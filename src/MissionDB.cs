@@ -84,8 +84,8 @@ public class MissionDB
     }
 
     /// <summary>
-    /// Static and shared by every MissionDB; Add throws on an existing key, so a second constructor
-    /// call, or two sprites with the same name, raises an ArgumentException.
+    /// Static and shared by every MissionDB; each constructor call sets entries by name, so a later
+    /// sprite with the same name replaces an earlier one.
     /// </summary>
     static private Dictionary<String, Sprite> m_objectiveIcons = new Dictionary<String, Sprite>((IEqualityComparer<String>)StringComparer.Ordinal);
     private void PreloadObjectiveIcons()
@@ -93,7 +93,7 @@ public class MissionDB
         Sprite[] missionIcons = Resources.LoadAll<Sprite>("ObjectiveIcons/");
         foreach(Sprite icon in missionIcons)
         {
-            m_objectiveIcons.Add(icon.name, icon);
+            m_objectiveIcons[icon.name] = icon;
         }
     }
 
