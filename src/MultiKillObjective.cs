@@ -14,6 +14,7 @@ public class MultiKillObjective : MonoBehaviour, IHealthListener {
 
     private HashSet<Health> m_registeredHealthComponents = new HashSet<Health>();
     private HashSet<GameObject> m_locations = new HashSet<GameObject>();
+    private HashSet<Spawner> m_firedSpawners = new HashSet<Spawner>();
 
     //----------------------------------------------------------
 
@@ -23,9 +24,8 @@ public class MultiKillObjective : MonoBehaviour, IHealthListener {
                 if (health.Dead()) {
                     // The damaged target is known to be dead, so it is skipped and only the others
                     // are checked.
-                    bool objectiveMet = true;
-                    // This only checks targets registered so far; if the known ones die before a
-                    // spawner fires, the objective completes early.
+                    // Every target spawner must have fired before the objective can be met.
+                    bool objectiveMet = m_targetCharacterSpawners == null || m_firedSpawners.Count >= m_targetCharacterSpawners.Distinct().Count();
                     foreach (Health healthItem in m_registeredHealthComponents) {
                         if (healthItem != health && !healthItem.Dead()) {
                             objectiveMet = false;
@@ -97,6 +97,7 @@ public class MultiKillObjective : MonoBehaviour, IHealthListener {
     }
 
     public void SpawnCallback(Spawner spawner, GameObject objectSpawned) {
+        m_firedSpawners.Add(spawner);
         Health health = objectSpawned.GetComponent<Health>();
         if (health != null) {
             health.AddHealthChangeListener(this);
