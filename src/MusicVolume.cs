@@ -40,7 +40,10 @@ public class MusicVolume : MonoBehaviour
 	{
 		// Stops immediately with no fade, so music does not keep playing after the volume is
 		// turned off.
-		m_musicManager.StopMusic(m_audioClip, 0f);
+		if (m_musicManager != null)
+		{
+			m_musicManager.StopMusic(m_audioClip, 0f);
+		}
 	}
 
 	private void FilteredOnTriggerEnter(Collider collider)
