@@ -300,8 +300,14 @@ public class NavMeshLoader : ScriptableObject
                         GraphNode start = left.node;
                         GraphNode end = right.node;
                         GraphHitInfo hit;
-                        graph.Linecast((Vector3)start.position, BL, start, out hit, nodes);
-                        graph.Linecast((Vector3)end.position, BR, end, out hit, nodes);
+                        if (start != null)
+                        {
+                            graph.Linecast((Vector3)start.position, BL, start, out hit, nodes);
+                        }
+                        if (end != null)
+                        {
+                            graph.Linecast((Vector3)end.position, BR, end, out hit, nodes);
+                        }
                     }
                 }
             }
