@@ -143,10 +143,16 @@ public class NetDisconnectUI : GenericDeterministicUpdateObject
 			// This runs after the hub scene has loaded and reopens the room so it can be joined
 			// again.
 			FadeinOut.GetFader().FadeOut( sceneName, level => {
-				SafeHouseVanSwapper.Instance.OnUDCHostMigrationNewMasterClient( );
+				if (SafeHouseVanSwapper.Instance != null)
+				{
+					SafeHouseVanSwapper.Instance.OnUDCHostMigrationNewMasterClient( );
+				}
 				NetRoomGameView.Instance.RoomLockedMode = false;
 				NetManager.RoomOpenAndVisible( );
-				SafeHouseVanSwapper.Instance.ForcedExitToOfflineSafehouse = false;
+				if (SafeHouseVanSwapper.Instance != null)
+				{
+					SafeHouseVanSwapper.Instance.ForcedExitToOfflineSafehouse = false;
+				}
 			}
 			, null
 			);
