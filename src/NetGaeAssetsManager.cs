@@ -502,10 +502,19 @@ public class NetGaeAssetsManager : MonoBehaviour
 			gameAssetEntry.ResponseTime = DateTime.Now;
 			gameAssetEntry.ValidDownload = false;
 
-			// Starts a new download with the same arguments, so a failure that keeps happening
-			// keeps requesting the file.
-			StartCoroutine( StartGameAssetDataDownload(dirname, assetname, version, OnDownloadGameAssetComplete ) );
+			// Starts a new download with the same arguments after a delay, so a failure that keeps
+			// happening keeps requesting the file at a limited rate.
+			StartCoroutine( RetryGameAssetDataDownload( dirname, assetname, version ) );
 		}
+	}
+
+	//=============================================================
+	private const float kAssetRetryDelaySeconds = 5.0f;
+
+	private IEnumerator RetryGameAssetDataDownload(String dirname, String assetname, int version)
+	{
+		yield return new WaitForSeconds( kAssetRetryDelaySeconds );
+		yield return StartCoroutine( StartGameAssetDataDownload(dirname, assetname, version, OnDownloadGameAssetComplete ) );
 	}
 
 	//=============================================================
