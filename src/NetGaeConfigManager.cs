@@ -313,6 +313,9 @@ public class NetGaeConfigManager : GenericDeterministicUpdateObject
         if (m_requestBuildVersionActive &&
             NetTimeManager.Instance.GetLocalTimeInMS() > m_nextRequestToServer)
         {
+            // Ask the server for the latest config.
+            GetLatestGameAssetsConfig();
+
             // Increment next request time.
             m_nextRequestToServer = NetTimeManager.Instance.GetLocalTimeInMS() + m_serverBuildPollTime;
         }
@@ -535,8 +538,8 @@ public class NetGaeConfigManager : GenericDeterministicUpdateObject
 
             // store and process as many files as the server needs us to download.
             IList cfgAssetFileList = (IList)cfgEntry[NetGaeConfig.RConfigAssetKey];
-            // Assets are appended to the existing list, so a version received again ends up with
-            // duplicate assets.
+            // The asset list is rebuilt, so a version received again replaces its earlier assets.
+            newConfig.GameAssets = new List<NetGAInfo>();
             for (int j = 0; j < cfgAssetFileList.Count; ++j)
             {
                 var newInfo = new NetGAInfo();
