@@ -173,8 +173,8 @@ public class NetGaeFriendsManager : GenericDeterministicUpdateObject
 		{
 			if (m_serverAddFriendsList.Count > 0 || m_serverLostFriendsList.Count>0)
 			{
-				// At most one request is in flight. m_serverFriendsOperationActive is cleared only
-				// by the add and delete callbacks. The add queue is checked first each frame, so
+				// At most one request is in flight. m_serverFriendsOperationActive is cleared once
+				// an add or delete reply arrives, even a failed one. The add queue is checked first each frame, so
 				// every add is sent before the first delete.
 				if (m_serverAddFriendsList.Count > 0 
 					&& m_serverAddFriendsRequestIndex < m_serverAddFriendsList.Count 
@@ -647,14 +647,15 @@ public class NetGaeFriendsManager : GenericDeterministicUpdateObject
 		}
 		
         yield return httpRequest.Send();
+		m_serverFriendsOperationActive = false;
 		if(DebugHelpers.LogNetGroupActive(DebugHelpers.LogNetGroup.NetGaeFriends) && httpRequest.response.Text != null)
 		{
 			DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetGaeFriends , "StartAddPlayerFriend : Response = {0}",httpRequest.response.Text);
 		}
 		
         // If the request fails, or the reply cannot be parsed or lacks a list, the callback never
-        // runs. m_serverFriendsOperationActive then stays set and no further queued request is
-        // sent.
+        // runs. m_serverFriendsOperationActive is already cleared above, so the next queued
+        // request is still sent.
         if(httpRequest.exception != null)
 		{
             Debug.LogWarning(httpRequest.exception);
@@ -811,6 +812,8 @@ public class NetGaeFriendsManager : GenericDeterministicUpdateObject
 		
 		yield return httpRequest.Send();
 		
+		m_serverFriendsOperationActive = false;
+		
 		if(DebugHelpers.LogNetGroupActive(DebugHelpers.LogNetGroup.NetGaeFriends))
 		{
 			DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetGaeFriends, "StartDeletePlayerFriend : Response = {0}",httpRequest.response.Text);
@@ -865,7 +868,7 @@ public class NetGaeFriendsManager : GenericDeterministicUpdateObject
 				}
 			}
 			
-			// As with adds, the callback that releases the queue runs only when the reply holds a
+			// As with adds, the callback runs only when the reply holds a
 			// friends list.
 			if(callback != null && friendsList != null)
 			{
