@@ -191,6 +191,7 @@ public class NetGaeLeaderboardManager : MonoBehaviour
     // ----------------------------------------------------
     private Dictionary<string, LeaderboardView> m_lbAllGameTables = new Dictionary<string, LeaderboardView>(StringComparer.Ordinal);
     private string m_lastWriteLB = string.Empty;
+    private bool m_lastWriteHardcore = false;
     private LeaderboardRow m_lastWriteRow = new LeaderboardRow( 0, string.Empty, 0, 0, string.Empty );
 
     // Awake is called when the GAEwork object created
@@ -362,8 +363,8 @@ public class NetGaeLeaderboardManager : MonoBehaviour
              */
             lbTableList.ServerLBCacheFlushFlag = false;
 
-            // While a request is outstanding no new one is scheduled; the flag is cleared only in
-            // OnLeaderboardDownLoadComplete, so a failed or row-less request leaves it set.
+            // While a request is outstanding no new one is scheduled; the flag is cleared in
+            // OnLeaderboardDownLoadComplete or on a failed request, so a row-less request leaves it set.
             if ( !lbTableList.ServerLBRequestFlag )
             {
                 /* Kick off a request, if GAE has not already fire off a request */
@@ -583,7 +584,7 @@ public class NetGaeLeaderboardManager : MonoBehaviour
 
         // Only a download for the table last written to is checked against that write, so a late
         // read that predates our own post can be detected.
-        if ( ( m_lastWriteLB.Equals ( lbName ) ) && ( lbDownloadRows.Count > 0 ) )
+        if ( ( m_lastWriteLB.Equals ( lbName ) ) && ( m_lastWriteHardcore == hardcoreMode ) && ( lbDownloadRows.Count > 0 ) )
         {
             int result = -1;
 
@@ -794,11 +795,12 @@ public class NetGaeLeaderboardManager : MonoBehaviour
         yield return httpRequest.Send();
         List<LeaderboardRow> results = new List<LeaderboardRow>();
 
-        // On a transport error or non-200 status the coroutine ends without calling back, so
-        // ServerLBRequestFlag stays true for this table.
+        // On a transport error or non-200 status the coroutine ends without calling back, after
+        // clearing ServerLBRequestFlag for this table.
         if ( httpRequest.exception != null )
         {
             Debug.LogWarning( httpRequest.exception );
+            lbTableList.ServerLBRequestFlag = false;
             // don't update the ServerRequestTimeStamp
             yield break;
         }
@@ -808,6 +810,7 @@ public class NetGaeLeaderboardManager : MonoBehaviour
             if ( httpStatusCode != 200 )
             {
                 UnityEngine.Debug.LogErrorFormat( "StartGetLeaderboard: Error {0}- URL:{1} - LB={2} MODE={3}", httpStatusCode, fullUrlRequest, lbTableList.ServerTableName, lbMode.ToString() );
+                lbTableList.ServerLBRequestFlag = false;
 
                 // don't update the ServerRequestTimeStamp
                 yield break;
@@ -1112,6 +1115,7 @@ public class NetGaeLeaderboardManager : MonoBehaviour
             // downloads.
             m_lastWriteRow.Rank = -1; // we don't support retrieve player-based rank
             m_lastWriteLB = leaderboardName;
+            m_lastWriteHardcore = hardcoreMode;
         }
 
         HTTP.Request httpRequest = new HTTP.Request( "POST", uriAction, postLBForm );
