@@ -23,6 +23,7 @@ public class NetGaeLoginManager : GenericDeterministicUpdateObject
     
     // Error handlers
     private int m_lastLogInErrorStatus = -1;
+    private float m_loginRetryDelay = 1f;
 
     public override bool DoFixedUpdate{ get{ return false; }}
     public override bool DoLateUpdate{ get{ return false; }}
@@ -173,7 +174,14 @@ public class NetGaeLoginManager : GenericDeterministicUpdateObject
             DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetGaeLogin, "ErrorHandler_LoginAction : RESCHEDULE -- authType={0} userName={1}", authType, userName);
         }
 
-        StartCoroutine(Login(authType, userName, password));
+        StartCoroutine(RetryLogin(authType, userName, password));
+    }
+
+    private IEnumerator RetryLogin(string authType, string userName, string password)
+    {
+        yield return new WaitForSeconds(m_loginRetryDelay);
+        m_loginRetryDelay = Mathf.Min(m_loginRetryDelay * 2f, 60f);
+        yield return StartCoroutine(Login(authType, userName, password));
     }
 
     /// <summary>
@@ -244,6 +252,7 @@ public class NetGaeLoginManager : GenericDeterministicUpdateObject
             else
             {
                 m_lastLogInErrorStatus = -1;
+                m_loginRetryDelay = 1f;
 
                 if (DebugHelpers.LogNetGroupActive(DebugHelpers.LogNetGroup.NetGaeLogin))
                     DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetGaeLogin, "Login : POST - response = {0}", httpRequest.response.Text);
