@@ -48,8 +48,8 @@ public class NetGaePlayerData
         m_netDebugHelper = (string)playerDict[pdNetDebugHelperKey];
         m_analyticsTracker = (string)playerDict[pdAnalyticsTrackerKey];
         m_analyticsEvents = (string)playerDict[pdAnalyticsEventsKey];
-        m_b64PlayerName = (string)playerDict[pdDisplayNameKey];
-        m_b64PlayerId = (string)playerDict[pdPlayerIdKey];
+        B64PlayerName = (string)playerDict[pdDisplayNameKey];
+        B64PlayerId = (string)playerDict[pdPlayerIdKey];
     }
 
     /// <summary>
