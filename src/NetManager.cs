@@ -93,6 +93,12 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
 
     private static NetManager m_instance;
 
+    /// <summary>
+    /// A join asked for while still in a room waits here until the client is back on the master server.
+    /// </summary>
+    private static string m_pendingJoinRoomName;
+    private static bool m_pendingJoinRandomRoom;
+
     #region SingletonMonoBehaviour
 
     /// <summary>
@@ -285,6 +291,8 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
         }
 
         m_lastNetDisconnectCause = null;
+        m_pendingJoinRoomName = null;
+        m_pendingJoinRandomRoom = false;
     }
 
     // Un-usable! --- This is for the connection to the master server (nameserver) only!!!
@@ -317,6 +325,31 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
     public void OnConnectedToPhoton()
     {
         m_lastNetDisconnectCause = null;
+    }
+
+    public void OnConnectedToMaster()
+    {
+        JoinPendingRoom();
+    }
+
+    public void OnJoinedLobby()
+    {
+        JoinPendingRoom();
+    }
+
+    private static void JoinPendingRoom()
+    {
+        if (m_pendingJoinRoomName != null)
+        {
+            string roomName = m_pendingJoinRoomName;
+            m_pendingJoinRoomName = null;
+            PhotonNetwork.JoinRoom(roomName);
+        }
+        else if (m_pendingJoinRandomRoom)
+        {
+            m_pendingJoinRandomRoom = false;
+            PhotonNetwork.JoinRandomRoom();
+        }
     }
     #endregion // PhotonCallbackMessages
 
@@ -581,11 +614,18 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
     // With Photon matchmaking we are able to re-join 
     public static bool JoinRoom(string roomName)
     {
-        // Any current room is left first, and the join is requested in the same call. The return
-        // value is Photon's answer for the join request only.
+        // Any current room is left first. Online, the join then waits until the client is back on
+        // the master server and true is returned; otherwise the return value is Photon's answer
+        // for the join request.
         if (PhotonNetwork.room != null)
         {
             PhotonNetwork.LeaveRoom();
+            if (!PhotonNetwork.offlineMode)
+            {
+                m_pendingJoinRoomName = roomName;
+                m_pendingJoinRandomRoom = false;
+                return true;
+            }
         }
 
         return PhotonNetwork.JoinRoom(roomName);
@@ -596,6 +636,12 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
         if (PhotonNetwork.room != null)
         {
             PhotonNetwork.LeaveRoom();
+            if (!PhotonNetwork.offlineMode)
+            {
+                m_pendingJoinRoomName = null;
+                m_pendingJoinRandomRoom = true;
+                return true;
+            }
         }
 
         return PhotonNetwork.JoinRandomRoom();
@@ -800,9 +846,11 @@ public class NetManager : PhotonGenericDeterministicUpdateObject
 
     public void OnClientDisconnectEvent()
     {
-        // The event is invoked without a null check, so at least one handler must be subscribed or
-        // this throws.
-        OnClientDisconnect();
+        // With no handler subscribed this does nothing.
+        if (OnClientDisconnect != null)
+        {
+            OnClientDisconnect();
+        }
     }
 
     static NetworkManagerState.ConnectionState s_lastNetworkState;
