@@ -733,7 +733,7 @@ public void OnPhotonCustomRoomPropertiesChanged ( Hashtable propertiesThatChange
             DebugHelpers.LogMethod(DebugHelpers.LogNetGroup.NetworkAI, sceneViewID, viewsIDs);
         }
 
-		if( PhotonNetwork.isMasterClient && len > 1 ) {
+		if( PhotonNetwork.isMasterClient && len > 0 ) {
 			if( m_netView != null ) {
 				
 				StringBuilder sb = new StringBuilder( 128 );
