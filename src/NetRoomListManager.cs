@@ -283,8 +283,8 @@ public class NetRoomListManager : PhotonGenericDeterministicUpdateObject, IOnGUI
         {
             get
             {
-                // A room with MaxPlayers of zero counts as full for any player count.
-                return NumPlayers >= MaxPlayers;
+                // A room with MaxPlayers of zero has no limit and is never full.
+                return MaxPlayers > 0 && NumPlayers >= MaxPlayers;
             }
         }
     }
