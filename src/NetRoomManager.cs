@@ -999,16 +999,17 @@ public class NetRoomManager : NetPhotonSendMonoMessageTargetGenericDeterministic
 		}
 	}
 
-	public void ForcePlayersTimeoutCleanup()
+	public void ForcePlayersTimeoutCleanup(bool checkSpawning = true, bool checkRpcReady = true)
 	{
 		foreach (NetRoomManager.NetPlayerState netPlayerState in m_networkPlayerStateView)
 		{
 			if (netPlayerState.PlayerId != -1 && netPlayerState.NetView != -1)
 			{
-				// Any occupied slot still missing a phase is treated as quit. All its phase flags
-				// are forced true so the other all-player checks pass, and the disconnect pass in
-				// DUOUpdate removes it.
-				if (netPlayerState.Loaded == false || netPlayerState.PlayerSpawning == false || netPlayerState.PlayerRpcReady == false)
+				// Any occupied slot still missing the phase that timed out, or an earlier one, is
+				// treated as quit; later phases nobody has reached yet are not checked. All its phase
+				// flags are forced true so the other all-player checks pass, and the disconnect pass
+				// in DUOUpdate removes it.
+				if (netPlayerState.Loaded == false || (checkSpawning && netPlayerState.PlayerSpawning == false) || (checkRpcReady && netPlayerState.PlayerRpcReady == false))
 				{
 					DebugHelpers.LogFormat(DebugHelpers.LogGroup.PlayerCreate, "MC -- ForcePlayersTimeoutCleanup - playerId={0} NetViewId={1} loaded={2} Spawned={3}", netPlayerState.PlayerId, netPlayerState.NetView, netPlayerState.Loaded, netPlayerState.PlayerSpawning);
 
@@ -1078,7 +1079,7 @@ public class NetRoomManager : NetPhotonSendMonoMessageTargetGenericDeterministic
 
 			NetRoomListManager.Instance.LogOnScreen(DebugHelpers.LogGroup.LogLevelLoadUnloadAsync, "CheckAllPlayersFinishedSpawning: SPAWNING: Timeout");
 
-			ForcePlayersTimeoutCleanup();
+			ForcePlayersTimeoutCleanup(true, false);
 
 			return allPlayerLoaded;
 		}
@@ -1141,7 +1142,7 @@ public class NetRoomManager : NetPhotonSendMonoMessageTargetGenericDeterministic
 
 			NetRoomListManager.Instance.LogOnScreen(DebugHelpers.LogGroup.LogLevelLoadUnloadAsync, "CheckAllPlayersLevelLoaded: LOADED: Timeout");
 
-			ForcePlayersTimeoutCleanup();
+			ForcePlayersTimeoutCleanup(false, false);
 
 			return allPlayerLoaded;
 		}
