@@ -191,6 +191,11 @@ public class NetTokenManager : Photon.PhotonGenericDeterministicUpdateObject
         if (tokenId >= 0 && tokenId < _MaxNumTokens)
         {
             NetTokenMapping tokenData = m_netTokenIDMapping[tokenId];
+            if (tokenData == null)
+            {
+                tokenData = new NetTokenMapping(tokenId, -1, -1);
+                m_netTokenIDMapping[tokenId] = tokenData;
+            }
             if (m_netTokenIDMapping[tokenId].PlayerID == -1 && m_netTokenIDMapping[tokenId].SceneID == -1)
             {
                 tokenData.PlayerID = playerId;
