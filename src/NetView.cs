@@ -185,9 +185,16 @@ public class NetView : NetPhotonSendMonoMessageTarget
 			}
 			else
 			{
-				// PhotonNetwork.masterClient is read now, while still disconnected, so it must
-				// already be set or this throws.
-				StartCoroutine(SendRPCWhenConnected(methodName, PhotonNetwork.masterClient.ID, parameters));
+				// PhotonNetwork.masterClient is read now if already set; otherwise the call waits
+				// for the connection and then goes to the master client.
+				if(PhotonNetwork.masterClient != null)
+				{
+					StartCoroutine(SendRPCWhenConnected(methodName, PhotonNetwork.masterClient.ID, parameters));
+				}
+				else
+				{
+					StartCoroutine(SendRPCWhenConnected(methodName, NetTargets.MasterClient, parameters));
+				}
 			}
         }
     }
