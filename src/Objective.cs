@@ -11,7 +11,7 @@ public class Objective {
 
     /// <summary>
     /// Static, so waiting objectives outlive scenes until the primaries complete or the entry is
-    /// cleared; adding the same objective twice would throw.
+    /// cleared; CompleteObjective skips an objective already waiting, as adding it twice would throw.
     /// </summary>
     private static Dictionary<Objective, int[]> m_objectivesWaitingOnPrimary = new Dictionary<Objective, int[]>();
 
@@ -140,7 +140,7 @@ public class Objective {
     /// Uses player network view IDs, not array positions, as the player indices.
     /// </summary>
     public void CompleteObjective(UserManager.PlayerKind playerKind) {
-        if (!m_completed) {
+        if (!m_completed && !m_objectivesWaitingOnPrimary.ContainsKey(this)) {
             using (UserManager.PlayerEnumerable enumerable = UserManager.Instance.GetPlayerEnumerable(playerKind)) {
                 UserManager.Player[] playerArray = enumerable.ToArray();
 
