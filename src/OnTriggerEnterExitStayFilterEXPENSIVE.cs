@@ -123,8 +123,8 @@ public class OnTriggerEnterExitStayFilterEXPENSIVE : OnTriggerEnterExitFilterBas
     }
 
     /// <summary>
-    /// Stay is always appended without lookup or cancel, so several Stay calls in one frame are all
-    /// queued and each fires.
+    /// Stay is appended once per pair per frame; a Stay already pending for the pair is not queued
+    /// again.
     /// </summary>
     private void OnTriggerStay(Collider collider)
     {
@@ -133,7 +133,23 @@ public class OnTriggerEnterExitStayFilterEXPENSIVE : OnTriggerEnterExitFilterBas
             var k = new KeyData(this, collider);
             var d = new Data(k, Type.Stay);
 
+            bool lookUpContains = m_sharedData.m_lookUp.Contains(k);
+            if (lookUpContains)
+            {
+                for (int i = 0; i < m_sharedData.m_pendingCount; i++)
+                {
+                    if (m_sharedData.m_pending[i].Equals(d))
+                    {
+                        return;
+                    }
+                }
+            }
+
             m_sharedData.addPending(d);
+            if (!lookUpContains)
+            {
+                m_sharedData.m_lookUp.Add(k);
+            }
         }
     }
 }
