@@ -46,8 +46,9 @@ public class PlacedItem : AffectFromPointVolume, IHealthListener
     {
         if (health == m_health)
         {
-            if (health.Dead())
+            if (health.Dead() && !m_alreadyActivated)
             {
+                m_alreadyActivated = true;
                 StartCoroutine(Detonate());
             }
         }
@@ -177,8 +178,8 @@ public class PlacedItem : AffectFromPointVolume, IHealthListener
     }
 
     /// <summary>
-    /// Can be started by both a contact and a death, and the death path is not guarded by
-    /// m_alreadyActivated, so it may run twice.
+    /// Can be started by both a contact and a death; both paths are guarded by
+    /// m_alreadyActivated, so it runs once.
     /// </summary>
     public IEnumerator Detonate()
     {
