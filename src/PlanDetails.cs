@@ -146,9 +146,8 @@ public class PlanDetails : GenericDeterministicUpdateObject, ILevelDataSerializa
     public bool m_hardcoreMode
     {
         get { return m_serializableData.m_hardcoreMode; }
-        // This setter never marks the plan dirty, so the change only goes out when some other edit
-        // triggers a publish.
-        set { m_serializableData.m_hardcoreMode = value; }
+        // Like the other plan setters, only the host or an offline game marks the plan dirty.
+        set { m_serializableData.m_hardcoreMode = value; m_updateCustomProperty = NetManager.offlineMode || NetManager.isMasterClient; }
     }
 
     #region Equipment Data
@@ -202,7 +201,7 @@ public class PlanDetails : GenericDeterministicUpdateObject, ILevelDataSerializa
         if (p != null)
         {
             //Never downgrade status
-            if (!upgraded && p.PlayerStats.GetCurrentUpgradeTierForItem(slotItem) > 0)
+            if (!upgraded && p.PlayerStats != null && p.PlayerStats.GetCurrentUpgradeTierForItem(slotItem) > 0)
             {
                 itemIsUpgraded = true;
             }
@@ -678,13 +677,13 @@ public class PlanDetails : GenericDeterministicUpdateObject, ILevelDataSerializa
     {
         base.Awake();
 
-        // The reset runs before m_netView and m_userManager are assigned. The profile setters
-        // called during it therefore can't send RPCs, and SetSlotItem depends on m_userManager
-        // already being set.
+        m_userManager = UserManager.Instance;
+
+        // The reset runs before m_netView is assigned. The profile setters called during it
+        // therefore can't send RPCs, and SetSlotItem depends on m_userManager already being set.
         ResetPlan();
 
         m_netView = GetComponent<NetView>();
-        m_userManager = UserManager.Instance;
     }
 
     public void ResetPlan()
