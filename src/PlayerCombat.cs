@@ -220,13 +220,17 @@ public class PlayerCombat : Combat
         // becomes invalid.
         if( !allowDisplayTakeDownPrompt ){ HidePrompt( ref _TakeDownPromptHandle ); }
 
-        // Granted ownership is used once and then cleared. This relies on targetAI still being
-        // found as a valid target in the same frame.
+        // Granted ownership is used once and then cleared. If targetAI is not found as a valid
+        // target in the same frame, the grant is dropped.
         if ( m_TakeDownOwnershipAssigned )
         {
             // A type4 or type5 target that is not stunned is not taken down; instead it shoves the
             // player.
-            if ( targetAI.ClassType != null && targetAI.ClassType.StartingType == ClassType.type.type4 && !targetAI.GetHealthComponent().Stunned() ||
+            if ( targetAI == null )
+            {
+                // No valid target this frame, so nothing is attacked.
+            }
+            else if ( targetAI.ClassType != null && targetAI.ClassType.StartingType == ClassType.type.type4 && !targetAI.GetHealthComponent().Stunned() ||
                  targetAI.ClassType != null && targetAI.ClassType.StartingType == ClassType.type.type5 && !targetAI.GetHealthComponent().Stunned() )
             {
                 if ( targetAI.CombatComponent != null )
@@ -419,10 +423,19 @@ public class PlayerCombat : Combat
             return;
         }
 
+        if( enemyToAttack == null )
+        {
+            DebugHelpers.LogErrorFormatOnceOnly( this, "Player Combat - Found no MovingEntity with netviewID - {0}", targetNetViewID );
+            return;
+        }
+
         AI targetToAttack = enemyToAttack as AI;
         // Resets the target's idle animation values so that its melee reaction is not blended with
         // an idle animation.
-        targetToAttack.ResetIdleAnimationValues();
+        if( targetToAttack != null )
+        {
+            targetToAttack.ResetIdleAnimationValues();
+        }
     }
     #endregion
 
