@@ -3,7 +3,7 @@ using System;
 using Newtonsoft.Json;
 
 /// <summary>
-/// Reads profile dictionaries so whole numbers come back as Int32 rather than Json.NET's default
+/// Reads profile dictionaries so whole numbers that fit come back as Int32 rather than Json.NET's default
 /// Int64, keeping int reads valid.
 /// </summary>
 public class ProfileInt32Converter : JsonConverter
@@ -33,8 +33,9 @@ public class ProfileInt32Converter : JsonConverter
 			object o;
 			if (reader.TokenType == JsonToken.Integer)
 			{
-				// Convert.ToInt32 throws OverflowException for values outside the 32-bit range.
-				o = Convert.ToInt32(reader.Value);
+				// Values outside the 32-bit range stay as Json.NET read them.
+				var l = reader.Value as long?;
+				o = (l.HasValue && l.Value >= int.MinValue && l.Value <= int.MaxValue) ? (object)Convert.ToInt32(l.Value) : reader.Value;
 			}
 			else
 			{
