@@ -313,11 +313,18 @@ public class ProfilePersistence : GenericDeterministicUpdateObject
 			var routine = this.StartCoroutine<bool>(SaveProfilesAsync());
 			yield return routine.coroutine;
 		}
+		else
+		{
+			lock (m_savingMutex)
+			{
+				m_saveInProgress = false;
+			}
+		}
 	}
 
 	/// <summary>
-	/// Waits for any running load, then writes every loaded profile one after another and clears
-	/// the save and dirty flags. This method never sets m_saveInProgress; it only clears it.
+	/// Waits for any running load, clears the dirty flag, then writes every loaded profile one after
+	/// another and clears the save flag. This method never sets m_saveInProgress; it only clears it.
 	/// </summary>
 	public IEnumerator SaveProfilesAsync()
 	{
@@ -341,6 +348,11 @@ public class ProfilePersistence : GenericDeterministicUpdateObject
 		}
 		while(!canBeginSave);
 
+		lock (m_dirtyMutex)
+		{
+			m_profilesDirty = false;
+		}
+
 		foreach (var profilesKeyValuePair in m_profiles)
 		{
 			var routine = this.StartCoroutine<bool>(SaveProfileAsync(profilesKeyValuePair.Value.UserID, profilesKeyValuePair.Key, profilesKeyValuePair.Value.PlayerProfile));
@@ -350,11 +362,6 @@ public class ProfilePersistence : GenericDeterministicUpdateObject
 		lock (m_savingMutex)
 		{
 			m_saveInProgress = false;
-		}
-
-		lock (m_dirtyMutex)
-		{
-			m_profilesDirty = false;
 		}
 	}
 	
