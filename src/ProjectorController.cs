@@ -132,7 +132,7 @@ public class ProjectorController : GenericDeterministicUpdateObject
         if (m_overrideDisableProjector && m_projector.enabled)
         {
             float t = deltaTime;
-            float n_t = 1.0f - Mathf.Clamp01(t / m_projectorFadeInTime);
+            float n_t = m_projectorFadeInTime > 0.0f ? 1.0f - Mathf.Clamp01(t / m_projectorFadeInTime) : 0.0f;
             m_projector.material.color = new Color(ProjectorColour.r, ProjectorColour.g, ProjectorColour.b, n_t);
 
             if (n_t <= 0.01f)
