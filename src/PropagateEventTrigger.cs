@@ -26,6 +26,10 @@ public class PropagateEventTrigger : MonoBehaviour
 		
 		foreach(Selectable selectable in childSelectables)
 		{
+			if(selectable.gameObject == gameObject)
+			{
+				continue;
+			}
 			AddEventTrigger(selectable.gameObject, trigger);
 		}
 	}
