@@ -50,8 +50,8 @@ public class RadioJammer : InventoryItem
     }
 
     /// <summary>
-    /// Forces the count to zero without stopping running coroutines, which will later decrement
-    /// from zero.
+    /// Forces the count to zero without stopping running coroutines, whose later decrements stop
+    /// at zero.
     /// </summary>
     public static void Reset()
     {
@@ -99,7 +99,7 @@ public class RadioJammer : InventoryItem
 
         yield return new WaitForSeconds(1.0f);
 
-        SetActiveCount(m_activeCount - 1);
+        SetActiveCount(Mathf.Max(0, m_activeCount - 1));
         coroutineHoster.Stop();
     }
 
