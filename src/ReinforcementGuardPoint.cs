@@ -49,14 +49,14 @@ public class ReinforcementGuardPoint : MonoBehaviour
     /// <summary>
     /// Ranking: a threat-level point beats one without, a higher threat level beats a lower one,
     /// and only among equals does approximate zone distance decide. The current point is kept
-    /// unless something strictly better or nearer is found, but its own distance is never measured,
-    /// so any available point at finite distance replaces it on the first tie.
+    /// unless something strictly better or nearer is found; its own distance is the starting
+    /// baseline for that comparison.
     /// </summary>
     private static ReinforcementGuardPoint GetBestAvailableGuardPoint(Vector3 referencePos, ReinforcementGuardPoint currentPoint, List<ReinforcementGuardPoint> guardPoints)
     {
         ZoneManager zoneManager = ZoneManager.Instance;
         ReinforcementGuardPoint bestPoint = currentPoint;
-        float bestDistance = float.MaxValue;
+        float bestDistance = currentPoint != null ? zoneManager.GetApproximateDistance(referencePos, currentPoint.transform.position) : float.MaxValue;
 
         foreach (ReinforcementGuardPoint guardPoint in guardPoints)
         {
