@@ -194,6 +194,7 @@ public class RemoteDistraction : PlaceableItem
         audioManager.Play("Wpn_TriggerRemote", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(owner));
         m_waitingToDetonate = true;
         float waitTime = 1.0f;
+        PlacedItem placedItem = m_lastPlacedItem;
         if (m_lastPlacedItem != null)
         {
             Distraction[] placedRemoteDistraction = m_lastPlacedItem.transform.root.gameObject.GetComponentsInChildren<Distraction>(true);
@@ -221,11 +222,14 @@ public class RemoteDistraction : PlaceableItem
         // Setting this flag lets PipControl leave its wait loop. It is set even if the placed item
         // was already destroyed.
         m_distractionOver = true;
-        if (m_lastPlacedItem != null)
+        if (placedItem != null)
         {
             m_waitingToDetonate = false;
-            Destroy(m_lastPlacedItem.transform.root.gameObject);
-            m_lastPlacedItem = null;
+            Destroy(placedItem.transform.root.gameObject);
+            if (m_lastPlacedItem == placedItem)
+            {
+                m_lastPlacedItem = null;
+            }
         }
 
 
