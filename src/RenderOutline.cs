@@ -181,7 +181,7 @@ public class RenderOutline : GenericDeterministicUpdateObject, IMultiFloorLayer
         base.Awake();
 
         // Define
-        runtimeRenderOnlyWhenInSightOfPlayer = false;
+        runtimeRenderOnlyWhenInSightOfPlayer = m_renderOnlyWhenInSightOfPlayer;
 
         // Try to automatically assign
         if (m_visionSenseTarget == null)
