@@ -39,7 +39,7 @@ public class ReverbVolume : AudioZoneBase
 		}
 		// Grows the bounds by the dropoff distance so positions just outside the colliders still
 		// reach the blending branch.
-		m_additiveVolumeBounds.Expand(m_dropoffDistance);
+		m_additiveVolumeBounds.Expand(m_dropoffDistance * 2f);
 	}
 
 	protected override void OnDestroy()
