@@ -57,7 +57,7 @@ public class RotateObjectTriggerTarget : TriggerTarget
 
 		m_holdBegun = true;
 
-		m_currentHoldTime = 0.0f;
+		m_currentHoldTime = Mathf.Max(0.0f, m_previousHoldTime);
 		// A zero hold time makes the Lerp fraction infinite or NaN.
 		m_conditionHoldTime = conditionMet.GetHoldTime(conditionMet.ConditionMetKey);
 	}
