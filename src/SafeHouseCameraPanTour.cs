@@ -131,6 +131,14 @@ public class SafeHouseCameraPanTour : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
+        // With an intro clip and a single node, that node has already been shown.
+        if (m_currentNodeIndex >= m_cameraPanNodes.Length)
+        {
+            m_currentNodeIndex = m_cameraPanNodes.Length - 1;
+            EndTour();
+            yield break;
+        }
+
         // Update only starts driving the tour after this wait.
         m_doingTour = true;
 
