@@ -338,7 +338,7 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
                 if (controlScheme == PlayerControls.ActionMapType.Default_PC_XBoxOne || controlScheme == PlayerControls.ActionMapType.Default_PC_XBox)
                 {
                     bool showConfigScreen = true;
-                    PlayerProfile playerProfile = player.PlayerStats.Profile;
+                    PlayerProfile playerProfile = (player.PlayerStats != null) ? player.PlayerStats.Profile : null;
                     if (playerProfile != null)
                     {
                         int controllerPreference = playerProfile.GameOptions.GetIntProfileValue("PreferredJoystickLayout", -1);
@@ -614,6 +614,11 @@ public class SafeHouseGameLogic : MonoBehaviour, IPhaseState
                 {
                     Debug.LogErrorFormat(this, "RPC_SafeHouseRequestPlayerJoin : NetView component missing from {0}", this.gameObject.name);
                 }
+            }
+            else
+            {
+                // No player was created, so no join reply follows; allow another request.
+                m_sentPlayerJoin = false;
             }
         }
     }
