@@ -483,7 +483,7 @@ public class SafeHouseVanSwapper : Photon.MonoBehaviour
                 if (apply)
                 {
                     // Once a level name is set, the mission and location strings are cleared.
-                    if(!m_planDetails.m_currentLevelName.Equals(string.Empty))
+                    if(m_planDetails != null && !m_planDetails.m_currentLevelName.Equals(string.Empty))
                     {
                         m_planDetails.m_missionString = string.Empty;
 				        m_planDetails.m_locationString = string.Empty;
