@@ -143,6 +143,11 @@ public class SearchMap : AIBehaviour
 			m_searchOverlord.RemoveAIFromSearch(AIObj);
 			m_objectiveZoneDoor = null;
 		}
+		if (m_pathFindingDisabledKey != -1)
+		{
+			AIObj.EnablePathFinding(m_pathFindingDisabledKey);
+			m_pathFindingDisabledKey = -1;
+		}
 		base.Destroying();
 	}
 	
