@@ -961,14 +961,14 @@ public class SecurityCameraBehaviour : GenericDeterministicUpdateObject, IPunObs
 
                     Vector3 currentFwd = transform.forward;
                     CameraHelpers.FlattenNormaliseVectorInY(ref currentFwd);
-                    // The dot is clamped to 0 to 1, so the measured angle never goes past 90
-                    // degrees; a limit above 90 is never reached.
-                    newRotationDegrees = Mathf.Acos(Mathf.Clamp01(Vector3.Dot(currentFwd, m_referenceForwardsWS))) * Mathf.Rad2Deg;
+                    // The dot is clamped to -1 to 1, so the measured angle runs from 0 to 180
+                    // degrees.
+                    newRotationDegrees = Mathf.Acos(Mathf.Clamp(Vector3.Dot(currentFwd, m_referenceForwardsWS), -1f, 1f)) * Mathf.Rad2Deg;
                 }
                 else
                 {
                     SetAngle(transform.rotation * Quaternion.AngleAxis(Time.deltaTime * trackingSpeed * m_rotationDirection, Vector3.up));
-                    newRotationDegrees = Mathf.Acos(Mathf.Clamp01(Vector3.Dot(transform.forward, m_referenceForwards))) * Mathf.Rad2Deg;
+                    newRotationDegrees = Mathf.Acos(Mathf.Clamp(Vector3.Dot(transform.forward, m_referenceForwards), -1f, 1f)) * Mathf.Rad2Deg;
                 }
 
                 bool updateRotationVector = true;
