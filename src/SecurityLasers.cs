@@ -43,6 +43,7 @@ public class SecurityLasers : GenericDeterministicUpdateObject, IHealthListener
 		{
 			DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetLaserTriggerTarget, "SecurityLasers.HealthChangedCallback: {0} : Disable Emitter - Health={1} m_wasStunned={2}", base.gameObject.name, m_health.Stunned(), m_wasStunned);
 		}
+		bool wasAlreadyStunned = m_wasStunned;
 		m_wasStunned = true;
 		SecurityLaserEmitter[] emitters = m_emitters;
 		foreach (SecurityLaserEmitter securityLaserEmitter in emitters)
@@ -55,7 +56,10 @@ public class SecurityLasers : GenericDeterministicUpdateObject, IHealthListener
 		{
 			return;
 		}
-		AudioGroup.LaserDeactivated();
+		if (!wasAlreadyStunned)
+		{
+			AudioGroup.LaserDeactivated();
+		}
 		// Asks for the power up sound timed to the end of the stun.
 		AudioGroup.RequestPowerOnSoundInSeconds(this, stunTime);
 	}
