@@ -19,7 +19,7 @@ public class SeenPlayerChase : DecisionBase
                 if (player != null && player.IsAliveNotDowned() && !Owner.BehaviourStack.CurrentBehaviourIsType<Chase>())
                 {
                     // reset anim state to defaults
-                    if (Owner.BipedAnimComponent != null)
+                    if (Owner.AnimatedObjComponent != null)
                     {
                         Owner.AnimatedObjComponent.SetAnimationBool(AnimationID.Reporting, false);
                     }
