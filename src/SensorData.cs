@@ -227,6 +227,8 @@ private class OutputData
         foreach (var pair in m_outputData.m_realSensorData)
         {
             var key = pair.Key;
+            if (numToDelete >= toDelete.Length)
+                System.Array.Resize(ref toDelete, toDelete.Length * 2);
             // Entries without a vision target are always dropped, so sounds (which carry no vision
             // target) persist only in the frame they are heard.
             if (!m_storedResults.m_sensorActive
@@ -290,7 +292,8 @@ private class OutputData
                 {
                     // Matching is by vision target, not by key, so the stored key is refreshed in
                     // place with this frame's data.
-                    if (pair.Key.visionSenseTarget == m_storedResults.m_sensedObjects[dataIndex].visionSenseTarget)
+                    if (pair.Key.visionSenseTarget != null
+                     && pair.Key.visionSenseTarget == m_storedResults.m_sensedObjects[dataIndex].visionSenseTarget)
                     {
                         pair.Key.CopyFrom(m_storedResults.m_sensedObjects[dataIndex]);
                         data = pair.Value;
@@ -368,7 +371,7 @@ private class OutputData
     }
 
     /// <summary>
-    /// Sized at twice the cache size to allow for the tracked entries being deleted in one frame.
+    /// Starts at twice the cache size and grows when more tracked entries are deleted in one frame.
     /// </summary>
     private SensedObject[]          toDelete        = new SensedObject[SensorManager.SensedObjectsPerSensorCacheSize * 2];
     private StoredResults           m_storedResults = new StoredResults();
