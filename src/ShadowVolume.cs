@@ -94,9 +94,9 @@ public class ShadowVolume : TrackingVolume<ShadowVolumeT>
 	{
 		base.Awake();
 
-	    // This multiplies world bounds by local scale, so a scaled object counts the scale twice
-	    // in the alcove size test.
-	    Vector3 scale = Vector3.Scale(m_collider.bounds.size, transform.localScale);
+	    // World bounds already include the object's scale, so they are used as they are in the
+	    // alcove size test.
+	    Vector3 scale = m_collider.bounds.size;
 		m_isAlcove = (scale.x < 2.0f && scale.z < 2.0f);
 
 		// Casts from one unit above the pivot down for 3 units, skipping triggers. If no floor is
@@ -222,7 +222,7 @@ public class ShadowVolume : TrackingVolume<ShadowVolumeT>
 		base.DUOUpdate();
 
         bool enableProjector = false;
-		if (m_useProjector && IsAlcove())
+		if (m_useProjector && IsAlcove() && m_alcoveProjectorController != null)
 		{
 			// The alcove is persistent so it shouldn't have changed it's layer, however, there's no point in using additional resources
 			// to calc distances for things which will never project onto this alcove
