@@ -25,7 +25,7 @@ public class ShoveReaction : AnimationLogicBase
             m_MovingEntity.DisableSenses = true;
         }
 
-        if (m_MovingEntity.m_AudioManager != null)
+        if (m_MovingEntity != null && m_MovingEntity.m_AudioManager != null)
         {
             // The sound is attached to the shoved entity's own game object.
             m_MovingEntity.m_AudioManager.Play("Imp_Melee", AudioManager.Category.SFX, false, PooledObject<AudioLocation>.GetInstance().Construct(m_MovingEntity.gameObject, true, float.MinValue, float.MaxValue, true, true));
