@@ -140,7 +140,10 @@ public class Sitting : AIBehaviour
 		}
 		else
 		{
-			m_StartingGun.m_Renderer.enabled = false;
+			if(m_StartingGun != null && m_StartingGun.m_Renderer != null)
+			{
+				m_StartingGun.m_Renderer.enabled = false;
+			}
 
 			if(m_ChairMoveTimer < m_ChairMoveTimeAmount)
 			{
@@ -197,7 +200,10 @@ public class Sitting : AIBehaviour
 					m_TargetPosition = new Vector3(m_TargetSeat.transform.position.x,
 					                                   AIObj.transform.position.y,
 					                               m_TargetSeat.transform.position.z) + (m_TargetSeat.transform.forward / 2f);
-					m_StartingGun.m_Renderer.enabled = true;
+					if(m_StartingGun != null && m_StartingGun.m_Renderer != null)
+					{
+						m_StartingGun.m_Renderer.enabled = true;
+					}
 				}
 				else
 				{
