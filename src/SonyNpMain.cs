@@ -405,6 +405,7 @@ public class SonyNpMain : MonoBehaviour, ILevelState
     /// </summary>
     public void DownloadAvatar(string url, AvatarSprite.DownloadAvatarEventHandler OnDownloadComplete = null)
     {
+        url = url ?? string.Empty;
         AvatarSprite avatarSprite;
         if (m_avatarSprites.TryGetValue(url, out avatarSprite))
         {
