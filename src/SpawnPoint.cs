@@ -205,23 +205,23 @@ public class SpawnPoint : MonoBehaviour
         switch (playerIdx)
         {
             case 0:
-                result = m_player1SpawnLocation.transform;
+                result = m_player1SpawnLocation != null ? m_player1SpawnLocation.transform : null;
                 break;
 
             case 1:
-                result = m_player2SpawnLocation.transform;
+                result = m_player2SpawnLocation != null ? m_player2SpawnLocation.transform : null;
                 break;
 
             case 2:
-                result = m_player3SpawnLocation.transform;
+                result = m_player3SpawnLocation != null ? m_player3SpawnLocation.transform : null;
                 break;
 
             case 3:
-                result = m_player4SpawnLocation.transform;
+                result = m_player4SpawnLocation != null ? m_player4SpawnLocation.transform : null;
                 break;
         }
 
-        // result stays null only for indices outside 0-3.
+        // result stays null for indices outside 0-3 or when that player's location is unassigned.
         if (result == null)
         {
             Debug.LogWarning("Spawnpoint asked for transform for unexpected player number: " + playerIdx, this);
