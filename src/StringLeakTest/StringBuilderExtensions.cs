@@ -143,19 +143,13 @@ namespace StringLeakTest
                 // The cast truncates toward zero, so -0.25 gives 0 and the sign is added by hand,
                 // giving -0.25 rather than 0.25.
                 int int_val = (int)float_val;
-                if (int_val == 0 && float_val < 0.0f)
-                {
-                    string_builder.Append('-');
-                }
-                // pad_amount pads the integer part only.
-                Concat(string_builder, int_val, pad_amount, pad_char);
-                string_builder.Append('.');
 
                 // The fraction is scaled by 10^decimal_places, rounded, then zero-padded to that
                 // width to keep leading zeros. For example, 3.05 with 2 places gives 5, printed as
                 // 05.
                 float remainder = Math.Abs(float_val - int_val);
                 uint fraction_digits = decimal_places;
+                float scale = 1.0f;
 
                 // Perform a manual power function
                 do
@@ -163,11 +157,27 @@ namespace StringLeakTest
                     // Runs exactly decimal_places times, because the zero case took the other
                     // branch.
                     remainder *= 10;
+                    scale *= 10;
                     decimal_places--;
                 }
                 while (decimal_places > 0);
 
                 remainder += 0.5f;
+
+                // A fraction that rounds up to a whole unit carries into the integer part.
+                if (remainder >= scale)
+                {
+                    remainder -= scale;
+                    int_val += (float_val < 0.0f) ? -1 : 1;
+                }
+
+                if (int_val == 0 && float_val < 0.0f)
+                {
+                    string_builder.Append('-');
+                }
+                // pad_amount pads the integer part only.
+                Concat(string_builder, int_val, pad_amount, pad_char);
+                string_builder.Append('.');
 
                 Concat(string_builder, (uint)remainder, fraction_digits, '0');
             }
