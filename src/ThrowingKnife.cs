@@ -90,8 +90,8 @@ public class ThrowingKnife : ThrowableItem
 
         RaycastHit hitInfo = new RaycastHit();
 
-        // On the first update after a throw the last position can still be stale, making the swept
-        // segment long.
+        // The last position is reset when the knife is thrown, so the first swept segment starts
+        // at the throw point.
         if (Physics.SphereCast(ray, castRadius, out hitInfo, Vector3.Distance(transform.position, m_LastPos)))
         {
             MovingEntity movingEntity = MovingEntity.GetMovingEntity(hitInfo.collider.gameObject);
@@ -257,6 +257,8 @@ public class ThrowingKnife : ThrowableItem
         m_ThrowTorque = transform.right;
 
         base.Use();
+
+        m_LastPos = transform.position;
 
         if (m_ThrowTrail != null)
         {
