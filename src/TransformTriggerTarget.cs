@@ -58,6 +58,7 @@ public class TransformTriggerTarget : GenericPlayerActionTriggerTarget
 	private void _Activate(TriggerCondition.TriggerType triggerType)
 	{
 		bool instant = false;
+		bool wasPressTravelling = m_PressTravelling;
 		if (triggerType == TriggerCondition.TriggerType.ButtonPress)
 		{
 			m_conditionHoldTime = m_PressTravelTime;
@@ -71,7 +72,7 @@ public class TransformTriggerTarget : GenericPlayerActionTriggerTarget
 
 		// Skipped while a press travel is under way, so a repeated press does not reset the
 		// positions mid-move.
-		if (m_PressTravelling == false)
+		if (wasPressTravelling == false)
 		{
 			if (instant)
 			{
@@ -92,8 +93,9 @@ public class TransformTriggerTarget : GenericPlayerActionTriggerTarget
 				m_currentHoldTime = 0.0f;
 				m_previousHoldTime = 0.0f;
 			}
-			else
+			else if (m_PressTravelling == false)
 			{
+				// A press clears it once its travel ends, so the one move still happens.
 				m_fallBack = false;
 			}
 		}
@@ -257,6 +259,8 @@ public class TransformTriggerTarget : GenericPlayerActionTriggerTarget
 				m_currentHoldTime = 0.0f;
 				m_previousHoldTime = 0.0f;
 				m_PressTravelling = false;
+				// A one-way move stops here.
+				m_fallBack = m_pingPong;
 
 				//flip movement direction
 				m_moveTowardsTarget = !m_moveTowardsTarget;
