@@ -30,6 +30,9 @@ public class TransformTriggerTargetAudioPlayer : MonoBehaviour {
 			Debug.LogError("Error: TransformTriggerTargetAudioPlayer has transform Trigger Target assigned with no targets [CLICK ME]", gameObject);
 		}
 		m_audioManager = (AudioManager)PersistentScripts.AudioManager;
+		if (m_watchObject != null) {
+			m_yLastFrame = m_watchObject.transform.position.y;
+		}
 	}
 	
 	// Update is called once per frame
