@@ -1407,6 +1407,19 @@ public class TriggerCollider : MonoBehaviour , IHealthListener
         if (!found)
         {
             EnsureNotShowingPrompt(triggerColliderState);
+
+            // The holder stopped qualifying, so its hold ends here.
+            if (m_buttonHoldPlayerControls != null && m_buttonHoldPlayerControls == triggerColliderState.m_controls)
+            {
+                EndActiveWhilstButtonHeld(null);
+                if (HoldActive())
+                {
+                    CancelHoldActivate(triggerColliderState, null);
+                }
+                ClearAllHoldProgress();
+                m_buttonHoldPlayerControls = null;
+                m_firedWhileHolding = false;
+            }
             return;
         }
 
