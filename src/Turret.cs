@@ -187,6 +187,7 @@ public class Turret : Item, IPunObservable
         // update the sentry
         if (IsActivated())
         {
+            m_laser.enabled = true;
             if (NetView != null && NetView.isMine)
             {
                 CheckCanSeeTarget();
@@ -656,8 +657,8 @@ public class Turret : Item, IPunObservable
         if (hitDist > m_range)
         {
             // The multiplier falls linearly past m_range, e.g. 20 units away with range 10 and
-            // falloff 20 gives 1 - 10/20 = 0.5. Past the total range it goes negative.
-            damageMultiplier = 1 - ((hitDist - m_range) / m_falloffRange);
+            // falloff 20 gives 1 - 10/20 = 0.5. Past the total range it stays at zero.
+            damageMultiplier = Mathf.Max(0f, 1 - ((hitDist - m_range) / m_falloffRange));
         }
 
         return damageMultiplier;
