@@ -17,6 +17,13 @@ public class UI_Blur : MonoBehaviour
     {
         // Cleared before the scan so this instance doesn't count itself as still blurring.
         this.m_isBlurring = false;
+        foreach (Blur blur3 in this.m_cameraBlurs)
+        {
+            if (blur3 && (this.m_blurMultiplier != 0))
+            {
+                blur3.iterations /= this.m_blurMultiplier;
+            }
+        }
         bool flag = true;
         foreach (UI_Blur blur in UnityEngine.Object.FindObjectsOfType<UI_Blur>())
         {
@@ -62,9 +69,7 @@ public class UI_Blur : MonoBehaviour
                         if (componentInChildren)
                         {
                             componentInChildren.enabled = true;
-                            // The multiplier is applied on every enable and is never undone in
-                            // OnDisable, so with a multiplier above 1 the iterations keep growing,
-                            // e.g. 2, then 4, then 8.
+                            // The multiplier is applied on every enable and undone in OnDisable.
                             componentInChildren.iterations *= this.m_blurMultiplier;
                             this.m_cameraBlurs.Add(componentInChildren);
                         }
