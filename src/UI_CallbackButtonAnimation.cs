@@ -37,14 +37,15 @@ public class UI_CallbackButtonAnimation : MonoBehaviour
 	{
 		if (m_wasPlaying && !m_animation.isPlaying) 
 		{
+			m_wasPlaying = false;
+
 			if( m_buttonAnimationFinishedDelegate != null )
 			{
-				m_buttonAnimationFinishedDelegate();
-				// Cleared after firing, so each callback runs only once.
+				ButtonAnimationFinishedDelegate callbacks = m_buttonAnimationFinishedDelegate;
+				// Cleared before firing, so each callback runs only once.
 				m_buttonAnimationFinishedDelegate = null;
+				callbacks();
 			}
-
-			m_wasPlaying = false;
 		}
 	}
 }
