@@ -212,7 +212,10 @@ public class UI_CustomEventSystem : MonoBehaviour, UI_IPlayerNumberDependent
 		
 		// Input is skipped for one extra frame after a notification closes, so the button that
 		// closed it is not also applied here.
-		if ( m_processButtons && !UI_NotificationSystem.IsNotificationShowing() && !m_notificationShowingLastUpdate )
+		bool notificationShowing = UI_NotificationSystem.IsNotificationShowing();
+		bool notificationShowingLastUpdate = m_notificationShowingLastUpdate;
+		m_notificationShowingLastUpdate = notificationShowing;
+		if ( m_processButtons && !notificationShowing && !notificationShowingLastUpdate )
 		{
 			if ( m_currentSelectedItem != null || m_persistentInputSelectionGroups.Count > 0 )
 			{
@@ -381,7 +384,7 @@ public class UI_CustomEventSystem : MonoBehaviour, UI_IPlayerNumberDependent
 						}
 					}
 				}
-				else
+				else if ( m_currentSelectedItem != null )
 				{
 					// Without per-player controls this falls back to the global Accept and Cancel
 					// buttons and sends them to the current item.
@@ -548,7 +551,7 @@ public class UI_CustomEventSystem : MonoBehaviour, UI_IPlayerNumberDependent
 	private void SelectInDirectionSearch( float dx, float dy )
 	{
 		RectTransform currentRect;
-		if( m_rectTransforms.TryGetValue( m_currentSelectedItem, out currentRect ) )
+		if( m_currentSelectedItem != null && m_rectTransforms.TryGetValue( m_currentSelectedItem, out currentRect ) )
 		{
 			Vector3 dir = currentRect.TransformDirection( new Vector3( dx, dy, 0f ) );
 			Vector3 dir2 = currentRect.TransformDirection( new Vector3( dy, -dx, 0f ) );
