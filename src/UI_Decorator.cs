@@ -152,7 +152,7 @@ public class UI_Decorator : MonoBehaviour, ILevelState
 
         // The RectOffset values are applied to the camera pixel rect in UpdateDecorator2D to form
         // the on-screen test area.
-        m_decorator2DScreenBorder = new RectOffset(-60, 60, 0, 40);
+        m_decorator2DScreenBorder = new RectOffset(60, 60, 0, 40);
         m_audioPlayer = UI_AudioPlayer.Instance;
 
         m_decoratorActive = false;
