@@ -119,7 +119,7 @@ public class UI_FadeElementSwapper : MonoBehaviour
         {
             UpdateElementValue();
             UpdateElementAlpha( 0.0f );
-            m_fadeState = FadeState.Done;
+            m_fadeState = ElementHasNewValue() ? FadeState.FadeInDelay : FadeState.Done;
         }
     }
 
