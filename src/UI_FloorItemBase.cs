@@ -12,7 +12,8 @@ public class UI_FloorItemBase : Button
 	protected override void Start()
 	{
 		base.Start();
-		m_detailsBackground = transform.FindChild("DetailsBackground").gameObject;
+		Transform details = transform.FindChild("DetailsBackground");
+		m_detailsBackground = details != null ? details.gameObject : null;
 		if( m_detailsBackground != null)
 		{
 			m_detailsBackground.SetActive(false);
@@ -23,7 +24,7 @@ public class UI_FloorItemBase : Button
 	{
 		// Reads the state before HideDescriptions closes every panel, so a second submit closes
 		// this panel instead of reopening it.
-		bool wasActive = m_detailsBackground.activeSelf;
+		bool wasActive = m_detailsBackground != null && m_detailsBackground.activeSelf;
 		UI_MissionContainer container = GetComponentInParent<UI_MissionContainer>();
 		if(container != null)
 		{
