@@ -145,7 +145,7 @@ public class UI_GridActionMenu : UI_ActionMenu
                 {
                     // With 10 options and 3 columns m_colHeight is 4, so a 2-row grid can scroll
                     // until m_yScrolling reaches 2.
-                    if (m_yScrolling + m_gridYSize < m_colHeight && IndexIsSelectable(selectedIndex + m_gridXSize))
+                    if (m_yScrolling + m_gridYSize < m_colHeight && m_indexToOptionMapping[selectedIndex] + m_gridXSize < m_optionCount)
                     {
                         ++m_yScrolling;
                         ForceRefresh();
@@ -169,7 +169,7 @@ public class UI_GridActionMenu : UI_ActionMenu
                 if (currentRow == 0)
                 {
                     // Scrolling up is allowed only while the window is not already at the top.
-                    if (m_yScrolling > 0 && IndexIsSelectable(selectedIndex - m_gridXSize))
+                    if (m_yScrolling > 0)
                     {
                         --m_yScrolling;
                         ForceRefresh();
@@ -193,14 +193,11 @@ public class UI_GridActionMenu : UI_ActionMenu
 
     bool IndexIsSelectable(int index)
     {
-        // Cells outside the grid are never selectable; in-grid cells take the disabled flag of the
-        // option they map to.
-        if (index >= 0 && index < m_indexToOptionMapping.Length)
+        // Cells outside the grid are never selectable; in-grid cells take the disabled flag of
+        // their own menu option, and a cell mapped past the last option is empty.
+        if (index >= 0 && index < m_indexToOptionMapping.Length && index < menuOptions.Length)
         {
-            int optionIdx = m_indexToOptionMapping[index];
-            // The option index is not range-checked, so menuOptions must hold every index the
-            // mapping can produce.
-            return !menuOptions[optionIdx].m_disabled;
+            return m_indexToOptionMapping[index] < m_optionCount && !menuOptions[index].m_disabled;
         }
 
         return false;
