@@ -20,7 +20,10 @@ public class UI_HUD_Job : GenericDeterministicUpdateObject
                 m_jobSet = value;
                 // Storing the values straight away stops the first update from reporting every job
                 // as changed.
-                StoreCurrentValues();
+                if(m_jobSet != null)
+                {
+                    StoreCurrentValues();
+                }
             }
         }
     }
