@@ -183,6 +183,16 @@ public class UI_Leaderboard : MonoBehaviour {
                 }
             }
 
+            // With no rows there is no last row to start the fade-in, so start it here.
+            if (numRowsToDisplay == 0)
+            {
+                CoroutineHoster emptyHost = CoroutineHoster.Create("EnableRows");
+                if (emptyHost != null)
+                {
+                    emptyHost.Run(ShowLeaderboardsWhenAllRowsPopulated());
+                }
+            }
+
             // While waiting, all panels are hidden, including rows already filled earlier in this
             // pass.
             for (int i = m_waitingOnIsOfficiallyVerified ? 0 : numRowsToDisplay; i < m_leaderboardEntries.Length; i++)
