@@ -47,7 +47,7 @@ public class UI_LevelLoader : UI_MenuAction
 				}
 			}
 		}
-		else
+		else if ( !NetManager.NetOnlineMode )
 		{
 			if( !string.IsNullOrEmpty( levelToLoad ) )
 			{
