@@ -927,7 +927,9 @@ public class UI_LevelSelectScreenController : UI_MenuAction, UI_IPlayerNumberDep
                 m_playerProfile.SafeHouseStats.SetProfileValue("LastMissionLocationSelected", m_locationString, true);
             }
                             
-            safehouseLogic.RefreshNewIndicators();
+            if (safehouseLogic != null) {
+                safehouseLogic.RefreshNewIndicators();
+            }
 
             // Only the master client publishes the level name to the room, so all peers load the
             // same mission.
