@@ -81,6 +81,10 @@ public abstract class UI_Menu : UI_SelectionGroup, ISubmitHandler, ICancelHandle
         set 
         {
             m_receiveInputWhenNotSelected = value;
+            if (m_receiveInputWhenNotSelected && m_eventSystem == null)
+            {
+                m_eventSystem = GetComponentInParent<UI_CustomEventSystem>();
+            }
             // Registration is changed straight away only while the menu is enabled and bound to an
             // event system; otherwise OnEnable applies the flag.
             if (enabled && (m_eventSystem != null))
@@ -239,7 +243,7 @@ public abstract class UI_Menu : UI_SelectionGroup, ISubmitHandler, ICancelHandle
         RefreshSelectionIndicators();
         if (Application.isPlaying)
         {
-            if (m_showSelectedItemWhenNotHighlighted)
+            if (m_showSelectedItemWhenNotHighlighted && m_menuOptions.Length > 0)
             {
                 // Reassigning the stored index sends it through the setter, which skips disabled
                 // options and shows the highlight again when the menu is re-enabled.
@@ -278,13 +282,13 @@ public abstract class UI_Menu : UI_SelectionGroup, ISubmitHandler, ICancelHandle
 
             int oldSelectedIndex = m_selectedIndex;
 
-            // Keeps stepping in one direction past disabled options. If a step does not move and
-            // lands on a disabled option, it returns to the starting option.
+            // Keeps stepping in one direction past disabled options. If a step does not move, or
+            // comes back to the start, and lands on a disabled option, it returns to the starting option.
             do 
             {
                 int previousIndex = m_selectedIndex;
                 m_selectedIndex = GetNewSelectedIndex(increase, selectionButton);                
-                if (m_selectedIndex == previousIndex && menuOptions[m_selectedIndex].m_disabled)
+                if ((m_selectedIndex == previousIndex || m_selectedIndex == oldSelectedIndex) && menuOptions[m_selectedIndex].m_disabled)
                 {
                     m_selectedIndex = oldSelectedIndex;
                     break;
