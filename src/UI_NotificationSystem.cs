@@ -384,7 +384,8 @@ public class UI_NotificationSystem : GenericDeterministicUpdateObject
                 {
                     List<NotificationParams> notificationList = m_notificationLists[indexNotificationType];
                     
-                    if (notificationList.Count > 0)
+                    if (notificationList.Count > 0 &&
+                        !(indexNotificationType == (int)NotificationPriorityType.NoInterrupt && m_currentNoInterruptNotification != null))
                     {
                         NotificationParams notificationParams = notificationList[0];
                         
