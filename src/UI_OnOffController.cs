@@ -88,8 +88,8 @@ public class UI_OnOffController : Selectable
 
         m_audioPlayer = UI_AudioPlayer.Instance;
 
-        // UpdateToggle also plays the select sound and invokes the delegate, which throws if
-        // nothing has registered yet.
+        // UpdateToggle also plays the select sound and invokes the delegate, if anything has
+        // registered yet.
         UpdateToggle(m_toggleStatus);
     }
 
@@ -175,8 +175,9 @@ public class UI_OnOffController : Selectable
 
         m_toggleStatus = toggle;
         m_checkBox.SetChecked(toggle);
-        // Throws if no delegate has been registered.
-        m_onOffControllerStatusChangedDelegate(toggle);
+        // Skipped if no delegate has been registered.
+        if(m_onOffControllerStatusChangedDelegate != null)
+            m_onOffControllerStatusChangedDelegate(toggle);
     }
 
     public void RegisterStatusChangeDelegate( OnOffControllerStatusChange onOffDelegate)
