@@ -291,7 +291,7 @@ public class UI_PauseMenuController : UI_MenuAction, ILevelState
             }
             else
             {
-                m_missionDetailsPanel.enabled = false;
+                m_missionDetailsPanel.gameObject.SetActive(false);
             }
             
             // Start and end are both the current XP, so the bar is drawn at its present value with
