@@ -25,14 +25,13 @@ public class UI_PauseMenuMissionDetailsPanel : MonoBehaviour
 		int num2 = 0;
 		if (missionData.m_objectives != null)
 		{
-			// The counts need Length > 1 for the first row and Length > 2 for the second, so an
-			// objectives array of length 1 shows no primary objective, and one of length 2 shows
-			// no secondary objectives.
-			if (missionData.m_objectives.Length > 1)
+			// The first row holds the primary objectives and the second row the secondary ones;
+			// a missing row counts as none.
+			if (missionData.m_objectives.Length > 0)
 			{
 				num = missionData.m_objectives[0].Count;
 			}
-			if (missionData.m_objectives.Length > 2)
+			if (missionData.m_objectives.Length > 1)
 			{
 				num2 = missionData.m_objectives[1].Count;
 			}
