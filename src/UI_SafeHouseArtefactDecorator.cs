@@ -16,6 +16,7 @@ public class UI_SafeHouseArtefactDecorator : UI_Decorator
 	public string	m_allCollectedAudioClip;
 
 	private bool	m_textSet;
+	private bool	m_started;
 	private int		m_collectedArtifacts;
 
 	private HashSet<UserManager.Player> m_playersInTrigger	= new HashSet<UserManager.Player>();
@@ -44,11 +45,17 @@ public class UI_SafeHouseArtefactDecorator : UI_Decorator
 		base.Start();
 
 		NetRoomGameView.Instance.OnSafeHouseCustomisationsPropertyChanged += OnSafeHouseCustomisationsPropertyChanged;
+		m_started = true;
 	}
 
 	protected override void OnEnable()
 	{
 		base.OnEnable();
+
+		if (m_started)
+		{
+			NetRoomGameView.Instance.OnSafeHouseCustomisationsPropertyChanged += OnSafeHouseCustomisationsPropertyChanged;
+		}
 	}
 
 	protected override void OnDisable()
