@@ -54,8 +54,10 @@ public class UI_ScreenFadeTransition : MonoBehaviour
 					// every frame.
 					if (transitionFinishCallback != null)
 					{
-						transitionFinishCallback();
+						TransitionFinish callback = transitionFinishCallback;
+						transitionFinishCallback = null;
 						m_isFading = false;
+						callback();
 					}
 				}
 			}
@@ -95,8 +97,8 @@ public class UI_ScreenFadeTransition : MonoBehaviour
 	 */
 	public void StartTransition(TransitionFinish callbackMethod)
 	{
-		// The callback is added and never removed, so a later StartTransition also calls the
-		// earlier callbacks.
+		// The callback is added to any pending ones, and all are cleared once the fade
+		// completes.
 		transitionFinishCallback += callbackMethod;
 		m_currentFadeState = FadeState.FadeIn;
 		m_workColor = m_screenCoverImage.color;
