@@ -320,14 +320,15 @@ public class UI_TutorialScreenController : UI_MenuAction, UI_IPlayerNumberDepend
                     }
                 }
 
+                m_tutorialTitleText.text = GetText(m_tutorialOptions[optionIdx].m_titleID);
                 m_tutorialSubTitleText.text = GetText(m_tutorialOptions[optionIdx].m_subTitleID);
                 m_tutorialDescriptionText.text = GetText(m_tutorialOptions[optionIdx].m_descriptionID);
                 m_largeTutorialImage.sprite = m_tutorialOptions[optionIdx].m_tutorialImage;
 
                 UpdatePanelSelectedSelectedIndex();
             }
+            m_oldIndex = optionIdx;
         }
-        m_oldIndex = optionIdx;
     }
 
     private void UpdateArrowVisibility()
@@ -438,8 +439,8 @@ public class UI_TutorialScreenController : UI_MenuAction, UI_IPlayerNumberDepend
                 m_hasPlayedIndexVideo = true;
                 m_HackEffect.SetActive(false);
                 m_DisplayGUIComponent.enabled = true;
-                // m_oldIndex is the index last passed to SelectedOption, which may be a disabled
-                // entry.
+                // m_oldIndex is the tutorial entry last passed to SelectedOption, which may be a
+                // disabled entry.
                 m_videoController.PlayVideo(m_tutorialOptions[m_oldIndex].VideoPath);
             }
             else
