@@ -21,6 +21,8 @@ public class UI_UnlocksPanel : MonoBehaviour
 		m_show = true;
 		m_update = true;
 		m_maxIndex = (float)m_unlockedItems.Count;
+		m_scroll = false;
+		m_startIndex = 0;
 		if (unlockedItems.Count > 2)
 		{
 			m_scroll = true;
