@@ -92,7 +92,10 @@ public class UI_XboxConfigurationScreenController : UI_MenuAction, UI_IPlayerNum
             else
             {
                 // A non-lead player who did not configure in time is removed from the session.
-                m_safehouseGameLogic.PlayerLeave(m_player.PlayerNumber);
+                if (m_safehouseGameLogic != null)
+                {
+                    m_safehouseGameLogic.PlayerLeave(m_player.PlayerNumber);
+                }
                 CloseXboxConfigurationWindow();
             }
         }
