@@ -258,6 +258,10 @@ public class VisibilityTriggerTarget : TriggerTarget
             // Start RPC preventing double timeout on another clients
             for (int i = 0; i < numTargets; i++)
             {
+                if (m_targets[i] == null) // Could be null in pre-c26 levels
+                {
+                    continue;
+                }
                 if (DebugHelpers.LogNetGroupActive(DebugHelpers.LogNetGroup.NetTimerVisibilityTT)) DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetTimerVisibilityTT, "Activate: {0}:{1} : Visibility_StartCoRoutineRPC : coRoutineID={2}", gameObject.name, m_netView.netViewID, coRoutineId);
                 // Each other client starts a recovery coroutine for this target that fires 1
                 // second after the originator's timer, in case the originator leaves.
@@ -340,10 +344,11 @@ public class VisibilityTriggerTarget : TriggerTarget
     // Coroutine ID
     public int AllocateCoRoutineIdRPC()
     {
-        // Proposes the next ID to others but does not change the local counter; the caller uses
+        // Advances the local counter and sends the new ID to others; the caller uses
         // the returned value, e.g. counter 4 returns 5.
-        Visibility_UpdateCoRoutineIdRPC(m_rpcCoRoutineID + 1);
-        return m_rpcCoRoutineID + 1;
+        m_rpcCoRoutineID++;
+        Visibility_UpdateCoRoutineIdRPC(m_rpcCoRoutineID);
+        return m_rpcCoRoutineID;
     }
 
     public bool CheckCoRoutineIdExists(int coRoutineId)
@@ -443,7 +448,7 @@ public class VisibilityTriggerTarget : TriggerTarget
             {
                 // Targets are matched by name hash, so two targets with the same name would both
                 // match.
-                if (NetHelpers.HashMatchesName(m_targets[i].name, goTargetNameHash))
+                if (m_targets[i] != null && NetHelpers.HashMatchesName(m_targets[i].name, goTargetNameHash))
                 {
                     if (DebugHelpers.LogNetGroupActive(DebugHelpers.LogNetGroup.NetTimerVisibilityTT)) DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetTimerVisibilityTT, "RPC_Visibility_StartCoRoutine: {0}:{1} goObjectName={2} goTargetName={3} toggleTime={4} targetsCurrentActiveState={5} active={6} coRoutineId={7}", gameObject.name, m_netView.netViewID, gameObject.name, m_targets[i].name, toggleTime, targetsCurrentActiveState, active, coRoutineId);
 
