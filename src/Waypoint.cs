@@ -11,6 +11,7 @@ public class Waypoint : MonoBehaviour, INode
 	public int m_waypointNumber;
 	public bool m_multiPointWaypoint;
 	bool m_passed;
+	bool m_started;
 	NNConstraint m_astarPathConstraint = NNConstraint.Default;
 
 	// INode implementation
@@ -77,6 +78,19 @@ public class Waypoint : MonoBehaviour, INode
 		// Registration happens in Start, after the navmesh snap, so the manager sees the final
 		// position.
 		if (Helpers.IsInGameplayScene())
+		{
+			WaypointManager mng = GameLogic.WaypointManager.value(true);
+			if (mng != null)
+			{
+				mng.AddWaypoint(this);
+			}
+		}
+		m_started = true;
+	}
+
+	void OnEnable()
+	{
+		if (m_started && Helpers.IsInGameplayScene())
 		{
 			WaypointManager mng = GameLogic.WaypointManager.value(true);
 			if (mng != null)
