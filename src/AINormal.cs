@@ -380,6 +380,10 @@ public class AINormal : AI
     protected override void OnDisable()
     {
         Helpers.RemoveFromArrayQuick<AINormal>(ref AIManager.all_Guards, this);
+        if (m_guardPlayingTannoyVO == this)
+        {
+            m_guardPlayingTannoyVO = null;
+        }
         base.OnDisable();
     }
     
