@@ -439,15 +439,17 @@ public class OffScreenIndicator : MonoBehaviour, IOnGUIUnderling
     {
         if (levelData)
         {
-            // TryGetValue leaves each field as it was when a key is absent, so missing entries
-            // keep the earlier value or the static default.
-            levelData.TryGetValue("offscreen_indicators/max_size_dist", out m_maxSizeDist);
-            levelData.TryGetValue("offscreen_indicators/min_size_dist", out m_minSizeDist);
-            levelData.TryGetValue("offscreen_indicators/max_alpha_dist", out m_maxAlphaDist);
-            levelData.TryGetValue("offscreen_indicators/min_alpha_dist", out m_minAlphaDist);
-            levelData.TryGetValue("offscreen_indicators/max_size", out m_maxSize);
-            levelData.TryGetValue("offscreen_indicators/min_size", out m_minSize);
-            levelData.TryGetValue("offscreen_indicators/on_screen_size", out m_onScreenSize);
+            // A field is set only when its key is present, so missing entries keep the earlier
+            // value or the static default.
+            float f;
+            int i;
+            if (levelData.TryGetValue("offscreen_indicators/max_size_dist", out f)) m_maxSizeDist = f;
+            if (levelData.TryGetValue("offscreen_indicators/min_size_dist", out f)) m_minSizeDist = f;
+            if (levelData.TryGetValue("offscreen_indicators/max_alpha_dist", out f)) m_maxAlphaDist = f;
+            if (levelData.TryGetValue("offscreen_indicators/min_alpha_dist", out f)) m_minAlphaDist = f;
+            if (levelData.TryGetValue("offscreen_indicators/max_size", out i)) m_maxSize = i;
+            if (levelData.TryGetValue("offscreen_indicators/min_size", out i)) m_minSize = i;
+            if (levelData.TryGetValue("offscreen_indicators/on_screen_size", out i)) m_onScreenSize = i;
         }
     }
 
