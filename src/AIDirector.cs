@@ -393,7 +393,8 @@ public class AIDirector : GenericDeterministicUpdateObject, IHealthListener, ILe
 			// a coroutine check before loading finishes would pass immediately, but that check is
 			// guarded by the load state.
 			m_levelData.TryGetValue("ThreatLevelSearchKillCount/KillCount", out m_killsWithoutSearchingAILimit);
-			m_levelData.TryGetValue("VOChances/PercentageChanceGuardPlayerDeathTannoyVO", out m_percentageChanceGuardPlayerDeathTannoyVO);
+			float percentageChance;
+			if (m_levelData.TryGetValue("VOChances/PercentageChanceGuardPlayerDeathTannoyVO", out percentageChance)) m_percentageChanceGuardPlayerDeathTannoyVO = percentageChance;
 			UserManager userManagerInstance = UserManager.Instance;
 			if (userManagerInstance != null)
 			{
