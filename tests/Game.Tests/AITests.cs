@@ -75,6 +75,20 @@ public class AITests : System.IDisposable
 	}
 
 	[Fact]
+	public void AGuardThatSpotsThePlayerHoldsFireForItsShootDelay()
+	{
+		// Six metres in front of the guard, in its sight.
+		AINormal guard = BootWithAGuard(new Vector3(0f, 0f, 6f));
+		AIInventory inventory = guard.GetComponent<AIInventory>();
+		Gun gun = inventory.GetGun(inventory.m_WeaponSelectState);
+		Assert.True(GameBoot.RunUntil(() => guard.BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>(), 600));
+		int ammo = gun.m_AmmoCount;
+		Assert.True(GameBoot.RunUntil(() => gun.m_AmmoCount < ammo, 600));
+		// The first shot comes only once the guard has been out of calm for its 2 s delay.
+		Assert.True(guard.TimeSinceCalm > 1.5f);
+	}
+
+	[Fact]
 	public void AThreatEventRaisesTheThreatLevelAndReachesTheGuards()
 	{
 		// The player out of the guard's sight.
