@@ -203,6 +203,24 @@ public class CharacterTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AGuardStunnedAgainStaysStunnedUntilTheLaterStunEnds()
+	{
+		// The guard ten metres ahead of the player, facing away from it.
+		EnemySpawn spawn = null;
+		BootWithPlayer(logic => { GameBoot.CreateFloor(); spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 10f)); });
+		Health health = GameBoot.Spawned<AINormal>(spawn).GetHealthComponent();
+
+		health.SetHealth(health.m_initialHealth, 3f, null);
+		GameBoot.RunFrames(60);
+		Assert.True(health.Stunned());
+		health.SetHealth(health.m_initialHealth, 3f, null);
+		// Past the end of the first stun, inside the second.
+		GameBoot.RunFrames(150);
+		Assert.True(health.Stunned());
+		Assert.True(GameBoot.RunUntil(() => !health.Stunned(), 120));
+	}
+
+	[Fact]
 	public void ATeleportReachesTheOtherCopiesOnceAndCarriesTheReceiveTime()
 	{
 		Observed owner = new GameObject("Owner").AddComponent<Observed>();
