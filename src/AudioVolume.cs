@@ -42,7 +42,7 @@ public class AudioVolume : AudioZone
             {
                 m_additiveVolumeBounds.Encapsulate(m_additiveVolumes[i].bounds);
             }
-            m_additiveVolumeBounds.Expand(m_maxAudioDistance);
+            m_additiveVolumeBounds.Expand(m_maxAudioDistance * 2f);
         }
         else if (m_clipName.Length == 0)
         {
