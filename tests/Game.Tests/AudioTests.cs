@@ -81,4 +81,17 @@ public class AudioTests : IDisposable
 		Assert.Equal("Music_Mission", music.CurrentMusicClipName);
 		Assert.Equal(1, Audio.NumActive());
 	}
+
+	[Fact]
+	public void ASoundKeepsTheUsersVolume()
+	{
+		// At half the user's SFX volume a looping sound stays at half its clip's volume.
+		Audio.SetUserVolume(AudioManager.Category.SFX, 0.5f);
+		Play("UI_PIP", true);
+		Run(60);
+		FMODAudioClip clip = (FMODAudioClip)Audio.GetClip("UI_PIP");
+		float volume;
+		clip.GetEventInstance(0).getVolume(out volume);
+		Assert.InRange(volume, 0.49f * clip.GetVolume(), 0.51f * clip.GetVolume());
+	}
 }
