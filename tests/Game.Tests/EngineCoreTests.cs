@@ -46,4 +46,19 @@ public class EngineCoreTests
         Assert.True(alarm == null);
         EngineLoop.Reset();
     }
+
+    [Fact]
+    public void CarAlarmSoundsAgainAfterOverlappingTriggers()
+    {
+        var (alarm, distraction) = MakeAlarm();
+        alarm.TriggerCarAlarm(Vector3.zero);
+        RunFor(0.5f);
+        alarm.TriggerCarAlarm(Vector3.zero);
+        RunFor(2f);
+        Assert.False(distraction.activeSelf);
+        alarm.TriggerCarAlarm(Vector3.zero);
+        RunFor(0.5f);
+        Assert.True(distraction.activeSelf);
+        EngineLoop.Reset();
+    }
 }
