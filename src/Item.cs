@@ -741,9 +741,8 @@ public class Item : DeterministicUpdateObject<Item>, IPunObservable, IItemSoundO
         
         playerItemVector = new Vector3(player.transform.position.x - this.transform.position.x, 0, player.transform.position.z - this.transform.position.z);
         ItemPlayerRay = new Ray(this.transform.position, playerItemVector);
-        // The range is the squared distance. For example, at 3 units apart the ray reaches 9
-        // units, so the range is longer than the gap whenever the distance is above 1.
-        if (Physics.Raycast(ItemPlayerRay, out hitInfo, (player.transform.position - this.transform.position).sqrMagnitude))
+        // The range is the distance to the player.
+        if (Physics.Raycast(ItemPlayerRay, out hitInfo, (player.transform.position - this.transform.position).magnitude))
         {
             Debug.DrawRay(ItemPlayerRay.origin, playerItemVector);
             if (hitInfo.collider.CompareTag("Player")) {
@@ -756,7 +755,7 @@ public class Item : DeterministicUpdateObject<Item>, IPunObservable, IItemSoundO
 
         playerItemVector = new Vector3(player.transform.position.x - this.transform.position.x, player.transform.position.y - this.transform.position.y, player.transform.position.z - this.transform.position.z);
         ItemPlayerRay = new Ray(this.transform.position, playerItemVector);
-        if (Physics.Raycast(ItemPlayerRay, out hitInfo, (player.transform.position - this.transform.position).sqrMagnitude)) {
+        if (Physics.Raycast(ItemPlayerRay, out hitInfo, (player.transform.position - this.transform.position).magnitude)) {
             Debug.DrawRay(ItemPlayerRay.origin, playerItemVector);
             if (hitInfo.collider.CompareTag("Player")) {
                 return true;
