@@ -113,6 +113,29 @@ public class StartupTests : IDisposable, IStatsEventListener
 		van.SetActive(true);
 	}
 
+	// A safe house camera tour with an intro line and a single stop, as the vault door starts its tour: the stop shows
+	// over the intro, then the tour ends.
+	[Fact]
+	public void ATourWithAnIntroAndOneStopEnds()
+	{
+		NetConfig.MadeOnlineOrOfflineChoice = true;
+		EngineLoop.FeedInput("mouse 0 0");
+		GameBoot.SetLevelContent(Helpers.SafeHouseLevelName, SafeHouseContent);
+		GameBoot.StartBootstrap();
+		UI_TitleScreenController.LoadLevelOffline(Helpers.SafeHouseLevelName);
+		Assert.True(GameBoot.RunUntil(() => Helpers.IsInSafeHouse() && GameLogic.GameplayPhase == GameLogic.Phase.Execution, 600), "no play in the safe house");
+
+		SafeHouseCameraPanTour tour = new GameObject("Tour").AddComponent<SafeHouseCameraPanTour>();
+		tour.m_tourIntroAudioClip = "VO_RonnieVault";
+		SafeHouseCameraPanNode stop = Child(tour.gameObject, "Stop").AddComponent<SafeHouseCameraPanNode>();
+		stop.m_targetOutlines = new RenderOutline[0];
+		stop.m_ActivateComponents = new Behaviour[0];
+		tour.m_cameraPanNodes = new[] { stop };
+		tour.StartTour(UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl);
+		Assert.True(SafeHouseGameLogic.Instance.DoingTour);
+		Assert.True(GameBoot.RunUntil(() => !SafeHouseGameLogic.Instance.DoingTour, 600), "the tour did not end");
+	}
+
 	[Fact]
 	public void TheSafeHouseFromTheOfflineStartPlaysOnAndAMissionChosenThereLoads()
 	{
