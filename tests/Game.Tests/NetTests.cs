@@ -44,6 +44,16 @@ public class NetTests : System.IDisposable
 		Assert.False(guard.Alive());
 	}
 
+	// The level select's hard mode toggle goes into the plan the room shares with the other players.
+	[Fact]
+	public void HardModeChosenOnTheHostGoesIntoTheRoomsPlan()
+	{
+		Boot();
+		PersistentScripts.PlanDetails.value().m_hardcoreMode = true;
+		GameBoot.RunFrames(1);
+		Assert.Contains("\"m_hardcoreMode\":true", (string)NetRoomGameView.Instance[NetRoomGameView.CustomProperty.PlanDetails]);
+	}
+
 	[Fact]
 	public void GoingOnlineConnectsJoinsTheLobbyThenCreatesANamedRoom()
 	{
