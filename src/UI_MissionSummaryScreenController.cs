@@ -399,12 +399,15 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 	}
 	
 	/// <summary>
-	/// This undoes Start: it stops the background loop, drops the exclusive overlay and releases
-	/// the pause token.
+	/// This undoes Start: it stops the background loop, drops the exclusive overlay, releases
+	/// the pause token and stops listening for host migrations.
 	/// </summary>
 	protected override void OnDestroy ()
 	{
 		base.OnDestroy ();
+		if (NetManager.Instance != null) {
+			NetManager.Instance.OnNewMasterClient -= OnNewMasterClient;
+		}
 		if (m_audioManager != null && m_uiBackgroundSoundClipInstance != null && m_uiBackgroundSoundClipInstance.Valid) {
 			m_audioManager.Stop (m_uiBackgroundSoundClipInstance);
 		}
