@@ -47,4 +47,21 @@ public class NetSteamTests : IDisposable
 		Assert.True(GameBoot.RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null, 300), "not loaded");
 		Assert.Equal(1234L, Convert.ToInt64(Profiles.GetPrimaryUserProfile().PlayerStats.ProfileValues["XP"]));
 	}
+
+	[Fact]
+	public void AProfileChangeMadeWhileASaveIsWritingIsSavedToo()
+	{
+		string file = "ProfileData\\" + SteamUser.GetSteamID() + ".json";
+		Boot();
+		Assert.True(GameBoot.RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null, 300), "no profile");
+		Profiles.GetPrimaryUserProfile().PlayerStats.SetProfileValue("XP", 1234);
+		Assert.True(GameBoot.RunUntil(() => SteamRemoteStorage.FileExists(file), 300), "not saved");
+		Profiles.GetPrimaryUserProfile().PlayerStats.SetProfileValue("XP", 5678);
+		GameBoot.RunFrames(100);
+
+		EngineLoop.Reset();
+		Boot();
+		Assert.True(GameBoot.RunUntil(() => Profiles != null && Profiles.GetPrimaryUserProfile() != null, 300), "not loaded");
+		Assert.Equal(5678L, Convert.ToInt64(Profiles.GetPrimaryUserProfile().PlayerStats.ProfileValues["XP"]));
+	}
 }
