@@ -58,6 +58,23 @@ public class GameServerTests : IDisposable
 	}
 
 	[Fact]
+	public void AfterAHardcoreScoreTheSameMissionsNormalLeaderboardStillLoads()
+	{
+		StartGame();
+		Assert.True(GameBoot.RunUntilServed(() => m_logins > 0), "no login");
+		NetGaeLeaderboardManager lb = NetGaeLeaderboardManager.Instance;
+		string mission = Bootstrap.Instance.missionDB.GetMissionNames()[0];
+		lb.PostLeaderboardScoreWithTime(mission, false, 3000, 60000);
+		lb.PostLeaderboardScoreWithTime(mission, true, 4000, 50000);
+		GameBoot.RunUntilServed(() => false, 50);
+
+		lb.GetLeaderboardTableFromServer(mission, false, NetGaeLeaderboardManager.LBMode.PlayerRanked);
+		List<NetGaeLeaderboardManager.LeaderboardRow> rows = null;
+		Assert.True(GameBoot.RunUntilServed(() => (rows = lb.GetCachedLeaderBoard(mission, false, NetGaeLeaderboardManager.LBMode.PlayerRanked)).Count > 0, 500), "no rows");
+		Assert.Equal(3000, Assert.Single(rows).Score);
+	}
+
+	[Fact]
 	public void ARefusedLoginLeavesTheClientLoggedOutAndIsRetriedUntilAccepted()
 	{
 		using (HttpClient client = new HttpClient())
