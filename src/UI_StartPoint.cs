@@ -13,7 +13,8 @@ public class UI_StartPoint : UI_FloorItemBase
 	protected override void Start()
 	{
 		base.Start();
-		m_selectedIcon = transform.FindChild("SelectedIcon").gameObject;
+		Transform selectedIcon = transform.FindChild("SelectedIcon");
+		m_selectedIcon = selectedIcon != null ? selectedIcon.gameObject : null;
 		if(m_selectedIcon != null)
 		{	
 			m_selectedIcon.SetActive(false);
