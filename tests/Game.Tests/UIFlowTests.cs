@@ -360,6 +360,28 @@ public class UIFlowTests : IDisposable
     }
 
     [Fact]
+    public void AQueuedNoInterruptNoticeStillShowsAfterTheBlockingOneIsHidden()
+    {
+        Boot();
+        EngineLoop.FrameTime = 0.25f;
+        UI_Notification quiet = NotificationView("m_noInterruptNotification");
+        PromptHandle blocking = null;
+        PromptHandle first = null;
+        PromptHandle second = null;
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NetworkInfo, "Connection lost", true, ref blocking);
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 2 joined", 1f, ref first);
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 3 joined", 1f, ref second);
+        UI_NotificationSystem.HideNotification(ref blocking);
+
+        for (int i = 0; i < 4; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.True(UI_NotificationSystem.IsNoInterruptNotificationShowing());
+        Assert.Equal("Player 3 joined", quiet.m_messageText.text);
+    }
+
+    [Fact]
     public void TitleMenuShowsOnceTheProfileIsLoadedUnlessForcedHidden()
     {
         Boot();
