@@ -53,9 +53,9 @@ public class UIFlowTests : IDisposable
         }
     }
 
-    // A local player on keyboard and mouse, as the safe house's game logic creates it at its spawn
+    // A local player on keyboard and mouse (or the device given), as the safe house's game logic creates it at its spawn
     // point, with the UI action map a menu screen pushes.
-    static UserManager.Player LocalPlayer()
+    static UserManager.Player LocalPlayer(string device = "mouse 0 0", PlayerControls.DeviceType deviceType = PlayerControls.DeviceType.KeyboardMouse)
     {
         NetManager.offlineMode = true;
         PhotonNetwork.CreateRoom(Helpers.SafeHouseLevelName, new RoomOptions(), null);
@@ -67,8 +67,8 @@ public class UIFlowTests : IDisposable
         UserManager.PlayerNumber number;
         int netViewID;
         userManager.RequestCreatePlayer(NetManager.ClientActorNr, null, out number, out netViewID, 0);
-        EngineLoop.FeedInput("mouse 0 0");
-        UserManager.Player player = userManager.CreatePlayer(number, PlayerControls.DeviceType.KeyboardMouse, NetManager.ClientActorNr, null, netViewID, 0);
+        EngineLoop.FeedInput(device);
+        UserManager.Player player = userManager.CreatePlayer(number, deviceType, NetManager.ClientActorNr, null, netViewID, 0);
         player.PlayerControls.PushActiveMap(PlayerControls.ActionMap.UI, 30);
         EngineLoop.RunFrame();
         return player;
@@ -110,9 +110,16 @@ public class UIFlowTests : IDisposable
 
     static T Menu<T>(GameObject holder, params UI_MenuOption[] options) where T : UI_Menu
     {
+        return Menu<T>(holder, null, options);
+    }
+
+    // setup sets what the scene gives the menu before it is enabled.
+    static T Menu<T>(GameObject holder, Action<T> setup, params UI_MenuOption[] options) where T : UI_Menu
+    {
         holder.SetActive(false);
         T menu = holder.AddComponent<T>();
         menu.menuOptions = options;
+        setup?.Invoke(menu);
         // Unity gives a serialized array that the scene leaves empty as an empty array.
         foreach (string field in new[] { "m_selectionIndicators", "m_increaseSelectionIndicators", "m_decreaseSelectionIndicators" })
         {
@@ -233,6 +240,35 @@ public class UIFlowTests : IDisposable
         EngineLoop.RunFrame();
         Assert.Equal(1, menu.selectedIndex);
         Assert.Equal("Buy", action.m_pressed);
+    }
+
+    [Fact]
+    public void PushingDownOnTheBottomRowScrollsAGridMenuToItsLastItem()
+    {
+        // The game polls the pads' names every 2 s of game time; an earlier test's clock leaves its list behind.
+        typeof(PlayerControls).GetField("joystickNamesCache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Boot();
+        LocalPlayer("pad 1 Wireless Controller", PlayerControls.DeviceType.Joystick1);
+        EngineLoop.FrameTime = 0.25f;
+        GameObject screen = new GameObject("ArmouryScreen");
+        GameObject holder = Child("Items", screen);
+        UI_GridActionMenu grid = Menu<UI_GridActionMenu>(holder, g =>
+        {
+            g.m_gridXSize = 1;
+            g.m_gridYSize = 2;
+            // Four items in two cells, as the item select panel fills its grid.
+            g.SetPopulateDelegate((menu, options, selected) => menu.OptionCount = 4);
+        }, Option(holder, "Cell0", screen, 0f), Option(holder, "Cell1", screen, -40f));
+        EventSystemFor(screen, grid);
+        EngineLoop.RunFrame();
+
+        EngineLoop.FeedInput("axis Axis2_1 1");
+        for (int i = 0; i < 12; i++)
+        {
+            EngineLoop.RunFrame();
+        }
+        Assert.Equal(1, grid.selectedIndex);
+        Assert.Equal(3, grid.OptionToIndexMapping[grid.selectedIndex]);
     }
 
     // The view the boot scene's notification system shows its blocking or its no-interrupt notices on.
