@@ -90,6 +90,35 @@ public class WorldTests : System.IDisposable
 	}
 
 	[Fact]
+	public void APressMovesAOneWayTransformTargetOnceAndASecondPressLeavesItThere()
+	{
+		BootIntoExecution(1);
+		GameObject gate = new GameObject("Gate");
+		gate.transform.position = new Vector3(3f, 0f, 0f);
+		GameObject go = new GameObject("Lift");
+		go.SetActive(false);
+		go.AddComponent<NetView>();
+		TransformTriggerTarget target = go.AddComponent<TransformTriggerTarget>();
+		target.m_targets = new[] { gate };
+		target.m_transformAmount = new Vector3(0f, 2f, 0f);
+		target.m_PressTravelTime = 0.2f;
+		go.SetActive(true);
+		GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonPress, TriggerCondition.TriggerBy.Player, target);
+		GameBoot.RunFrames(3);
+
+		EngineLoop.FeedInput("down E");
+		GameBoot.RunFrames(2);
+		EngineLoop.FeedInput("up E");
+		Assert.True(GameBoot.RunUntil(() => gate.transform.position.y > 1.9f, 60), "the press did not move the gate");
+		GameBoot.RunFrames(10);
+		EngineLoop.FeedInput("down E");
+		GameBoot.RunFrames(2);
+		EngineLoop.FeedInput("up E");
+		GameBoot.RunFrames(30);
+		Assert.True(gate.transform.position.y > 1.9f, "a second press moved the one-way gate back");
+	}
+
+	[Fact]
 	public void APlayerReachingAnObjectiveTriggerCompletesTheObjectiveForThem()
 	{
 		BootIntoExecution(1);
