@@ -119,6 +119,29 @@ public class WorldTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AHoldCutShortByAStunStartsOverOnceThePlayerRecovers()
+	{
+		UserManager.Player player = BootIntoExecution(1)[0];
+		GameBoot.CreateFloor();
+		GameObject hidden = new GameObject("Hidden");
+		hidden.SetActive(false);
+		VisibilityTriggerTarget target = CreateVisibilityTarget(hidden);
+		target.m_toggleType = VisibilityTriggerTarget.ToggleType.ToggleOnTrigger;
+		GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonHold, TriggerCondition.TriggerBy.Player, target);
+		GameBoot.RunFrames(3);
+
+		EngineLoop.FeedInput("down E");
+		GameBoot.RunFrames(60);
+		player.Health.SetHealth(player.Health.m_initialHealth, 3f, null, false);
+		Assert.True(player.Health.Stunned());
+		Assert.True(GameBoot.RunUntil(() => !player.Health.Stunned(), 600));
+		GameBoot.RunFrames(10);
+		Assert.False(hidden.activeSelf);
+		Assert.True(GameBoot.RunUntil(() => hidden.activeSelf, 400));
+		EngineLoop.FeedInput("up E");
+	}
+
+	[Fact]
 	public void APlayerReachingAnObjectiveTriggerCompletesTheObjectiveForThem()
 	{
 		BootIntoExecution(1);
