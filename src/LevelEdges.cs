@@ -244,7 +244,7 @@ public class LevelEdges : GenericDeterministicUpdateObject
 			Vector2	toP2Normalised2D = new Vector2(toP2Normalised.x, toP2Normalised.z).normalized;
 
 			//	Only try to get a point on the edge if the angle isn't too shallow
-			if(Mathf.Acos(Vector2.Dot(toP0Normalised2D, toP2Normalised2D)) >= vapp.minPointAngleRadians)
+			if(Mathf.Acos(Mathf.Clamp(Vector2.Dot(toP0Normalised2D, toP2Normalised2D), -1.0f, 1.0f)) >= vapp.minPointAngleRadians)
 			{
 				if(vapp.moveInDistance <= 0.0f)
 				{
