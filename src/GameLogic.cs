@@ -134,8 +134,8 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 	}
 	#endregion
 	
-	#region GameAlveTor
-	static public GameAlveTor gameAlveTor => m_gameAlveTor;
+	#region GameLogicPhase
+	static public GameLogicPhase gameLogicPhase => m_gameLogicPhase;
 	#endregion
 
 	#region GameplayPhase
@@ -159,10 +159,10 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 	{
 		// The old phase must exit before the new one is built, so at most one phase object is ever
 		// active.
-		if (m_gameAlveTor!=null) 
+		if (m_gameLogicPhase!=null) 
 		{
-			m_gameAlveTor.ExitPhase();
-			m_gameAlveTor=null;
+			m_gameLogicPhase.ExitPhase();
+			m_gameLogicPhase=null;
 		}
 
 		var oldPhase = m_gameplayPhase;
@@ -171,20 +171,20 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 		switch (m_gameplayPhase)
 		{
 			case Phase.CreatePlayers:
-				m_gameAlveTor = new GameLogicCreatePlayersPhase(this);
+				m_gameLogicPhase = new GameLogicCreatePlayersPhase(this);
 				break;
 			case Phase.Execution:
-				m_gameAlveTor = new GameLogicExecutionPhase(this);
+				m_gameLogicPhase = new GameLogicExecutionPhase(this);
 				break;
 			case Phase.Results:
-				m_gameAlveTor = new GameLogicResultsPhase(this);
+				m_gameLogicPhase = new GameLogicResultsPhase(this);
 				break;
 			default:
 				break;
 		}
-		if (m_gameAlveTor!=null) 
+		if (m_gameLogicPhase!=null) 
 		{
-			m_gameAlveTor.EnterPhase();
+			m_gameLogicPhase.EnterPhase();
 		}
 		// Listeners are told even when the new value is Invalid and no phase object exists.
 		PhaseChangedNotify(oldPhase,m_gameplayPhase);
@@ -368,7 +368,7 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 		             {
 			// The creation phase is only told about the new player if the game is still in that
 			// phase when the spawner calls back.
-			var gameLogicCreatePlayersPhase = m_gameAlveTor as GameLogicCreatePlayersPhase;
+			var gameLogicCreatePlayersPhase = m_gameLogicPhase as GameLogicCreatePlayersPhase;
 			if (gameLogicCreatePlayersPhase != null)
 			{
 				gameLogicCreatePlayersPhase.PlayerCreated(player);
@@ -404,9 +404,9 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 		}
 
 		// The phase object is dropped here without ExitPhase being called.
-		if (m_gameAlveTor!=null)
+		if (m_gameLogicPhase!=null)
 		{
-			m_gameAlveTor=null;
+			m_gameLogicPhase=null;
 		}
 		m_gameplayPhase=Phase.Invalid;
 
@@ -441,9 +441,9 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 			m_deferredGameplayPhase=null;
 		}
 
-		if (m_gameAlveTor != null) 
+		if (m_gameLogicPhase != null) 
 		{
-			m_gameAlveTor.Update();
+			m_gameLogicPhase.Update();
 		}
 	}
 	#endregion
@@ -464,7 +464,7 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 
 	internal void CancelExitSafehouseCountdown()
 	{
-		GameLogicExecutionPhase executionPhase=m_gameAlveTor as GameLogicExecutionPhase;
+		GameLogicExecutionPhase executionPhase=m_gameLogicPhase as GameLogicExecutionPhase;
 		if (executionPhase!=null)
 		{
 			executionPhase.CancelExitSafehouseCountdown();
@@ -475,7 +475,7 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 
 	#region Statics
 	static private GameLogic m_instance = null; 
-	static private GameAlveTor m_gameAlveTor = null;
+	static private GameLogicPhase m_gameLogicPhase = null;
 	static private Phase m_gameplayPhase = Phase.Invalid;
 
 	static private Phase? m_deferredGameplayPhase = null;

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Text;
 
 // Supervises creation of players.
-public class GameLogicCreatePlayersPhase : GameAlveTor
+public class GameLogicCreatePlayersPhase : GameLogicPhase
 {
 	/// <summary>
 	/// Static so other code can poll it; the constructor resets it, so each new phase instance

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 /// Executes the actual game:
-public class GameLogicExecutionPhase : GameAlveTor,  IHealthListener
+public class GameLogicExecutionPhase : GameLogicPhase,  IHealthListener
 {
     /// <summary>
     /// Seconds the remaining players have, after someone escapes the safehouse, before the level

@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// Shows the results.
-public class GameLogicResultsPhase : GameAlveTor
+public class GameLogicResultsPhase : GameLogicPhase
 {
     GameObject m_resultsScreen;
 

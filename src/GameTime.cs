@@ -149,7 +149,7 @@ public class GameTime : GenericDeterministicUpdateObject
 	public override void DUOUpdate()
 	{
 		base.DUOUpdate();
-		GameLogicExecutionPhase gameLogicExecutionPhase = GameLogic.gameAlveTor as GameLogicExecutionPhase;
+		GameLogicExecutionPhase gameLogicExecutionPhase = GameLogic.gameLogicPhase as GameLogicExecutionPhase;
 		// Time advances only while the execution phase is playing, so pauses and other phases do
 		// not count.
 		if (gameLogicExecutionPhase != null && gameLogicExecutionPhase.playing)

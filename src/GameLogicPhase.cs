@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-public abstract class GameAlveTor
+public abstract class GameLogicPhase
 {
     protected GameLogic m_gameLogic;
     public abstract void Update();
@@ -19,7 +19,7 @@ public abstract class GameAlveTor
         }
     }
 
-    public GameAlveTor(GameLogic logic)
+    public GameLogicPhase(GameLogic logic)
     {
         m_gameLogic = logic;
     }
