@@ -498,11 +498,11 @@ public class InfoProjector : MonoBehaviour {
 
                 // The agro alpha reuses the pulse-rate constant, so changing that constant also
                 // changes how strong the agro colour is.
-                Color agroColourUECA = new Color(1f, 0f, 0f, kPrevHealthPulseRate);
-                m_projectorData.SetAgroColour((int)ECol.R, agroColourUECA.r);
-                m_projectorData.SetAgroColour((int)ECol.G, agroColourUECA.g);
-                m_projectorData.SetAgroColour((int)ECol.B, agroColourUECA.b);
-                m_projectorData.SetAgroColour((int)ECol.A, agroColourUECA.a);
+                Color agroColour = new Color(1f, 0f, 0f, kPrevHealthPulseRate);
+                m_projectorData.SetAgroColour((int)ECol.R, agroColour.r);
+                m_projectorData.SetAgroColour((int)ECol.G, agroColour.g);
+                m_projectorData.SetAgroColour((int)ECol.B, agroColour.b);
+                m_projectorData.SetAgroColour((int)ECol.A, agroColour.a);
 
                 m_projectorData.SetShadowColour((int)ECol.R, m_shadowColour.r);
                 m_projectorData.SetShadowColour((int)ECol.G, m_shadowColour.g);

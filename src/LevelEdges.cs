@@ -471,17 +471,17 @@ public class LevelEdges : GenericDeterministicUpdateObject
 		List<IntEdge>		overshootEdgesFull = new List<IntEdge>();
 		List<IntEdge>		overshootEdges = new List<IntEdge>();
 
-		AstarPath			aStaerPath = AstarPath.active;
+		AstarPath			astarPath = AstarPath.active;
 		// The radius falls back to 0 when there is no active AstarPath. In that case every output
 		// array below is left empty.
-		m_characterRadius = aStaerPath != null ? aStaerPath.astarData.recastGraph.characterRadius : 0.0f;
-		if(aStaerPath != null)
+		m_characterRadius = astarPath != null ? astarPath.astarData.recastGraph.characterRadius : 0.0f;
+		if(astarPath != null)
 		{
 			Dictionary<Int3, Int3> vertexLinks = new Dictionary<Int3, Int3>();
 
-			for(int i = 0; i < aStaerPath.graphs.Length; i++)
+			for(int i = 0; i < astarPath.graphs.Length; i++)
 			{
-				NavGraph	navGraph = aStaerPath.graphs[i];
+				NavGraph	navGraph = astarPath.graphs[i];
 				if(navGraph != null)
 				{
 					navGraph.GetNodes((node) =>

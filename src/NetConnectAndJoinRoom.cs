@@ -404,26 +404,26 @@ public class NetConnectAndJoinRoom : NetPhotonSendMonoMessageTargetGenericDeterm
             DebugHelpers.LogFormat(DebugHelpers.LogNetGroup.NetConnectionState, "NetConnectAndJoinRoom : ForceLeaveRoomFromSafeHouse : {0}:{1}", NetManager.ConnectionState, NetManager.ConnectionDetailed);
         }
         // We ony want to shut down stuff in safehouse
-        NetConnectionState        lidgit7State         = NetManager.ConnectionState;
-        NetPeerState              lidgit7PeerState     = NetManager.ConnectionDetailed;
+        NetConnectionState        connectionState      = NetManager.ConnectionState;
+        NetPeerState              peerState            = NetManager.ConnectionDetailed;
 
         bool notConnectedFunctioning = false;
         // Disconnected or disconnecting counts as down; any other state leaves both flags false
         // and skips the shutdown.
-        switch (lidgit7State)
+        switch (connectionState)
         {
             case NetConnectionState.Disconnected: { notConnectedFunctioning = true; break; }
             case NetConnectionState.Disconnecting: { notConnectedFunctioning = true; break; }
         }
 
         bool isConnectedFunctioning = false;
-        switch (lidgit7State)
+        switch (connectionState)
         {
             case NetConnectionState.Connecting: { isConnectedFunctioning = true; break; }
             case NetConnectionState.Connected: { isConnectedFunctioning = true; break; }
         }
 
-        if (notConnectedFunctioning || (isConnectedFunctioning && (lidgit7PeerState == NetPeerState.Joining || lidgit7PeerState == NetPeerState.Joined || lidgit7PeerState == NetPeerState.JoinedLobby)))
+        if (notConnectedFunctioning || (isConnectedFunctioning && (peerState == NetPeerState.Joining || peerState == NetPeerState.Joined || peerState == NetPeerState.JoinedLobby)))
         {
             m_leftRoomInGame = true;
             if (PhotonNetwork.room != null)

@@ -1441,14 +1441,14 @@ public class NetRoomManager : NetPhotonSendMonoMessageTargetGenericDeterministic
 		// Get the Local Player
 		PhotonPlayer localPlayer = PhotonNetwork.player;
 
-		bool out2in = NetManager.offlineMode || NetManager.isMasterClient;
+		bool networkInitialise = NetManager.offlineMode || NetManager.isMasterClient;
 
 		// Records how long unloading took relative to the load start. The all-player checks
 		// subtract this from the elapsed time.
 		m_levelUnloadingFinished = NetTimeManager.Instance.GetLocalTimeInMS() - m_levelLoadingStarted;
 
 		// The master or an offline game updates its own table directly instead of sending an RPC.
-		if (out2in)
+		if (networkInitialise)
 		{
 			// Local Machine
 			RPC_PlayerLevelUnLoaded(localPlayer.ID);

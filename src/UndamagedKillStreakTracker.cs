@@ -15,10 +15,10 @@ public class UndamagedKillStreakTracker : IStatsEventListener
     {
         if (eventType == StatsEvent.EnemyKilled && player != null)
         {
-            int currentUndKi = 0;
-            m_playerKillCount.TryGetValue(player, out currentUndKi);
-            m_playerKillCount[player] = ++currentUndKi;
-            StatEventSystem.ReportStat(StatsEvent.UndamagedKillStreak, player, new IntegerStatEventMetaData(currentUndKi));
+            int currentKillCount = 0;
+            m_playerKillCount.TryGetValue(player, out currentKillCount);
+            m_playerKillCount[player] = ++currentKillCount;
+            StatEventSystem.ReportStat(StatsEvent.UndamagedKillStreak, player, new IntegerStatEventMetaData(currentKillCount));
         }
         else if(eventType == StatsEvent.PlayerDamaged)
         {

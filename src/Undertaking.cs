@@ -171,27 +171,27 @@ public class Undertaking
                         Undertaking undertaking = new Undertaking();
 
                         //undertaking description
-                        object specificValadyneDatum;
-                        singleUndertakingData.TryGetValue("UndertakingDescription", out specificValadyneDatum);
-                        if(specificValadyneDatum != null)
+                        object specificDatum;
+                        singleUndertakingData.TryGetValue("UndertakingDescription", out specificDatum);
+                        if(specificDatum != null)
                         {
-                            undertaking.m_undertakingDescriptionID = (string)specificValadyneDatum;
+                            undertaking.m_undertakingDescriptionID = (string)specificDatum;
                             undertaking.m_UndertakingName = keyValuePair.Key;
                         }
 
                         //rewarded credits
-                        singleUndertakingData.TryGetValue("RewardedCredits", out specificValadyneDatum);
-                        if (specificValadyneDatum != null)
+                        singleUndertakingData.TryGetValue("RewardedCredits", out specificDatum);
+                        if (specificDatum != null)
                         {
-                            int rewardedCredits = Convert.ToInt32(specificValadyneDatum);
+                            int rewardedCredits = Convert.ToInt32(specificDatum);
                             undertaking.m_rewardedCredits = rewardedCredits;
                         }
 
                         //required requirements
-                        singleUndertakingData.TryGetValue("RequiredRequirements", out specificValadyneDatum);
-                        if (specificValadyneDatum != null)
+                        singleUndertakingData.TryGetValue("RequiredRequirements", out specificDatum);
+                        if (specificDatum != null)
                         {
-                            List<Requirement> loadedRequirements = CreateRequirementsFromJson(specificValadyneDatum);
+                            List<Requirement> loadedRequirements = CreateRequirementsFromJson(specificDatum);
                             int numRequiredAdded = loadedRequirements.Count;
 
                             int existingLength = undertaking.m_requiredRequirements.Length;
@@ -214,10 +214,10 @@ public class Undertaking
                         }
 
                         //fail requirements
-						singleUndertakingData.TryGetValue("FailRequirements", out specificValadyneDatum);
-                        if (specificValadyneDatum != null)
+						singleUndertakingData.TryGetValue("FailRequirements", out specificDatum);
+                        if (specificDatum != null)
                         {
-                            List<Requirement> loadedRequirements = CreateRequirementsFromJson(specificValadyneDatum);
+                            List<Requirement> loadedRequirements = CreateRequirementsFromJson(specificDatum);
                             int numFailAdded = loadedRequirements.Count;
 
                             int existingLength = undertaking.m_failRequirements.Length;
@@ -245,14 +245,14 @@ public class Undertaking
         foreach (KeyValuePair<string, object> keyValuePair in requirementsData)
         {
             //Read data from json into an undertaking
-            object specificRequirementValadyneDatum;
+            object specificRequirementDatum;
             Requirement requirement = new Requirement();
             Dictionary<string, object> requirementData = keyValuePair.Value as Dictionary<string, object>;
 
-            requirementData.TryGetValue("Stat", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("Stat", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                string unsplitReward = (string)specificRequirementValadyneDatum;
+                string unsplitReward = (string)specificRequirementDatum;
                 requirement.eventType = (StatsEvent)Enum.Parse(typeof(StatsEvent), unsplitReward);
             }
             else
@@ -260,66 +260,66 @@ public class Undertaking
                 Debug.LogError("Trying to load undertaking requirement with invalid requirement");
             }
 
-            requirementData.TryGetValue("UITracked", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("UITracked", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                bool undertakingTracked = (bool)specificRequirementValadyneDatum;
+                bool undertakingTracked = (bool)specificRequirementDatum;
                 requirement.UITracked = undertakingTracked;
             }
 
-            requirementData.TryGetValue("TimesRequired", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("TimesRequired", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                int timesRequired = Convert.ToInt32(specificRequirementValadyneDatum);
+                int timesRequired = Convert.ToInt32(specificRequirementDatum);
                 requirement.timesRequired = timesRequired;
             }
 
-            requirementData.TryGetValue("ContextSensitiveStatValue", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("ContextSensitiveStatValue", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                int csstatValue = Convert.ToInt32(specificRequirementValadyneDatum);
+                int csstatValue = Convert.ToInt32(specificRequirementDatum);
                 requirement.contextSensitiveStatValue = csstatValue;
             }
 
-            requirementData.TryGetValue("ContextSensitiveStatString", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("ContextSensitiveStatString", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                string csstatString = (string)specificRequirementValadyneDatum;
+                string csstatString = (string)specificRequirementDatum;
                 requirement.contextSensitiveStatString = csstatString;
             }
 
-            requirementData.TryGetValue("ItemType", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("ItemType", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                requirement.itemInventorySlotType = (ItemKing.ItemInventorySlotType)Enum.Parse(typeof(ItemKing.ItemInventorySlotType), (string)specificRequirementValadyneDatum);
+                requirement.itemInventorySlotType = (ItemKing.ItemInventorySlotType)Enum.Parse(typeof(ItemKing.ItemInventorySlotType), (string)specificRequirementDatum);
                 requirement.matchItemInventorySlotType = true;
             }
 
-            requirementData.TryGetValue("Item", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("Item", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                requirement.itemType = (ItemKing.Item)Enum.Parse(typeof(ItemKing.Item), (string)specificRequirementValadyneDatum);
+                requirement.itemType = (ItemKing.Item)Enum.Parse(typeof(ItemKing.Item), (string)specificRequirementDatum);
                 requirement.matchItemType = true;
             }
 
-            requirementData.TryGetValue("ClassType", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("ClassType", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                requirement.enemyClassType = (ClassType.type)Enum.Parse(typeof(ClassType.type), (string)specificRequirementValadyneDatum);
+                requirement.enemyClassType = (ClassType.type)Enum.Parse(typeof(ClassType.type), (string)specificRequirementDatum);
                 requirement.matchEnemyClassType = true;
             }
 
-            requirementData.TryGetValue("DamageType", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("DamageType", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                requirement.damageType = (DamageDealer.DamageType)Enum.Parse(typeof(DamageDealer.DamageType), (string)specificRequirementValadyneDatum);
+                requirement.damageType = (DamageDealer.DamageType)Enum.Parse(typeof(DamageDealer.DamageType), (string)specificRequirementDatum);
                 requirement.matchDamageDealerType = true;
             }
 
-            requirementData.TryGetValue("PlayStyle", out specificRequirementValadyneDatum);
-            if (specificRequirementValadyneDatum != null)
+            requirementData.TryGetValue("PlayStyle", out specificRequirementDatum);
+            if (specificRequirementDatum != null)
             {
-                requirement.playStyleType = (ItemKing.ItemPlaystyle)Enum.Parse(typeof(ItemKing.ItemPlaystyle), (string)specificRequirementValadyneDatum);
+                requirement.playStyleType = (ItemKing.ItemPlaystyle)Enum.Parse(typeof(ItemKing.ItemPlaystyle), (string)specificRequirementDatum);
                 requirement.matchPlayStyleType = true;
             }
 
