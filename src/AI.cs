@@ -674,7 +674,7 @@ public abstract class AI : MovingEntity
 			this.m_headRotationRate *= -1f;
 		}
 		// The 4 personality slots match the multiplier of 4 in VOAudioType.
-		this.personality = this.m_random.Range(0, 4);
+		this.personality = this.m_random.Range(0, kMaxPersonalityTypes);
 		this.AssignColliders();
 		this.m_coverRaycastBender = UnityEngine.Object.Instantiate<GameObject>(this.m_AIManager.CoverRaycastBenderPrefab);
 		// The cover raycast bender sits 0.9 above the feet, follows the AI, and stays off until

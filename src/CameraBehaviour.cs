@@ -253,12 +253,10 @@ public class CameraBehaviour : GenericDeterministicUpdateObject {
             m_lightProbeProxyVolume.boundingBoxMode = LightProbeProxyVolume.BoundingBoxMode.Custom;
             m_lightProbeProxyVolume.probePositionMode = LightProbeProxyVolume.ProbePositionMode.CellCorner;
             m_lightProbeProxyVolume.resolutionMode = LightProbeProxyVolume.ResolutionMode.Custom;
-            // These literals match kGridXZResolution, kGridYResolution, kGridSizeXZ and
-            // kGridSizeY; keep them in step when any changes.
-            m_lightProbeProxyVolume.gridResolutionX = 16;
-            m_lightProbeProxyVolume.gridResolutionY = 2;
-            m_lightProbeProxyVolume.gridResolutionZ = 16;
-            m_lightProbeProxyVolume.sizeCustom = new Vector3(25f, 2f, 25f);
+            m_lightProbeProxyVolume.gridResolutionX = kGridXZResolution;
+            m_lightProbeProxyVolume.gridResolutionY = kGridYResolution;
+            m_lightProbeProxyVolume.gridResolutionZ = kGridXZResolution;
+            m_lightProbeProxyVolume.sizeCustom = new Vector3(kGridSizeXZ, kGridSizeY, kGridSizeXZ);
             m_lightProbeProxyVolume.originCustom = Vector3.zero;
             UpdateLightProbeProxyVolume(GetTarget());
         }
@@ -276,15 +274,15 @@ public class CameraBehaviour : GenericDeterministicUpdateObject {
         // Skips the update when forward cannot be flattened, e.g. looking straight down, leaving
         // the volume where it was.
         if (CameraHelpers.FlattenNormaliseVectorInY(ref normalised)) {
-            m_lightProbeProxyVolume.transform.position = target.transform.position + normalised * 5f + Vector3.up * 1.5f;
+            m_lightProbeProxyVolume.transform.position = target.transform.position + normalised * kForwardDelta + Vector3.up * kUpDelta;
             m_lightProbeProxyVolume.transform.rotation = Quaternion.LookRotation(normalised, Vector3.up);
             Vector3 position = m_lightProbeProxyVolume.transform.position;
             Vector3 position2 = new Vector3(0f, position.y, 0f);
             // The int cast truncates toward zero, so adding half a stride rounds only for positive
             // projections; negatives land up to one stride off. E.g. 4.0: (4.0 + 0.833) / 1.667 =
             // 2.9, truncated to 2, giving 3.33.
-            position2 += m_lightProbeProxyVolume.transform.right * ((int)((Vector3.Dot(position, m_lightProbeProxyVolume.transform.right) + 5f / 6f) / (5f / 3f)) * (5f / 3f));
-            position2 += m_lightProbeProxyVolume.transform.forward * ((int)((Vector3.Dot(position, m_lightProbeProxyVolume.transform.forward) + 5f / 6f) / (5f / 3f)) * (5f / 3f));
+            position2 += m_lightProbeProxyVolume.transform.right * ((int)((Vector3.Dot(position, m_lightProbeProxyVolume.transform.right) + kGridXZHalfStride) / kGridXZStride) * kGridXZStride);
+            position2 += m_lightProbeProxyVolume.transform.forward * ((int)((Vector3.Dot(position, m_lightProbeProxyVolume.transform.forward) + kGridXZHalfStride) / kGridXZStride) * kGridXZStride);
             m_lightProbeProxyVolume.transform.position = position2;
         }
     }

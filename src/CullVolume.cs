@@ -255,6 +255,6 @@ public class CullVolume : MultiFloorLayerChanger, IHealthListener
         /// <summary>
         /// Sized to match kMaxLayerSwaps.
         /// </summary>
-        public GameObject[] m_layerSwaps = new GameObject[10];
+        public GameObject[] m_layerSwaps = new GameObject[kMaxLayerSwaps];
     }
 }

@@ -135,7 +135,7 @@ public class GameTime : GenericDeterministicUpdateObject
 			catch (KeyNotFoundException)
 			{
 				Debug.LogWarning("No Total_Time specified in the level tunables so using default time");
-				this.m_timer = 180f;
+				this.m_timer = m_defaultTime;
 			}
 			// A tunable of zero or less leaves the timer disabled.
 			this.m_timerEnabled = ((double)this.m_timer > 0.0);

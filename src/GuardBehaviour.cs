@@ -149,7 +149,7 @@ public class GuardBehaviour : AIBehaviour
 				}
 				// Set before the request, so after a failed request the next try waits 5 to 20
 				// seconds.
-				m_remainingGuardPosTime = m_random.Range(5f, 20f);
+				m_remainingGuardPosTime = m_random.Range(kMinGuardPosTime, kMaxGuardPosTime);
 				if (GetGuardPoints())
 				{
 					m_state = State.RequestedGuardPoints;

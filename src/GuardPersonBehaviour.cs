@@ -101,7 +101,7 @@ public class GuardPersonBehaviour : AIBehaviour
 				m_guardPosition = flee.GetGuardPoint(AIObj);
 			}
 			float sqrMagnitude = (AIObj.transform.position - m_guardedAI.transform.position).sqrMagnitude;
-			if (sqrMagnitude <= 81f)
+			if (sqrMagnitude <= kSqrDistToTargetBeforePickingPos)
 			{
 				if (m_targetSimplePathNode != null && m_guardPosition != null)
 				{

@@ -154,7 +154,7 @@ public class Helpers
 			set
 			{
 				this.m_points = value;
-				if (this.m_points.Length < 4)
+				if (this.m_points.Length < MinPoints)
 				{
 					Debug.LogError("CRSpline doesn't have enough points. Need at least 4.");
 				}
@@ -165,7 +165,7 @@ public class Helpers
 		{
 			// Too few points returns zero instead of throwing, matching the error logged by the
 			// Points setter.
-			if (this.m_points.Length < 4)
+			if (this.m_points.Length < MinPoints)
 			{
 				return Vector3.zero;
 			}
@@ -186,7 +186,7 @@ public class Helpers
 
 		public Vector3 Velocity(float t)
 		{
-			if (this.m_points.Length < 4)
+			if (this.m_points.Length < MinPoints)
 			{
 				return Vector3.zero;
 			}

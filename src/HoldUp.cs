@@ -74,7 +74,7 @@ public class HoldUp : AIBehaviour
 			return true;
 		}
 		// Otherwise the player must be over 3 units away and currently not sensing this AI.
-		if (Vector3.Distance(m_holdingUpPlayer.gameObject.transform.position, AIObj.transform.position) > 3f && m_holdingUpPlayer.TimeSensedFor(AIObj) == 0f)
+		if (Vector3.Distance(m_holdingUpPlayer.gameObject.transform.position, AIObj.transform.position) > m_runFromPlayerDistance && m_holdingUpPlayer.TimeSensedFor(AIObj) == 0f)
 		{
 			return true;
 		}

@@ -178,7 +178,7 @@ public class Patrol : AIBehaviour
 		}
 		// The interval is rolled once per TopOfStack and then repeated until the behaviour is next
 		// put on top.
-		m_timeUntilVO = (m_initialTimeUntilVO = m_random.Range(10f, 30f));
+		m_timeUntilVO = (m_initialTimeUntilVO = m_random.Range(MinTimeUntilVO, MaxTimeUntilVO));
 	}
 
 	public override void LeavingTopOfStack()

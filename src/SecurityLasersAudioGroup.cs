@@ -97,7 +97,7 @@ public class SecurityLasersAudioGroup : GenericDeterministicUpdateObject
 		}
 		// Power down sounds less than 0.1 seconds apart are dropped, so many lasers shutting off
 		// together play it once.
-		if (!(Time.timeSinceLevelLoad < m_lastPowerDownSoundTime + 0.1f))
+		if (!(Time.timeSinceLevelLoad < m_lastPowerDownSoundTime + m_minTimeBetweenPowerDownSounds))
 		{
 			if (m_audioManager == null)
 			{
@@ -142,7 +142,7 @@ public class SecurityLasersAudioGroup : GenericDeterministicUpdateObject
 			}
 			// Requests that come due within 0.1 seconds of the last sound are cleared without
 			// playing, so only one sound plays.
-			if (!(Time.timeSinceLevelLoad < m_lastPowerUpSoundTime + 0.1f))
+			if (!(Time.timeSinceLevelLoad < m_lastPowerUpSoundTime + m_minTimeBetweenPowerUpSounds))
 			{
 				if (m_audioManager == null)
 				{

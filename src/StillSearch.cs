@@ -110,7 +110,7 @@ public class StillSearch : AIBehaviour
 		m_headRotationAngleDegrees += m_headRotationRate * updateTime.deltaTime;
 		// Past the ±70 degree limit the sweep reverses and steps back twice this frame's movement,
 		// e.g. at 90 deg/s and 0.02s it goes from 71 to about 67.4.
-		if (Mathf.Abs(m_headRotationAngleDegrees) >= 70f)
+		if (Mathf.Abs(m_headRotationAngleDegrees) >= m_headRotationAngleDegreesMax)
 		{
 			m_headRotationRate = 0f - m_headRotationRate;
 			m_headRotationAngleDegrees += m_headRotationRate * 2f * updateTime.deltaTime;

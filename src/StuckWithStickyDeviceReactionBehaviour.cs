@@ -47,7 +47,7 @@ public class StuckWithStickyDeviceReactionBehaviour : AIBehaviour
 		base.ExecuteBehaviour(updateTime);
 		// TopOfStackTime counts only time spent on top, so interruptions don't use up the 3
 		// seconds.
-		if (TopOfStackTime >= 3f)
+		if (TopOfStackTime >= kStopTime)
 		{
 			KillSelf();
 		}

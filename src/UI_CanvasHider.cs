@@ -63,7 +63,7 @@ public class UI_CanvasHider : MonoBehaviour
         this.m_updateCount++;
         // Fires only on the exact third Update after enabling, not on later ones; m_blur and
         // m_customEventSystem are not null-checked here.
-        if ((this.m_updateCount == 3) && (this.m_canvas != null))
+        if ((this.m_updateCount == kUpdatesBeforeEnabled) && (this.m_canvas != null))
         {
             this.m_canvas.enabled = true;
             this.m_blur.enabled = true;

@@ -17,8 +17,8 @@ public class UI_NoiseMeter : GenericDeterministicUpdateObject
 	public Image m_noiseMeterQuiet;
 	private UI_ScrollingImage m_loudNoiseMeterScrollingImage;
 	private UI_ScrollingImage m_quietNoiseMeterScrollingImage;
-	private float m_currentQuietPixelsPerSecondScroll = 10f;
-	private float m_currentLoudPixelsPerSecondScroll = 50f;
+	private float m_currentQuietPixelsPerSecondScroll = kBaseQuietPixelsPerSecondScroll;
+	private float m_currentLoudPixelsPerSecondScroll = kBaseLoudPixelsPerSecondScroll;
 	/// <summary>
 	/// Starts at float.MaxValue so no noise counts as recent until one is registered.
 	/// </summary>
@@ -144,13 +144,13 @@ public class UI_NoiseMeter : GenericDeterministicUpdateObject
 			// Loud speed decays from 70 toward 50 at 8 px/s, so it reaches the floor after 2.5
 			// seconds.
 			this.m_currentLoudPixelsPerSecondScroll -= 8f * Time.deltaTime;
-			if (this.m_currentLoudPixelsPerSecondScroll < 50f)
+			if (this.m_currentLoudPixelsPerSecondScroll < kBaseLoudPixelsPerSecondScroll)
 			{
-				this.m_currentLoudPixelsPerSecondScroll = 50f;
+				this.m_currentLoudPixelsPerSecondScroll = kBaseLoudPixelsPerSecondScroll;
 			}
 			// Leaves loud mode 0.85 seconds after the last loud noise, often before the loud speed
 			// has settled.
-			if (this.m_timeSinceLastLoudNoise > 0.85f)
+			if (this.m_timeSinceLastLoudNoise > kCoolToQuietTime)
 			{
 				this.m_currentlyInLoudMode = false;
 				this.m_noiseMeterLoud.color = m_invisibleColor;
@@ -161,9 +161,9 @@ public class UI_NoiseMeter : GenericDeterministicUpdateObject
 		if (!this.m_currentlyInLoudMode)
 		{
 			this.m_currentQuietPixelsPerSecondScroll -= 8f * Time.deltaTime;
-			if (this.m_currentQuietPixelsPerSecondScroll < 10f)
+			if (this.m_currentQuietPixelsPerSecondScroll < kBaseQuietPixelsPerSecondScroll)
 			{
-				this.m_currentQuietPixelsPerSecondScroll = 10f;
+				this.m_currentQuietPixelsPerSecondScroll = kBaseQuietPixelsPerSecondScroll;
 			}
 		}
 		this.SetScrollSpeeds();

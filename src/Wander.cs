@@ -121,7 +121,7 @@ public class Wander : AIBehaviour
 
 	private void Wait()
 	{
-		Wait(m_random.Range(1f, 8f));
+		Wait(m_random.Range(kMinWait, kMaxWait));
 	}
 
 	private void Wait(float time)
@@ -143,11 +143,11 @@ public class Wander : AIBehaviour
 				normalised = m_random.onUnitSphere;
 			}
 			while (!CameraHelpers.FlattenNormaliseVectorInY(ref normalised));
-			Vector3 position = m_referencePosition + normalised * m_random.Range(2f, 4f);
+			Vector3 position = m_referencePosition + normalised * m_random.Range(kMinDistance, kMaxDistance);
 			nearest = AstarPath.active.GetNearest(position, m_astarPathConstraint);
 		}
 		while (nearest.node == null);
-		Move(nearest.clampedPosition, 1.5f);
+		Move(nearest.clampedPosition, kMaxMoveTime);
 	}
 
 	private void Move(Vector3 position, float maxTime)
