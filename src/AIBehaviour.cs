@@ -916,12 +916,12 @@ public abstract class AIBehaviour : ScriptableObject
                 // Random.Range with int bounds excludes the upper bound, so every entry in the
                 // array can be picked.
                 index = UnityEngine.Random.Range(0, m_RandomAnimationPistolValues.Length);
-                iAnimToUse = (int)m_RandomAnimationPistolValues[index];
+                iAnimToUse = m_RandomAnimationPistolValues[index];
             }
             else if (aIGun != null && aIGun.holdType == ItemKing.WeaponHoldType.BothHands)
             {
                 index = UnityEngine.Random.Range(0, m_RandomAnimationRifleValues.Length);
-                iAnimToUse = (int)m_RandomAnimationRifleValues[index];
+                iAnimToUse = m_RandomAnimationRifleValues[index];
             }
             
             if (iAnimToUse != 0)

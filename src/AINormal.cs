@@ -397,7 +397,7 @@ public class AINormal : AI
 			// Reading materials returns instanced copies, so the replaced one is destroyed to
 			// avoid keeping it.
 			Destroy(materials[0]);
-			materials[0] = Instantiate(materialSet.m_clothMaterial) as Material;
+			materials[0] = Instantiate(materialSet.m_clothMaterial);
 
 			m_CharacterMeshRenderer.materials = materials;
 		}

@@ -56,7 +56,7 @@ public abstract class AIObserved : CharacterObserved
 			{
 				m_netSendPacketID = netPacketId;
 			}
-			stream.SendNext((byte)netPacketId);
+			stream.SendNext(netPacketId);
 			AI ai = m_movingEntity as AI;
             // Full state goes out while alive and for 5 seconds after death, so the death position
             // can still settle; after that only the flag is sent.

@@ -165,7 +165,7 @@ public class BodyHider : InventoryItem
         GameObject bodyHiderEffectGO = GameObject.Instantiate(
                                         m_bodyHiderEffectPrefab, 
                                         ownerMovingEntity.gameObject.transform.position, 
-                                        Quaternion.identity) as GameObject;
+                                        Quaternion.identity);
 
         SphereCollider BodyHiderSphereCollider = bodyHiderEffectGO.GetComponent<SphereCollider>();
 

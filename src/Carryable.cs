@@ -58,7 +58,7 @@ public abstract class Carryable : InventoryItem
     if (m_instantiatedFadeMaterial == null && m_fadeMaterial != null)
     {
       // A per-instance copy, so changing its alpha never touches the shared asset.
-      m_instantiatedFadeMaterial = (Material)Object.Instantiate(m_fadeMaterial);
+      m_instantiatedFadeMaterial = Object.Instantiate(m_fadeMaterial);
     }
   }
 

@@ -514,7 +514,7 @@ public abstract class CombatBase : IDisposable
 		PlayerControl player = updateData.m_target.GetPlayer();
 		Gun gun = player.Inventory.GetGun(player.Inventory.m_WeaponSelectState);
 		// Exactly zero time since last seen means the target is in view this update.
-		if (updateData.m_timeSinceLastSawTarget == 0.0 && (bool)gun && gun.aiming && (UnityEngine.Object)gun.AimTarget == (UnityEngine.Object)m_parentBehaviour.AIObj.gameObject)
+		if (updateData.m_timeSinceLastSawTarget == 0.0 && (bool)gun && gun.aiming && gun.AimTarget == m_parentBehaviour.AIObj.gameObject)
 		{
 			return true;
 		}
@@ -612,7 +612,7 @@ public abstract class CombatBase : IDisposable
 							hitInfo = new RaycastHit();
 							if (UnityEngine.Physics.Raycast(ray, out hitInfo, Vector3.Distance(trajectHitInfo.endHitPoint, position)))
 							{
-								if ((UnityEngine.Object)hitInfo.collider.gameObject == (UnityEngine.Object)updateData.m_target.gameObject)
+								if (hitInfo.collider.gameObject == updateData.m_target.gameObject)
 								{
 									grenade.transform.parent = PersistentScripts.nullTransform;
 									grenade.transform.position = m_parentBehaviour.AIObj.inventory.m_LeftHand.transform.position;

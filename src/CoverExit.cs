@@ -10,7 +10,7 @@ public class CoverExit : StateMachineBehaviour
 	public override void OnStateExit( Animator animator, AnimatorStateInfo stateInfo, int layerIndex )
 	{
 		if( m_PlayerControl == null)
-			m_PlayerControl = (PlayerControl)MovingEntity.GetPlayer( animator.gameObject );
+			m_PlayerControl = MovingEntity.GetPlayer( animator.gameObject );
 
 		if( m_PlayerControl != null )
 		{

@@ -53,7 +53,7 @@ public class DamageParticleEmitter : MonoBehaviour {
                         outBlockDefaultEffect &= !emitter.m_blockDefaultEffect;
 						// The effect spawns at the hit point unless the emitter gives its own
 						// spawn location.
-						GameObject spawned = Instantiate(emitter.m_particleSystem, pos, rot) as GameObject;
+						GameObject spawned = Instantiate(emitter.m_particleSystem, pos, rot);
 
 						if(spawned != null) 
 						{

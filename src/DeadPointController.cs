@@ -53,12 +53,12 @@ public class DeadPointController : MonoBehaviour
             lastSnappedPos = lastTransformPos;
             // Casts from 1 above the bone for 2 down, covering 1 above to 1 below it. The first
             // hit in the returned order that is not a character collider is taken as ground.
-            int num = PhysicsHelper.RaycastAllInOrder(targetTrans.position + ((Vector3) (Vector3.up * 1f)), Vector3.down, 2f, this.m_hitsCache, false, -5, QueryTriggerInteraction.Ignore);
+            int num = PhysicsHelper.RaycastAllInOrder(targetTrans.position + Vector3.up * 1f, Vector3.down, 2f, this.m_hitsCache, false, -5, QueryTriggerInteraction.Ignore);
             for (int i = 0; i < num; i++) {
                 if (!MovingEntity.ColliderIsFromAMovingEntity(this.m_hitsCache[i].collider)) {
                     // Lifts the marker 0.05 off the surface. If no hit qualifies, the marker stays
                     // on the bone.
-                    targetTrans.position = this.m_hitsCache[i].point + ((Vector3) (Vector3.up * 0.05f));
+                    targetTrans.position = this.m_hitsCache[i].point + Vector3.up * 0.05f;
                     lastSnappedPos = new Vector3?(targetTrans.position);
                     break;
                 }

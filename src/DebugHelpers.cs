@@ -163,7 +163,7 @@ public static class DebugHelpers
 
 	public static void LogFormat(LogGroup group, string format, params object[] args)
 	{
-		LogFormat(group, (Object)null, format, args);
+		LogFormat(group, null, format, args);
 	}
 
 	public static void LogFormat(LogGroup group, Object context, string format, params object[] args)
@@ -176,7 +176,7 @@ public static class DebugHelpers
 
 	public static void LogFormat(LogNetGroup group, string format, params object[] args)
 	{
-		LogFormat(group, (Object)null, format, args);
+		LogFormat(group, null, format, args);
 	}
 
 	public static void LogFormat(LogNetGroup group, Object context, string format, params object[] args)
@@ -223,7 +223,7 @@ public static class DebugHelpers
 	/// </summary>
 	public static void LogErrorFormatOnceOnly(string format, params object[] args)
 	{
-		LogErrorFormatOnceOnly((Object)null, format, args);
+		LogErrorFormatOnceOnly(null, format, args);
 	}
 
 	public static void LogErrorFormatOnceOnly(Object context, string format, params object[] args)

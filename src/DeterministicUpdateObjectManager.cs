@@ -186,7 +186,7 @@ public abstract class DeterministicUpdateObjectManager<T> : MonoBehaviour, ILeve
 			}
 			catch (System.Exception e)
 			{
-				Debug.LogException(e, m_fixedUpdate[i] as MonoBehaviour);
+				Debug.LogException(e, m_fixedUpdate[i]);
 			}
 		}
 		m_updateCounter--;
@@ -209,7 +209,7 @@ public abstract class DeterministicUpdateObjectManager<T> : MonoBehaviour, ILeve
 			}
 			catch (System.Exception e)
 			{
-				Debug.LogException(e, m_lateUpdate[i] as MonoBehaviour);
+				Debug.LogException(e, m_lateUpdate[i]);
 			}
 		}
 		m_updateCounter--;
@@ -240,7 +240,7 @@ public abstract class DeterministicUpdateObjectManager<T> : MonoBehaviour, ILeve
 				}
 				catch (System.Exception e)
 				{
-					Debug.LogException(e, m_sortedObjects[i].m_object as MonoBehaviour);
+					Debug.LogException(e, m_sortedObjects[i].m_object);
 				}
 			}
 		}
@@ -252,7 +252,7 @@ public abstract class DeterministicUpdateObjectManager<T> : MonoBehaviour, ILeve
 			}
 			catch (System.Exception e)
 			{
-				Debug.LogException(e, m_update[i] as MonoBehaviour);
+				Debug.LogException(e, m_update[i]);
 			}
 		}
 		m_updateCounter--;

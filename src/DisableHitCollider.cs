@@ -11,7 +11,7 @@ public class DisableHitCollider : StateMachineBehaviour
 	override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
 		if( m_PlayerControl == null ) 
-			m_PlayerControl = (PlayerControl)MovingEntity.GetPlayer( animator.gameObject );
+			m_PlayerControl = MovingEntity.GetPlayer( animator.gameObject );
 	
 		if (m_PlayerControl != null)
 		{

@@ -10,7 +10,7 @@ public class DisableInterrogateStatus : StateMachineBehaviour
 	override public void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
 		if (m_PlayerControl == null)
-			m_PlayerControl = (PlayerControl)MovingEntity.GetPlayer(animator.gameObject);
+			m_PlayerControl = MovingEntity.GetPlayer(animator.gameObject);
 		
 		if (m_PlayerControl != null )
 			m_PlayerControl.ReadyForInterrogation = false;

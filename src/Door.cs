@@ -1349,8 +1349,8 @@ public class Door : GenericDeterministicUpdateObject, IPunObservable, IHealthLis
 
 		public void Instantiate(ref Material normal, ref Material transparent)
 		{
-			normal = UnityEngine.Object.Instantiate(m_normal) as Material;
-			transparent = UnityEngine.Object.Instantiate(m_transparent) as Material;
+			normal = UnityEngine.Object.Instantiate(m_normal);
+			transparent = UnityEngine.Object.Instantiate(m_transparent);
 		}
 	}
 

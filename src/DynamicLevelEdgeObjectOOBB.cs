@@ -57,11 +57,11 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 		m_levelEdges = NavMeshLoader.AILevelEdgesCollection;
 		if (m_levelEdges != null && m_levelEdges.Count > 0)
 		{
-			MeshFilter component = ((Component)this).GetComponent<MeshFilter>();
-			if ((Object)(object)component != (Object)null)
+			MeshFilter component = this.GetComponent<MeshFilter>();
+			if (component != null)
 			{
 				m_mesh = component.sharedMesh;
-				if ((Object)(object)m_mesh != (Object)null)
+				if (m_mesh != null)
 				{
 					m_surfaceIndices = new int[m_levelEdges.Count];
 					m_points = new Points[m_levelEdges.Count];
@@ -83,23 +83,23 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 						}
 						else
 						{
-							Debug.LogWarning((object)"No level edge data so DynamicLevelEdgeObjectOOBB cannot be initialised", (Object)this);
+							Debug.LogWarning("No level edge data so DynamicLevelEdgeObjectOOBB cannot be initialised", this);
 						}
 					}
 				}
 				else
 				{
-					Debug.LogError((object)"Missing mesh", (Object)this);
+					Debug.LogError("Missing mesh", this);
 				}
 			}
 			else
 			{
-				Debug.LogError((object)"Missing mesh filter", (Object)this);
+				Debug.LogError("Missing mesh filter", this);
 			}
 		}
 		else
 		{
-			Debug.LogWarning((object)"No level edges so DynamicLevelEdgeObjectOOBB cannot be initialised", (Object)this);
+			Debug.LogWarning("No level edges so DynamicLevelEdgeObjectOOBB cannot be initialised", this);
 		}
 	}
 
@@ -169,9 +169,9 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 	{
 		// Logs once per component, and only when a scale other than one exists; the footprint
 		// still follows the transform, so a non-unit scale also scales the radius padding.
-		if (!m_doneError && ((((Component)this).transform.lossyScale != Vector3.one) || (((Component)this).transform.localScale != Vector3.one)))
+		if (!m_doneError && ((this.transform.lossyScale != Vector3.one) || (this.transform.localScale != Vector3.one)))
 		{
-			Debug.LogError((object)"Bad scale on object [click me]", (Object)this);
+			Debug.LogError("Bad scale on object [click me]", this);
 			m_doneError = true;
 		}
 		Bounds bounds = m_mesh.bounds;
@@ -183,10 +183,10 @@ public class DynamicLevelEdgeObjectOOBB : MonoBehaviour
 		// the edge list forms a closed loop.
 		points = new Points
 		{
-			m_p1 = ((Component)this).transform.TransformPoint(center + new Vector3(vector.x, 0f - vector.y, vector.z)),
-			m_p2 = ((Component)this).transform.TransformPoint(center + new Vector3(0f - vector.x, 0f - vector.y, vector.z)),
-			m_p3 = ((Component)this).transform.TransformPoint(center + new Vector3(0f - vector.x, 0f - vector.y, 0f - vector.z)),
-			m_p4 = ((Component)this).transform.TransformPoint(center + new Vector3(vector.x, 0f - vector.y, 0f - vector.z))
+			m_p1 = this.transform.TransformPoint(center + new Vector3(vector.x, 0f - vector.y, vector.z)),
+			m_p2 = this.transform.TransformPoint(center + new Vector3(0f - vector.x, 0f - vector.y, vector.z)),
+			m_p3 = this.transform.TransformPoint(center + new Vector3(0f - vector.x, 0f - vector.y, 0f - vector.z)),
+			m_p4 = this.transform.TransformPoint(center + new Vector3(vector.x, 0f - vector.y, 0f - vector.z))
 		};
 	}
 }

@@ -203,7 +203,7 @@ public class EscortBehaviour : AIBehaviour
                 continue;
             }
 
-            if (((EscortBehaviour)b).m_escortTarget == m_escortTarget)
+            if (b.m_escortTarget == m_escortTarget)
             {
                 ++total;
                 if (!foundThis)

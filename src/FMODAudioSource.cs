@@ -30,7 +30,7 @@ public class FMODAudioSource : AudioSourceBase
 	{
 		// A non-null handle may still point to a released instance, so the FMOD handle itself is
 		// checked.
-		return m_eventInstance != null && (m_eventInstance as HandleBase).isValid();
+		return m_eventInstance != null && m_eventInstance.isValid();
 	}
 
 	override public void Update()

@@ -534,7 +534,7 @@ public class FadeinOut : GenericDeterministicUpdateObject, ILevelState, IFinalOv
     public static FadeinOut GetFader()
     {
         var fader = (FadeinOut)PersistentScripts.FadeinOut;
-        if ((bool)!fader)
+        if (!fader)
         {
             Debug.LogWarning("Couldn't find FadeinOut from PersistentScripts");
         }

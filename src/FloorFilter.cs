@@ -8,10 +8,10 @@ public class FloorFilter : MonoBehaviour
     private Inventory m_inventory;
     private PlayerControl m_playerControl;
     private AI m_ai;
-    private bool[] m_visibleFloors = new bool[(int)MultiFloor.m_floorCount];
+    private bool[] m_visibleFloors = new bool[MultiFloor.m_floorCount];
     private RenderToTexture m_renderToTexture;
     private Blender m_blender;
-    private bool[] m_targetVisibleFloors = new bool[(int)MultiFloor.m_floorCount];
+    private bool[] m_targetVisibleFloors = new bool[MultiFloor.m_floorCount];
     private int m_targetFloorNumber;
     private bool m_targetSafeLayerChange;
 
@@ -67,7 +67,7 @@ public class FloorFilter : MonoBehaviour
         m_targetFloorNumber = floorNumber;
         // The floor change is stored and applied in EndGraphics when the blend ends, so objects
         // switch layers only after the fade.
-        System.Array.Copy(visibleFloors, m_targetVisibleFloors, (int)MultiFloor.m_floorCount);
+        System.Array.Copy(visibleFloors, m_targetVisibleFloors, MultiFloor.m_floorCount);
         m_targetSafeLayerChange = safeLayerChange;
 
         m_renderToTexture.Reset(target);
@@ -173,12 +173,12 @@ public class FloorFilter : MonoBehaviour
                     break;
                 case SetFloorReason.FloorVolume:
                     {
-                        int[] toTurnOn = new int[(int)MultiFloor.m_floorCount];
-                        int[] toTurnOff = new int[(int)MultiFloor.m_floorCount];
+                        int[] toTurnOn = new int[MultiFloor.m_floorCount];
+                        int[] toTurnOff = new int[MultiFloor.m_floorCount];
 
                         int numTurnOn = 0;
                         int numTurnOff = 0;
-                        for (int i = 0; i < (int)MultiFloor.m_floorCount; ++i)
+                        for (int i = 0; i < MultiFloor.m_floorCount; ++i)
                         {
                             // Compares old and new visibility per floor. For example, going from
                             // floors 1 and 2 to floors 1, 2 and 3 turns on index 2 only.
@@ -257,9 +257,9 @@ public class FloorFilter : MonoBehaviour
         }
 
         // A wrongly sized array still changes the floor but leaves the old visibility unchanged.
-        if (visibleFloors.Length == (int)MultiFloor.m_floorCount)
+        if (visibleFloors.Length == MultiFloor.m_floorCount)
         {
-            System.Array.Copy(visibleFloors, m_visibleFloors, (int)MultiFloor.m_floorCount);
+            System.Array.Copy(visibleFloors, m_visibleFloors, MultiFloor.m_floorCount);
         }
         else
         {
@@ -290,8 +290,8 @@ public class FloorFilter : MonoBehaviour
     public void SetFloor(int floor, SetFloorReason reason, bool safeLayerChange = true)
     {
         bool normalVisibleFloorsMode = true;
-        bool[] visibleFloors = new bool[(int)MultiFloor.m_floorCount];
-        for (int i = 0; i < (int)MultiFloor.m_floorCount; i++)
+        bool[] visibleFloors = new bool[MultiFloor.m_floorCount];
+        for (int i = 0; i < MultiFloor.m_floorCount; i++)
         {
             if (normalVisibleFloorsMode)
             {
@@ -344,8 +344,8 @@ public class FloorFilter : MonoBehaviour
     [PunRPC]
     public void RPC_FloorFilterSetFloor(int floor, byte reasonAsByte, int visibleFloorsAsInt)
     {
-        bool[] visibleFloors = new bool[(int)MultiFloor.m_floorCount];
-        for (int i = 0; i < (int)MultiFloor.m_floorCount; ++i)
+        bool[] visibleFloors = new bool[MultiFloor.m_floorCount];
+        for (int i = 0; i < MultiFloor.m_floorCount; ++i)
         {
             // Bit i of visibleFloorsAsInt stands for floor i+1, the same packing
             // FloorVolume.SetFloor uses to send it.

@@ -1,9 +1,9 @@
 using UnityEngine;
 
 public class FloorVolume : MonoBehaviour {
-    [Range(1, (int)MultiFloor.m_floorCount)]
+    [Range(1, MultiFloor.m_floorCount)]
     public int m_floorNumber = 1;
-    public bool[] m_visibleFloors = new bool[(int)MultiFloor.m_floorCount];
+    public bool[] m_visibleFloors = new bool[MultiFloor.m_floorCount];
     
 
     static int? m_ignoreRaycastLayer = null;
@@ -74,7 +74,7 @@ public class FloorVolume : MonoBehaviour {
                     if (view.isMine)
                     {
                         int floorBits = 0;
-                        for (int i = 0; i < (int)MultiFloor.m_floorCount; ++i)
+                        for (int i = 0; i < MultiFloor.m_floorCount; ++i)
                         {
                             if (visibleFloors[i])
                             {

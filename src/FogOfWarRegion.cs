@@ -247,9 +247,9 @@ public class FogOfWarRegion : MonoBehaviour
             m_projectionMaterialOrig = Resources.Load("Materials/FogOfWarProjector", typeof(Material)) as Material;
         }
 
-        m_whiteMaterial = Instantiate(m_whiteMaterialOrig) as Material; 
-        m_transparentMaterial = Instantiate(m_transparentMaterialOrig) as Material; 
-        m_projectionMaterial = Instantiate(m_projectionMaterialOrig) as Material;
+        m_whiteMaterial = Instantiate(m_whiteMaterialOrig); 
+        m_transparentMaterial = Instantiate(m_transparentMaterialOrig); 
+        m_projectionMaterial = Instantiate(m_projectionMaterialOrig);
 
         // Create mesh geometry
         m_geometry = new GameObject("FogOfWarGeometry");

@@ -430,7 +430,7 @@ public class Gun : AimableInventoryItem {
 	{
 		if( m_muzzleFlashSmokeParticles != null )
 		{
-			GameObject goToDestroy = Instantiate(m_muzzleFlashSmokeParticles, m_muzzleFlashSmokeParticlePosition.transform.position, transform.rotation) as GameObject;
+			GameObject goToDestroy = Instantiate(m_muzzleFlashSmokeParticles, m_muzzleFlashSmokeParticlePosition.transform.position, transform.rotation);
 			if( goToDestroy != null )
 			{
 				ChangeLayersRecursivelyRegardlessOfOldLayer(goToDestroy.transform, gameObject.layer, true);
@@ -1105,7 +1105,7 @@ public class Gun : AimableInventoryItem {
 		{
 			if(m_GunMagazineModel != null && m_GunMagazineModel.activeInHierarchy)
 			{
-				GameObject magazine = Instantiate(m_MagazineParticle, m_MagazineSpawnPoint.transform.position, transform.rotation) as GameObject;
+				GameObject magazine = Instantiate(m_MagazineParticle, m_MagazineSpawnPoint.transform.position, transform.rotation);
 				if(magazine != null)
 				{
 					ChangeLayersRecursivelyRegardlessOfOldLayer(magazine.transform, gameObject.layer, true);

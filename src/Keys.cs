@@ -51,7 +51,7 @@ public class Keys : MissionCollectable
         var keyTypeCount = Enum.GetValues(typeof(KeyClassType)).Length;
         for (int i = 0; i < keyTypeCount; i++)
         {
-            Enum key = (Enum)KeyClassTypeCache.Get(i);
+            Enum key = KeyClassTypeCache.Get(i);
             Sprite sprite = EnumHelpers.GetAttribute<KeyClassTypeAttribute>(ref key).OffscreenIndicatorSprite;
         }
     }
@@ -60,7 +60,7 @@ public class Keys : MissionCollectable
     {
         base.Start();
 
-        Enum key = (Enum)KeyClassTypeCache.Get((int)m_KeyClassType);
+        Enum key = KeyClassTypeCache.Get((int)m_KeyClassType);
         Sprite sprite = EnumHelpers.GetAttribute<KeyClassTypeAttribute>(ref key).OffscreenIndicatorSprite;
         // The none type has no sprite, so its indicators keep their existing textures.
         if (sprite != null)

@@ -10,7 +10,7 @@ public class LightBakeTurnOffLight : MonoBehaviour {
     /// </summary>
     public static void Activate() {
         m_turnedOff = new List<Light>();
-        LightBakeTurnOffLight[] lbTOLScripts = ( LightBakeTurnOffLight[] )GameObject.FindObjectsOfType<LightBakeTurnOffLight>();
+        LightBakeTurnOffLight[] lbTOLScripts = GameObject.FindObjectsOfType<LightBakeTurnOffLight>();
         foreach( LightBakeTurnOffLight lbTOLScript in lbTOLScripts ) {
             if( lbTOLScript.isActiveAndEnabled && lbTOLScript.gameObject != null && lbTOLScript.gameObject.activeInHierarchy ) {
                 Light[] lights = lbTOLScript.gameObject.GetComponents<Light>();

@@ -68,7 +68,7 @@ public class LocalisedProjectorTextures : MonoBehaviour
         if(t != null) 
         {
             // We need to instance the material so we can adjust properties on it
-            m_projector.material = Instantiate(m_projector.material) as Material;
+            m_projector.material = Instantiate(m_projector.material);
             m_materialInstanced = true;
 
             // The texture needs to go to the shadow texture property

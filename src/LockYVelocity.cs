@@ -11,7 +11,7 @@ public class LockYVelocity : StateMachineBehaviour
 	override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
 	{
 		if( m_PlayerControl == null ) 
-			m_PlayerControl = (PlayerControl)MovingEntity.GetPlayer( animator.gameObject );
+			m_PlayerControl = MovingEntity.GetPlayer( animator.gameObject );
 	
 		if (m_PlayerControl != null)
 		{

@@ -49,7 +49,7 @@ public class MultiFloor
         string layerName = LayerMask.LayerToName(layer);
         if (!string.IsNullOrEmpty(layerName))
         {
-            for (int i = 0; i < (int)m_floorCount; ++i)
+            for (int i = 0; i < m_floorCount; ++i)
             {
                 if (string.Compare(layerName, m_floors[i]) == 0)
                 {
@@ -126,9 +126,9 @@ public class MultiFloor
     static int m_nonFloorLayersMask = 0;
     static int m_firstFloorLayer = -1;
     
-    static bool[] m_lastVisibleFloorsRequest = new bool[(int)m_floorCount];
+    static bool[] m_lastVisibleFloorsRequest = new bool[m_floorCount];
     static int m_lastVisibleFloorsMask = 0;
-    static string[] m_layersNamesScratchPad = new string[(int) m_floorCount];
+    static string[] m_layersNamesScratchPad = new string[m_floorCount];
 
     static int GetFloorMask(bool[] visibleFloors)
     {
@@ -136,21 +136,21 @@ public class MultiFloor
         // LayerMask.GetMask.
         int result = m_lastVisibleFloorsMask;
 
-        if (visibleFloors.Length != (int)MultiFloor.m_floorCount)
+        if (visibleFloors.Length != MultiFloor.m_floorCount)
         {
             Debug.LogError("Incorrect sized visible floors array passed to MultiFloor.");
         }
         bool same = true;
         // Compares element by element, so an array shorter than m_floorCount still throws after
         // the error above is logged.
-        for (int i=0; same && i<(int)m_floorCount; i++)
+        for (int i=0; same && i<m_floorCount; i++)
         {
             same &= m_lastVisibleFloorsRequest[i] == visibleFloors[i];
         }
 
         if (!same)
         {
-            for (int i=0; i<(int)m_floorCount; i++)
+            for (int i=0; i<m_floorCount; i++)
             {
                 // A null entry leaves that floor's layer out of the mask.
                 m_layersNamesScratchPad[i] = visibleFloors[i] ? ("Floor" + (i+1)) : null;

@@ -445,7 +445,7 @@ public class NavMeshLoader : ScriptableObject
         levelEdgeDataGO.transform.position = Vector3.zero;
         levelEdgeDataGO.transform.rotation = Quaternion.identity;
         levelEdgeDataGO.transform.parent = parent;
-        LevelEdges levelEdges = levelEdgeDataGO.AddComponent<LevelEdges>() as LevelEdges;
+        LevelEdges levelEdges = levelEdgeDataGO.AddComponent<LevelEdges>();
 
         levelEdges.GenerateLevelEdgeData(description);
 

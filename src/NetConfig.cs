@@ -263,7 +263,7 @@ return m_sceaGameVersion;
     public static bool NetOfflineMode {
         // Reads Photon's offline flag directly, so it can differ from NetOnlineMode, which is
         // tracked separately.
-        get { bool newOfflineState = true; return(PhotonNetwork.offlineMode == (bool)newOfflineState); }
+        get { bool newOfflineState = true; return(PhotonNetwork.offlineMode == newOfflineState); }
         set { PhotonNetwork.offlineMode = value; }
     }
 

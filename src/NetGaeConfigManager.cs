@@ -629,7 +629,7 @@ public class NetGaeConfigManager : GenericDeterministicUpdateObject
 
         m_requestBuildErrorRetryActive = true;
         // Uses uint ms arithmetic, so the sum can wrap if local time is near uint.MaxValue.
-        m_nextRequestBuildErrorRetryTime = NetTimeManager.Instance.GetLocalTimeInMS() + (uint)m_serverBuildErrorRetryTime;
+        m_nextRequestBuildErrorRetryTime = NetTimeManager.Instance.GetLocalTimeInMS() + m_serverBuildErrorRetryTime;
     }
 
     /// <summary>

@@ -745,7 +745,7 @@ public class NetGaeLeaderboardManager : MonoBehaviour
         string encServerTableName = lbTableList.ServerTableName;
         string encPlayerId = NetGaeLoginManager.Instance.GetLoginID;
         string encPlatformSku = string.Empty;
-        encPlatformSku = (string)NetGaeConfig.PlatformSteam; // hack up the network layers
+        encPlatformSku = NetGaeConfig.PlatformSteam; // hack up the network layers
 
         if ( NetGaeConfig.Base64Encoding )
         {

@@ -72,7 +72,7 @@ public class ObjectSpawner : Spawner
 			Params p = requestIterator.Current.Key;
 
 			// create the GameObject prefab
-			GameObject	go = Object.Instantiate(p.m_prefab, p.m_position, p.m_rotation) as GameObject;
+			GameObject	go = Object.Instantiate(p.m_prefab, p.m_position, p.m_rotation);
 
 			// if all went well set up the usual things that we set up when instantiating
 			if (go != null)

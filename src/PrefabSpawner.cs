@@ -12,7 +12,7 @@ public class PrefabSpawner : MonoBehaviour
             return;
         }
 
-        GameObject spawnedPrefab = (GameObject)Instantiate(m_prefab);
+        GameObject spawnedPrefab = Instantiate(m_prefab);
         // Copying the name keeps Unity's "(Clone)" suffix off the instance.
         spawnedPrefab.name = m_prefab.name;
 

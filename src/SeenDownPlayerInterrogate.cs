@@ -23,7 +23,7 @@ public class SeenDownPlayerInterrogate : DecisionBase
                             SimpleNode positionToTestIfIWillBeThere = new SimpleNode();
                             // The result is ignored; the distance test below is what decides.
                             positionToTestIfIWillBeThere.SetTargetPositionCheckReturnValue(player.transform.position, true);
-                            INode objectiveNode = positionToTestIfIWillBeThere as INode;
+                            INode objectiveNode = positionToTestIfIWillBeThere;
 
                             // are we close enough to interrogate
                             if((objectiveNode.GetTargetPosition() - player.transform.position).sqrMagnitude < 0.9f)

@@ -186,7 +186,7 @@ public class ShadowVolume : TrackingVolume<ShadowVolumeT>
 				// The projector instance gets a fixed name through the deterministic-update naming
 				// calls made around Instantiate.
 				DeterministicUpdateObjectData.SetNextName("AlcoveProjector");
-				m_alcoveProjector = (GameObject)Instantiate(m_alcoveProjectorPrefab);
+				m_alcoveProjector = Instantiate(m_alcoveProjectorPrefab);
 				DeterministicUpdateObjectData.ValidateNameUsed();
 				
 				// projected things in this alcove should be on the layer of the wall we're against

@@ -631,7 +631,7 @@ public class ThrowableItem : AimableInventoryItem
         {
             if (m_destroyedParticles != null)
             {
-                GameObject particleObject = Instantiate(m_destroyedParticles, transform.position, transform.rotation) as GameObject;
+                GameObject particleObject = Instantiate(m_destroyedParticles, transform.position, transform.rotation);
                 if(particleObject!=null)
                 {
                     Helpers.ChangeLayersRecursivelyRegardlessOfOldLayer(particleObject.transform, gameObject.layer, true);

@@ -489,7 +489,7 @@ public class Turret : Item, IPunObservable
 
         if (muzzle_Flash_Particles != null)
         {
-            GameObject particles = Instantiate(muzzle_Flash_Particles, muzzle_Flash.transform.position, transform.rotation) as GameObject;
+            GameObject particles = Instantiate(muzzle_Flash_Particles, muzzle_Flash.transform.position, transform.rotation);
             if (particles != null)
                 Helpers.ChangeLayersRecursivelyRegardlessOfOldLayer(particles.transform, gameObject.layer, true);
         }

@@ -310,7 +310,7 @@ public class UI_CharacterSelectScreenController : UI_MenuAction, UI_IPlayerNumbe
 
 	private void UpdateArrowHighlights()
 	{
-		PlayerControls playerControls = UI_Controls_Helper.GetControlsForPlayer(m_playerNumber, false) as PlayerControls;
+		PlayerControls playerControls = UI_Controls_Helper.GetControlsForPlayer(m_playerNumber, false);
 		
 		// The D-pad counts on press and the stick counts while held past 0.5. The highlight stays
 		// lit for 0.2s of real time after the last input, so a brief press is still visible.

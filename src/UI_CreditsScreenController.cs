@@ -156,7 +156,7 @@ public class UI_CreditsScreenController : MonoBehaviour, ILevelState
 		bool prevNameRow = false;
 		for (int i = 0; i < m_creditsBlocks.Length; ++i)
         {
-            GameObject block = (GameObject)Instantiate(m_creditsBlockPrefab);
+            GameObject block = Instantiate(m_creditsBlockPrefab);
             block.transform.SetParent(m_creditsBox.transform, false);
             CreditsRow[] rows = m_creditsBlocks[i];
 			
@@ -168,12 +168,12 @@ public class UI_CreditsScreenController : MonoBehaviour, ILevelState
 				// nested block.
 				if (string.IsNullOrEmpty(rows[j].Title))
 				{
-					row = (GameObject)Instantiate(m_creditsRowCentredPrefab);
+					row = Instantiate(m_creditsRowCentredPrefab);
 					
 					// Special case if the previous row was a title to have an unclipped background
 					if(prevNameRow)
 					{
-						GameObject newBlock = (GameObject)Instantiate(m_creditsNameBlockPrefab);
+						GameObject newBlock = Instantiate(m_creditsNameBlockPrefab);
 						newBlock.transform.SetParent(block.transform, false);
 						block = newBlock;
 					}
@@ -182,10 +182,10 @@ public class UI_CreditsScreenController : MonoBehaviour, ILevelState
 				}
 				else
 				{
-					row = (GameObject)Instantiate(m_creditsTitleRowCentredPrefab);
+					row = Instantiate(m_creditsTitleRowCentredPrefab);
 					
 					// Force this to be a new block
-					GameObject newBlock = (GameObject)Instantiate(m_creditsBlockTitlePrefab);
+					GameObject newBlock = Instantiate(m_creditsBlockTitlePrefab);
 					newBlock.transform.SetParent(block.transform, false);
 					block = newBlock;
 					prevNameRow = true;

@@ -799,7 +799,7 @@ public class UI_Decorator : MonoBehaviour, ILevelState
             // Instantiate PlanningPivot
             // NOTE: it's best to instantiate this here, in order to make PlanningPivot a child of DecoratorPool
             // Otherwise, the scene is dirtied with the addition of this object
-            m_planningPivot = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Planning/PlanningPivot"));
+            m_planningPivot = GameObject.Instantiate(Resources.Load<GameObject>("Prefabs/Planning/PlanningPivot"));
             if (m_planningPivot)
             {
                 m_planningPivot.transform.SetParent(decoratorPoolRoot.transform);

@@ -11,7 +11,7 @@ public class UI_LootDropDecorator : UI_Decorator
 
         // Looked up on each enable, and the total is reset to zero so a reused drop never shows an
         // old value.
-        m_lootTotalText = (UI_DigitTextLerp)GetComponentInChildren<UI_DigitTextLerp>();
+        m_lootTotalText = GetComponentInChildren<UI_DigitTextLerp>();
         SetLootValue(0);
     }
 

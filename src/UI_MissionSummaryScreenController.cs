@@ -269,7 +269,7 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 
 		// The rank-up screen is spawned under its anchor and kept inactive until SetState enters
 		// RankUpVideo.
-		GameObject rankUpScreenObject = (GameObject)Instantiate (m_keyRankUpPrefab);
+		GameObject rankUpScreenObject = Instantiate (m_keyRankUpPrefab);
 		rankUpScreenObject.transform.position = transform.position;
 		rankUpScreenObject.transform.SetParent (m_KeyRankUpScreenPosition.transform);
 		rankUpScreenObject.transform.localScale = new Vector3 (1, 1, 1);
@@ -278,7 +278,7 @@ public class UI_MissionSummaryScreenController : UI_MenuAction, ILeaderboardDisc
 
 		// The end-game flow is stretched to fill this screen: zero offsets pin it to its parent's
 		// rect.
-		m_endGameFlow = (GameObject)Instantiate (m_gameCompleteFlowPrefab);
+		m_endGameFlow = Instantiate (m_gameCompleteFlowPrefab);
 		m_endGameFlow.transform.position = transform.position;
 		m_endGameFlow.transform.SetParent (transform);
 		m_endGameFlow.transform.localScale = new Vector3 (1, 1, 1);

@@ -16,7 +16,7 @@ public class UI_PrefabInstantiator : MonoBehaviour
 
 	private void Awake ()
     {
-        m_instantiatedPrefab = (GameObject)Instantiate(m_prefab);
+        m_instantiatedPrefab = Instantiate(m_prefab);
 
         // Inactive children are included, so a disabled interface holder is still found.
         var interf = m_instantiatedPrefab.GetInterfaceInChildren<UI_IPrefabInterface>(true);

@@ -136,11 +136,11 @@ public class UI_SafeHouseDecorator : UI_Decorator
                 // The PC prefab takes precedence whenever one is assigned.
                 if (m_UIPrefabPC != null)
                 {
-                    m_uiInstance = (GameObject)GameObject.Instantiate(m_UIPrefabPC);
+                    m_uiInstance = GameObject.Instantiate(m_UIPrefabPC);
                 }
                 else
                 {
-                    m_uiInstance = (GameObject)GameObject.Instantiate(m_UIPrefab);
+                    m_uiInstance = GameObject.Instantiate(m_UIPrefab);
                 }
                 if (m_uiInstance != null)
                 {

@@ -534,7 +534,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 
 		if (spawnTransform != null)
 		{
-			playerGO = Instantiate(m_playerPrefab, spawnTransform.position, spawnTransform.rotation) as GameObject;
+			playerGO = Instantiate(m_playerPrefab, spawnTransform.position, spawnTransform.rotation);
 			if (playerGO != null)
 			{
 				bool playerIsMine = true;
@@ -662,7 +662,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 		if (m_individualHUDPrefab != null)
 		{
 			DeterministicUpdateObjectData.SetNextName("HUD_Individual_" + playerNumber.ToString());
-			GameObject playerHUDGO = Instantiate(m_individualHUDPrefab) as GameObject;
+			GameObject playerHUDGO = Instantiate(m_individualHUDPrefab);
 			DeterministicUpdateObjectData.ValidateNameUsed();
 			if (playerHUDGO != null)
 			{

@@ -413,7 +413,7 @@ public class VisionSenseTarget : GenericDeterministicUpdateObject
 			//We only care about the subtree up to the first child object that carries a visionsensetarget
 			Collider[] colliders = null;
 			Helpers.GetComponentsInChildrenUsingStopLayer<Collider>(ref colliders, transform, true);
-			m_colliders = new HashSet<Collider>(colliders as Collider[]);
+			m_colliders = new HashSet<Collider>(colliders);
 		}
 
 		//Post-processing on the collider set

@@ -104,7 +104,7 @@ namespace GameAnalytics
 
 			completedChallanges = new List<KeyValuePair<string, bool>>();
 			JobsSystem jobsSystem = (JobsSystem)GameLogic.JobsSystem;
-			if (jobsSystem != (UnityEngine.Object)null && jobsSystem.m_allPlayerJobs != null)
+			if (jobsSystem != null && jobsSystem.m_allPlayerJobs != null)
 			{
 				// Reads slots 0 to 3 only; m_allPlayerJobs must hold at least four entries or
 				// indexing throws. Null slots and null jobs are skipped.
