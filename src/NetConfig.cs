@@ -263,7 +263,7 @@ return m_sceaGameVersion;
     public static bool NetOfflineMode {
         // Reads Photon's offline flag directly, so it can differ from NetOnlineMode, which is
         // tracked separately.
-        get { bool newOfflineState = true; return(PhotonNetwork.offlineMode == newOfflineState); }
+        get { return PhotonNetwork.offlineMode; }
         set { PhotonNetwork.offlineMode = value; }
     }
 
