@@ -7,7 +7,7 @@ using Xunit;
 // Achievements (TuneableFiles/Achievements) awarded from stat events through AchievementSystem to the Steam stand-in.
 public class AchievementTests : IDisposable
 {
-	readonly string m_folder = Path.Combine(Path.GetTempPath(), "h14-achievements-" + Guid.NewGuid().ToString("N"));
+	readonly string m_folder = Path.Combine(Path.GetTempPath(), "achievements-" + Guid.NewGuid().ToString("N"));
 
 	public AchievementTests()
 	{

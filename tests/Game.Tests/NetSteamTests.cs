@@ -7,7 +7,7 @@ using Xunit;
 // Steam through the game's own managers, over the Steamworks stand-in (one local user, files under the data folder).
 public class NetSteamTests : IDisposable
 {
-	readonly string m_folder = Path.Combine(Path.GetTempPath(), "h10-steam-" + Guid.NewGuid().ToString("N"));
+	readonly string m_folder = Path.Combine(Path.GetTempPath(), "steam-" + Guid.NewGuid().ToString("N"));
 
 	public NetSteamTests()
 	{

@@ -168,7 +168,7 @@ public class StartupTests : IDisposable, IStatsEventListener
 public class ServedStartTests : IDisposable
 {
 	readonly GameHttpServer.Server m_server = new GameHttpServer.Server();
-	readonly string m_folder = Path.Combine(Path.GetTempPath(), "h19-patchables-" + Guid.NewGuid().ToString("N"));
+	readonly string m_folder = Path.Combine(Path.GetTempPath(), "patchables-" + Guid.NewGuid().ToString("N"));
 
 	public ServedStartTests()
 	{
