@@ -854,12 +854,12 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 
 	public void ResetNetIDMapping()
 	{
-		for (int i = 0; i < 4; ++i)
+		for (int i = 0; i < MaxNumPlayers; ++i)
 			m_netIDMapping[i] = new NetIDMapping();
 	}
 	public void ClearNetIDMapping()
 	{
-		for (int i = 0; i < 4; ++i)
+		for (int i = 0; i < MaxNumPlayers; ++i)
 			m_netIDMapping[i].Clear();
 		NetRoomManager.Instance.ClearNetPlayersInRoom();
 	}
@@ -870,7 +870,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 		// which assumes no gaps.
 		if (NetManager.NetOfflineAndOnlineModeEnabled())
 		{
-			for (int i = 0; i < 4; ++i)
+			for (int i = 0; i < MaxNumPlayers; ++i)
 			{
 				if (m_netIDMapping[i].NetViewID == -1)
 				{
@@ -991,7 +991,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 	{
 		if (netViewID != -1)
 		{
-			for (int i = 0; i < 4; ++i)
+			for (int i = 0; i < MaxNumPlayers; ++i)
 			{
 				if (m_netIDMapping[i].NetViewID == netViewID)
 					return (PlayerNumber)i;
@@ -1006,7 +1006,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 	{
 		if (netViewID != -1)
 		{
-			for (int i = 0; i < 4; ++i)
+			for (int i = 0; i < MaxNumPlayers; ++i)
 			{
 				if (m_netIDMapping[i].NetViewID == netViewID)
 				{
@@ -1025,7 +1025,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 	private void SetNetIDMapping(PlayerNumber playerNumber, PlayerControls.DeviceType deviceType, int ownerID, byte[] npID, int netViewID, int chosenModel, GameObject go)  //..Sets the owner(client) and the player netID 
 	{
 		int playerIndex = (int)playerNumber;
-		if (playerIndex >= 0 && playerIndex < 4)
+		if (playerIndex >= 0 && playerIndex < MaxNumPlayers)
 		{
 			DebugHelpers.LogFormat(DebugHelpers.LogGroup.PlayerCreate, "SetNetIDMapping: UPDATING - slot={0}, Controller={1}, ownerID={2}, netViewID= {3}:{4} Model={5}", playerIndex, deviceType, ownerID, m_netIDMapping[playerIndex], netViewID, m_netIDMapping[playerIndex].ChosenModel);
 			m_netIDMapping[playerIndex] = new NetIDMapping(playerNumber, deviceType, ownerID, npID, netViewID, chosenModel, false, go);
@@ -1058,7 +1058,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 		npID = null;
 		int playerIndex = (int)playerNumber;
 
-		if (playerIndex >= 0 && playerIndex < 4)
+		if (playerIndex >= 0 && playerIndex < MaxNumPlayers)
 		{
 			deviceType = m_netIDMapping[playerIndex].DeviceType;
 			ownerID = m_netIDMapping[playerIndex].OwnerID;
@@ -1517,7 +1517,7 @@ public class UserManager : MonoBehaviour, IOnGUIUnderling
 
 	internal void CullDisconnectedNetIdIDMappings()
 	{
-		for (int i = 0; i < 4; ++i)
+		for (int i = 0; i < MaxNumPlayers; ++i)
 		{
 			// Clears only the slot data; the Player objects themselves are not destroyed here, and
 			// the cleared slots are not published.
