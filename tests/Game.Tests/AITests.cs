@@ -50,9 +50,10 @@ public class AITests : System.IDisposable
 		GameBoot.RunFrames(30);
 		Assert.False(first.AIVO.IsPlayingVO(VOManager.VO.Greeting));
 
-		// A second guard, spawned two metres in front of the first, facing him; each looks for the other along the
-		// floor, from root to root, every tenth frame.
-		EnemySpawn spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 2f));
+		// A second guard, spawned 2.75 m in front of the first, facing him; each looks for the other along the
+		// floor, from root to root, every tenth frame. Within the 3 m at which guards greet, beyond the 2.5 m at which
+		// they stop to chat (SeenAIInteract), which would otherwise take whichever round-robin tick comes first.
+		EnemySpawn spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 2.75f));
 		spawn.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
 		Assert.True(GameBoot.RunUntil(() => spawn.ObjectsSpawned().Any(), 5));
 		AINormal[] guards = { first, GameBoot.Spawned<AINormal>(spawn) };
