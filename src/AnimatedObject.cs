@@ -480,7 +480,6 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 				if(m_animatorParameters.TryGetValue(id, out val))
 				{
 					AnimatorParameter<int> p = (val as AnimatorParameter<int>);
-					float time = Time.realtimeSinceStartup;
 					// The Animator is set every time. Only whether the parameter goes on the send
 					// list depends on the change.
 					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent));
@@ -505,7 +504,6 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 				if(m_animatorParameters.TryGetValue(id, out val))
 				{
 					AnimatorParameter<float> p = (val as AnimatorParameter<float>);
-					float time = Time.realtimeSinceStartup;
 					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent));
 				}
 				else
@@ -527,7 +525,6 @@ public class AnimatedObject : GenericDeterministicUpdateObject
 				if(m_animatorParameters.TryGetValue(id, out val))
 				{
 					AnimatorParameter<bool> p = (val as AnimatorParameter<bool>);
-					float time = Time.realtimeSinceStartup;
 					p.SetCurrentSend(value, ref m_sendList, ref m_sendListSize, (value != p.previousSent));
 				}
 				else
