@@ -271,6 +271,21 @@ public class UIFlowTests : IDisposable
         Assert.Equal(3, grid.OptionToIndexMapping[grid.selectedIndex]);
     }
 
+    // Boots, shows a blocking notice and then two timed no-interrupt notices; gives the no-interrupt view.
+    static UI_Notification BlockingNoticeAndTwoTimedNoInterruptNotices(out PromptHandle blocking)
+    {
+        Boot();
+        EngineLoop.FrameTime = 0.25f;
+        UI_Notification quiet = NotificationView("m_noInterruptNotification");
+        blocking = null;
+        PromptHandle first = null;
+        PromptHandle second = null;
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NetworkInfo, "Connection lost", true, ref blocking);
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 2 joined", 1f, ref first);
+        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 3 joined", 1f, ref second);
+        return quiet;
+    }
+
     // The view the boot scene's notification system shows its blocking or its no-interrupt notices on.
     static UI_Notification NotificationView(string view)
     {
@@ -370,15 +385,8 @@ public class UIFlowTests : IDisposable
     [Fact]
     public void TimedNoInterruptNoticesCloseThemselvesInTurnBesideABlockingOne()
     {
-        Boot();
-        EngineLoop.FrameTime = 0.25f;
-        UI_Notification quiet = NotificationView("m_noInterruptNotification");
-        PromptHandle blocking = null;
-        PromptHandle first = null;
-        PromptHandle second = null;
-        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NetworkInfo, "Connection lost", true, ref blocking);
-        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 2 joined", 1f, ref first);
-        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 3 joined", 1f, ref second);
+        PromptHandle blocking;
+        UI_Notification quiet = BlockingNoticeAndTwoTimedNoInterruptNotices(out blocking);
         Assert.Equal("Player 2 joined", quiet.m_messageText.text);
 
         for (int i = 0; i < 4; i++)
@@ -398,15 +406,8 @@ public class UIFlowTests : IDisposable
     [Fact]
     public void AQueuedNoInterruptNoticeStillShowsAfterTheBlockingOneIsHidden()
     {
-        Boot();
-        EngineLoop.FrameTime = 0.25f;
-        UI_Notification quiet = NotificationView("m_noInterruptNotification");
-        PromptHandle blocking = null;
-        PromptHandle first = null;
-        PromptHandle second = null;
-        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NetworkInfo, "Connection lost", true, ref blocking);
-        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 2 joined", 1f, ref first);
-        UI_NotificationSystem.ShowNotification(UI_NotificationSystem.NotificationPriorityType.NoInterrupt, "Player 3 joined", 1f, ref second);
+        PromptHandle blocking;
+        UI_Notification quiet = BlockingNoticeAndTwoTimedNoInterruptNotices(out blocking);
         UI_NotificationSystem.HideNotification(ref blocking);
 
         for (int i = 0; i < 4; i++)
