@@ -108,7 +108,7 @@ public class UI_ClassScreenController : MonoBehaviour, UI_IPlayerNumberDependent
 				m_playerStats = player.PlayerStats;
 				if (m_playerStats != null)
 				{
-					m_cashText.text = string.Format("£{0}", 0);
+					m_cashText.text = string.Format("£{0}", m_playerStats.GetCurrentMoney());
 				}
 			}
 		}

@@ -243,6 +243,21 @@ public class UIFlowTests : IDisposable
     }
 
     [Fact]
+    public void TheClassScreenShowsThePlayersCash()
+    {
+        Boot();
+        LocalPlayer();
+        ((ProfilePersistence)PersistentScripts.ProfilePersistence).GetPrimaryUserProfile().PlayerStats.SetProfileValue("TotalMoney", 1500);
+        GameObject screen = new GameObject("ClassScreen");
+        UI_ClassScreenController classScreen = screen.AddComponent<UI_ClassScreenController>();
+        classScreen.m_playerNameText = Child("Name", screen).AddComponent<Text>();
+        classScreen.m_cashText = Child("Cash", screen).AddComponent<Text>();
+        ((UI_IPlayerNumberDependent)classScreen).SetPlayerNumber(UserManager.PlayerNumber.P1);
+        EngineLoop.RunFrame();
+        Assert.Equal("£1500", classScreen.m_cashText.text);
+    }
+
+    [Fact]
     public void PushingDownOnTheBottomRowScrollsAGridMenuToItsLastItem()
     {
         // The game polls the pads' names every 2 s of game time; an earlier test's clock leaves its list behind.
