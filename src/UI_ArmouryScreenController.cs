@@ -250,9 +250,9 @@ public class UI_ArmouryScreenController : UI_MenuAction, UI_IPlayerNumberDepende
 
 	private void UpdateArrowHighlights(PlayerControls controls)
 	{
-		// Arrow highlights are driven only by gamepad input. Unlike the lines below, this
-		// dereferences controls with no null check.
-		if (controls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
+		// Arrow highlights are driven only by gamepad input. Controls are null before the player
+		// number is set, or for a player with none.
+		if (controls != null && controls.deviceCategory == PlayerControls.DeviceCategory.Joystick)
 		{
 			// A D-pad press or a stick held past half deflection lights the arrow.
 			if ((controls.GetValue(PlayerControls.ActionMapEntry.GUIDPadX, PlayerControls.ActionType.Pressed,  PlayerControls.CallingContext.Detect) < 0.0f ||

@@ -243,6 +243,25 @@ public class UIFlowTests : IDisposable
     }
 
     [Fact]
+    public void AnArmouryScreenNotYetGivenItsPlayerStillSlidesItsItemPanelIn()
+    {
+        Boot();
+        LocalPlayer();
+        GameObject screen = new GameObject("ArmouryScreen");
+        screen.SetActive(false);
+        UI_ArmouryScreenController armoury = screen.AddComponent<UI_ArmouryScreenController>();
+        armoury.m_ArrowButtons = Menu<UI_ActionMenu>(Child("Arrows", screen));
+        armoury.m_loadoutPanel = Child("Loadout", screen).AddComponent<UI_LoadoutPanel>();
+        armoury.m_itemSelectPanel = Child("Items", screen).AddComponent<UI_ItemSelectPanel>();
+        armoury.m_itemSelectPanel.m_menu = Menu<UI_GridActionMenu>(Child("Grid", screen));
+        armoury.m_itemDetailsPanel = Child("Details", screen).AddComponent<UI_ItemDetailsPanel>();
+        armoury.m_itemSelectMovingPanel = Child("Strip", screen).AddComponent<RectTransform>();
+        screen.SetActive(true);
+        EngineLoop.RunFrame();
+        Assert.True(armoury.m_itemSelectMovingPanel.anchoredPosition.x > 0f);
+    }
+
+    [Fact]
     public void TheClassScreenShowsThePlayersCash()
     {
         Boot();
