@@ -122,6 +122,7 @@ public class UI_ClassScreenController : MonoBehaviour, UI_IPlayerNumberDependent
 		if (AllowClassChange && m_playerNumberSet)
 		{
 			PlayerControls playerControls = UI_Controls_Helper.GetControlsForPlayer(m_playerNumber, false);
+			if (playerControls == null) return;
 
 			// L2 is checked first. If both triggers are pressed in the same frame, only the
 			// decrease is handled.
