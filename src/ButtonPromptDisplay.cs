@@ -27,10 +27,6 @@ public class ButtonPromptDisplay : MonoBehaviour
 
         if (m_buttonImage != null)
         {
-            // The enabled state is taken from the sprite that is already assigned, before the swap
-            // below. So an image with no sprite stays hidden even when the per-map sprite table
-            // would fill it.
-            m_buttonImage.enabled = m_buttonImage.sprite != null;
             m_buttonImage.color = Color.white;
             // The sprite is only swapped when the table has an entry at the map type's index.
             // Otherwise the current sprite is kept.
@@ -38,6 +34,9 @@ public class ButtonPromptDisplay : MonoBehaviour
             {
                 m_buttonImage.sprite = m_actionMapTypeSprites[(int)actionMapType];
             }
+            // The enabled state is taken from the sprite after the swap, so an image with no
+            // sprite of its own shows the table's.
+            m_buttonImage.enabled = m_buttonImage.sprite != null;
         }
 
         if (m_holdBackground != null)

@@ -162,6 +162,26 @@ public class UIViewTests : IDisposable
     }
 
     [Fact]
+    public void AHUDPromptsButtonIconWithoutASpriteOfItsOwnShowsTheOneForThePlayersControls()
+    {
+        BootIntoPlay();
+        // Each prompt gets a button icon as the game's prompts have one: no sprite of its own, one per control layout.
+        Sprite icon = Sprite.Create(new Texture2D(1, 1), new Rect(0f, 0f, 1f, 1f), Vector2.zero);
+        ButtonPromptDisplay[] prompts = P1.Hud.HUDPrompt.GetComponentsInChildren<ButtonPromptDisplay>(true);
+        foreach (ButtonPromptDisplay prompt in prompts)
+        {
+            prompt.m_buttonImage = new GameObject("Icon").AddComponent<UnityEngine.UI.Image>();
+            prompt.m_buttonImage.transform.SetParent(prompt.transform, false);
+            prompt.m_actionMapTypeSprites = new Sprite[(int)PlayerControls.ActionMapType.Custom];
+            System.Array.Fill(prompt.m_actionMapTypeSprites, icon);
+        }
+        TriggerCollider trigger = GameBoot.CreateTrigger(Vector3.zero, TriggerCondition.TriggerType.ButtonHold, TriggerCondition.TriggerBy.Player);
+        trigger.m_triggerLogic.m_triggerTargets = new TriggerTarget[] { trigger.gameObject.AddComponent<VisibilityTriggerTarget>() };
+        GameBoot.RunFrames(3);
+        Assert.Contains(prompts, p => p.m_inUse && p.m_buttonImage.enabled && p.m_buttonImage.sprite == icon);
+    }
+
+    [Fact]
     public void ATakedownCompletesTheLevelsJobAndItsPopupShowsItsDescriptionAndTick()
     {
         EnemySpawn spawn = null;
