@@ -61,8 +61,8 @@ public class UI_ObjectiveHUDMarker : MonoBehaviour, IOnGUIUnderling
 	private int m_noObjectiveFrameCount = 0;
 
 	/// <summary>
-	/// These defaults apply when level data holds no value; TryGetValue writes into the fields
-	/// directly, so a failed lookup leaves whatever the call assigns to them.
+	/// These defaults apply when level data holds no value; a field is set only when its key is
+	/// present.
 	/// </summary>
 	private float m_escapeDistanceObjectiveShow = 20.0f;
 	private float m_MVTDistanceObjectiveShow = 20.0f;
@@ -201,9 +201,10 @@ public class UI_ObjectiveHUDMarker : MonoBehaviour, IOnGUIUnderling
 		}
 
 		LevelData levelData = (LevelData)PersistentScripts.LevelData;
-		levelData.TryGetValue<float>("ObjectiveHUDMarkersDistances/EscapeDistance", out m_escapeDistanceObjectiveShow);
-		levelData.TryGetValue<float>("ObjectiveHUDMarkersDistances/MVTDistance", out m_MVTDistanceObjectiveShow);
-		levelData.TryGetValue<float>("ObjectiveHUDMarkersDistances/HVTDistance", out m_HVTDistanceObjectiveShow);
+		float distance;
+		if (levelData.TryGetValue<float>("ObjectiveHUDMarkersDistances/EscapeDistance", out distance)) m_escapeDistanceObjectiveShow = distance;
+		if (levelData.TryGetValue<float>("ObjectiveHUDMarkersDistances/MVTDistance", out distance)) m_MVTDistanceObjectiveShow = distance;
+		if (levelData.TryGetValue<float>("ObjectiveHUDMarkersDistances/HVTDistance", out distance)) m_HVTDistanceObjectiveShow = distance;
 	}
 
 	void OnEnable()

@@ -182,6 +182,18 @@ public class UIViewTests : IDisposable
     }
 
     [Fact]
+    public void AnObjectiveMarkerThePlayerDidNotPickShowsWithin20MetresWhenTheLevelSetsNoDistances()
+    {
+        BootIntoPlay(logic => GameBoot.CreateTrigger(new Vector3(0f, 0f, 10f), TriggerCondition.TriggerType.Enter, TriggerCondition.TriggerBy.Player).gameObject.AddComponent<EscapeVehicleTriggerTarget>());
+        // A marker the player did not pick, pointing at the exit 10 m away, as the HUD's marker control sets it.
+        UI_ObjectiveHUDMarker marker = P1.Hud.CurrentHUDElements.m_objectiveMarkerControl.m_allHUDMarkers[2];
+        UI_ObjectiveHUDMarker.ObjectiveMarkerData exit = new UI_ObjectiveHUDMarker.ObjectiveMarkerData();
+        exit.Set(null, 0, PlayerScoreTracking.ObjectiveType.Primary, P1, false, null, 2, null);
+        marker.SetObjectiveMarker(exit);
+        Assert.Equal(1f, marker.m_boxImage.color.a);
+    }
+
+    [Fact]
     public void ATakedownCompletesTheLevelsJobAndItsPopupShowsItsDescriptionAndTick()
     {
         EnemySpawn spawn = null;
