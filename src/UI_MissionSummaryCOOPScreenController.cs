@@ -66,9 +66,10 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
 
     /// <summary>
     /// Gates every animator, sound and wait. While false, WaitForTime returns at once and animators
-    /// are left disabled, so the coroutines finish their population without pacing.
+    /// are left disabled, so the coroutines finish their population without pacing. It is true
+    /// from the screen's opening until a skip or the end of the unlocks panel.
     /// </summary>
-    private bool m_animationInProgress = false;
+    private bool m_animationInProgress = true;
     private float m_delayBetweenMenuCatagories = 0.0f;
 
     private bool m_circlePromptActive = false;

@@ -264,4 +264,40 @@ public class UIViewTests : IDisposable
         Assert.False(takeDown.Completed);
         LeaveTheResultsForTheHideout(results);
     }
+
+    // The test level's two local players, the second joining during the level (as a partner does online), escape
+    // together into the coop results; the first plays on <paramref name="device"/>.
+    static UI_MissionSummaryCOOPScreenController EscapeTogetherIntoTheCoopResults(string device = "mouse 0 0")
+    {
+        GameBoot.BootLevel(logic =>
+        {
+            GameBoot.CreateFloor();
+            logic.AddComponent<EndOfLevelBonuses>();
+        }, device);
+        GameBoot.RunFrames(2);
+        UserManager.PlayerNumber number;
+        int netViewID;
+        UserManager.Instance.RequestCreatePlayer(NetManager.ClientActorNr, null, out number, out netViewID, 0);
+        PlayerControl p2 = UserManager.Instance.CreatePlayer(number, PlayerControls.DeviceType.Joystick2, NetManager.ClientActorNr, null, netViewID, 0).PlayerControl;
+        GameBoot.RunFrames(2);
+        P1.PlayerControl.playerState = PlayerControl.PlayerState.Escaped;
+        p2.playerState = PlayerControl.PlayerState.Escaped;
+        Assert.True(GameBoot.RunUntil(() => UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>() != null, 900));
+        return UnityEngine.Object.FindObjectOfType<UI_MissionSummaryCOOPScreenController>();
+    }
+
+    [Fact]
+    public void TheCoopResultsAnimateUntilAKeySkipsThemAndTheNextKeyOffersARetryOrTheHideout()
+    {
+        UI_MissionSummaryCOOPScreenController results = EscapeTogetherIntoTheCoopResults();
+        GameObject choice = results.transform.Find("SelectionConfirm").gameObject;
+        GameBoot.RunFrames(5);
+        Assert.Equal(LocalisationSystem.GetText(LocalisationID.PROMPT_SKIP), results.m_crossPromptText.text);
+
+        Press("Space");
+        Assert.Equal(LocalisationSystem.GetText(LocalisationID.PROMPT_RETRY), results.m_crossPromptText.text);
+        Assert.False(choice.activeSelf);
+        Press("Space");
+        Assert.True(choice.activeSelf);
+    }
 }
