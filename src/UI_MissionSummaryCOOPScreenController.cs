@@ -412,9 +412,9 @@ public class UI_MissionSummaryCOOPScreenController : UI_MenuAction
 
         // If we're currently playing the animation, pressing cross/cicle/any key will skip
         bool crossPressed;
-        // A pad skips only on the accept action. Keyboard/mouse skips on any key, unless input is
-        // locked.
-        if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && m_localLeadPlayer.PlayerControls.GetValue(onCross, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0)
+        // A pad skips only on the accept action. Keyboard/mouse skips on any key. Neither does
+        // once input is locked.
+        if (m_localLeadPlayer.PlayerControls.deviceCategory == PlayerControls.DeviceCategory.Joystick && m_localLeadPlayer.PlayerControls.GetValue(onCross, PlayerControls.ActionType.Pressed, PlayerControls.CallingContext.Detect) > 0 && !m_lockInput)
         {
             crossPressed = true;
         }

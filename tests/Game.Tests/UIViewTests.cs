@@ -300,4 +300,20 @@ public class UIViewTests : IDisposable
         Press("Space");
         Assert.True(choice.activeSelf);
     }
+
+    [Fact]
+    public void APadsAcceptAfterTheRetryStartedNeitherReopensTheRetryNorRetriesAgain()
+    {
+        UI_MissionSummaryCOOPScreenController results = EscapeTogetherIntoTheCoopResults("pad 1 Wireless Controller");
+        GameObject confirm = results.m_restartConfirmation.gameObject;
+        // Accept skips the animation, then offers the retry, then retries.
+        Press("Joystick1Button1");
+        Press("Joystick1Button1");
+        Assert.True(confirm.activeSelf);
+        Press("Joystick1Button1");
+        Assert.False(confirm.activeSelf);
+
+        Press("Joystick1Button1");
+        Assert.False(confirm.activeSelf);
+    }
 }
