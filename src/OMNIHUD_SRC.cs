@@ -764,8 +764,10 @@ public class OffScreenIndicator : MonoBehaviour, IOnGUIUnderling
 public class OnGUIOverlord : MonoBehaviour
 {
     /// <summary>
-    /// Arrays are replaced through ref helpers on register and unregister; OnGUI caches the length
-    /// first, so removing entries during a pass could leave an index beyond the new array.
+    /// Arrays are replaced through ref helpers on register and unregister. OnGUI draws the
+    /// underlings from a copy, as drawing may unregister some (Perkulator disables its indicators);
+    /// the overlay pass caches the length first, so removing overlay entries during a pass could
+    /// leave an index beyond the new array.
     /// </summary>
     private static IOnGUIUnderling[] m_underlings = new IOnGUIUnderling[0];
     private static IFinalOverlayGUIUnderling[] m_overlayUnderlings = new IFinalOverlayGUIUnderling[0];
@@ -792,10 +794,11 @@ public class OnGUIOverlord : MonoBehaviour
 
     private void OnGUI()
     {
-        int len = m_underlings.Length;
+        IOnGUIUnderling[] underlings = (IOnGUIUnderling[])m_underlings.Clone();
+        int len = underlings.Length;
         for (int i = 0; i < len; ++i)
         {
-            m_underlings[i].DoSomeGUI();
+            underlings[i].DoSomeGUI();
         }
 
         len = m_overlayUnderlings.Length;

@@ -194,6 +194,31 @@ public class UIViewTests : IDisposable
     }
 
     [Fact]
+    public void APerkulatorTakingOverItsIndicatorsOnItsFirstDrawLeavesThatDrawingPassWhole()
+    {
+        BootIntoPlay();
+        GameObject perk = new GameObject("Perk");
+        perk.SetActive(false);
+        Perkulator perkulator = perk.AddComponent<Perkulator>();
+        perkulator.m_indicators.Add(perk.AddComponent<OnScreenIndicator>());
+        perkulator.m_indicators.Add(perk.AddComponent<OnScreenIndicator>());
+        System.IO.TextWriter console = Console.Out;
+        System.IO.StringWriter log = new System.IO.StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            perk.SetActive(true);
+            GameBoot.RunFrames(2);
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.False(perkulator.m_indicators[1].enabled);
+        Assert.DoesNotMatch(@"(?m)^\w+Exception: ", log.ToString());
+    }
+
+    [Fact]
     public void ATakedownCompletesTheLevelsJobAndItsPopupShowsItsDescriptionAndTick()
     {
         EnemySpawn spawn = null;
