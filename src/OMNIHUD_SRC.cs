@@ -324,9 +324,10 @@ public class ObjectiveMarkerControl : GenericDeterministicUpdateObject
     private Sprite GetObjectiveIcon(Objective objective)
     {
         // Both the type and the index are range-checked first, so objectives without a configured
-        // icon get a null sprite rather than an index error. This requires mission data loaded in
-        // Start.
-        if ((int)objective.m_objectiveType < m_missionData.m_objectiveIcons.Length &&
+        // icon get a null sprite rather than an index error, as do all objectives when Start found
+        // no mission data.
+        if (m_missionData != null &&
+            (int)objective.m_objectiveType < m_missionData.m_objectiveIcons.Length &&
             objective.m_objectiveIndex < m_missionData.m_objectiveIcons[(int)objective.m_objectiveType].Count)
         {
             return MissionDB.TryGetObjectiveIcon(m_missionData.m_objectiveIcons[(int)objective.m_objectiveType][objective.m_objectiveIndex]);
