@@ -94,11 +94,6 @@ public class UI_OptionsMenuHelpers : MonoBehaviour
     public static void MusicOptionToggled( UserManager.Player player, string profileKey, bool newStatus)
     {
         UpdateProfileValue( player, profileKey, newStatus);
-
-        // Music on or off also drives SFX and VO, so turning music off mutes every one of these
-        // categories.
-        SetVolume( player, AudioManager.Category.SFX, newStatus );
-        SetVolume( player, AudioManager.Category.VO, newStatus );
         SetVolume( player, AudioManager.Category.Music, newStatus );
     }
 

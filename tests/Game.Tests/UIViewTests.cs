@@ -106,7 +106,7 @@ public class UIViewTests : IDisposable
     }
 
     [Fact]
-    public void ThePauseMenusPCOptionsToggleTheMusicAndKeepItInTheProfile()
+    public void ThePauseMenusPCOptionsToggleOnlyTheMusicAndKeepItInTheProfile()
     {
         UI_OptionsMenuPC options = OpenThePCOptions();
 
@@ -115,14 +115,19 @@ public class UIViewTests : IDisposable
         GameObject music = options.transform.Find("General/Panel/GeneralList/Music").gameObject;
         UI_OnOffController toggle = options.m_generalController.m_toggleMusicController;
         AudioManager audio = (AudioManager)PersistentScripts.AudioManager;
+        Click(options.transform.Find("General/Panel/GeneralList/SFX").gameObject);
+        Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.SFX));
         Click(music);
         Assert.True(toggle.ToggleStatus);
         Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.Music));
         Assert.True(P1.PlayerStats.Profile.GameOptions.GetBoolProfileValue(toggle.m_profileKey));
 
+        // Music off leaves the sound effects and voice, and their saved volumes, as they were.
         Click(music);
         Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.Music));
-        Assert.Equal(0f, audio.GetUserVolume(AudioManager.Category.SFX));
+        Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.SFX));
+        Assert.Equal(1f, audio.GetUserVolume(AudioManager.Category.VO));
+        Assert.Equal(1f, P1.PlayerStats.Profile.GameOptions.GetFloatProfileValue("Audio/SFXVolume"));
         Assert.False(P1.PlayerStats.Profile.GameOptions.GetBoolProfileValue(toggle.m_profileKey));
     }
 
