@@ -36,7 +36,7 @@ public class AspectRatioUIController : MonoBehaviour {
 			{
 				m_AspectRatioFitter.enabled = true;
 				m_AspectRatioFitter.aspectRatio = AspectRatioHelpers.GetCurrentAspectRatioTarget();
-				m_AspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
+				m_AspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.WidthControlsHeight;
 				m_CanvasScaler.matchWidthOrHeight = 0f;
 
 			} break;
@@ -45,7 +45,7 @@ public class AspectRatioUIController : MonoBehaviour {
 			{
 				m_AspectRatioFitter.enabled = true;
 				m_AspectRatioFitter.aspectRatio = AspectRatioHelpers.GetCurrentAspectRatioTarget();
-				m_AspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.WidthControlsHeight;
+				m_AspectRatioFitter.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
 				m_CanvasScaler.matchWidthOrHeight = 1f;
 			} break;
 		}
