@@ -54,8 +54,8 @@ public class CrossFade : MusicBlender
                 break;
 
             case State.BlendOut:
-                // Fades out both halves together by lowering the lerp value; reaching 0 marks this
-                // node for removal by its parent.
+                // Lowering the lerp value fades the to branch out and the from branch back in;
+                // reaching 0 marks this node for removal, and its parent keeps the from branch.
                 m_lerpVal = m_timeToBlend > 0f ? Mathf.Max(0f, m_lerpVal - (dt / m_timeToBlend)) : 0f;
                 if (m_deleteAfterBlend && m_lerpVal == 0f)
                 {
