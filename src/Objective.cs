@@ -216,11 +216,13 @@ public class Objective {
     }
 
     /// <summary>
-    /// Throws if SetLocations was never called, and also on any null slot.
+    /// Throws if SetLocations was never called; null slots are skipped.
     /// </summary>
     public bool ItemIsObjectiveTarget(Item item) {
         foreach (ObjectiveLocation objectiveLocation in m_objectiveLocations) {
-            if (objectiveLocation.Item != null && objectiveLocation.Item == item) {
+            if (objectiveLocation == null) {
+                continue;
+            } else if (objectiveLocation.Item != null && objectiveLocation.Item == item) {
                 return true;
             } else if (objectiveLocation.ProxyItem != null && objectiveLocation.ProxyItem.m_FinalSpawnedItem != null && objectiveLocation.ProxyItem.m_FinalSpawnedItem == item) {
                 return true;

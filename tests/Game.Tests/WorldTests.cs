@@ -161,6 +161,20 @@ public class WorldTests : System.IDisposable
 		Assert.True(tracking.GetAllObjectivesCompleted(false, false));
 	}
 
+	[Fact]
+	public void AnObjectiveWhoseLocationListHasAnEmptySlotStillKnowsItsTargetItem()
+	{
+		BootIntoExecution();
+		Item pistol = NetHelpers.Instantiate(NetManager.AllocateSceneViewID(), ItemKing.GetItemPrefab(ItemKing.Item.Pistol), Vector3.zero, Quaternion.identity).GetComponent<Item>();
+		GameObject go = new GameObject("Objective");
+		go.AddComponent<NetView>();
+		ObjectiveTriggerTarget target = go.AddComponent<ObjectiveTriggerTarget>();
+		target.m_objective = new Objective { m_objectiveType = PlayerScoreTracking.ObjectiveType.Secondary, m_objectiveIndex = 0 };
+		target.m_objectiveLocations = new GameObject[] { null, pistol.gameObject };
+		GameBoot.RunFrames(3);
+		Assert.True(target.m_objective.ItemIsObjectiveTarget(pistol));
+	}
+
 	static Alarm CreateAlarm(string name, GameObject light)
 	{
 		GameObject go = new GameObject(name);
