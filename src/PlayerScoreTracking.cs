@@ -559,11 +559,11 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
         }
 
         /// <summary>
-        /// Weapons events also count shots. A zero amount counts as a miss and a positive amount as
-        /// a hit. Negative amounts, such as friendly fire or removals, change money but count
-        /// neither.
+        /// Weapons events given as scoreEvent also count shots: WeaponMiss as a miss, HitEnemy and
+        /// HitObject as a hit. Other events, such as friendly fire, change money but count neither;
+        /// the shared record is given no event and counts no shots.
         /// </summary>
-        public void AddMoney(ScoreCategory category, int money)
+        public void AddMoney(ScoreCategory category, int money, ScoreEvent scoreEvent = ScoreEvent.NoScore)
         {
             if (money != 0)
             {
@@ -574,12 +574,12 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
 
             if (category == ScoreCategory.Weapons)
             {
-                if (money == 0)
+                if (scoreEvent == ScoreEvent.WeaponMiss)
                 {
                     // miss
                     m_weaponMisses++;
                 }
-                else if (money > 0)
+                else if (scoreEvent == ScoreEvent.HitEnemy || scoreEvent == ScoreEvent.HitObject)
                 {
                     // hit
                     m_weaponHits++;
@@ -1526,7 +1526,7 @@ public class PlayerScoreTracking : MonoBehaviour, ILevelState
                 m_sharedScore.AddMoney(category, money: Mathf.FloorToInt(GetSharedMoney(scoreEvent) * scoreMultiplier));
                 if (isLocal)
                 {
-                    m_playerData[playerIndex].AddMoney(category, money: Mathf.FloorToInt(GetIndividualMoney(scoreEvent) * scoreMultiplier));
+                    m_playerData[playerIndex].AddMoney(category, money: Mathf.FloorToInt(GetIndividualMoney(scoreEvent) * scoreMultiplier), scoreEvent: scoreEvent);
                 }
             }
 

@@ -113,7 +113,7 @@ public class PlayerTests : System.IDisposable
 	}
 
 	[Fact]
-	public void FiringAGunSpendsAmmoAndDamagesWhatItHits()
+	public void FiringAGunSpendsAmmoDamagesWhatItHitsAndCountsTheHitsForAccuracy()
 	{
 		UserManager.Player player = BootWithPlayers(1)[0];
 		Gun gun = CreatePistol(Vector3.zero);
@@ -139,6 +139,7 @@ public class PlayerTests : System.IDisposable
 
 		Assert.Equal(5, gun.m_AmmoCount);
 		Assert.True(target.GetHealth01() < 1f);
+		Assert.Equal(100, ((PlayerScoreTracking)PersistentScripts.PlayerScoreTracking).GetScoreDataForPlayer(UserManager.PlayerNumber.P1).GetAccuracy());
 	}
 
 	static void Press(string key)
