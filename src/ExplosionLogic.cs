@@ -24,11 +24,11 @@ public class ExplosionLogic : StateMachineBehaviour
 				m_AIComponent.AIVO.RequestPlayVO(VOManager.VO.GrenadeReact);
 			else
 				m_AIComponent.AIVO.RequestPlayVO(VOManager.VO.CombatReaction);
-
-			// Turn off kinematic so ragdoll can be setup
-
-			m_AIComponent.rigidBody.isKinematic = false;
 		}
+
+		// Turn off kinematic so ragdoll can be setup
+
+		m_AIComponent.rigidBody.isKinematic = false;
 	}
 
 	// OnStateUpdate is called on each Update frame between OnStateEnter and OnStateExit callbacks

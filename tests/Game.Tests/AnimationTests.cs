@@ -390,6 +390,22 @@ public class AnimationTests : System.IDisposable
 	}
 
 	[Fact]
+	public void AGuardWithoutAVoiceIsLeftToPhysicsWhileReactingToAnExplosion()
+	{
+		EnemySpawn spawn = null;
+		PlayerControl player = BootLevel(() => spawn = GameBoot.Spawner<EnemySpawn>(new Vector3(0f, 0f, 4.5f)));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		UnityEngine.Object.Destroy(guard.AIVO);
+		Place(player, ItemKing.Item.RemoteMine);
+		player.transform.position = new Vector3(-8f, 0f, 0f);
+		GameBoot.RunFrames(3);
+
+		player.Inventory.UseItem(player.Inventory.m_GearSelectState);
+		Assert.True(GameBoot.RunUntil(() => Playing(guard, "Explosion Reaction"), 200));
+		Assert.False(guard.rigidBody.isKinematic);
+	}
+
+	[Fact]
 	public void ADownedPlayerWaitsReadyForInterrogationUntilRevived()
 	{
 		PlayerControl first = BootLevel();
