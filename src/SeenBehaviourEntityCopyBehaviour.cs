@@ -143,10 +143,9 @@ public class SeenBehaviourEntityCopyBehaviour : DecisionBase
                                     }
                                 }
                             }
+                            // Only the first sensed AI doing this tracked behaviour is checked.
+                            break;
                         }
-                        // Only the first sensed AI is checked for each tracked behaviour, whether
-                        // or not it matched.
-                        break;
                     }
                 }
             }

@@ -159,4 +159,31 @@ public class AITests : System.IDisposable
 		Assert.Equal(corners[0], reached[4]);
 		Assert.Equal(corners[2], reached[2]);
 	}
+
+	[Fact]
+	public void AGuardJoinsAFightingGuardItSeesThoughItSawAnIdleGuardFirst()
+	{
+		// Three guards facing along +z: the watcher, an idle one ahead to its left and, ahead to its right, one turned
+		// to face where the player will stand, out of the watcher's sight.
+		EnemySpawn watching = null, fighting = null;
+		BootIntoLevel(new Vector3(-18f, 0f, -18f), () =>
+		{
+			watching = GameBoot.Spawner<EnemySpawn>(Vector3.zero);
+			GameBoot.Spawner<EnemySpawn>(new Vector3(-3f, 0f, 5f));
+			fighting = GameBoot.Spawner<EnemySpawn>(new Vector3(4f, 0f, 10f));
+			fighting.transform.rotation = Quaternion.Euler(0f, 90f, 0f);
+		});
+		AINormal watcher = GameBoot.Spawned<AINormal>(watching);
+		GameBoot.RunFrames(60);
+		UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl.transform.position = new Vector3(12f, 0f, 14f);
+
+		// The watcher thinks every frame, as its unbroken sighting of the other's behaviour needs.
+		for (int frame = 0; frame < 150 && watcher.BehaviourStack.CurrentBehaviourIsType<StillLookAround>(); frame++)
+		{
+			watcher.SetBehaviourStackNeedsUpdate();
+			EngineLoop.RunFrame();
+		}
+		Assert.True(GameBoot.Spawned<AINormal>(fighting).BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>());
+		Assert.True(watcher.BehaviourStack.CurrentBehaviourIsType<Chase>() || watcher.BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>(), watcher.BehaviourStack.CurrentBehaviour().ToString());
+	}
 }
