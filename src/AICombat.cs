@@ -282,10 +282,9 @@ public class AICombat : Combat
 			AIManager.ClassInfo classInfo = null;
 			AIManager.WeaponInfomation weaponInfo = default(AIManager.WeaponInfomation);
 
-			// A missing class key leaves classInfo null, and the next access throws; a missing weapon
-			// key leaves weaponInfo all zeros.
-			m_AIManager.AIClassInfo.TryGetValue(skillLevel, out classInfo);
-			classInfo.WeaponInfomation.TryGetValue(weaponType, out weaponInfo);
+			// A missing class or weapon key leaves weaponInfo all zeros.
+			if( m_AIManager.AIClassInfo.TryGetValue(skillLevel, out classInfo) )
+				classInfo.WeaponInfomation.TryGetValue(weaponType, out weaponInfo);
 
 			m_accuracyAtMaxDamageRange = weaponInfo.AccuracyAtMaxDamageRange;
 			m_stationaryTimeIncreaseAccuracyTimeBegin = weaponInfo.StationaryTimeIncreaseAccuracyTimeBegin;

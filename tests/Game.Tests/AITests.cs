@@ -90,6 +90,18 @@ public class AITests : System.IDisposable
 	}
 
 	[Fact]
+	public void AGuardOfAClassTheLevelsWeaponTableLacksStillSpotsThePlayer()
+	{
+		// A level whose class table (AIInfo) lists no classes; a guard spawned six metres behind the player, facing him.
+		BootIntoLevel(new Vector3(0f, 0f, 6f));
+		((AIManager)PersistentScripts.AIManager).AIClassInfo.Clear();
+		EnemySpawn spawn = GameBoot.Spawner<EnemySpawn>(Vector3.zero);
+		Assert.True(GameBoot.RunUntil(() => spawn.ObjectsSpawned().Any(), 5));
+		AINormal guard = GameBoot.Spawned<AINormal>(spawn);
+		Assert.True(GameBoot.RunUntil(() => guard.BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>(), 600));
+	}
+
+	[Fact]
 	public void AThreatEventRaisesTheThreatLevelAndReachesTheGuards()
 	{
 		// The player out of the guard's sight.
