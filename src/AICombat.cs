@@ -503,7 +503,7 @@ public class AICombat : Combat
 			Vector3 sourceToTarget = target.GetHead().GetHeadPosition() - sourcePosition;
 			float sourceToTargetDist = sourceToTarget.magnitude;
 			//Guard against dividing by zero.
-			if (sourceToTargetDist > 0.0f && sourceToTargetDist <= 20.0f)
+			if (sourceToTargetDist > 0.0f)
 			{
 				// Normalize the direction quickly.
 				sourceToTarget /= sourceToTargetDist;
