@@ -78,10 +78,10 @@ public class SeenBehaviourEntityCopyBehaviour : DecisionBase
                         {
                             int frameCount = updateTime.frameCount;
 
-                            // A gap of even one frame since the last sighting restarts the
-                            // continuous-sighting window. For example, last seen on frame 99 and
-                            // now frame 100 keeps the window; frame 102 restarts it.
-                            if (m_lastFrameSeenCurrentBehaviour[i].Key != frameCount - 1)
+                            // Missing it on even one behaviour tick restarts the continuous-sighting
+                            // window. For example, ticking every 6 frames, last seen on frame 96 and
+                            // now frame 102 keeps the window; last seen on frame 90 restarts it.
+                            if (m_lastFrameSeenCurrentBehaviour[i].Key != updateTime.previousFrameCount)
                             {
                                 m_firstFrameSeenCurrentBehaviour[i] = new KeyValuePair<int, float>(frameCount, Time.timeSinceLevelLoad);
                             }

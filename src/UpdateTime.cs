@@ -8,6 +8,8 @@ public class UpdateTime
 {
 	public float deltaTime;
 	public int frameCount;
+	// frameCount of the Update before the latest one, i.e. of this clock's previous tick.
+	public int previousFrameCount;
 	private float m_lastTime;
 
 	public UpdateTime()
@@ -26,6 +28,7 @@ public class UpdateTime
 		float now = Time.time;
 		deltaTime = now - m_lastTime;
 		m_lastTime = now;
+		previousFrameCount = frameCount;
 		frameCount = Time.frameCount;
 	}
 }

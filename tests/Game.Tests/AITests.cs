@@ -189,12 +189,9 @@ public class AITests : System.IDisposable
 		GameBoot.RunFrames(60);
 		UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true).PlayerControl.transform.position = new Vector3(12f, 0f, 14f);
 
-		// The watcher thinks every frame, as its unbroken sighting of the other's behaviour needs.
-		for (int frame = 0; frame < 150 && watcher.BehaviourStack.CurrentBehaviourIsType<StillLookAround>(); frame++)
-		{
-			watcher.SetBehaviourStackNeedsUpdate();
-			EngineLoop.RunFrame();
-		}
+		// The watcher decides only on its own behaviour ticks, every 15 frames while calm, so its sighting of the fight
+		// must hold from one tick to the next.
+		GameBoot.RunUntil(() => !watcher.BehaviourStack.CurrentBehaviourIsType<StillLookAround>(), 150);
 		Assert.True(GameBoot.Spawned<AINormal>(fighting).BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>());
 		Assert.True(watcher.BehaviourStack.CurrentBehaviourIsType<Chase>() || watcher.BehaviourStack.CurrentBehaviourIsType<CombatBehaviour>(), watcher.BehaviourStack.CurrentBehaviour().ToString());
 	}
