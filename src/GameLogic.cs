@@ -387,11 +387,12 @@ public class GameLogic : Photon.PhotonGenericDeterministicUpdateObject, ILevelSt
 
 	protected override void OnDestroy()
 	{
+		// Only the live instance cleans up; a duplicate leaves its players, phase and lookups alone.
 		if (m_instance==this)
 		{
 			m_instance=null;
+			CleanUp();
 		}
-		CleanUp();
 		base.OnDestroy();
 	}
 

@@ -41,6 +41,25 @@ public class PlayerTests : System.IDisposable
 		return players;
 	}
 
+	[Fact]
+	public void ADuplicateGameLogicDestroyedWhileTheLevelRunsLeavesTheLevelsLogicAndPlayersInPlace()
+	{
+		UserManager.Player player = BootWithPlayers(1)[0];
+		GameLogic live = GameLogic.Instance;
+		GameObject duplicate = new GameObject("GameLogic (1)");
+		duplicate.AddComponent<NetView>();
+		duplicate.AddComponent<GameLogic>();
+		EngineLoop.RunFrame();
+		Object.Destroy(duplicate);
+		EngineLoop.RunFrame();
+
+		Assert.Same(live, GameLogic.Instance);
+		Assert.Equal(GameLogic.Phase.Execution, GameLogic.GameplayPhase);
+		Assert.NotNull(GameLogic.AIDirector.value());
+		Assert.Same(player, UserManager.Instance.GetPlayer(UserManager.PlayerNumber.P1, true));
+		Assert.True(player.PlayerGO != null);
+	}
+
 	/// <summary>
 	/// An item lying in the level, from its prefab as the level's spawners place it.
 	/// </summary>
